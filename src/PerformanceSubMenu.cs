@@ -1,0 +1,20 @@
+using UnityEngine;
+using PathologicalGames;
+using SwipeDetection;
+using UnityEngine.UI;
+
+/// <summary>
+/// Adds nothing to GarageSubMenu. Start and Update are empty.
+/// </summary>
+public class PerformanceSubMenu : GarageSubMenu
+{
+	void Start ()
+	{
+		
+	}
+	
+	void Update ()
+	{
+		
+	}
+}

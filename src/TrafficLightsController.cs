@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class TrafficLightsController : MonoBehaviour
+{
+    /// <summary>
+    /// Assignment replaces any previous handler. OnDisable clears it so lights in a disabled scene
+    /// are not switched on.
+    /// </summary>
+    void Start()
+    {
+        GameController.Instance.sceneController.Traffic.LoadTrafficLights = EnableTrafficLights;
+	}
+
+	private void EnableTrafficLights()
+	{
+        for (int i = 0; i < gameObject.transform.childCount; i++)
+        {
+            gameObject.transform.GetChild(i).gameObject.SetActive(true);
+        }
+    }
+
+    void OnDisable()
+    {
+       GameController.Instance.sceneController.Traffic.LoadTrafficLights = null;
+    }
+}
