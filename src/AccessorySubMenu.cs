@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using BusSimulator.Core;
-using Sylavex.Library.EventUtility;
 using System.Linq;
-using BusSimulator.Core.Database;
 
 /// <summary>
 /// Garage tab that lists accessories for one bus, grouped by mounting point (container). Each view

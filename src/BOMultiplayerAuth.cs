@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using BusSimulator.Modules;
-using BusSimulator.Modules.MultiplayerMode;
+using static BusSimulator.Modules.MultiplayerMode;
 using ExitGames.Client.Photon;
 using PlayFab;
 using PlayFab.ClientModels;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using BusSimulator.Utils;
 
 public class BUSSIDOLImage : MonoBehaviour {
     public string nickname;

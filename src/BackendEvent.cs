@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using BusSimulator.Backend.Client.Account;
+using static BusSimulator.Backend.Client.Account;
 using BusSimulator.Core;
 using BusSimulator.Shop;
 

@@ -1,10 +1,9 @@
 using System;
 using Fabric.Answers;
-using Opencoding.Console;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
-using BusSimulator.Backend.Client.Account;
+using static BusSimulator.Backend.Client.Account;
 using BusSimulator.BackendController;
 using Tapdaq;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BusSimulator.Core;
-using Sylavex.Library.EventUtility;
 
 /// <summary>
 /// Bus picker tab. Showing and hiding only toggle the panel and its indicator.

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using BusSimulator.Core;
-using BusSimulator.Core.Database;
 using System;
-using Sylavex.Library.EventUtility;
 using System.Globalization;
 
 /// <summary>

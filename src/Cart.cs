@@ -239,8 +239,8 @@ public class Cart : MonoBehaviour {
                 // clears it.
                 SaveAccessories(busID, accessoriesToPurchase, accessoriesToRemove, customTexts, customColors, customStrobeColors);
                 UpdateCheckedIcon();
-                GameController.Instance.player.SaveToPlayerPref(result.currentMoney);
-                EventManager.TriggerEvent(new UIEvent.SetPlayerDataUI(result.currentMoney));
+                GameController.Instance.player.SaveToPlayerPref(result.currentMoney, -1);
+                EventManager.TriggerEvent(new UIEvent.SetPlayerDataUI(result.currentMoney, -1));
             }
             else if (!result.success) {
                 Debug.Log("INSUFFICIENT MONEY");

@@ -109,7 +109,7 @@ public class ChooseBus : MonoBehaviour
                             new PopupAction("popup_yes", () =>
                             {
                                 // On a failed save, the garage shows the bus held at enable again.
-                                TitleScreenController.Instance.LoadBus.ShowBus(lastBusId);
+                                TitleScreenController.Instance.LoadBus.ShowBus(lastBusId, null);
                             })
                         }
                     }));

@@ -1,11 +1,9 @@
-using FortuneWheel;
 using PlayFab;
 using PlayFab.ClientModels;
 using BusSimulator;
 using System;
 using BusSimulator.Core;
 using BusSimulator.Shop;
-using BusSimulator.GameGlobalData;
 
 /// <summary>
 /// Serializable for JsonUtility, which stores enum fields such as Currency as integers.

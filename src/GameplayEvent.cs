@@ -1,4 +1,3 @@
-using Photon.Pun;
 using System;
 using System.Collections.Generic;
 using BusSimulator.CustomEVP;
@@ -6,9 +5,6 @@ using BusSimulator.Modules;
 using BusSimulator.Multiplayer;
 using BusSimulator.UI;
 using BusSimulator.Vehicle;
-using GameAnalyticsSDK;
-using Opencoding.CommandHandlerSystem;
-using SimpleJSON;
 using UnityEngine;
 using EVP;
 using UnityEngine.SceneManagement;

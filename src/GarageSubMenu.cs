@@ -34,6 +34,16 @@ public class GarageSubMenu : MenuController
     public virtual void HideTab()
     {
     }
+
+    public override void Show()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public override void Hide()
+    {
+        gameObject.SetActive(false);
+    }
     
     /// <summary>
     /// Receives the index of the tab being switched to.

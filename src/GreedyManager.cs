@@ -9,7 +9,6 @@ using GreedyGame.Commons;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using BusSimulator.Core;
-using UnityEngine.XR;
 
 /// <summary>
 /// Maps ad slot keys to SDK unit ids, registers on-screen and roadside units, and refreshes ads on

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System.IO;
 using DeadMosquito.AndroidGoodies;
-using CodeStage.AntiCheat.Storage;
 using DG.Tweening;
 using System.Globalization;
 

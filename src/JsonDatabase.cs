@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using BusSimulator.Core;
-using BusSimulator.LocalData;
-using BusSimulator.Modification;
 using BusSimulator.Shop;
 
 

@@ -1,5 +1,4 @@
 using PlayFab.ClientModels;
-using BusSimulator.Backend.Client.Account;
 using BusSimulator.Menu;
 
 using UnityEngine;

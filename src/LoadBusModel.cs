@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic; 
 using BusSimulator.Core;
-using BusSimulator.Core.Player;
 
 /// <summary>
 /// Keeps one preview instance per bus under busPosition, inactive until shown. Textures, accessory

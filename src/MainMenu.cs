@@ -3,21 +3,13 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
-using BrunoMikoski.TextJuicer;
 using BusSimulator;
 using BusSimulator.BackendController;
-using BusSimulator.Menu.Route;
-using BusSimulator.Modules.DailyLogic.DailyMission;
-using BusSimulator.Modules.DailyLogic.DailyStreak;
-using BusSimulator.Modules.DailyLogic.LuckyWheel;
-using BusSimulator.UI.Effects;
 using UnityEngine;
 using UnityEngine.Serialization;
 using BusSimulator.Menu;
 using BusSimulator.Modules;
-using BusSimulator.Modules.MultiplayerMode;
-using BusSimulator.SidejobLogic.JobDelivery;
-using BusSimulator.UI.PopUps;
+using static BusSimulator.Modules.MultiplayerMode;
 using GreedyGame.Runtime;
 using PlayFab;
 using Tapdaq;
@@ -54,7 +46,7 @@ public class MainMenu : BusSimulator.Menu.MenuController {
 		// empty ID skips it.
 		if (GameController.Instance.player != null && !string.IsNullOrEmpty(GameController.Instance.player.selectedBusID))
 		{
-			TitleScreenController.Instance.LoadBus.ShowBus(GameController.Instance.player.selectedBusID);
+			TitleScreenController.Instance.LoadBus.ShowBus(GameController.Instance.player.selectedBusID, null);
 		}
 
 		// This runs on every enable, not just the first.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
-using EasyRoads3Dv3;
 
 using City = BusSimulator.Core.City;
 using AreaType = BusSimulator.Core.AreaType;

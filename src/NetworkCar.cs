@@ -3,15 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TPC;
-using PLAYERPREF;
 using BusSimulator.Core;
 using BusSimulator.Vehicle;
 using BusSimulator.CustomEVP;
-using ZalleTix;
-using BusSimulator.Gameplay;
 using Photon;
-using Timespawn.SimpleIO;
 
 public class NetworkCar : PunBehaviour
 {
@@ -1224,7 +1219,7 @@ public class NetworkCar : PunBehaviour
         }
         if (player != null)
         {
-            if (BOLiveryManager.Instance.sendMethod == BOLiveryManager.SendMethod.PHOTON)
+            if (BOLiveryManager.Instance.sendMethod == BOLiveryManager.SendMethod.PHOTON_RPC)
             {
                 float sendLiveryDelay = GameController.Instance.database.gameConfig.multiplayer.livery.sendLiveryDelay;
                 StartCoroutine(imageStreamer.loadImageRoutine(this.photonView, false, sendLiveryDelay, delegate (Texture2D x)

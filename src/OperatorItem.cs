@@ -1,7 +1,5 @@
 using UnityEngine.UI;
-using PathologicalGames;
 using BusSimulator.Core;
-using BusSimulator.Garage;
 using UnityEngine;
 
 /// <summary>

@@ -6,7 +6,6 @@ using BusSimulator.CustomEVP;
 using BusSimulator.Modules;
 using BusSimulator.Vehicle;
 using BusSimulator.UI;
-using BusSimulator.Events;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 

@@ -1,4 +1,3 @@
-using BusSimulator.Player;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -86,7 +85,7 @@ public class PassengerSpawnerController : MonoBehaviour
             if (!spawners[i].Contains(GameController.Instance.sceneController.GateVisited.GetLastVisited(true).id))
                 continue;
 
-            if (spawners[i].spawnLocation == PassengerSpawner.Location.STATION)
+            if (spawners[i].spawnLocation == PassengerSpawner.Type.Station)
                 stationSpawner = spawners[i];
             else
                 streetSpawners.Add(spawners[i]);
@@ -119,7 +118,7 @@ public class PassengerSpawnerController : MonoBehaviour
                     if (spawners[i].name == state.name)
                     {
                         //kalo spawn di station tapi passenger list count 0, disable collider
-                        if (spawners[i].spawnLocation == PassengerSpawner.Location.STATION && state.passengerAmount <= 0)
+                        if (spawners[i].spawnLocation == PassengerSpawner.Type.Station && state.passengerAmount <= 0)
                         {
                             spawners[i].GetComponentInChildren<BoxCollider>().gameObject.SetActive(false);
                         }

@@ -1,6 +1,4 @@
 using UnityEngine;
-using PathologicalGames;
-using SwipeDetection;
 using UnityEngine.UI;
 
 /// <summary>

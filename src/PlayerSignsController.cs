@@ -3,21 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 
-using AudioController;
 
-using BusSimulator.BetweenDistricts;
 using BusSimulator.Core;
-using BusSimulator.EventDescriptor;
 using BusSimulator.Modules;
 
 using DG.Tweening;
 
 using EVP;
 
-using LogicLooper;
 
-using Opencoding.CommandHandlerSystem;
-using Opencoding.Console;
 
 using UnityEngine;
 
@@ -279,7 +273,7 @@ public class PlayerSignsController : MonoBehaviour
     {
         // Only oncoming buses honk back, after a random delay between KlaxonDelayMin and
         // KlaxonDelayMax.
-        if (trafficCar.Type == VehicleTypes.BUS && IsOppositeDirection(trafficCar.transform))
+        if (trafficCar.Type == BUSSIDTrafficCar.CarType.BUS && IsOppositeDirection(trafficCar.transform))
         {
             float rand = Random.Range(0f, 1f);
             if (rand < KlaxonBackProbability)

@@ -11,7 +11,7 @@ public class ProfileCreationMenu : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        EventManager.TriggerEvent(new UIEvent.ShowDisplayHeader(show: false, currency: false));
+        EventManager.TriggerEvent(new UIEvent.ShowDisplayHeader(false, false));
     }
     public void CreateNewProfile()
     {

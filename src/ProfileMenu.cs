@@ -2,7 +2,6 @@ using BusSimulator;
 using BusSimulator.BackendController;
 using BusSimulator.Backend;
 using BusSimulator.Backend.Client;
-using BusSimulator.Backend.Client.ClientInterface;
 using BusSimulator.Menu;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -11,7 +10,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
-using static SimpleJSON.JSONNode;
 
 /// <summary>
 /// Profile screen: shows the display name and PlayFab ID, saves the name, and links, unlinks or
@@ -237,7 +235,7 @@ public class ProfileMenu : MenuController
     {
         FB.LogOut();
         EventManager.TriggerEvent(new UIEvent.ShowLoading("Login Back", LoadingMode.Plain, true));
-        EventManager.TriggerEvent(new BackendEvent.DeviceIDLogin(false, false, delegate (LoginResultCode result)
+        EventManager.TriggerEvent(new BackendEvent.DeviceIDLogin(false, false, delegate (Account.LoginResultCode result)
         {
             LoginWithOtherFBButton.interactable = true;
                 EventManager.TriggerEvent(new UIEvent.ShowLoading(false));                
@@ -266,14 +264,14 @@ public class ProfileMenu : MenuController
             translateLanguage = false,
             actions = new List<PopupAction>
                 {                    
-                    new PopupAction(PopupAction.YES, delegate
+                    new PopupAction("popup_yes", delegate
                     {
                         LoadDataOnOtherAccount();                        
-                    }, translateAction: true),
-                    new PopupAction(PopupAction.NO, delegate
+                    }, translateMessage: true),
+                    new PopupAction("popup_no", delegate
                     {
                         CancelLoginWithOtherAccount();
-                    }, translateAction: true)
+                    }, translateMessage: true)
                 }
         }));
     }
@@ -283,7 +281,7 @@ public class ProfileMenu : MenuController
     /// </summary>
     private void TryLoginFB(Action OnComplete, Action OnError)
     {        
-        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(true, false, false, false, false, delegate (LoginResultCode result)
+        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(true, false, false, false, false, delegate (Account.LoginResultCode result)
         {
             OnComplete.Invoke();            
         },
@@ -350,14 +348,14 @@ public class ProfileMenu : MenuController
             message = Message,
             actions = (action == null) ? new List<PopupAction>
                     {
-                        new PopupAction(PopupAction.YES, null, false, false, translateAction: true),
+                        new PopupAction("popup_yes", null, false, false, translateMessage: true),
                     } : (retry == false) ? new List<PopupAction>
                     {
-                        new PopupAction(PopupAction.YES, action, false, false, translateAction: true),
+                        new PopupAction("popup_yes", action, false, false, translateMessage: true),
                     } :  new List<PopupAction>
                     {
-                        new PopupAction(PopupAction.TRYAGAIN, action, false, false, translateAction: true),
-                        new PopupAction(PopupAction.CANCEL, null, false, false, translateAction: true)
+                        new PopupAction("popup_tryagain", action, false, false, translateMessage: true),
+                        new PopupAction("popup_cancel", null, false, false, translateMessage: true)
                     }
         };
 

@@ -1,12 +1,8 @@
 using BusSimulator;
 using BusSimulator.Modules;
-using BusSimulator.StateStack;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using static BusSimulator.JsonDatabase;
-using VacuumShaders.TerrainToMesh;
-using Opencoding.Console;
 using BusSimulator.Menu;
 using PlayFab;
 

@@ -11,7 +11,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using ControlFreak2;
 using ControlFreak2.Internal;
 using EVP;
-using GameAnalyticsSDK;
 using PlayFab;
 using PlayfabPhotonChat;
 using Tapdaq;
@@ -349,8 +348,8 @@ public class UIController : MonoBehaviour
 
             popupParam.actions = new List<PopupAction>()
             {
-                new PopupAction(moneyBtnText, ServicingVehicle, trackAction: true),
-                new PopupAction(vedioBtnText, WatchRewardedAd, buttonColor: new Color32(0, 188, 32, 255), buttonImage: playIcon, trackAction: true)
+                new PopupAction(moneyBtnText, ServicingVehicle),
+                new PopupAction(vedioBtnText, WatchRewardedAd, color: new Color32(0, 188, 32, 255), image: playIcon)
             };
         }
         else
@@ -360,7 +359,7 @@ public class UIController : MonoBehaviour
 
             popupParam.actions = new List<PopupAction>()
             {
-                new PopupAction(freeBtnText, ServicingVehicle, trackAction: true)
+                new PopupAction(freeBtnText, ServicingVehicle)
             };
         }
 
@@ -773,7 +772,7 @@ public class UIController : MonoBehaviour
         else
         {
             CraneServiceLoading(new GameplayEvent.CraneService(null, null));
-            EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, cancelable: true, callOnCancel: RemoveTapdaqDelegates));
+            EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, show: true, CloseAction: RemoveTapdaqDelegates));
             TapdaqController.LoadAd(TDAdType.REWARDED_VIDEO, string.Empty);
         }
     }

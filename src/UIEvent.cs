@@ -35,7 +35,7 @@ public class UIEvent
         /// </summary>
         public Action CloseAction;
 
-        public ShowLoading(string message, LoadingMode mode, bool show = true, Action CloseAction = null)
+        public ShowLoading(string message, LoadingMode mode = LoadingMode.Text, bool show = true, Action CloseAction = null)
         {
             this.message = message;
             this.show = show;

@@ -5,7 +5,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using ExitGames.Client.Photon;
-using GameplayEvent;
+using static GameplayEvent;
 
 namespace PlayfabPhotonChat
 {

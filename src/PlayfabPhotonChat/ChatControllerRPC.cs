@@ -1,7 +1,7 @@
 using PlayFab;
 using UnityEngine;
 using UnityEngine.UI;
-using GameplayEvent;
+using static GameplayEvent;
 using BusSimulator.BackendController;
 
 namespace PlayfabPhotonChat

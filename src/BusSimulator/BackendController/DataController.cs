@@ -201,7 +201,7 @@ namespace BusSimulator.BackendController
                 {
                     GameController.Instance.player = new Player();
                 }
-                GameController.Instance.player.SaveToPlayerPref(displayName: result.TitleInfo.DisplayName);
+                GameController.Instance.player.SaveToPlayerPref(result.TitleInfo.DisplayName);
                 EventManager.TriggerEvent(new UIEvent.SetPlayerDataUI(result.TitleInfo.DisplayName == null ? string.Empty : result.TitleInfo.DisplayName));
 
                 if (OnSuccess != null)
@@ -225,7 +225,7 @@ namespace BusSimulator.BackendController
                 {
                     GetCash((cash) => 
                     {
-                        GameController.Instance.player.SaveToPlayerPref(cash: cash);
+                        GameController.Instance.player.SaveToPlayerPref(cash, -1);
                         OnSuccess.Invoke(result);
                     }, () =>
                     {
@@ -239,7 +239,7 @@ namespace BusSimulator.BackendController
                 {
                     GetGold((gold) => 
                     {
-                        GameController.Instance.player.SaveToPlayerPref(gold: gold);
+                        GameController.Instance.player.SaveToPlayerPref(-1, gold);
                         OnSuccess.Invoke(result);
                     }, () =>
                     {
@@ -788,7 +788,7 @@ namespace BusSimulator.BackendController
             if(GameController.Instance.userAccountInfo.TitleInfo != null
                 &&  GameController.Instance.userAccountInfo.TitleInfo.DisplayName != null)
             {
-                GameController.Instance.player.SaveToPlayerPref(displayName: GameController.Instance.userAccountInfo.TitleInfo.DisplayName);
+                GameController.Instance.player.SaveToPlayerPref(GameController.Instance.userAccountInfo.TitleInfo.DisplayName);
             }
             
             List<ItemInstance> userInventory = payload.UserInventory;
@@ -914,7 +914,7 @@ namespace BusSimulator.BackendController
             // reached through ErrorCode.ProcessError inside GetCurrency.
             GetCurrency((currency) =>
             {
-                GameController.Instance.player.SaveToPlayerPref(cash: currency[0], gold: currency[1]);
+                GameController.Instance.player.SaveToPlayerPref(currency[0], currency[1]);
                 __loadCurrencyFlag = true;
             }, () =>
             {

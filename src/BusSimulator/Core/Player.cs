@@ -242,7 +242,7 @@ namespace BusSimulator.Core
 
             keys.Add(prefix + "SelectedBusId");
 
-            List<Bus> buses = Database.GetAllBus();
+            Bus[] buses = Database.GetAllBus();
 
             foreach (Bus bus in buses)
             {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using DG.Tweening;
 using PlayFab;
-using PlayFab.CloudScriptModels;
 using PlayFab.ClientModels;
 using PlayFab.Json;
 

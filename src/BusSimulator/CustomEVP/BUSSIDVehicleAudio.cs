@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using BusSimulator.Saving;
-using BusSimulator.MasterReplaySystem;
 using BusSimulator.Vehicle;
 using BusSimulator.UI;
 using DG.Tweening;

@@ -925,7 +925,7 @@ namespace BusSimulator.CustomEVP
             // order of rainStates must therefore match the order of BUSSIDRain.State.
             rainDropState = (BUSSIDRain.State)Array.IndexOf(GameController.Instance.todController.rainManager.rainStates, e.rainState);
 
-            if (rainDropState == BUSSIDRain.State.Dry)
+            if (rainDropState == BUSSIDRain.State.Stop)
             {
                 isRainDropped = false;
             }

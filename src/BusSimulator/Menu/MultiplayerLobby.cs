@@ -4,9 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using ExitGames.Client.Photon;
-using BusSimulator.Modules.MultiplayerMode;
+using static BusSimulator.Modules.MultiplayerMode;
 using PlayFab;
-using PlayFab.AdminModels;
 using BusSimulator.Modules;
 
 namespace BusSimulator.Menu

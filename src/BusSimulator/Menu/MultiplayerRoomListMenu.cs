@@ -1,7 +1,7 @@
 namespace BusSimulator.Menu
 {
     using BusSimulator.Modules;
-    using BusSimulator.Modules.MultiplayerMode;
+    using static BusSimulator.Modules.MultiplayerMode;
     using System;
     using System.Collections;
     using System.Collections.Generic;

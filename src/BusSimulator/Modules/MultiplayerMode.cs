@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using BusSimulator.Core;
-using BusSimulator.Players;
 using BusSimulator.Vehicle;
-using BusSimulator.AI;
 using BusSimulator.CustomEVP;
 using BusSimulator.UI;
 
@@ -144,7 +142,7 @@ namespace BusSimulator.Modules
         public void IsPlayerMoneySufficient(MultiplayerGameMode gameMode, Action<bool> onFinish, Action onError)
         {
             EventManager.TriggerEvent(new BackendEvent.LoadCurrency(
-                loadCurrencyOnSuccess: (result) =>
+                OnSuccess: (result) =>
                 {
                     int currentPlayerCoin = result[0];
 
@@ -170,7 +168,7 @@ namespace BusSimulator.Modules
                     }
                     return;
                 },
-                loadCurrencyOnError: () =>
+                OnError: () =>
                 {
                     onError();
                 }));

@@ -481,7 +481,7 @@ namespace BusSimulator.Modules {
                 _trafficController.GetiTSManager();
             }
 
-            _gc.isPlayerInCounty = _currentSceneData.sceneType == JsonDatabase.SceneType.COUNTRY ? true : false;
+            _gc.isPlayerInCounty = _currentSceneData.sceneType == RouteSceneData.Type.County ? true : false;
             isPrevious = false;
             EventManager.TriggerEvent(new GameplayEvent.SceneLoaded(sceneName.name));
 
@@ -951,7 +951,7 @@ namespace BusSimulator.Modules {
                     }, () => {
                         EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
                     }));
-                } else if (GameMode.MULTIPLAYER_MODE.mode == MultiplayerMode.MultiplayerGameMode.LODGER_IN_KITCHEN) {
+                } else if (GameMode.MULTIPLAYER_MODE.mode == MultiplayerMode.MultiplayerGameMode.LODGER_CHASE) {
                     EventManager.TriggerEvent(new UIEvent.ShowLoading("paying multiplayer lodger fee", LoadingMode.Plain, true));
                     EventManager.TriggerEvent(new GameplayEvent.PlayMultiplayerLodger((result) => {
                         if (result == TransactionResult.Success) {

@@ -5,7 +5,6 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
 
 namespace BusSimulator.Shop {
@@ -139,7 +138,7 @@ namespace BusSimulator.Shop {
 
                     GameController.Instance.player.cash = (ObscuredInt)(GameController.Instance.player.cash - price);
                     GameController.Instance.player.SaveToPlayerPref();
-                    EventManager.TriggerEvent(new UIEvent.SetPlayerDataUI((int)GameController.Instance.player.cash));
+                    EventManager.TriggerEvent(new UIEvent.SetPlayerDataUI((int)GameController.Instance.player.cash, -1));
                     EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
                 },
                 delegate(PlayFabError error) {

@@ -1,7 +1,6 @@
 using BusSimulator.Vehicle;
 using ControlFreak2;
 using ControlFreak2.Internal;
-using Opencoding.CommandHandlerSystem;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
