@@ -41,11 +41,11 @@ namespace PlayFab.LocalServer
             { "RemoveDuplicateBus", RemoveDuplicateBus },
             { "GiftForNewUser", GiftForNewUser },
             { "LoginFailsafe", LoginFailsafe },
-            { "RemoveJoinHistory", (a, p) => a.ReadOnlyData.Remove("JoinHistory") ? null : null },
+            { "RemoveJoinHistory", (a, p) => { a.ReadOnlyData.Remove("JoinHistory"); return null; } },
             { "ConvertJoinedOperatorToBus", ConvertJoinedOperatorToBus },
             { "ResetAccount", ResetAccount },
             { "ResetCurrency", ResetCurrency },
-            { "DeleteUsers", (a, p) => PlayFabServer.Accounts.Remove(a) ? null : null },
+            { "DeleteUsers", (a, p) => { PlayFabServer.Accounts.Remove(a); return null; } },
             { "CheckCurrentPlayerNoFBThenDelete", (a, p) => a.FacebookId == null && PlayFabServer.Accounts.Remove(a) },
         };
 
@@ -62,7 +62,7 @@ namespace PlayFab.LocalServer
                 throw new ServerError(PlayFabErrorCode.CloudScriptNotFound, "No CloudScript function " + functionName);
             var args = parameter == null ? new JObject() : JToken.FromObject(parameter, serializer) as JObject ?? new JObject();
             object value = function(account, args);
-            JToken token = value == null ? null : value as JToken ?? JToken.FromObject(value, serializer);
+            JToken token = value == null ? null : JToken.Parse(JsonConvert.SerializeObject(value, serializer.Converters[0]));
             var plain = token as JValue;
             return new ExecuteCloudScriptResult
             {
