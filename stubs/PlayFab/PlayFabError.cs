@@ -5,8 +5,6 @@ namespace PlayFab
 {
     public enum PlayFabErrorCode
     {
-        Unknown = 1,
-        Success = 0,
         InvalidParams = 1000,
         AccountNotFound = 1001,
         AccountBanned = 1002,

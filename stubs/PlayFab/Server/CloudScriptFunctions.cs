@@ -84,10 +84,10 @@ namespace PlayFab.LocalServer
             return int.TryParse(Title(key), out value) ? value : 0;
         }
 
-        /// <summary>Currency names in title data ("gold" → gold; money, cash, coin → cash).</summary>
+        /// <summary>A CurrencyType in title data, by name or number (money = 0, gold = 1): gold, or else cash.</summary>
         static string CurrencyOf(JToken type)
         {
-            return type != null && string.Equals(type.ToString(), "gold", StringComparison.OrdinalIgnoreCase) ? PlayFabServer.Data.GoldCurrency : PlayFabServer.Data.CashCurrency;
+            return type != null && (string.Equals(type.ToString(), "gold", StringComparison.OrdinalIgnoreCase) || type.ToString() == "1") ? PlayFabServer.Data.GoldCurrency : PlayFabServer.Data.CashCurrency;
         }
 
         static JObject Transaction(string id)

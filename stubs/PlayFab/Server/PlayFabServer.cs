@@ -24,6 +24,13 @@ namespace PlayFab.LocalServer
 
         public static ServerData Data { get { return data ?? (data = ServerData.Load()); } }
 
+        /// <summary>Clears the server with the engine stand-in's StandIn.Reset (its OnReset event, once the engine declares it).</summary>
+        static PlayFabServer()
+        {
+            var onReset = typeof(UnityEngine.StandIn).GetEvent("OnReset");
+            if (onReset != null) onReset.AddEventHandler(null, (Action)Reset);
+        }
+
         public static IList<ServerAccount> Accounts { get { return accounts; } }
 
         /// <summary>The account the client is signed in to, or null.</summary>
