@@ -1,0 +1,148 @@
+// Stand-in for Unity's SceneManagement: scenes are not written; a load replaces the loaded scenes with an empty one of that name.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        readonly int handle;
+        internal Scene(int handle) { this.handle = handle; }
+        internal int Handle => handle;
+        SceneManager.SceneData Data => SceneManager.Get(handle);
+
+        public string name => Data?.name;
+        public string path => Data == null ? "" : "Assets/Scenes/" + Data.name + ".unity";
+        public int buildIndex => Data?.buildIndex ?? -1;
+        public bool isLoaded => Data != null && Data.loaded;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => Data != null;
+        public GameObject[] GetRootGameObjects() { int h = handle; return StandIn.AllGameObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray(); }
+        public int handleValue => handle;
+
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+        public bool Equals(Scene other) => handle == other.handle;
+        public override bool Equals(object o) => o is Scene s && s.handle == handle;
+        public override int GetHashCode() => handle;
+    }
+
+    public static class SceneManager
+    {
+        internal sealed class SceneData { public int handle; public string name; public int buildIndex; public bool loaded; }
+
+        internal const int DontDestroyHandle = -1;
+        static readonly List<SceneData> scenes = new List<SceneData>();
+        static readonly List<string> buildNames = new List<string>();
+        static int nextHandle = 1;
+        static int activeHandle;
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
+
+        /// <summary>Stand-in only: the scene names in build order (buildIndex); names loaded that are not listed are appended.</summary>
+        public static IList<string> BuildScenes => buildNames;
+        /// <summary>The scene a new GameObject goes into (created on first use).</summary>
+        internal static int ActiveHandle { get { if (Get(activeHandle) == null) activeHandle = (scenes.FirstOrDefault() ?? NewScene("main")).handle; return activeHandle; } }
+        internal static SceneData Get(int handle) => scenes.FirstOrDefault(s => s.handle == handle);
+
+        /// <summary>Starts over with one loaded, active scene.</summary>
+        internal static void Reset()
+        {
+            scenes.Clear();
+            activeHandle = 0;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
+        }
+        static SceneData NewScene(string name)
+        {
+            int index = buildNames.IndexOf(name);
+            if (index < 0) { buildNames.Add(name); index = buildNames.Count - 1; }
+            var d = new SceneData { handle = nextHandle++, name = name, buildIndex = index, loaded = true };
+            scenes.Add(d);
+            return d;
+        }
+        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < buildNames.Count ? buildNames[buildIndex] : "Scene" + buildIndex;
+
+        public static int sceneCount => scenes.Count(s => s.loaded);
+        public static int sceneCountInBuildSettings => buildNames.Count;
+        public static Scene GetActiveScene() => new Scene(ActiveHandle);
+        public static Scene GetSceneAt(int index) => new Scene(scenes.Where(s => s.loaded).ElementAt(index).handle);
+        public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.loaded && s.name == name)?.handle ?? 0);
+        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(scenes.FirstOrDefault(s => s.loaded && s.buildIndex == buildIndex)?.handle ?? 0);
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.isLoaded) return false;
+            var old = GetActiveScene();
+            activeHandle = scene.Handle;
+            if (old != scene) Raise(activeSceneChanged, old, scene);
+            return true;
+        }
+
+        /// <summary>As in Unity, the load happens at the start of the next frame.</summary>
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => StandIn.Post(() => DoLoad(sceneName, mode));
+
+        /// <summary>Progress reaches 0.9 on the next frame; the scene comes in on the first frame after that with allowSceneActivation set.</summary>
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            bool prepared = false;
+            return new AsyncOperation(op =>
+            {
+                if (!prepared) { prepared = true; op.progress = 0.9f; return false; }
+                if (!op.allowSceneActivation) return false;
+                DoLoad(sceneName, mode);
+                return true;
+            });
+        }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            if (!scene.isLoaded || sceneCount <= 1) { Debug.LogWarning("Unloading the last loaded scene or an invalid scene is not supported"); return null; }
+            return new AsyncOperation(op => { Unload(Get(scene.Handle)); return true; });
+        }
+
+        static void DoLoad(string sceneName, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+                foreach (var old in scenes.Where(s => s.loaded).ToArray()) Unload(old);
+            var d = NewScene(sceneName);
+            var scene = new Scene(d.handle);
+            if (mode == LoadSceneMode.Single)
+            {
+                var old = new Scene(activeHandle);
+                activeHandle = d.handle;
+                Time.levelLoadTime = Time.time;
+                Raise(activeSceneChanged, old, scene);
+            }
+            Raise(sceneLoaded, scene, mode);
+            if (mode == LoadSceneMode.Single) StandIn.SendToAll("OnLevelWasLoaded", d.buildIndex);
+        }
+        static void Unload(SceneData d)
+        {
+            if (d == null || !d.loaded) return;
+            var scene = new Scene(d.handle);
+            foreach (var go in scene.GetRootGameObjects()) go.DestroyNow();
+            d.loaded = false;
+            scenes.Remove(d);
+            if (activeHandle == d.handle && scenes.Count > 0) activeHandle = scenes[0].handle;
+            Raise(sceneUnloaded, scene);
+        }
+        static void Raise(Delegate handlers, params object[] args)
+        {
+            if (handlers == null) return;
+            foreach (var h in handlers.GetInvocationList())
+                try { h.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                catch (Exception e) { Debug.LogException(e); }
+        }
+    }
+}
