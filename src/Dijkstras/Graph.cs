@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BusSimulator.Core;
-using RG = BusSimulator.Room.RoomDatabase.RouteGate;
 namespace Dijkstras
 {
     /// <summary>

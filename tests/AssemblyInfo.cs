@@ -1,0 +1,2 @@
+// The stand-in engine is static: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
