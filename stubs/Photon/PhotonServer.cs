@@ -45,7 +45,7 @@ internal static class PhotonServer
     internal static Room CurrentRoom;
     internal static PhotonPlayer Local = new PhotonPlayer(true, -1, string.Empty);
     internal static List<RoomInfo> RoomList = new List<RoomInfo>();
-    internal static Func<string, string, bool> CustomAuthentication;
+    internal static Func<string, string, bool> CustomAuthentication = PlayFab.LocalServer.PlayFabServer.IsPhotonTokenValid;
     internal static readonly List<PhotonStandIn.SentRpc> Sent = new List<PhotonStandIn.SentRpc>();
     internal static readonly Dictionary<int, object[]> Written = new Dictionary<int, object[]>();
 

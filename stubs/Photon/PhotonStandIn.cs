@@ -23,7 +23,7 @@ public static class PhotonStandIn
         }
     }
 
-    /// <summary>The Photon dashboard's custom authentication service: (username, token) =&gt; accepted. Unset, every token passes.</summary>
+    /// <summary>The custom authentication service set on the Photon dashboard: (username, token) =&gt; accepted; PlayFab's by default (null: every token passes).</summary>
     public static Func<string, string, bool> CustomAuthentication
     {
         get { return PhotonServer.CustomAuthentication; }
