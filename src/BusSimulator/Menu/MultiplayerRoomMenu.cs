@@ -403,7 +403,7 @@ namespace BusSimulator.Menu
             if (!BOMultiplayerAuth.Instance.IsCurrentRoomCustomPropertiesComplete())
             {
                 Debug.LogError("Custom properties of this room is not complete");
-                PhotonNetwork.LeaveRoom(dontWaitForNextRoom: false);
+                PhotonNetwork.LeaveRoom(becomeInactive: false);
                 BOContinue.ClearLastJoinedRoom();
             }
             PrepareMasterClient();
@@ -566,7 +566,7 @@ namespace BusSimulator.Menu
                 // The master leaves the room when the countdown runs out
                 if (this.currentMasterSecondsLeft <= 0 && PhotonNetwork.isMasterClient)
                 {
-                    PhotonNetwork.LeaveRoom(dontWaitForNextRoom: false);
+                    PhotonNetwork.LeaveRoom(becomeInactive: false);
                     BOContinue.ClearLastJoinedRoom();
                 }
             }
