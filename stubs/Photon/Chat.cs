@@ -201,12 +201,20 @@ namespace ExitGames.Client.Photon.Chat
 
         internal static void Subscribe(ChatClient client, string[] names, int messagesFromHistory)
         {
+            var history = new List<Action<IChatClientListener>>();
             foreach (string name in names)
             {
                 Channel channel = Get(name);
                 if (!channel.Subscribers.Contains(client))
                 {
                     channel.Subscribers.Add(client);
+                }
+                int count = messagesFromHistory < 0 ? channel.Messages.Count : Math.Min(messagesFromHistory, channel.Messages.Count);
+                string[] senders = channel.Senders.Skip(channel.Senders.Count - count).ToArray();
+                object[] messages = channel.Messages.Skip(channel.Messages.Count - count).ToArray();
+                if (count > 0)
+                {
+                    history.Add(l => Deliver(client, l, name, senders, messages));
                 }
             }
             client.Reply(l =>
@@ -216,15 +224,7 @@ namespace ExitGames.Client.Photon.Chat
                     client.PublicChannels[name] = new ChatChannel(name);
                 }
                 l.OnSubscribed(names, names.Select(n => true).ToArray());
-                foreach (string name in names)
-                {
-                    Channel channel = Get(name);
-                    int count = messagesFromHistory < 0 ? channel.Messages.Count : Math.Min(messagesFromHistory, channel.Messages.Count);
-                    if (count > 0)
-                    {
-                        Deliver(client, l, name, channel.Senders.Skip(channel.Senders.Count - count).ToArray(), channel.Messages.Skip(channel.Messages.Count - count).ToArray());
-                    }
-                }
+                history.ForEach(deliver => deliver(l));
             });
         }
 
