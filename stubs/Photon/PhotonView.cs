@@ -117,6 +117,11 @@ public class PhotonView : Photon.MonoBehaviour
         PhotonServer.Rpc(this, methodName, target, parameters);
     }
 
+    void Awake()
+    {
+        PhotonServer.RegisterView(this);
+    }
+
     void OnDestroy()
     {
         PhotonServer.UnregisterView(this);
