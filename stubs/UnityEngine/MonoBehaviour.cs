@@ -118,7 +118,8 @@ namespace UnityEngine
                 waitingFor = y;
                 resumeFrame = Time.frameCount + 1;
                 if (y is WaitForSeconds w) resumeAt = Time.time + w.seconds;
-                if (y is CustomYieldInstruction ci && !ci.keepWaiting) { /* checked again next frame, as Unity does */ }
+                // Unity asks a custom instruction once at the yield itself; it resumes on a later frame either way.
+                if (y is CustomYieldInstruction ci) ci.MoveNext();
                 return;
             }
         }

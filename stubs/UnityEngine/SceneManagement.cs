@@ -44,16 +44,18 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
 
-        /// <summary>Stand-in only: the scene names in build order (buildIndex); names loaded that are not listed are appended.</summary>
+        /// <summary>Stand-in only: the scene names in build order (buildIndex); names loaded that are not listed are appended. Cleared by StandIn.Reset.</summary>
         public static IList<string> BuildScenes => buildNames;
         /// <summary>The scene a new GameObject goes into (created on first use).</summary>
         internal static int ActiveHandle { get { if (Get(activeHandle) == null) activeHandle = (scenes.FirstOrDefault() ?? NewScene("main")).handle; return activeHandle; } }
-        internal static SceneData Get(int handle) => scenes.FirstOrDefault(s => s.handle == handle);
+        static readonly SceneData dontDestroy = new SceneData { handle = DontDestroyHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+        internal static SceneData Get(int handle) => handle == DontDestroyHandle ? dontDestroy : scenes.FirstOrDefault(s => s.handle == handle);
 
         /// <summary>Starts over with one loaded, active scene.</summary>
         internal static void Reset()
         {
             scenes.Clear();
+            buildNames.Clear();
             activeHandle = 0;
             sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }

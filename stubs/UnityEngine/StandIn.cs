@@ -20,7 +20,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
         static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static int order;
 
         /// <summary>Raised by Reset, after the engine's own state is cleared: other stand-ins clear theirs here.</summary>
@@ -86,11 +86,7 @@ namespace UnityEngine
 
         static void RunFrame()
         {
-            Time.unscaledDeltaTime = Time.FrameStep;
-            Time.unscaledTime += Time.FrameStep;
-            Time.deltaTime = Time.FrameStep * Time.timeScale;
-            Time.time += Time.deltaTime;
-            Time.frameCount++;
+            Time.Advance();
 
             Action[] now;
             lock (posted) { now = posted.ToArray(); posted.Clear(); }
@@ -269,7 +265,7 @@ namespace UnityEngine
         /// <summary>Finds a method by name on the class or its bases, at any access level, taking argCount parameters.</summary>
         internal static MethodInfo FindMethod(Type type, string name, int argCount)
         {
-            string key = type.FullName + "|" + name + "|" + argCount;
+            var key = (type, name, argCount);
             lock (methods)
             {
                 if (methods.TryGetValue(key, out var found)) return found;

@@ -6,6 +6,7 @@ namespace UnityEngine
         /// <summary>The fixed step of one frame of the stand-in, in seconds of unscaled time.</summary>
         public const float FrameStep = 1f / 60f;
         static float scale = 1f;
+        static double scaledClock;
 
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
@@ -22,8 +23,20 @@ namespace UnityEngine
         public static float timeScale { get => scale; set => scale = value < 0f ? 0f : value; }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
+        /// <summary>One frame: the unscaled clocks by the fixed step, the scaled clock by the step times timeScale.</summary>
+        internal static void Advance()
+        {
+            frameCount++;
+            unscaledDeltaTime = FrameStep;
+            unscaledTime = (float)(frameCount / 60.0);
+            deltaTime = FrameStep * scale;
+            scaledClock += FrameStep * (double)scale;
+            time = (float)scaledClock;
+        }
+
         internal static void Reset()
         {
+            scaledClock = 0;
             time = deltaTime = unscaledTime = unscaledDeltaTime = fixedTime = levelLoadTime = 0f;
             frameCount = 0;
             scale = 1f;
