@@ -29,11 +29,9 @@ namespace UnityEngine
             dataFolder = path;
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
         public static string version { get; set; } = "1.0";
         public static string identifier { get; set; } = "com.example.bus";
-        public static string productName { get; set; } = "Bus";
         public static string unityVersion => "2018.4.0f1";
         public static bool isEditor => false;
         public static bool isPlaying => true;

@@ -10,6 +10,7 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] internal int sceneHandle;
         [NonSerialized] bool active = true;
+        [NonSerialized] bool isAsset;
         [NonSerialized] internal readonly int order;
         [NonSerialized] Transform tr;
 
@@ -36,7 +37,18 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject.sceneHandle);
         public bool activeSelf => active;
-        public bool activeInHierarchy => !destroyed && active && (tr.parent == null || tr.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !destroyed && active && (tr.parent == null ? !isAsset : tr.parent.gameObject.activeInHierarchy);
+
+        /// <summary>Takes the hierarchy out of the scene, as a prefab asset stands outside it: not found, not updated, inactive in hierarchy; its clones are live.</summary>
+        internal void MakeAsset()
+        {
+            if (isAsset || tr.parent != null) return;
+            bool before = activeInHierarchy;
+            isAsset = true;
+            sceneHandle = 0;
+            StandIn.ActivationChanged(this, before);
+            foreach (var t in GetComponentsInChildren<Transform>(true)) StandIn.Unregister(t.gameObject);
+        }
         public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)

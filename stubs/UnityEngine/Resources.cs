@@ -20,8 +20,12 @@ namespace UnityEngine
         /// <summary>Stand-in only: the Resources folder read (default: Resources beside the running assembly).</summary>
         public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        /// <summary>Stand-in only: places an object where a prefab or asset would stand under Resources.</summary>
-        public static void Register(string path, Object obj) => registered[Normal(path)] = obj;
+        /// <summary>Stand-in only: places an object where a prefab or asset would stand under Resources. A root GameObject leaves the scene and becomes a prefab (its Instantiate copies are live).</summary>
+        public static void Register(string path, Object obj)
+        {
+            if (obj is GameObject go) go.MakeAsset();
+            registered[Normal(path)] = obj;
+        }
         internal static IEnumerable<Object> RegisteredObjects() => registered.Values.Where(o => o != null);
         internal static void Reset() { registered.Clear(); fromFiles.Clear(); }
 

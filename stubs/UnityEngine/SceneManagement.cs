@@ -15,13 +15,10 @@ namespace UnityEngine.SceneManagement
         SceneManager.SceneData Data => SceneManager.Get(handle);
 
         public string name => Data?.name;
-        public string path => Data == null ? "" : "Assets/Scenes/" + Data.name + ".unity";
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data != null && Data.loaded;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() { int h = handle; return StandIn.AllGameObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray(); }
-        public int handleValue => handle;
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
