@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Photon;
 
 public class BUSSIDOLRoomButton : MonoBehaviour {
     public delegate void _OnClick(BUSSIDOLRoomButton roomButton);
