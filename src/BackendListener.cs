@@ -388,7 +388,7 @@ public class BackendListener : MonoBehaviour {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CustomLivery (result => {
                 Answers.LogCustom("CustomLivery");
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -399,7 +399,7 @@ public class BackendListener : MonoBehaviour {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CustomHorn (result => {
                 Answers.LogCustom("CustomHorn");
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -409,7 +409,7 @@ public class BackendListener : MonoBehaviour {
     private void CraneService (GameplayEvent.CraneService e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CraneService (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -419,7 +419,7 @@ public class BackendListener : MonoBehaviour {
     private void PlayMultiplayerConvoy (GameplayEvent.PlayMultiplayerConvoy e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.PlayMultiplayerConvoy (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -429,7 +429,7 @@ public class BackendListener : MonoBehaviour {
     private void PlayMultiplayerLodger (GameplayEvent.PlayMultiplayerLodger e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.PlayMultiplayerLodger (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -439,7 +439,7 @@ public class BackendListener : MonoBehaviour {
     private void RepairBus (GameplayEvent.RepairBus e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.RepairBus (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);

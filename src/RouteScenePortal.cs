@@ -112,7 +112,7 @@ public class RouteScenePortal : MonoBehaviour
         {
                 EventManager.TriggerEvent(new GameplayEvent.ArrivedAtStation(isEnd, result =>
                 {
-                    if (result == TransactionResult.SUCCESS)
+                    if (result == TransactionResult.Success)
                     {
                         // The portal is hidden only on SUCCESS. Otherwise it stays active and
                         // parking there again retries.

@@ -39,7 +39,7 @@ public class ServiceMenuContainer : MonoBehaviour
 
         // Cash uses thousands separators for the current culture, e.g. 25000 becomes "Rp.25,000";
         // other currency shows the bare value.
-        if (transaction.Currency == BusSimulator.Shop.Currency.CASH) {
+        if (transaction.Currency == CurrencyType.money) {
             cost.text = "Rp." + string.Format("{0:n0}", transaction.Value);
         } else {
             cost.text = transaction.Value + " emas";

@@ -182,7 +182,7 @@ public class SideJobsDialog : MenuController
             int remainingSideJobCount = Database.maxSideJobs - ceperanTersedia + 1;
             Reward = Database.GetReward(remainingSideJobCount);
 
-            if (Reward.type == SideJobCurrencyType.Cash)
+            if (Reward.type == CurrencyType.money)
             {
                 // The "#,##0" format groups thousands with the current culture's separator, e.g.
                 // 15000 shows as "Rp. 15,000" with comma grouping.

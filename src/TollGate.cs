@@ -378,7 +378,7 @@ public class TollGate : MonoBehaviour
         Transaction feeData = Database.GetTransactionData(this.transactionId);
         // A negative fee leaves the price text empty.
         if(feeData.Value >= 0) {
-            if(feeData.Currency == CurrencyType.coin) {
+            if(feeData.Currency == CurrencyType.money) {
                 if(paymentType == PaymentType.Toll_PerVehicle) {
                     // id-ID formatting groups thousands with periods, so 15000 shows as "Rp.
                     // 15.000".

@@ -221,7 +221,7 @@ namespace BusSimulator.BackendController
             // cash for a Cash reward, gold for every other type.
             RewardProcess((result) =>
             {                
-                if (result.type.Equals(Reward.RewardType.Cash))
+                if (result.type.Equals(CurrencyType.money))
                 {
                     GetCash((cash) => 
                     {

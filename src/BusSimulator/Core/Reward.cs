@@ -21,7 +21,7 @@ namespace BusSimulator.Core
         public Reward()
         {
             id = -1;
-            type = CurrencyType.cash;
+            type = CurrencyType.money;
             value = 0;
         }
     }

@@ -89,7 +89,7 @@ namespace BusSimulator.UI
                                 // With the HEAVY steer style the horn button is hidden instead of
                                 // restyled.
                                 var settings = Database.GetSteer(GameController.Instance.player.settings.steerID);
-                                if(settings.mode == SteerData.Style.HEAVY)
+                                if(settings.mode == BusSimulator.Core.SteerMode.GameTuning)
                                 {
                                     controller.DisplayHornButton(false);
                                 }

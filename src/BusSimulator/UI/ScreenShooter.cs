@@ -86,7 +86,7 @@ namespace BusSimulator.UI
                 GameplayEvent.ScreenshotTaken(_lastTakenScreenshot,
                 new Action<TransactionResult>((TransactionResult result) =>
                 {
-                    if (result == TransactionResult.OK)
+                    if (result == TransactionResult.Success)
                     {
                         FadeOutEffect();
                     }
