@@ -425,18 +425,6 @@ namespace BusSimulator.BackendController
             });
         }
 
-        /// <summary>
-        /// New accounts get their character through CloudScript, named after the player.
-        /// </summary>
-        public override void CreateCharacter(Action successCallback = null, Action errorCallback = null)
-        {
-            cloudScript.CreateCharacter(PlayerName, successCallback, (error) =>
-            {
-                if (errorCallback != null)
-                    errorCallback();
-            });
-        }
-
         #endregion
 
         #region Account data
