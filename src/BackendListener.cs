@@ -475,9 +475,9 @@ public class BackendListener : MonoBehaviour {
 				// A ready video is shown straight away. Otherwise a load is started, and
 				// Fuel_LoadAdSuccess or Fuel_LoadAdFailed continues the flow when it resolves.
 				if (TapdaqController.IsRewardedVideoReady()){
-					TapdaqController.ShowAd (Tapdaq.TDAdType.VIDEO);
+					TapdaqController.ShowAd (Tapdaq.TDAdType.TDAdTypeRewardedVideo);
 				} else {
-					TapdaqController.LoadAd (Tapdaq.TDAdType.VIDEO);
+					TapdaqController.LoadAd (Tapdaq.TDAdType.TDAdTypeRewardedVideo);
 				}
 			}
         }, () => {
@@ -531,11 +531,11 @@ public class BackendListener : MonoBehaviour {
 					// The failure handler is detached before showing the ready interstitial, so
 					// later load failures no longer reach this flow.
 					TapdaqController.AdNotAvailable -= Fuel_LoadAdFailed;
-					TapdaqController.ShowAd (TDAdType.INTERSTITIAL);
+					TapdaqController.ShowAd (TDAdType.TDAdTypeInterstitial);
 				} else {
 					// When this load succeeds, Fuel_LoadAdSuccess shows it. When it fails, this
 					// handler runs again and takes the interstitial branch.
-					TapdaqController.LoadAd (TDAdType.INTERSTITIAL);
+					TapdaqController.LoadAd (TDAdType.TDAdTypeInterstitial);
 				}
 			} else {
 				RemoveAdDelegates ();

@@ -205,14 +205,14 @@ public class FuelMenu : MonoBehaviour
 
             if (TapdaqController.IsRewardedVideoReady())
             {
-                TapdaqController.ShowAd(Tapdaq.TDAdType.VIDEO);
+                TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             }
             else
             {
                 // Cancelling the loading screen detaches the handlers, so a late ad event won't
                 // act on this menu.
                 EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, true, RemoveTapdaqDelegates));
-                TapdaqController.LoadAd(Tapdaq.TDAdType.VIDEO);
+                TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             }
         }
         else
@@ -248,11 +248,11 @@ public class FuelMenu : MonoBehaviour
                     // Unsubscribed before showing, so a later failure no longer reaches this
                     // handler.
                     TapdaqController.AdNotAvailable -= LoadAdFailed;
-                    TapdaqController.ShowAd(Tapdaq.TDAdType.INTERSTITIAL);
+                    TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeInterstitial);
                 }
                 else
                 {
-                    TapdaqController.LoadAd(Tapdaq.TDAdType.INTERSTITIAL);
+                    TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeInterstitial);
                 }
             }
             else

@@ -484,12 +484,12 @@ public class HornSubMenu : GarageSubMenu
         // handlers, and LoadAdSuccess shows the ad once loaded.
         if (TapdaqController.IsRewardedVideoReady(string.Empty))
         {
-            TapdaqController.ShowAd(Tapdaq.TDAdType.VIDEO_REWARD_TYPE, string.Empty);
+            TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo, string.Empty);
         }
         else
         {
             EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, true, RemoveTapdaqDelegates));
-            TapdaqController.LoadAd(Tapdaq.TDAdType.VIDEO_REWARD_TYPE);
+            TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
         }
     }
 
@@ -514,13 +514,13 @@ public class HornSubMenu : GarageSubMenu
                 {
                     TapdaqController.AdNotAvailable -= LoadAdFailed;
 
-                    TapdaqController.ShowAd(Tapdaq.TDAdType.INTERSTITIAL_TYPE, string.Empty);
+                    TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeInterstitial, string.Empty);
                 }
                 else
                 {
                     // Once loaded, LoadAdSuccess shows it; a failure returns here as an
                     // interstitial event and ends in the retry dialog.
-                    TapdaqController.LoadAd(Tapdaq.TDAdType.INTERSTITIAL_TYPE);
+                    TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeInterstitial);
                 }
             }
             else

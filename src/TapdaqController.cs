@@ -55,11 +55,11 @@ public class TapdaqController : MonoBehaviour
     {
         TapdaqConfigLoaded = true;
 
-        LoadAd(TDAdType.InterstitialVideo, "main-menu");
-        LoadAd(TDAdType.InterstitialVideo);
+        LoadAd(TDAdType.TDAdTypeInterstitial, "main-menu");
+        LoadAd(TDAdType.TDAdTypeInterstitial);
 
         if (GameController.Instance.database.adSetting.loadRvEarly) { 
-            LoadAd(TDAdType.RewardedVideo);
+            LoadAd(TDAdType.TDAdTypeRewardedVideo);
         } 
     }
 
@@ -101,12 +101,12 @@ public class TapdaqController : MonoBehaviour
             // Only the default-tag interstitial is reloaded after it closes, so the next one is
             // ready. Tagged placements are not reloaded here.
             if (e.tag == "default") { 
-                LoadAd(TDAdType.InterstitialVideo);
+                LoadAd(TDAdType.TDAdTypeInterstitial);
             }
         } 
         else if (GameController.Instance.database.adSetting.loadRvAfterClosed && e.IsRewardedVideoEvent() && e.tag == "default")  
         {
-            LoadAd(TDAdType.RewardedVideo);
+            LoadAd(TDAdType.TDAdTypeRewardedVideo);
         }
 
     }
@@ -188,11 +188,11 @@ public class TapdaqController : MonoBehaviour
             Initialize();
         }
 
-        if (type == TDAdType.InterstitialVideo)
+        if (type == TDAdType.TDAdTypeInterstitial)
         {
             LoadStaticInterstitial(tag);
         }
-        else if (type == TDAdType.RewardedVideo)
+        else if (type == TDAdType.TDAdTypeRewardedVideo)
         {
             LoadRewardedVideoInterstitial(tag);
         }
@@ -230,7 +230,7 @@ public class TapdaqController : MonoBehaviour
     /// </summary>
     public static void ShowAd(TDAdType type, string tag = "")
     {
-        if (type == TDAdType.InterstitialVideo)
+        if (type == TDAdType.TDAdTypeInterstitial)
         {
             if (IsInterstitialReady(tag))
             {
@@ -240,7 +240,7 @@ public class TapdaqController : MonoBehaviour
                 LoadAd(type, tag);
             }
         }
-        else if (type == TDAdType.RewardedVideo)
+        else if (type == TDAdType.TDAdTypeRewardedVideo)
         {
             if (IsRewardedVideoReady(tag))
             {

@@ -581,11 +581,11 @@ public class TollGate : MonoBehaviour
             TapdaqController.OnError += RemoveTapdaqDelegates;
 
             if(TapdaqController.IsRewardedVideoReady()) {
-                TapdaqController.ShowAd(Tapdaq.TDAdType.REWARDED_VIDEO_TYPE);
+                TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             } else {
                 // The loading overlay's cancel action drops the ad handlers.
                 EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, true, RemoveTapdaqDelegates));
-                TapdaqController.LoadAd(Tapdaq.TDAdType.REWARDED_VIDEO_TYPE);
+                TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             }
         } else if(GameController.Instance.gameMode == GameMode.FREE_MODE) {
             EventManager.TriggerEvent(new GameplayEvent.TollPaid(TollGate.OFFLINE_PAYMENT, tollGateId, playerId));
@@ -610,9 +610,9 @@ public class TollGate : MonoBehaviour
             if(GameController.Instance.database.adSetting.enableRvToInterFallback) {
                 if(TapdaqController.IsInterstitialReady()) {
                     TapdaqController.AdNotAvailable -= LoadAdFailed;
-                    TapdaqController.ShowAd(Tapdaq.TDAdType.INTERSTITIAL_TYPE);
+                    TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeInterstitial);
                 } else {
-                    TapdaqController.LoadAd(Tapdaq.TDAdType.INTERSTITIAL_TYPE);
+                    TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeInterstitial);
                 }
             } else {
                 RemoveTapdaqDelegates();

@@ -768,13 +768,13 @@ public class UIController : MonoBehaviour
         // plays the ad once it loads.
         if (TapdaqController.IsRewardedVideoReady(string.Empty))
         {
-            TapdaqController.ShowAd(TDAdType.REWARDED_VIDEO, string.Empty);
+            TapdaqController.ShowAd(TDAdType.TDAdTypeRewardedVideo, string.Empty);
         }
         else
         {
             CraneServiceLoading(new GameplayEvent.CraneService(null, null));
             EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, cancelable: true, callOnCancel: RemoveTapdaqDelegates));
-            TapdaqController.LoadAd(TDAdType.REWARDED_VIDEO, string.Empty);
+            TapdaqController.LoadAd(TDAdType.TDAdTypeRewardedVideo, string.Empty);
         }
     }
     
@@ -801,13 +801,13 @@ public class UIController : MonoBehaviour
                 {
                     // Unsubscribed before showing, so no further load failure is handled here.
                     TapdaqController.AdNotAvailable -= LoadAdFailed;
-                    TapdaqController.ShowAd(TDAdType.INTERSTITIAL, string.Empty);
+                    TapdaqController.ShowAd(TDAdType.TDAdTypeInterstitial, string.Empty);
                 }
                 else
                 {
                     // The result arrives later: AdAvailable shows it, or a failure comes back as
                     // an interstitial event.
-                    TapdaqController.LoadAd(TDAdType.INTERSTITIAL, string.Empty);
+                    TapdaqController.LoadAd(TDAdType.TDAdTypeInterstitial, string.Empty);
                 }
             }
             else

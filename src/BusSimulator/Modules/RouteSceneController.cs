@@ -173,7 +173,7 @@ namespace BusSimulator.Modules {
             }
 
             if (_gc.gameMode != GameMode.MULTIPLAYER_MODE) {
-                TapdaqController.ShowAd(Tapdaq.TDAdType.INTERSTITIAL, string.Empty);
+                TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeInterstitial, string.Empty);
             }
         }
 
@@ -289,7 +289,7 @@ namespace BusSimulator.Modules {
             if (_gc.gameMode != GameMode.MULTIPLAYER_MODE) {
                 // The counter of area changes decides whether this change shows an interstitial.
                 if (TapdaqController.ShouldShowAd(_gc.database.adSetting.inGameMapLoadMode, mapLoadingCounter)) {
-                    TapdaqController.ShowAd(Tapdaq.TDAdType.INTERSTITIAL, string.Empty);
+                    TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeInterstitial, string.Empty);
                 }
             }
 
