@@ -41,11 +41,11 @@ namespace PlayFab.LocalServer
             { "RemoveDuplicateBus", RemoveDuplicateBus },
             { "GiftForNewUser", GiftForNewUser },
             { "LoginFailsafe", LoginFailsafe },
-            { "RemoveJoinHistory", (a, p) => a.ReadOnlyData.Remove("JoinHistory") ? null : null },
+            { "RemoveJoinHistory", (a, p) => { a.ReadOnlyData.Remove("JoinHistory"); return null; } },
             { "ConvertJoinedOperatorToBus", ConvertJoinedOperatorToBus },
             { "ResetAccount", ResetAccount },
             { "ResetCurrency", ResetCurrency },
-            { "DeleteUsers", (a, p) => PlayFabServer.Accounts.Remove(a) ? null : null },
+            { "DeleteUsers", (a, p) => { PlayFabServer.Accounts.Remove(a); return null; } },
             { "CheckCurrentPlayerNoFBThenDelete", (a, p) => a.FacebookId == null && PlayFabServer.Accounts.Remove(a) },
         };
 
@@ -62,7 +62,7 @@ namespace PlayFab.LocalServer
                 throw new ServerError(PlayFabErrorCode.CloudScriptNotFound, "No CloudScript function " + functionName);
             var args = parameter == null ? new JObject() : JToken.FromObject(parameter, serializer) as JObject ?? new JObject();
             object value = function(account, args);
-            JToken token = value == null ? null : value as JToken ?? JToken.FromObject(value, serializer);
+            JToken token = value == null ? null : JToken.Parse(JsonConvert.SerializeObject(value, serializer.Converters[0]));
             var plain = token as JValue;
             return new ExecuteCloudScriptResult
             {
@@ -84,10 +84,10 @@ namespace PlayFab.LocalServer
             return int.TryParse(Title(key), out value) ? value : 0;
         }
 
-        /// <summary>Currency names in title data ("gold" → gold; money, cash, coin → cash).</summary>
+        /// <summary>A CurrencyType in title data, by name or number (money = 0, gold = 1): gold, or else cash.</summary>
         static string CurrencyOf(JToken type)
         {
-            return type != null && string.Equals(type.ToString(), "gold", StringComparison.OrdinalIgnoreCase) ? PlayFabServer.Data.GoldCurrency : PlayFabServer.Data.CashCurrency;
+            return type != null && (string.Equals(type.ToString(), "gold", StringComparison.OrdinalIgnoreCase) || type.ToString() == "1") ? PlayFabServer.Data.GoldCurrency : PlayFabServer.Data.CashCurrency;
         }
 
         static JObject Transaction(string id)
