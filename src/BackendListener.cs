@@ -387,7 +387,7 @@ public class BackendListener : MonoBehaviour {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CustomLivery (result => {
                 Answers.LogCustom("CustomLivery");
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -398,7 +398,7 @@ public class BackendListener : MonoBehaviour {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CustomHorn (result => {
                 Answers.LogCustom("CustomHorn");
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -408,7 +408,7 @@ public class BackendListener : MonoBehaviour {
     private void CraneService (GameplayEvent.CraneService e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.CraneService (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -418,7 +418,7 @@ public class BackendListener : MonoBehaviour {
     private void PlayMultiplayerConvoy (GameplayEvent.PlayMultiplayerConvoy e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.PlayMultiplayerConvoy (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -428,7 +428,7 @@ public class BackendListener : MonoBehaviour {
     private void PlayMultiplayerLodger (GameplayEvent.PlayMultiplayerLodger e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.PlayMultiplayerLodger (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -438,7 +438,7 @@ public class BackendListener : MonoBehaviour {
     private void RepairBus (GameplayEvent.RepairBus e) {
         AccountController.GameStatusControl (() => {
             AccountController.DataController.RepairBus (result => {
-                e.OnComplete (result ? TransactionResult.success : TransactionResult.failed);
+                e.OnComplete (result ? TransactionResult.Success : TransactionResult.OutOfMoney);
             }, e.OnError);
         }, () => {
             e.OnComplete (TransactionResult.Error);
@@ -474,9 +474,9 @@ public class BackendListener : MonoBehaviour {
 				// A ready video is shown straight away. Otherwise a load is started, and
 				// Fuel_LoadAdSuccess or Fuel_LoadAdFailed continues the flow when it resolves.
 				if (TapdaqController.IsRewardedVideoReady()){
-					TapdaqController.ShowAd (Tapdaq.TDAdType.VIDEO);
+					TapdaqController.ShowAd (Tapdaq.TDAdType.TDAdTypeRewardedVideo);
 				} else {
-					TapdaqController.LoadAd (Tapdaq.TDAdType.VIDEO);
+					TapdaqController.LoadAd (Tapdaq.TDAdType.TDAdTypeRewardedVideo);
 				}
 			}
         }, () => {
@@ -530,11 +530,11 @@ public class BackendListener : MonoBehaviour {
 					// The failure handler is detached before showing the ready interstitial, so
 					// later load failures no longer reach this flow.
 					TapdaqController.AdNotAvailable -= Fuel_LoadAdFailed;
-					TapdaqController.ShowAd (TDAdType.INTERSTITIAL);
+					TapdaqController.ShowAd (TDAdType.TDAdTypeInterstitial);
 				} else {
 					// When this load succeeds, Fuel_LoadAdSuccess shows it. When it fails, this
 					// handler runs again and takes the interstitial branch.
-					TapdaqController.LoadAd (TDAdType.INTERSTITIAL);
+					TapdaqController.LoadAd (TDAdType.TDAdTypeInterstitial);
 				}
 			} else {
 				RemoveAdDelegates ();

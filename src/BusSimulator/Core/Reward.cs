@@ -20,7 +20,7 @@ namespace BusSimulator.Core
         public Reward()
         {
             id = -1;
-            type = CurrencyType.cash;
+            type = CurrencyType.money;
             value = 0;
         }
     }
