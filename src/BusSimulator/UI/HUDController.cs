@@ -63,7 +63,6 @@ namespace BusSimulator.UI
 
         void Start()
         {
-            _screenShooter = new ScreenShooter(this);
             SetState(HUDState.NORMAL);
 
             // The float unit stays hidden until the ad service has filled it.
@@ -89,6 +88,11 @@ namespace BusSimulator.UI
             if (_state != null)
             {
                 _state.HandleInput(this);
+            }
+            // The shooter plays its shutter through the UIController, so it waits for one.
+            if (_screenShooter == null && GameController.Instance.uiController != null)
+            {
+                _screenShooter = new ScreenShooter(this);
             }
             if (_screenShooter != null)
             {
