@@ -21,7 +21,7 @@ namespace BusSimulator.Multiplayer {
         private double timeElapsed;
         private bool isTimesUp;
         
-        public void StartGame(){
+        public override void StartGame(){
             multiplayerMode = (MultiplayerMode)GameController.Instance.gameMode;
 
             // time
@@ -29,7 +29,7 @@ namespace BusSimulator.Multiplayer {
             isTimesUp = false;
         }
 
-        public new void Update()
+        public override void Update()
         {
             if (multiplayerMode != null && !isTimesUp) {
 

@@ -10,7 +10,7 @@ namespace BusSimulator.Multiplayer {
         private DateTime startingTime;
 
         private BusSimulator.Modules.MultiplayerMode multiplayerMode;
-        public void StartGame()
+        public override void StartGame()
         {
             // Cast throws InvalidCastException unless the current game mode is a MultiplayerMode
             // instance.
@@ -18,7 +18,7 @@ namespace BusSimulator.Multiplayer {
             Debug.Log("time elapsed:" + multiplayerMode.GetPlayTimeElapsed());
         }
 
-        public void Update()
+        public override void Update()
         {
         }
 

@@ -1,30 +1,17 @@
-using System.Reflection;
-
 namespace BusSimulator.Multiplayer
 {
     /// <summary>
-    /// Base of the multiplayer game rules that MultiplayerGameHandler runs. A game mode declares
-    /// its own public StartGame and Update, and the base passes each call on to them by name.
+    /// Base of the multiplayer game rules that MultiplayerGameHandler runs: StartGame once all
+    /// players are ready, then Update every frame.
     /// </summary>
     public abstract class MultiplayerGameController
     {
-        public void StartGame()
+        public virtual void StartGame()
         {
-            Dispatch("StartGame");
         }
 
-        public void Update()
+        public virtual void Update()
         {
-            Dispatch("Update");
-        }
-
-        private void Dispatch(string methodName)
-        {
-            MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
-            if (method != null)
-            {
-                method.Invoke(this, null);
-            }
         }
     }
 }
