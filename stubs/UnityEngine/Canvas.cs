@@ -1,0 +1,27 @@
+// Stand-in for Unity's Canvas, CanvasGroup and CanvasRenderer: values held, no drawing or batching.
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public int sortingOrder { get; set; }
+        public Camera worldCamera { get; set; }
+    }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public class CanvasRenderer : Component
+    {
+        public float GetAlpha() => alpha;
+        public void SetAlpha(float alpha) => this.alpha = alpha;
+        float alpha = 1f;
+    }
+}

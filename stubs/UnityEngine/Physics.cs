@@ -1,0 +1,75 @@
+// Stand-in for Unity's physics (Rigidbody, colliders, Physics queries): values held, no simulation; queries find nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1f;
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public RigidbodyInterpolation interpolation { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+
+        /// <summary>No simulation: only a velocity change (or an impulse) alters the held velocity.</summary>
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (mode == ForceMode.VelocityChange) velocity += force;
+            else if (mode == ForceMode.Impulse && mass > 0f) velocity += force / mass;
+        }
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
+        {
+            if (mode == ForceMode.VelocityChange) angularVelocity += torque;
+        }
+        public void MovePosition(Vector3 position) => transform.position = position;
+        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        /// <summary>World box of the collider, rotation left out.</summary>
+        public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+    }
+
+    public class CapsuleCollider : Collider { }
+
+    public class WheelCollider : Collider { }
+
+    public static class Physics
+    {
+        static readonly HashSet<int> ignored = new HashSet<int>();
+
+        // Nothing is simulated, so every query finds nothing.
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) => false;
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) => new RaycastHit[0];
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
+
+        /// <summary>Held only: whether two layers were told to ignore each other.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int key = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
+            if (ignore) ignored.Add(key); else ignored.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored.Contains(Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2));
+    }
+}
