@@ -1,0 +1,13 @@
+// Stand-in for the GreedyGame SDK's IAgentListener: the callbacks the agent makes to the game.
+namespace GreedyGame.Commons
+{
+    public interface IAgentListener
+    {
+        void onAvailable(string campaignId);
+        void onUnavailable();
+        void onFound();
+        void onProceed();
+        void onProgress(int progress);
+        void onError(string message);
+    }
+}
