@@ -66,7 +66,7 @@ namespace Facebook.Unity
             User user = acceptingUser;
             StandIn.Post(() =>
             {
-                var result = new LoginResult();
+                var result = new FBLoginResult();
                 if (user == null)
                 {
                     result.Cancelled = true;
@@ -93,7 +93,7 @@ namespace Facebook.Unity
             User user = signedIn;
             StandIn.Post(() =>
             {
-                var result = new GraphResult();
+                var result = new FBGraphResult();
                 if (user == null)
                 {
                     result.Error = "An active access token must be used to query information about the current user.";

@@ -19,7 +19,7 @@ namespace Facebook.Unity
     {
     }
 
-    class LoginResult : ILoginResult
+    class FBLoginResult : ILoginResult
     {
         public string Error { get; set; }
         public bool Cancelled { get; set; }
@@ -27,7 +27,7 @@ namespace Facebook.Unity
         public AccessToken AccessToken { get; set; }
     }
 
-    class GraphResult : IGraphResult
+    class FBGraphResult : IGraphResult
     {
         public string Error { get; set; }
         public bool Cancelled { get; set; }
