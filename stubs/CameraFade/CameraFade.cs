@@ -90,7 +90,7 @@ public class CameraFade : MonoBehaviour
         if (!fading)
             return;
         elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        float t = fadeTime > 0f ? Mathf.Clamp01(elapsed / fadeTime) : 1f;
+        float t = elapsed >= fadeTime - 1e-5f ? 1f : elapsed / fadeTime;
         Alpha = startAlpha + (targetAlpha - startAlpha) * t;
         onUpdate?.Invoke();
         if (t < 1f)

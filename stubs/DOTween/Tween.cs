@@ -86,9 +86,10 @@ namespace DG.Tweening
             if (apply == null)
                 apply = startup();
             float remaining = duration - elapsed;
-            elapsed = dt >= remaining ? duration : elapsed + dt;
+            // Frame steps summed in float fall a hair short: a tween of n frames' length arrives on its nth frame.
+            elapsed = dt >= remaining - 1e-5f ? duration : elapsed + dt;
             apply(Evaluate(ease, duration > 0f ? elapsed / duration : 1f));
-            return elapsed < duration ? 0f : Finish(dt - remaining);
+            return elapsed < duration ? 0f : Finish(Math.Max(dt - remaining, 0f));
         }
 
         static float Evaluate(Ease ease, float t)
