@@ -17,8 +17,8 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        bool playing, paused;
-        float started, pausedAt;
+        [NonSerialized] bool playing, paused;
+        [NonSerialized] float started, pausedAt;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;

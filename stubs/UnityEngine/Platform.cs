@@ -19,6 +19,12 @@ namespace UnityEngine
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 
+    /// <summary>No on-screen keyboard opens; its setting is held.</summary>
+    public static class TouchScreenKeyboard
+    {
+        public static bool hideInput { get; set; }
+    }
+
     public static class SystemInfo
     {
         /// <summary>In megabytes; a mid-range device.</summary>

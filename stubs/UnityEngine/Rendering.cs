@@ -55,12 +55,22 @@ namespace UnityEngine
             Vector3 dir = t.rotation * new Vector3(nx * tan * aspect, ny * tan, 1f);
             return new Ray(t.position + dir * nearClipPlane, dir);
         }
+
+        /// <summary>A world point in pixels from the bottom-left, z its distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfH = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f) * local.z;
+            if (Mathf.Approximately(halfH, 0f)) return new Vector3(0f, 0f, local.z);
+            float nx = local.x / (halfH * aspect), ny = local.y / halfH;
+            return new Vector3((nx + 1f) / 2f * pixelWidth, (ny + 1f) / 2f * pixelHeight, local.z);
+        }
     }
 
     public class Renderer : Component
     {
         Material[] shared = new Material[0];
-        readonly HashSet<Material> own = new HashSet<Material>();
+        [NonSerialized] readonly HashSet<Material> own = new HashSet<Material>();  // the copies this renderer made (a clone makes its own)
 
         public bool enabled { get; set; } = true;
         public bool isVisible => false;
@@ -89,6 +99,11 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
+
+    public class ParticleSystemRenderer : Renderer
+    {
+        public float velocityScale { get; set; }
+    }
 
     public class SpriteRenderer : Renderer
     {

@@ -41,6 +41,13 @@ namespace UnityEngine
 
         internal sealed class Outcome { public long code; public byte[] body = new byte[0]; public string networkError; public string reason; public Dictionary<string, string> headers = new Dictionary<string, string>(); }
 
+        /// <summary>The disk path of a file: URL, however many slashes follow the scheme (Unity accepts "file:///" + an absolute path).</summary>
+        internal static string FilePath(string url)
+        {
+            string p = Uri.UnescapeDataString(url.Substring(5)).TrimStart('/');
+            return Path.IsPathRooted(p) ? p : "/" + p;
+        }
+
         internal static void Send(string url, string method, HttpContent content, IDictionary<string, string> headers, int timeoutSeconds, Action<Outcome> done)
         {
             Task.Run(async () =>
@@ -48,15 +55,14 @@ namespace UnityEngine
                 var o = new Outcome();
                 try
                 {
-                    var uri = new Uri(url);
-                    if (uri.IsFile)
+                    if (url.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
                     {
-                        o.body = File.ReadAllBytes(uri.LocalPath);
+                        o.body = File.ReadAllBytes(FilePath(url));
                         o.code = 200;
                     }
                     else
                     {
-                        var req = new HttpRequestMessage(new HttpMethod(method), uri) { Content = content };
+                        var req = new HttpRequestMessage(new HttpMethod(method), new Uri(url)) { Content = content };
                         if (headers != null)
                             foreach (var h in headers)
                                 if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null)
@@ -120,7 +126,7 @@ namespace UnityEngine
         }
 
         /// <summary>A silent clip named after the URL: the stand-in decodes no audio.</summary>
-        public AudioClip GetAudioClip() => AudioClip.Placeholder(Path.GetFileNameWithoutExtension(new Uri(url).LocalPath));
+        public AudioClip GetAudioClip() => AudioClip.Placeholder(Path.GetFileNameWithoutExtension(url.Split('?')[0]));
         public AudioClip GetAudioClip(bool threeD) => GetAudioClip();
 
         public void Dispose() { }
