@@ -22,7 +22,7 @@ public class ChooseBus : MonoBehaviour
     protected string lastBusId = string.Empty;
 
     private BusLiveryModel busLiveryModel = null;
-    private Bus busData = null;
+    private Bus busData;
 
     public Text BusIdText;
 

@@ -22,7 +22,7 @@ public class GameTimer : MonoBehaviour {
             {
                 maxDuration = GameController.Instance.database.gameConfig.multiplayer.convoy.maxDuration;
             }
-            else if(GameMode.MULTIPLAYER_MODE.mode == MultiplayerMode.MultiplayerGameMode.HAPPY_LODGING)
+            else if(GameMode.MULTIPLAYER_MODE.mode == MultiplayerMode.MultiplayerGameMode.LODGER_CHASE)
             {
                 maxDuration = GameController.Instance.database.gameConfig.multiplayer.lodger.maxDuration;
             }

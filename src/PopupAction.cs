@@ -33,7 +33,7 @@ public class PopupAction
         IsStayOnCurrentGameState = isStayOnCurrentGameState;
         this.bigButton = bigButton;
         // Grey is the default button colour when none is passed.
-        this.color = color != null ? (Color)color : new Color32(0x77, 0x7c, 0x81, 0xff);
+        this.color = color != null ? (Color)color : (Color)new Color32(0x77, 0x7c, 0x81, 0xff);
         this.image = image;
     }
 

@@ -21,6 +21,12 @@ namespace ControlFreak2.Internal
         }
 
         public SpriteConfig spriteNeutral = new SpriteConfig();
+
+        /// <summary>Tints the control's neutral sprite.</summary>
+        public void SetColor(Color color)
+        {
+            spriteNeutral.color = color;
+        }
     }
 
     public class TouchSteeringWheelSpriteAnimator : TouchControlSpriteAnimatorBase

@@ -29,7 +29,7 @@ namespace UnityEngine
             }
 
             GameObject root = CloneTree(srcRoot, map);
-            foreach (var kv in map)
+            foreach (var kv in new List<KeyValuePair<object, object>>(map))
                 if (kv.Key is Component sc && !(kv.Key is Transform && kv.Key.GetType() == typeof(Transform))) CopyFields(sc, kv.Value, map);
             root.name = srcRoot.name + "(Clone)";
             if (parent != null)

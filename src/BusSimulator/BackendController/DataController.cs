@@ -40,7 +40,7 @@ namespace BusSimulator.BackendController
         /// </summary>
         public void SavePlayerName(string displayName, Action OnSuccess = null, Action<PlayFabError> OnError = null)
         {
-            SetDisplayNameRequest(displayName, OnSuccess, OnError: (error) =>
+            SetDisplayNameRequest(displayName, OnSuccess, errorCallback: (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
             });

@@ -241,7 +241,7 @@ namespace BusSimulator.Menu
         private void OnRejoined(BOPlayerQueuer.RejoinMessage rejoinMessage, PlayerPosModel playerPosModel)
         {
             Debug.LogError("Rejoin message:" + rejoinMessage);
-            if (rejoinMessage == BOPlayerQueuer.RejoinMessage.RejoinSucceed)
+            if (rejoinMessage == BOPlayerQueuer.RejoinMessage.RejoinSuccess)
             {
                 GameController.Instance.gameMode.LastRoute = playerPosModel.gameplayRoute;
                 GameController.Instance.gameMode.LastState = playerPosModel.gameplayState;

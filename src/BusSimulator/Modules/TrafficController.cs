@@ -172,7 +172,7 @@ namespace BusSimulator.Modules
                         _trafficSpawnerActual.cars = new TSTrafficSpawner.TSSpawnVehicles[vehicleGroup.Vehicles.Count];
                         for(int i=0; i< vehicleGroup.Vehicles.Count; i++)
                         {
-                            Vehicle vehicle = vehicleGroup.Vehicles[i];
+                            Core.Vehicle vehicle = vehicleGroup.Vehicles[i];
                             GameObject prefab = null;
                             
                             if (vehicleDictionary.TryGetValue(vehicle.vehicleId, out prefab))
