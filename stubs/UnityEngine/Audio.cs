@@ -18,7 +18,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         [NonSerialized] bool playing, paused;
-        [NonSerialized] float started, pausedAt;
+        [NonSerialized] float startedAt, pausedAt;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -28,7 +28,7 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
 
-        float Elapsed => (paused ? pausedAt : Time.unscaledTime) - started;
+        float Elapsed => (paused ? pausedAt : Time.unscaledTime) - startedAt;
 
         /// <summary>True from Play until Stop, or until a non-looping clip's length has passed (at its pitch).</summary>
         public bool isPlaying => playing && !paused && isActiveAndEnabled && clip != null
@@ -36,13 +36,13 @@ namespace UnityEngine
         public float time
         {
             get => playing && clip != null && clip.length > 0f ? (Elapsed * Math.Abs(pitch)) % clip.length : 0f;
-            set => started = (paused ? pausedAt : Time.unscaledTime) - value / Math.Max(Math.Abs(pitch), 1e-5f);
+            set => startedAt = (paused ? pausedAt : Time.unscaledTime) - value / Math.Max(Math.Abs(pitch), 1e-5f);
         }
 
-        public void Play() { playing = true; paused = false; started = Time.unscaledTime; }
+        public void Play() { playing = true; paused = false; startedAt = Time.unscaledTime; }
         public void Stop() { playing = false; paused = false; }
         public void Pause() { if (playing && !paused) { paused = true; pausedAt = Time.unscaledTime; } }
-        public void UnPause() { if (paused) { paused = false; started += Time.unscaledTime - pausedAt; } }
+        public void UnPause() { if (paused) { paused = false; startedAt += Time.unscaledTime - pausedAt; } }
         /// <summary>Plays a clip over the current one; silent, and does not change isPlaying.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
