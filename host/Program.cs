@@ -1,15 +1,43 @@
 using System;
+using BusSimulator.BackendController;
+using BusSimulator.Menu;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
-    /// <summary>The start: does the engine's part for the main scene.</summary>
+    /// <summary>
+    /// The start: sets up the stand-in engine, creates what the main scene would hold, runs
+    /// frames until the start is over and prints what the player sees.
+    /// </summary>
     public static class Program
     {
-        public static void Main(string[] args)
+        public static int Main(string[] args)
         {
-            StandIn.RunFrames(1);
-            Console.WriteLine("started");
+            string dataPath = MainScene.Setup();
+            LiveryStandIn.LiveryServer.Start();
+            GameController gameController = MainScene.Build();
+
+            bool started = StandIn.RunUntil(() => gameController.firstLoginExecuted || Object.FindObjectOfType<Popup>() != null, 60 * 60);
+            StandIn.RunFrames(5);
+
+            Console.WriteLine("data folder: " + dataPath);
+            Console.WriteLine("signed in: " + (PlayFab.PlayFabClientAPI.IsClientLoggedIn() ? "yes" : "no"));
+            if (PlayFab.PlayFabClientAPI.IsClientLoggedIn())
+            {
+                Console.WriteLine("player: " + AccountController.Instance.PlayerName + " (PlayFab id " + AccountController.Instance.PlayFabID + ")");
+            }
+            Console.WriteLine("cash: " + (int)gameController.player.cash + ", gold: " + (int)gameController.player.gold);
+            Console.WriteLine("selected bus: " + gameController.player.selectedBusID);
+            MenuModel menu = TitleScreenController.Instance.menuHolder.GetCurrentMenu();
+            Console.WriteLine("menu shown: " + (menu != null ? menu.Id : "none"));
+            Popup popup = Object.FindObjectOfType<Popup>();
+            if (popup != null)
+            {
+                Console.WriteLine("popup: " + popup.TitleText.text + ": " + popup.MessageText.text);
+            }
+            LiveryStandIn.LiveryServer.Stop();
+            return started ? 0 : 1;
         }
     }
 }

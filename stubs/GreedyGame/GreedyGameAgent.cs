@@ -84,7 +84,7 @@ namespace GreedyGame.Runtime
             {
                 if (!registrations.Contains(r)) return;
                 Texture2D tex;
-                r.callback(r.unitId, branded.TryGetValue(r.unitId, out tex) ? tex : r.defaultTexture);
+                r.callback(r.unitId, r.unitId != null && branded.TryGetValue(r.unitId, out tex) ? tex : r.defaultTexture);
             });
         }
     }

@@ -59,6 +59,17 @@ namespace UnityEngine
         }
 
         /// <summary>Destroys every object, clears scenes, time, queues and registered resources; data (PlayerPrefs) comes from dataPath.</summary>
+        /// <summary>Loads an asset (a ScriptableObject) as the engine loads one from the project: its serialized fields from JSON, then Awake and OnEnable.</summary>
+        public static T LoadAsset<T>(string json) where T : ScriptableObject
+        {
+            var asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = typeof(T).Name;
+            JsonUtility.FromJsonOverwrite(json, asset);
+            Message(asset, "Awake");
+            Message(asset, "OnEnable");
+            return asset;
+        }
+
         public static void Reset(string dataPath)
         {
             foreach (var go in objects)

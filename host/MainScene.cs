@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Reflection;
+using BusSimulator.BackendController;
+using BusSimulator.Menu;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    /// <summary>
+    /// Creates what the main scene would hold for the start, wired as the scene wires it: the
+    /// persistent GameController (with its Database, BackendListener, GreedyManager and the
+    /// AccountController), then the title screen with its menus, popup and loading overlays.
+    /// </summary>
+    public static class MainScene
+    {
+        /// <summary>The version of this build, as the scene's GameController holds it.</summary>
+        public const int GameVersion = 1;
+
+        /// <summary>Sets the stand-in engine up on the given data folder (null: BUS_DATA_PATH, or a folder of its own).</summary>
+        public static string Setup(string dataPath = null)
+        {
+            dataPath = dataPath ?? Environment.GetEnvironmentVariable("BUS_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "bus-data");
+            Directory.CreateDirectory(dataPath);
+            StandIn.Reset(dataPath);
+            return dataPath;
+        }
+
+        public static GameController Build()
+        {
+            // GameController's object: persistent, with the game's data and backend components.
+            GameObject controllerObject = Inactive("GameController");
+            GameController gameController = controllerObject.AddComponent<GameController>();
+            gameController.gameVersion = GameVersion;
+            gameController.database = controllerObject.AddComponent<Database>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(DataFile("database.json")), gameController.database);
+            gameController.database.accessoryList = StandIn.LoadAsset<VehicleAccessoryList>(File.ReadAllText(DataFile("accessories.json")));
+            gameController.greedyManager = controllerObject.AddComponent<GreedyManager>();
+            gameController.backendListener = controllerObject.AddComponent<BackendListener>();
+            gameController.backendListener.AccountController = controllerObject.AddComponent<AccountController>();
+            WireEngineFields(controllerObject);
+            controllerObject.SetActive(true);
+
+            // The title screen: menus holder with the main menu, header, popup and loading overlays.
+            GameObject title = Inactive("TitleScreen");
+            TitleScreenController titleScreen = title.AddComponent<TitleScreenController>();
+            titleScreen.LoadBus = Child<LoadBusModel>(title, "LoadBus");
+            Camera garageCamera = Child<Camera>(title, "Main Camera");
+            garageCamera.tag = "MainCamera";
+            titleScreen.rotateGarasi = garageCamera.gameObject.AddComponent<CameraPanRotation>();
+
+            Menus menus = Child<Menus>(title, "Menus");
+            titleScreen.menu = menus;
+            menus.loadingListener = Child<LoadingListener>(menus.gameObject, "Loading");
+            menus.popupText = Child<PopupText>(menus.gameObject, "PopupText");
+            HeaderMenu header = Child<HeaderMenu>(menus.gameObject, "Header");
+            Set(menus, "headerMenu", header);
+            Set(header, "panelEnergy", Child<TTCountdown>(header.gameObject, "Energy"));
+            Popup popup = Child<Popup>(menus.gameObject, "Popup");
+            popup.gameObject.SetActive(false);
+            Child<PopupListener>(menus.gameObject, "PopupListener").Popup = popup;
+
+            MenusHolder holder = Child<MenusHolder>(menus.gameObject, "MenusHolder");
+            titleScreen.menuHolder = holder;
+            MainMenu mainMenu = Child<MainMenu>(holder.gameObject, "MainMenu");
+            mainMenu.MenuId = "MainMenu";
+            holder.Menus.Add(new MenuModel { Id = mainMenu.MenuId, Controller = mainMenu });
+            mainMenu.gameObject.SetActive(false);
+
+            foreach (MonoBehaviour behaviour in title.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                WireEngineFields(behaviour.gameObject);
+            }
+            title.SetActive(true);
+            return gameController;
+        }
+
+        /// <summary>A file of the game's server data (data/), found beside the build.</summary>
+        public static string DataFile(string name)
+        {
+            return Path.Combine(AppContext.BaseDirectory, "data", name);
+        }
+
+        static GameObject Inactive(string name)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go.AddComponent<T>();
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// Gives every empty engine or UI reference of the object's game components (buttons,
+        /// texts, images, child objects) an object of its own, as the scene's inspector does.
+        /// The game's own components are wired above, by name.
+        /// </summary>
+        static void WireEngineFields(GameObject owner)
+        {
+            Assembly game = typeof(GameController).Assembly;
+            foreach (MonoBehaviour behaviour in owner.GetComponents<MonoBehaviour>())
+            {
+                for (Type type = behaviour.GetType(); type != null && type.Assembly == game; type = type.BaseType)
+                {
+                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                        Type fieldType = field.FieldType;
+                        if (!serialized || field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || field.GetValue(behaviour) != null && !(field.GetValue(behaviour) is Object))
+                        {
+                            continue;
+                        }
+                        // Serialized arrays, lists and plain classes are never null in a loaded scene.
+                        if (fieldType.IsArray)
+                        {
+                            field.SetValue(behaviour, Array.CreateInstance(fieldType.GetElementType(), 0));
+                        }
+                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) || !typeof(Object).IsAssignableFrom(fieldType) && fieldType.IsClass && fieldType.IsDefined(typeof(SerializableAttribute), false) && fieldType.GetConstructor(Type.EmptyTypes) != null)
+                        {
+                            field.SetValue(behaviour, Activator.CreateInstance(fieldType));
+                        }
+                        if (fieldType.Assembly == game || !typeof(Object).IsAssignableFrom(fieldType) || field.GetValue(behaviour) as Object != null)
+                        {
+                            continue;
+                        }
+                        if (fieldType == typeof(GameObject))
+                        {
+                            GameObject child = new GameObject(field.Name);
+                            child.transform.SetParent(behaviour.transform, false);
+                            field.SetValue(behaviour, child);
+                        }
+                        else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
+                        {
+                            GameObject child = new GameObject(field.Name);
+                            child.transform.SetParent(behaviour.transform, false);
+                            field.SetValue(behaviour, fieldType == typeof(Transform) ? child.transform : child.AddComponent(fieldType));
+                        }
+                    }
+                }
+            }
+        }
+    }
+}
