@@ -162,18 +162,9 @@ namespace PlayFab.ClientModels
         public List<string> Keys;
     }
 
-    /// <summary>
-    /// Data holds the keys found. The game's status readers also take the result as a list: Count and
-    /// [i] give the found values in the order the request named their keys.
-    /// </summary>
     public class GetTitleDataResult
     {
         public Dictionary<string, string> Data;
-        internal List<string> InOrder = new List<string>();
-
-        public int Count { get { return InOrder.Count; } }
-
-        public string this[int index] { get { return InOrder[index]; } }
     }
 
     public class GetLeaderboardRequest

@@ -74,11 +74,7 @@ namespace PlayFab
         {
             Call(a =>
             {
-                var result = new GetTitleDataResult { Data = PlayFabServer.TitleDataFor(request.Keys) };
-                if (request.Keys != null)
-                    foreach (var key in request.Keys)
-                        if (result.Data.ContainsKey(key)) result.InOrder.Add(result.Data[key]);
-                return result;
+                return new GetTitleDataResult { Data = PlayFabServer.TitleDataFor(request.Keys) };
             }, resultCallback, errorCallback);
         }
 
