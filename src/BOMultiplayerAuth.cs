@@ -230,7 +230,7 @@ public class BOMultiplayerAuth : Photon.PunBehaviour
       }
 
       PhotonNetwork.sendRate = GameController.Instance.database.gameConfig.multiplayer.photonSendRate;
-      PhotonNetwork.sendRateOnSerialize = GameController.Instance.database.gameConfig.multiplayer.photonSendRate;
+      PhotonNetwork.sendRateOnSerialize = GameController.Instance.database.gameConfig.multiplayer.photonSendRateOnSerialize;
       
       bool bl = BOImageHolder.Instance.resizedTex != null;
       Hashtable propsToSet = new Hashtable()
