@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using BusSimulator.Menu;
+using BusSimulator.Modules;
+using Host;
+using PlayFab.LocalServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+using Object = UnityEngine.Object;
+
+public class MultiplayerTests
+{
+    /// <summary>
+    /// The best-server button: a PlayFab Photon token signs the player in to Photon with the
+    /// configured send rates; a created room is locked by its hashed password and remembered for
+    /// "continue"; random join in the lobby skips locked rooms and opens a new public room.
+    /// </summary>
+    [Fact]
+    public void BestServerSignsInWithPlayFabTokenThenRoomsAreCreatedAndJoined()
+    {
+        GameController game = StartGame(nameof(BestServerSignsInWithPlayFabTokenThenRoomsAreCreatedAndJoined));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerServerLogin login = Add<MultiplayerServerLogin>("ServerLogin");
+        login.gameObject.AddComponent<CanvasGroup>();
+        login.gameObject.SetActive(true);
+        login.Init();
+
+        Get<Button>(login, "bestServerButton").onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 300));
+        Assert.Equal(PlayFabServer.CurrentPlayer.PlayFabId, PhotonNetwork.player.UserId);
+        Assert.False(string.IsNullOrEmpty(PhotonNetwork.playerName));
+        Assert.Equal(game.database.gameConfig.multiplayer.photonSendRate, PhotonNetwork.sendRate);
+        Assert.Equal(game.database.gameConfig.multiplayer.photonSendRateOnSerialize, PhotonNetwork.sendRateOnSerialize);
+
+        PhotonNetwork.JoinLobby(new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby });
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 60));
+        auth.CreateRoom(new BOMultiplayerAuth.CreateRoomRequest
+        {
+            roomName = "A room name longer than twenty-five",
+            password = "secret",
+            maxPlayerInRoom = 4,
+            sourceCity = "JKT",
+            destinationCity = "BDG",
+            gameMode = MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY,
+            roomOwnerUserId = PhotonNetwork.player.UserId,
+        });
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        Room locked = PhotonNetwork.room;
+        Assert.Equal("A room name longer than t", locked.Name);
+        Assert.Equal(BOMultiplayerAuth.RoomType.LOCKED, locked.CustomProperties["C4"]);
+        Assert.True(MD5Hasher.VerifyMd5Hash("secret", (string)locked.CustomProperties["pass"]));
+        Assert.Equal(locked.Name, BOContinue.GetLastJoinedRoom());
+
+        PhotonNetwork.LeaveRoom(false);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 60));
+        PhotonStandIn.AddRemotePlayer("Rival", "rival-id", null, locked.Name);
+        PhotonNetwork.JoinLobby(new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby });
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 60));
+        auth.JoinRandomRoom();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        Assert.NotEqual(locked.Name, PhotonNetwork.room.Name);
+        Assert.Equal(BOMultiplayerAuth.RoomType.OPEN, PhotonNetwork.room.CustomProperties["C4"]);
+        Assert.Equal(game.database.gameConfig.multiplayer.maxPlayer, PhotonNetwork.room.MaxPlayers);
+        Assert.Equal(PhotonNetwork.room.Name, BOContinue.GetLastJoinedRoom());
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    // ---- building what the scenes hold ----
+
+    static GameController StartGame(string name)
+    {
+        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        MainScene.Setup(dataPath);
+        GameController game = MainScene.Build();
+        Assert.True(StandIn.RunUntil(() => game.firstLoginExecuted, 600));
+        return game;
+    }
+
+    /// <summary>The title scene's multiplayer object: auth, player queuer (view 2), game object handler, image holder, livery manager.</summary>
+    static BOMultiplayerAuth BuildMultiplayer()
+    {
+        GameObject go = new GameObject("Multiplayer");
+        go.SetActive(false);
+        go.AddComponent<PhotonView>();
+        BOMultiplayerAuth auth = go.AddComponent<BOMultiplayerAuth>();
+        BOPlayerQueuer queuer = go.AddComponent<BOPlayerQueuer>();
+        BOGameObjectHandler handler = go.AddComponent<BOGameObjectHandler>();
+        handler.playerQueuer = queuer;
+        handler.DestroyedInScene = new[] { "main" };
+        go.AddComponent<BOImageHolder>();
+        go.AddComponent<BOLiveryManager>().sendMethod = BOLiveryManager.SendMethod.BUSSID_SERVER;
+        go.SetActive(true);
+        return auth;
+    }
+
+    /// <summary>An inactive object with the component, its engine and UI fields wired as the scene's inspector does.</summary>
+    static T Add<T>(string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        T component = go.AddComponent<T>();
+        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { go });
+        return component;
+    }
+
+    static TField Get<TField>(object target, string field)
+    {
+        return (TField)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+}
