@@ -69,6 +69,47 @@ public class MultiplayerTests
         Assert.Empty(Debug.Exceptions);
     }
 
+    /// <summary>
+    /// In a room: another player's spawn RPC gives a remote bus container on its view, its
+    /// serialized state reaches that bus (ready), and a kick counts only from the room's owner.
+    /// </summary>
+    [Fact]
+    public void RemotePlayerSpawnsInSyncAndOnlyTheOwnerCanKick()
+    {
+        GameController game = StartGame(nameof(RemotePlayerSpawnsInSyncAndOnlyTheOwnerCanKick));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        BOPlayerQueuer queuer = BOPlayerQueuer.Instance;
+        BOGameObjectHandler handler = BOGameObjectHandler.Instance;
+        var popups = ListenPopups();
+        PhotonPlayer host = JoinRemoteRoom(auth);
+        PhotonPlayer rival = PhotonStandIn.AddRemotePlayer("Rival", "rival-id");
+        StandIn.RunFrames(2);
+
+        queuer.SpawnPlayer(game.player.selectedBusID, null);
+        int hostView = host.ID * 1000 + 1;
+        PhotonStandIn.SendRpc(host, 2, "SpawnOnNetwork", "bus-2", new Vector3(5, 0, 5), Quaternion.identity, hostView, "{}", host);
+        StandIn.RunFrames(3);
+        Assert.Contains(PhotonStandIn.SentRpcs, r => r.ViewId == 2 && r.Method == "SpawnOnNetwork");
+        Assert.Same(handler.GetNetworkCar(PhotonNetwork.player.UserId), handler.playerNetworkCar);
+        NetworkCar remote = handler.GetNetworkCar("host-id");
+        Assert.Equal(hostView, remote.photonView.viewID);
+        Assert.False(remote.photonView.isMine);
+        Assert.Equal("bus-2", remote.carObjectPath);
+
+        Assert.False(remote.isReady);
+        PhotonStandIn.Serialize(host, hostView, 0.5f, 1f, 0f, 0f, new Vector3(6, 0, 5), Quaternion.identity, Vector3.zero, 0, 0, 0, 0, 1, 0, true, 1, 0, 0);
+        StandIn.RunFrames(2);
+        Assert.True(remote.isReady);
+
+        PhotonStandIn.SendRpc(rival, 2, "KickPlayerRPC", PhotonNetwork.player.UserId, "host-id");
+        StandIn.RunFrames(3);
+        Assert.True(PhotonNetwork.inRoom);
+        PhotonStandIn.SendRpc(host, 2, "KickPlayerRPC", PhotonNetwork.player.UserId, "host-id");
+        Assert.True(StandIn.RunUntil(() => !PhotonNetwork.inRoom, 30));
+        Assert.Contains(game.GetLanguage("multiplayer_popup_kicked_title"), popups);
+        Assert.Empty(Debug.Exceptions);
+    }
+
     // ---- building what the scenes hold ----
 
     static GameController StartGame(string name)
@@ -95,7 +136,33 @@ public class MultiplayerTests
         go.AddComponent<BOImageHolder>();
         go.AddComponent<BOLiveryManager>().sendMethod = BOLiveryManager.SendMethod.BUSSID_SERVER;
         go.SetActive(true);
+        handler.loadedScenes.Add("main");
+
+        GameObject container = new GameObject("OnlinePlayerContainer");
+        container.SetActive(false);
+        container.AddComponent<PhotonView>();
+        container.AddComponent<NetworkCar>();
+        Resources.Register("MultiplayerModules/OnlinePlayerContainer", container);
         return auth;
+    }
+
+    /// <summary>Connects through the PlayFab token, then joins a room that another player ("Host", host-id) owns.</summary>
+    static PhotonPlayer JoinRemoteRoom(BOMultiplayerAuth auth)
+    {
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 300));
+        var properties = new Hashtable { { "C0", "Convoy" }, { "C1", "JKT" }, { "C2", "BDG" }, { "C3", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY }, { "C4", BOMultiplayerAuth.RoomType.OPEN }, { "ownr", "host-id" } };
+        PhotonStandIn.CreateRemoteRoom("Convoy", new RoomOptions { MaxPlayers = 4, CustomRoomProperties = properties }, null, "Host", "host-id");
+        Assert.True(auth.JoinRoom("Convoy", false));
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        return PhotonNetwork.masterClient;
+    }
+
+    static List<string> ListenPopups()
+    {
+        var titles = new List<string>();
+        EventManager.AddListener<UIEvent.ShowPopup>(e => titles.Add(e.parameter.title));
+        return titles;
     }
 
     /// <summary>An inactive object with the component, its engine and UI fields wired as the scene's inspector does.</summary>
