@@ -110,6 +110,31 @@ public class MultiplayerTests
         Assert.Empty(Debug.Exceptions);
     }
 
+    /// <summary>
+    /// Once every player is ready, a convoy game shows "time's up" after its maximum duration
+    /// (taken as 0 here); a lodger-chase game has no time limit.
+    /// </summary>
+    [Fact]
+    public void ConvoyEndsWithTimesUpPopupLodgerChaseDoesNot()
+    {
+        GameController game = StartGame(nameof(ConvoyEndsWithTimesUpPopupLodgerChaseDoesNot));
+        var popups = ListenPopups();
+        game.gameMode = GameMode.MULTIPLAYER_MODE;
+        game.database.gameConfig.multiplayer.convoy.maxDuration = 0;
+        string timesUp = game.GetLanguage("multiplayer_popup_timesup_title");
+        foreach (var mode in new[] { MultiplayerMode.MultiplayerGameMode.LODGER_CHASE, MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY })
+        {
+            GameMode.MULTIPLAYER_MODE.mode = mode;
+            var handler = new GameObject("GameHandler").AddComponent<BusSimulator.Multiplayer.MultiplayerGameHandler>();
+            EventManager.TriggerEvent(new GameplayEvent.AllPlayerReady());
+            System.Threading.Thread.Sleep(20);
+            StandIn.RunFrames(3);
+            Assert.Equal(mode == MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY ? 1 : 0, popups.FindAll(t => t == timesUp).Count);
+            Object.DestroyImmediate(handler.gameObject);
+        }
+        // The host's popup button template has no image or label, so showing the popup itself throws; not asserted here.
+    }
+
     // ---- building what the scenes hold ----
 
     static GameController StartGame(string name)
