@@ -306,8 +306,8 @@ namespace LiveryStandIn
                 int next = IndexOf(body, delimiter, dataStart);
                 if (next < 0) break;
                 int dataEnd = next >= dataStart + 2 && body[next - 2] == '\r' && body[next - 1] == '\n' ? next - 2 : next;
-                var name = Regex.Match(headers, "[^e]name=\"([^\"]*)\"");
-                var fileName = Regex.Match(headers, "filename=\"([^\"]*)\"");
+                var name = Regex.Match(headers, "[^e]name=\"?([^\";\r\n]*)");
+                var fileName = Regex.Match(headers, "filename=\"?([^\";\r\n]*)");
                 if (name.Success)
                 {
                     var data = new byte[dataEnd - dataStart];
