@@ -408,10 +408,8 @@ namespace BusSimulator.Modules
                     DeleteRequest deleteRequest = new DeleteRequest();
                     deleteRequest.session = account.playfabSessionTicket;
 
-                    Delete(deleteRequest, onFinish, onError);
-                    // This runs as soon as the delete request is started, before its result
-                    // arrives.
-                    PlayerPrefs.SetInt("liveryChanged", 0);
+                    // Cleared only once the delete succeeds, so a failed delete is retried.
+                    Delete(deleteRequest, () => { PlayerPrefs.SetInt("liveryChanged", 0); onFinish(); }, onError);
                 }
             }
             else
