@@ -135,6 +135,66 @@ public class MultiplayerTests
         // The host's popup button template has no image or label, so showing the popup itself throws; not asserted here.
     }
 
+    /// <summary>
+    /// Entering the lobby with a changed custom livery: the image holder resizes it and the
+    /// livery server stores it for the player; another client's download gets it back. After a
+    /// reset the livery is deleted; while the server is down the change stays pending.
+    /// </summary>
+    [Fact]
+    public void CustomLiveryIsUploadedDownloadedAndDeletedOnTheLiveryServer()
+    {
+        GameController game = StartGame(nameof(CustomLiveryIsUploadedDownloadedAndDeletedOnTheLiveryServer));
+        BuildMultiplayer();
+        BusSimulator.Modules.BussidAPI api = new GameObject("BussidAPI").AddComponent<BusSimulator.Modules.BussidAPI>();
+        api.account = BusSimulator.BackendController.AccountController.Instance;
+        string playFabId = PlayFabServer.CurrentPlayer.PlayFabId;
+        game.player.settings.customLivery.AddLivery(new BusLiveryModel { busID = game.player.selectedBusID, liveryName = "mine", liveryFile = "unused" });
+        var livery = new Texture2D(64, 32);
+        LiveryStandIn.LiveryServer.Start();
+        try
+        {
+            bool done = false, failed = false;
+            BOImageHolder.Instance.PrepareResizeImage(livery, () => done = true);
+            Assert.True(StandIn.RunUntil(() => done, 60));
+            PlayerPrefs.SetInt("liveryChanged", 1);
+            done = false;
+            api.SendLiveryFromBOImageHolder(() => done = true, () => failed = true);
+            Assert.True(WaitHttp(() => done || failed));
+            Assert.False(failed);
+            Assert.NotNull(LiveryStandIn.LiveryServer.Livery(playFabId));
+            Assert.Equal(0, PlayerPrefs.GetInt("liveryChanged"));
+
+            Texture2D downloaded = null;
+            api.Get(new BusSimulator.Modules.BussidAPI.GetRequest { playfabId = playFabId }, r => downloaded = r.image, () => failed = true);
+            Assert.True(WaitHttp(() => downloaded != null || failed));
+            Assert.Equal((64, 32), (downloaded.width, downloaded.height));
+
+            game.player.settings.customLivery.RemoveLivery(game.player.selectedBusID);
+            done = false;
+            BOImageHolder.Instance.PrepareResizeImage(null, () => done = true);
+            Assert.True(StandIn.RunUntil(() => done, 60));
+            PlayerPrefs.SetInt("liveryChanged", 1);
+            LiveryStandIn.LiveryServer.Stop();
+            done = false;
+            api.SendLiveryFromBOImageHolder(() => done = true, () => failed = true);
+            Assert.True(WaitHttp(() => done || failed));
+            Assert.True(failed);
+            Assert.Equal(1, PlayerPrefs.GetInt("liveryChanged"));
+
+            LiveryStandIn.LiveryServer.Start();
+            done = failed = false;
+            api.SendLiveryFromBOImageHolder(() => done = true, () => failed = true);
+            Assert.True(WaitHttp(() => done || failed));
+            Assert.True(done);
+            Assert.Null(LiveryStandIn.LiveryServer.Livery(playFabId));
+            Assert.Equal(0, PlayerPrefs.GetInt("liveryChanged"));
+        }
+        finally
+        {
+            LiveryStandIn.LiveryServer.Stop();
+        }
+    }
+
     // ---- building what the scenes hold ----
 
     static GameController StartGame(string name)
@@ -181,6 +241,17 @@ public class MultiplayerTests
         Assert.True(auth.JoinRoom("Convoy", false));
         Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
         return PhotonNetwork.masterClient;
+    }
+
+    /// <summary>Runs frames until done, sleeping a little between them while HTTP answers in real time.</summary>
+    static bool WaitHttp(Func<bool> done)
+    {
+        for (int i = 0; i < 400 && !done(); i++)
+        {
+            System.Threading.Thread.Sleep(5);
+            StandIn.RunFrames(1);
+        }
+        return done();
     }
 
     static List<string> ListenPopups()
