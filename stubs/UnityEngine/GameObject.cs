@@ -116,10 +116,11 @@ namespace UnityEngine
 
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
+            // As Unity: the object called on is always searched; below it, inactive objects only with includeInactive.
             foreach (var c in GetComponents(type)) yield return c;
             foreach (var child in tr.children.ToArray())
-                foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
         }
         IEnumerable<Component> InParent(Type type, bool includeInactive)
         {
