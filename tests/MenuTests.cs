@@ -142,14 +142,109 @@ public class MenuTests
         Assert.True(ThePopup.gameObject.activeSelf);
         Assert.Equal("Are you sure?", ThePopup.TitleText.text);
         Assert.Equal("Do you want to quit the game?", ThePopup.MessageText.text);
-        TapPopup("Later");
-        Assert.False(ThePopup.gameObject.activeSelf);
         Assert.False(Application.QuitRequested);
+        TapPopup("Yes");
+        Assert.False(ThePopup.gameObject.activeSelf);
+        Assert.True(Application.QuitRequested);
 
         Field<Button>(main, "freeModeButton").onClick.Invoke();
         Assert.Equal(MenuNames.RouteSelection, menus.GetCurrentMenu().Id);
         Assert.Same(GameMode.FREE_MODE, gc.gameMode);
         Assert.False(main.gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A static menu is shown but never pushed; a DontHideOther menu leaves the one beneath shown;
+    /// Finish takes a menu out of the middle of the stack; Goback stops at the bottom.
+    /// </summary>
+    [Fact]
+    public void MenuStackKeepsStaticMenusOffItAndFinishesFromTheMiddle()
+    {
+        OtherMenu garage = null, overlay = null, banner = null;
+        StartGame(nameof(MenuStackKeepsStaticMenusOffItAndFinishesFromTheMiddle), holder =>
+        {
+            garage = Menu<OtherMenu>(holder, MenuNames.GarageMenu);
+            overlay = Menu<OtherMenu>(holder, MenuNames.LiverySubMenu);
+            overlay.DontHideOther = true;
+            banner = Menu<OtherMenu>(holder, MenuNames.HeaderMenu);
+            banner.StaticMenu = true;
+        });
+        MenusHolder menus = TitleScreenController.Instance.menuHolder;
+        MenuController main = menus.GetCurrentMenu().Controller;
+
+        menus.Goto(MenuNames.GarageMenu);
+        menus.Goto(MenuNames.LiverySubMenu);
+        Assert.True(garage.gameObject.activeSelf && overlay.gameObject.activeSelf);
+        Assert.False(main.gameObject.activeSelf);
+
+        menus.Goto(MenuNames.HeaderMenu);
+        Assert.True(banner.gameObject.activeSelf);
+        Assert.False(overlay.gameObject.activeSelf);
+
+        garage.Finish();
+        Assert.False(garage.gameObject.activeSelf);
+        Assert.True(overlay.gameObject.activeSelf);
+
+        menus.Goback();
+        Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
+        Assert.True(main.gameObject.activeSelf);
+        Assert.False(overlay.gameObject.activeSelf);
+        Assert.True(banner.gameObject.activeSelf);
+
+        menus.Goback();
+        Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
+        Assert.True(main.gameObject.activeSelf);
+    }
+
+    /// <summary>
+    /// Career and multiplayer need a live session; multiplayer shows its fee, checks the money on the
+    /// server and goes to the route selection, or offers side jobs; under maintenance it only says so.
+    /// </summary>
+    [Fact]
+    public void CareerAndMultiplayerCheckSessionMaintenanceAndFee()
+    {
+        GameController gc = StartGame(nameof(CareerAndMultiplayerCheckSessionMaintenanceAndFee), holder =>
+        {
+            Menu<OtherMenu>(holder, MenuNames.RouteSelection);
+            Menu<OtherMenu>(holder, MenuNames.SideJobMenu);
+        });
+        MenusHolder menus = TitleScreenController.Instance.menuHolder;
+        MainMenu main = (MainMenu)menus.GetCurrentMenu().Controller;
+        Button multiplayer = Field<Button>(main, "multiplayerModeButton");
+
+        multiplayer.onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal("Multiplayer fee", ThePopup.TitleText.text);
+        Assert.Equal("Playing multiplayer costs Rp 10.000. Continue?", ThePopup.MessageText.text);
+        TapPopup("OK");
+        Assert.True(StandIn.RunUntil(() => menus.GetCurrentMenu().Id == MenuNames.RouteSelection, 60));
+        Assert.Same(GameMode.MULTIPLAYER_MODE, gc.gameMode);
+
+        menus.Goback();
+        PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SetCurrency("RP", 9999);
+        multiplayer.onClick.Invoke();
+        StandIn.RunFrames(2);
+        TapPopup("OK");
+        Assert.True(StandIn.RunUntil(() => ThePopup.gameObject.activeSelf && ThePopup.TitleText.text == "Not enough money", 60));
+        TapPopup("Yes");
+        Assert.Equal(MenuNames.SideJobMenu, menus.GetCurrentMenu().Id);
+
+        menus.Goback();
+        gc.database.gameConfig.multiplayer.isMaintenance = true;
+        multiplayer.onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal("Maintenance", ThePopup.TitleText.text);
+        TapPopup("OK");
+        Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
+
+        PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
+        Field<Button>(main, "careerModeButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal("Not signed in", ThePopup.TitleText.text);
+        Assert.Equal("Sign in to play the career mode.", ThePopup.MessageText.text);
+        Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
+        Assert.Same(GameMode.MULTIPLAYER_MODE, gc.gameMode);
         Assert.Empty(Debug.Exceptions);
     }
 }
