@@ -247,4 +247,167 @@ public class MenuTests
         Assert.Same(GameMode.MULTIPLAYER_MODE, gc.gameMode);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>The social buttons open the browser links the title data holds (no app of theirs is installed).</summary>
+    [Fact]
+    public void SocialButtonsOpenTheLinksFromTitleData()
+    {
+        StartGame(nameof(SocialButtonsOpenTheLinksFromTitleData));
+        MainMenu main = (MainMenu)TitleScreenController.Instance.menuHolder.GetCurrentMenu().Controller;
+
+        Field<Button>(main, "facebookButton").onClick.Invoke();
+        Field<Button>(main, "instagramButton").onClick.Invoke();
+
+        Assert.Equal(new[] { "http://127.0.0.1:8090/links/facebook", "http://127.0.0.1:8090/links/instagram" }, Application.OpenedUrls);
+    }
+
+    /// <summary>
+    /// A popup translates its title, message and button labels, pauses the game, and a tap runs the
+    /// button's action, closes it and restores the state; a held popup drops the next request; the
+    /// close button and toggle run their own actions.
+    /// </summary>
+    [Fact]
+    public void PopupTranslatesItsTextAndRunsTheTappedAction()
+    {
+        GameController gc = StartGame(nameof(PopupTranslatesItsTextAndRunsTheTappedAction));
+        int tried = 0, closed = 0;
+        bool toggled = false;
+        EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam
+        {
+            title = "popuptitle_leaderboard", message = "popup_loadleaderboard_error", holdThisPopup = true,
+            actions = new System.Collections.Generic.List<PopupAction> { new PopupAction("popup_tryagain", () => tried++), new PopupAction("popup_cancel") },
+        }));
+        EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam { title = "popup_ok", message = "popup_ok", actions = new System.Collections.Generic.List<PopupAction>() }));
+        StandIn.RunFrames(2);
+
+        Assert.True(ThePopup.gameObject.activeSelf);
+        Assert.Equal("Leaderboard", ThePopup.TitleText.text);
+        Assert.Equal("The leaderboard could not be loaded.", ThePopup.MessageText.text);
+        Assert.Equal(new[] { "Try again", "Cancel" }, ThePopup.ButtonsParent.GetComponentsInChildren<Text>().Select(t => t.text));
+        Assert.Same(GameState.ON_PAUSED, gc.GameState);
+        Assert.Equal(Menus.MenuState.Paused, gc.menuState);
+        TapPopup("Try again");
+        Assert.Equal(1, tried);
+        Assert.False(ThePopup.gameObject.activeSelf);
+        Assert.Same(GameState.NOT_STARTED, gc.GameState);
+        Assert.Equal(Menus.MenuState.OnGoing, gc.menuState);
+
+        EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam
+        {
+            title = "Plain title", message = "Plain text", translateLanguage = false, actions = new System.Collections.Generic.List<PopupAction>(),
+            showCloseButton = true, closeAction = () => closed++, showToggle = true, toggleText = "Don't remind me again", toggleAction = on => toggled = on,
+        }));
+        StandIn.RunFrames(2);
+        Assert.Equal("Plain title", ThePopup.TitleText.text);
+        Assert.Empty(ThePopup.ButtonsParent.GetComponentsInChildren<Button>());
+        ThePopup.ExtraToggle.isOn = true;
+        Assert.True(toggled);
+        ThePopup.CloseButton.onClick.Invoke();
+        Assert.Equal(1, closed);
+        Assert.False(ThePopup.gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// ShowLoading leaves exactly the asked overlay shown (with its message or close action) and hides
+    /// them all; the full-screen loading pauses in ON_LOADING, fills its bar and at 100 hides and
+    /// announces it is finished.
+    /// </summary>
+    [Fact]
+    public void LoadingOverlaysShowTheAskedModeAndFullScreenLoadingFinishes()
+    {
+        GameController gc = StartGame(nameof(LoadingOverlaysShowTheAskedModeAndFullScreenLoadingFinishes));
+        LoadingListener loading = TitleScreenController.Instance.menu.loadingListener;
+        Text textLoadingLabel = Add<Text>(loading.TextLoading.transform, "Label");
+        int closed = 0, finished = 0;
+        EventManager.AddListener<UIEvent.FullScreenLoadingFinished>(e => finished++);
+
+        EventManager.TriggerEvent(new UIEvent.ShowLoading("Checking money"));
+        Assert.True(loading.TextLoading.activeSelf);
+        Assert.Equal("Checking money", textLoadingLabel.text);
+        EventManager.TriggerEvent(new UIEvent.ShowLoading("Load Leaderboard", LoadingMode.Plain));
+        Assert.True(loading.PlainLoading.activeSelf);
+        Assert.False(loading.TextLoading.activeSelf);
+        EventManager.TriggerEvent(new UIEvent.ShowLoading("", LoadingMode.Ad, CloseAction: () => closed++));
+        Assert.True(loading.AdLoading.activeSelf);
+        Assert.False(loading.PlainLoading.activeSelf);
+        loading.AdLoadingCloseBtn.onClick.Invoke();
+        Assert.Equal(1, closed);
+        EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
+        Assert.False(loading.AdLoading.activeSelf || loading.PlainLoading.activeSelf || loading.TextLoading.activeSelf || loading.PlainTransparentLoading.activeSelf);
+        loading.AdLoadingCloseBtn.onClick.Invoke();
+        Assert.Equal(1, closed);
+
+        loading.ProgressBarSpeedMin = 20;
+        loading.ProgressBarSpeedMax = 30;
+        loading.ProgressBarWaitTime = 0.1f;
+        EventManager.TriggerEvent(new UIEvent.FullScreenLoading(0, 100, "Loading map"));
+        Assert.True(loading.FullScreenLoading.activeSelf);
+        Assert.True(gc.showFullScreenLoading);
+        Assert.Equal("Loading map", loading.FullScreenMessage.text);
+        Assert.Same(GameState.ON_LOADING, gc.GameState);
+        StandIn.RunSeconds(0.25f);
+        Assert.InRange(loading.FullScreenBar.transform.localScale.x, 0.01f, 0.99f);
+        Assert.True(StandIn.RunUntil(() => finished == 1, 300));
+        Assert.False(loading.FullScreenLoading.activeSelf);
+        Assert.False(gc.showFullScreenLoading);
+        Assert.Same(GameState.NOT_STARTED, gc.GameState);
+        Assert.True(loading.FullScreenBar.transform.localScale.x >= 1f);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The short overlays: a popup text and a toast go away after their time; a notification slides
+    /// in with its text and action and slides out; a multilanguage text shows its key's translation
+    /// with the parameters given.
+    /// </summary>
+    [Fact]
+    public void TimedOverlaysAndTranslatedTexts()
+    {
+        StartGame(nameof(TimedOverlaysAndTranslatedTexts));
+        Transform canvas = TitleScreenController.Instance.menu.transform;
+        PopupText popupText = TitleScreenController.Instance.menu.popupText;
+        popupText.displayText = Add<Text>(popupText.transform, "Text");
+        ToastBar toast = Add<ToastBar>(canvas, "Toast", false);
+        toast.timer = 1f;
+        toast.gameObject.SetActive(true);
+        popupText.Show("Livery saved", 2f);
+        Assert.Equal("Livery saved", popupText.displayText.text);
+        Assert.True(popupText.gameObject.activeSelf);
+        StandIn.RunSeconds(1.5f);
+        Assert.True(toast == null);
+        Assert.True(popupText.gameObject.activeSelf);
+        StandIn.RunSeconds(0.6f);
+        Assert.False(popupText.gameObject.activeSelf);
+
+        InfoAreaController info = Add<InfoAreaController>(canvas, "InfoArea", false);
+        RectTransform target = Add<RectTransform>(info.transform, "Bar"), start = Add<RectTransform>(info.transform, "Start"), end = Add<RectTransform>(info.transform, "End");
+        end.position = new Vector3(0, 300, 0);
+        Button action = Add<Button>(info.transform, "Action");
+        Add<Text>(action.transform, "Label");
+        foreach (var (field, value) in new (string, object)[] { ("targetRect", target), ("startPos", start), ("endPos", end), ("actionButton", action), ("InfoText", Add<Text>(info.transform, "Info")) })
+            typeof(InfoAreaController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, value);
+        info.gameObject.SetActive(true);
+        StandIn.RunFrames(1);
+        int acted = 0;
+        EventManager.TriggerEvent(new UIEvent.ShowNotification("Fuel is low", () => acted++));
+        StandIn.RunSeconds(0.4f);
+        Assert.Equal("Fuel is low", Field<Text>(info, "InfoText").text);
+        Assert.Equal(end.position, target.position);
+        Assert.Equal("OK", action.GetComponentInChildren<Text>().text);
+        action.onClick.Invoke();
+        Assert.Equal(1, acted);
+        EventManager.TriggerEvent(new UIEvent.HideNotification());
+        StandIn.RunSeconds(0.4f);
+        Assert.Equal(start.position, target.position);
+
+        Text label = Add<Text>(canvas, "Fee", false);
+        MultilanguageText multilanguage = label.gameObject.AddComponent<MultilanguageText>();
+        multilanguage.languageKey = "multiplayer_popup_content_payment";
+        multilanguage.SetLanguageParam(new[] { "Rp 10.000" });
+        label.gameObject.SetActive(true);
+        StandIn.RunFrames(1);
+        Assert.Equal("Playing multiplayer costs Rp 10.000. Continue?", label.text);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
