@@ -164,7 +164,7 @@ public class HeaderMenu : MenuController
                         AvailableSideJobsText.text = result.ToString();
                         if(Notif != null)
                         {
-                            Notif.SetActive(true);
+                            Notif.SetActive(result > 0);
                         }
                     }
                     else if (Notif != null)
