@@ -21,8 +21,8 @@ public class MenuTests
     }
 
     /// <summary>
-    /// The start on a fresh data folder, with the scene's menus holder populating the main menu and
-    /// the menus <paramref name="addMenus"/> puts under it; the popup's button template as its prefab
+    /// The start on a fresh data folder, with the scene's menus holder populating the main menu, the
+    /// header and the menus <paramref name="addMenus"/> puts under it; the popup's button template as its prefab
     /// holds it. Runs until the player is signed in and the main menu shows.
     /// </summary>
     static GameController StartGame(string name, Action<Transform> addMenus = null, Action beforeStart = null)
@@ -41,6 +41,10 @@ public class MenuTests
         holder._navigatorButton = Add<Button>(holderObject.transform, "Navigator");
         holder.CloseSign = new GameObject("CloseSign");
         holder.BackSign = new GameObject("BackSign");
+        HeaderMenu header = title.menu.GetComponentInChildren<HeaderMenu>(true);
+        header.MenuId = MenuNames.HeaderMenu;
+        header.StaticMenu = header.DontHideOther = true;
+        header.transform.SetParent(holderObject.transform, false);
         addMenus?.Invoke(holderObject.transform);
         holderObject.SetActive(true);
         title.menuHolder = holder;
@@ -167,7 +171,7 @@ public class MenuTests
             garage = Menu<OtherMenu>(holder, MenuNames.GarageMenu);
             overlay = Menu<OtherMenu>(holder, MenuNames.LiverySubMenu);
             overlay.DontHideOther = true;
-            banner = Menu<OtherMenu>(holder, MenuNames.HeaderMenu);
+            banner = Menu<OtherMenu>(holder, MenuNames.ProfileMenu);
             banner.StaticMenu = true;
         });
         MenusHolder menus = TitleScreenController.Instance.menuHolder;
@@ -178,7 +182,7 @@ public class MenuTests
         Assert.True(garage.gameObject.activeSelf && overlay.gameObject.activeSelf);
         Assert.False(main.gameObject.activeSelf);
 
-        menus.Goto(MenuNames.HeaderMenu);
+        menus.Goto(MenuNames.ProfileMenu);
         Assert.True(banner.gameObject.activeSelf);
         Assert.False(overlay.gameObject.activeSelf);
 
@@ -408,6 +412,110 @@ public class MenuTests
         label.gameObject.SetActive(true);
         StandIn.RunFrames(1);
         Assert.Equal("Playing multiplayer costs Rp 10.000. Continue?", label.text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The header shows the money the server reports; the side-job badge shows only while side jobs
+    /// are left today.
+    /// </summary>
+    [Fact]
+    public void HeaderShowsMoneyAndSideJobsLeft()
+    {
+        GameController gc = StartGame(nameof(HeaderShowsMoneyAndSideJobsLeft));
+        HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true);
+        PlayFab.LocalServer.ServerAccount account = PlayFab.LocalServer.PlayFabServer.CurrentPlayer;
+        Assert.Equal("Rp. 100,000", Field<Text>(header, "playerMoney").text);
+
+        account.SetCurrency("RP", 1234567);
+        EventManager.TriggerEvent(new BackendEvent.LoadCurrency(r => { }, null));
+        StandIn.RunFrames(3);
+        Assert.Equal("Rp. 1,234,567", Field<Text>(header, "playerMoney").text);
+
+        GameObject badge = Field<GameObject>(header, "Notif");
+        Text sideJobsLeft = Field<Text>(header, "AvailableSideJobsText");
+        header.ResetData();
+        StandIn.RunFrames(3);
+        Assert.Equal("5", sideJobsLeft.text);
+        Assert.True(badge.activeSelf);
+        account.SideJobsDone = 5;
+        header.ResetData();
+        StandIn.RunFrames(3);
+        Assert.Equal("0", sideJobsLeft.text);
+        Assert.False(badge.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The header's leaderboard button opens the wealth boards: the first tab loads the all-time board,
+    /// the sort dropdown switches to the monthly and weekly boards, each from its own statistic on
+    /// the server; the toggle loads the entries around the player.
+    /// </summary>
+    [Fact]
+    public void LeaderboardLoadsEachWealthBoardFromTheServer()
+    {
+        LeaderboardMenu board = null;
+        StartGame(nameof(LeaderboardLoadsEachWealthBoardFromTheServer), holder =>
+        {
+            board = Menu<LeaderboardMenu>(holder, MenuNames.LeaderboardMenu);
+            board.ItemCount = 3;
+            board.ToggleArroundPlayer = Add<Toggle>(board.transform, "AroundPlayer");
+            Dropdown sort = Add<Dropdown>(board.transform, "Sort");
+            sort.AddOptions(new System.Collections.Generic.List<string> { "All", "Month", "Week" });
+            LeaderboardTabMenu[] tabs = new LeaderboardTabMenu[3];
+            for (int i = 0; i < 3; i++)
+            {
+                tabs[i] = Add<LeaderboardTabMenu>(board.transform, "Tab" + i, false);
+                tabs[i].Menu = board;
+                tabs[i].SortDropdown = sort;
+                tabs[i].SortIndex = i;
+                tabs[i].ThisLeaderboard = (LeaderboardMenu.ActiveLeaderboard)i;
+                tabs[i].ContentParent = new GameObject("Rows");
+                tabs[i].ContentParent.transform.SetParent(tabs[i].transform, false);
+                for (int row = 0; row < 3; row++)
+                {
+                    Transform r = Add<Transform>(tabs[i].ContentParent.transform, "Row" + row);
+                    Add<Text>(Add<Transform>(r, "Name"), "Text");
+                    Add<Text>(Add<Transform>(r, "Value"), "Text");
+                }
+                tabs[i].gameObject.SetActive(true);
+            }
+            board.TabKekayaanAllTime = tabs[0];
+            board.TabKekayaanBulanan = tabs[1];
+            board.TabKekayaanMingguan = tabs[2];
+        });
+        PlayFab.LocalServer.PlayFabServer.CurrentPlayer.DisplayName = "Me";
+        foreach (var (name, stat, value) in new[] { ("Budi", "Kekayaan", 900000), ("Sari", "Kekayaan", 2500000), ("Ani", "Kekayaan", 500000), ("Budi", "KekayaanBulanan", 400000), ("Sari", "KekayaanMingguan", 70000) })
+        {
+            var player = PlayFab.LocalServer.PlayFabServer.Accounts.FirstOrDefault(a => a.DisplayName == name);
+            if (player == null)
+            {
+                player = PlayFab.LocalServer.PlayFabServer.CreateAccount(name);
+                player.DisplayName = name;
+                player.Statistics.Clear();
+            }
+            player.Statistics[stat] = new System.Collections.Generic.KeyValuePair<int, int>(value, PlayFab.LocalServer.PlayFabServer.Period(stat));
+        }
+        string[] Rows(LeaderboardTabMenu tab) => tab.ContentParent.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+        HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true);
+
+        Field<Button>(header, "leaderboardButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Equal(MenuNames.LeaderboardMenu, TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
+        Assert.Equal(new[] { "1. Sari", "Rp. 2,500,000", "2. Budi", "Rp. 900,000", "3. Ani", "Rp. 500,000" }, Rows(board.TabKekayaanAllTime));
+        Assert.False(TitleScreenController.Instance.menu.loadingListener.PlainLoading.activeSelf);
+        board.ToggleArroundPlayer.isOn = true;
+        StandIn.RunFrames(3);
+        Assert.Equal(new[] { "2. Budi", "Rp. 900,000", "3. Ani", "Rp. 500,000", "4. Me", "Rp. 100,000" }, Rows(board.TabKekayaanAllTime));
+        board.ToggleArroundPlayer.isOn = false;
+
+        board.TabKekayaanAllTime.SortDropdown.value = 1;
+        StandIn.RunFrames(3);
+        Assert.False(board.TabKekayaanAllTime.gameObject.activeSelf);
+        Assert.Equal(new[] { "1. Budi", "Rp. 400,000", "2. Me", "Rp. 100,000" }, Rows(board.TabKekayaanBulanan));
+        board.TabKekayaanAllTime.SortDropdown.value = 2;
+        StandIn.RunFrames(3);
+        Assert.Equal(new[] { "1. Me", "Rp. 100,000", "2. Sari", "Rp. 70,000" }, Rows(board.TabKekayaanMingguan));
         Assert.Empty(Debug.Exceptions);
     }
 }
