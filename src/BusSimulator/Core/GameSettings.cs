@@ -75,12 +75,12 @@ namespace BusSimulator.Core
 
         public void Load()
         {
-            // Missing string keys read as an empty string, and missing int keys read as 0. Bools
-            // use a default of 1, so absent flags come back true.
+            // Missing string keys read as an empty string, and missing int keys read as 0 (the
+            // sensitivity as its default, 50). Bools use a default of 1, so absent flags come back true.
             this.gameSetting = PlayerPrefs.GetString("sGameSetting");
 
             this.steerID = PlayerPrefs.GetString("sSteerId");
-            this.steerSensitivity = PlayerPrefs.GetInt("sSensitivity");
+            this.steerSensitivity = PlayerPrefs.GetInt("sSensitivity", 50);
             this.steerLeft = PlayerPrefs.GetInt("sSteerLeft", 1) == 1;
 
             this.morningSchedule = PlayerPrefs.GetInt("sMorning", 1) == 1;
