@@ -518,4 +518,105 @@ public class MenuTests
         Assert.Equal(new[] { "1. Me", "Rp. 100,000", "2. Sari", "Rp. 70,000" }, Rows(board.TabKekayaanMingguan));
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The settings menu shows the saved settings (an older save without a sensitivity gets the
+    /// default 50), and going back saves the changes to PlayerPrefs and applies the graphics level.
+    /// </summary>
+    [Fact]
+    public void SettingsMenuShowsSavedSettingsAndSavesChangesOnBack()
+    {
+        SettingsMenu settings = null;
+        GameController gc = StartGame(nameof(SettingsMenuShowsSavedSettingsAndSavesChangesOnBack), holder => settings = AddSettings(holder), () =>
+        {
+            PlayerPrefs.SetString("sGameSetting", "Initialized");
+            PlayerPrefs.SetString("sSteerId", "GameTuning");
+            PlayerPrefs.SetInt("sTrafficDensity", 1);
+        });
+        MainMenu main = (MainMenu)TitleScreenController.Instance.menuHolder.GetCurrentMenu().Controller;
+
+        Field<Button>(main, "settingButton").onClick.Invoke();
+        Assert.Equal(50f, settings.sensitivitySlider.value);
+        Assert.True(settings.steerTypeToggleGroup.transform.GetChild(1).GetComponent<Toggle>().isOn);
+        Assert.True(settings.graphicToggleGroup.transform.Find("Toggle" + GameSettings.Medium).GetComponent<Toggle>().isOn);
+        Assert.True(settings.trafficDensityToggle[1].isOn);
+
+        settings.sensitivitySlider.value = 73.6f;
+        settings.trafficDensityToggle[2].isOn = true;
+        settings.steerLeftToggle.isOn = false;
+        settings.OnQualityChange(GameSettings.High);
+        Input.StandInSetKey(KeyCode.Escape, true);
+        StandIn.RunFrames(2);
+
+        Assert.False(settings.gameObject.activeSelf);
+        Assert.Equal(73, PlayerPrefs.GetInt("sSensitivity"));
+        Assert.Equal(2, PlayerPrefs.GetInt("sTrafficDensity"));
+        Assert.Equal(0, PlayerPrefs.GetInt("sSteerLeft"));
+        Assert.Equal(GameSettings.High, PlayerPrefs.GetInt("sGraphic"));
+        Assert.Equal(GameSettings.High, QualitySettings.GetQualityLevel());
+        Assert.Equal(73, gc.player.settings.steerSensitivity);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The resolution list shows the listed sizes plus the current one, selected; picking one sets
+    /// it full screen while the camera keeps the native aspect.
+    /// </summary>
+    [Fact]
+    public void ScreenResolutionChangerListsSizesAndKeepsTheNativeAspect()
+    {
+        StartGame(nameof(ScreenResolutionChangerListsSizesAndKeepsTheNativeAspect));
+        ScreenResolutionChanger changer = Add<ScreenResolutionChanger>(TitleScreenController.Instance.menu.transform, "Resolution", false);
+        Dropdown dropdown = Add<Dropdown>(changer.transform, "Dropdown");
+        typeof(ScreenResolutionChanger).GetField("screenResolutionsDropdown", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(changer, dropdown);
+        changer.screenResolutions.Add(new ScreenResolutionChanger.ScreenResolution { width = 1920, height = 1080 });
+        changer.screenResolutions.Add(new ScreenResolutionChanger.ScreenResolution { width = 960, height = 540 });
+        changer.gameObject.SetActive(true);
+        StandIn.RunFrames(1);
+
+        Assert.Equal(new[] { "1920x1080", "960x540", "1280x720" }, dropdown.options.Select(o => o.text));
+        Assert.Equal(2, dropdown.value);
+        dropdown.value = 1;
+        Assert.Equal(960, Screen.width);
+        Assert.Equal(540, Screen.height);
+        Assert.True(Screen.fullScreen);
+        Assert.Equal(1280f / 720f, Camera.main.aspect, 3);
+        Assert.Equal(1280f, PlayerPrefs.GetFloat("NativeWidth"));
+    }
+
+    /// <summary>
+    /// The pause menu pauses the game while open, shows the plain exit outside a multiplayer room,
+    /// hides the ad slot without ads, and closing it resumes the game.
+    /// </summary>
+    [Fact]
+    public void PauseMenuPausesUntilClosed()
+    {
+        GameController gc = StartGame(nameof(PauseMenuPausesUntilClosed));
+        RestMenuContainer pause = Add<RestMenuContainer>(TitleScreenController.Instance.menu.transform, "RestMenu", false);
+        Transform t = pause.transform;
+        pause.panel = Add<RectTransform>(t, "Panel");
+        pause.panel.sizeDelta = new Vector2(300, 264.8f);
+        pause.closeButton = Add<Button>(t, "Close");
+        pause.backButton = Add<Button>(t, "Back");
+        pause.settingButton = Add<Button>(t, "Setting");
+        pause.exitButton = Add<Button>(t, "Exit", false);
+        pause.exitMultiplayerButton = Add<Button>(t, "ExitMultiplayer");
+        pause.floatUnitButton = Add<Button>(t, "FloatUnit");
+        pause.reportLiveryButton = Add<Button>(t, "ReportLivery");
+        pause.uiPositioner = Add<UIPositioner>(t, "Positioner");
+        gc.GameState = GameState.ON_GOING;
+
+        pause.gameObject.SetActive(true);
+        StandIn.RunFrames(1);
+        Assert.Same(GameState.ON_PAUSED, gc.GameState);
+        Assert.True(pause.exitButton.gameObject.activeSelf);
+        Assert.False(pause.exitMultiplayerButton.gameObject.activeSelf || pause.reportLiveryButton.gameObject.activeSelf || pause.floatUnitButton.gameObject.activeSelf);
+        Assert.Equal(200f, pause.panel.sizeDelta.y);
+
+        pause.closeButton.onClick.Invoke();
+        Assert.False(pause.gameObject.activeSelf);
+        Assert.Same(GameState.ON_GOING, gc.GameState);
+        Assert.Same(GameState.NOT_STARTED, gc.GameState.Back());
+        Assert.Empty(Debug.Exceptions);
+    }
 }
