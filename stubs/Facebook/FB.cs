@@ -74,7 +74,8 @@ namespace Facebook.Unity
                 else
                 {
                     signedIn = user;
-                    AccessToken.CurrentAccessToken = new AccessToken(Guid.NewGuid().ToString("N"), user.id);
+                    // The token string is the user's id, as the PlayFab stand-in reads Facebook tokens.
+                    AccessToken.CurrentAccessToken = new AccessToken(user.id, user.id);
                     result.AccessToken = AccessToken.CurrentAccessToken;
                 }
                 if (callback != null) callback(result);
