@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BusSimulator.Backend.Client;
+using BusSimulator.BackendController;
+using Facebook.Unity;
+using Host;
+using PlayFab.LocalServer;
+using UnityEngine;
+using Xunit;
+
+public class SignInTests
+{
+    /// <summary>Sets the engine up on the test's own folder; prepare runs before the scene is built (server accounts, prefs).</summary>
+    static GameController Boot(string name, Action prepare = null, bool signIn = true)
+    {
+        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        MainScene.Setup(dataPath);
+        prepare?.Invoke();
+        GameController gameController = MainScene.Build();
+        if (signIn) Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));
+        StandIn.RunFrames(3);
+        return gameController;
+    }
+
+    static string PopupMessage()
+    {
+        return UnityEngine.Object.FindObjectOfType<PopupListener>().Popup.MessageText.text;
+    }
+
+    [Fact]
+    public void LoginEventsFindTheExistingAccountOrCreateOne()
+    {
+        GameController gameController = Boot(nameof(LoginEventsFindTheExistingAccountOrCreateOne));
+        ServerAccount deviceAccount = PlayFabServer.CurrentPlayer;
+        var codes = new List<Account.LoginResultCode>();
+        int errors = 0;
+
+        EventManager.TriggerEvent(new BackendEvent.DeviceIDLogin(true, false, codes.Add, () => errors++));
+        StandIn.RunFrames(5);
+        Assert.Equal(new[] { Account.LoginResultCode.ExistingAccount }, codes);
+        Assert.Same(deviceAccount, PlayFabServer.CurrentPlayer);
+        Assert.Single(PlayFabServer.Accounts);
+
+        // Nobody accepts the Facebook prompt: the login fails and no account is made.
+        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(false, true, false, false, true, codes.Add, () => errors++));
+        StandIn.RunFrames(5);
+        Assert.Equal(1, errors);
+        Assert.Single(PlayFabServer.Accounts);
+
+        FB.StandInAcceptLogin("fb-1", new Dictionary<string, object> { { "name", "Budi" } });
+        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(true, true, false, false, true, codes.Add, () => errors++));
+        Assert.True(StandIn.RunUntil(() => codes.Count == 2, 100));
+        ServerAccount fbAccount = PlayFabServer.FindByFacebook("fb-1");
+        Assert.Equal(Account.LoginResultCode.NewAccount, codes[1]);
+        Assert.Same(fbAccount, PlayFabServer.CurrentPlayer);
+        Assert.Equal("Budi", AccountController.Instance.FBNameTemp);
+        Assert.Equal(fbAccount.Inventory.Select(i => i.ItemId), gameController.player.inventory.Select(i => i.ItemId));
+
+        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(false, true, false, false, false, codes.Add, () => errors++));
+        Assert.True(StandIn.RunUntil(() => codes.Count == 3, 100));
+        Assert.Equal(Account.LoginResultCode.ExistingAccount, codes[2]);
+        Assert.Equal(2, PlayFabServer.Accounts.Count);
+        Assert.Equal(1, errors);
+        Assert.Empty(UnityEngine.Debug.Exceptions);
+    }
+}
