@@ -839,7 +839,7 @@ namespace BusSimulator.BackendController
                     if (item1.ItemId == item2.ItemId)
                     {
                         hasDuplication = true;
-                        userInventory.Remove(item1);
+                        userInventory.RemoveAt(j--);
                     }
                 }
             }           
