@@ -719,7 +719,7 @@ namespace BusSimulator.BackendController
                 if(payload.UserReadOnlyData.ContainsKey("facebookData"))
                 {
                     data = payload.UserReadOnlyData["facebookData"].Value;
-                    userInfo.ConvertFromJson(data);
+                    userInfo = userInfo.ConvertFromJson(data);
                     userInfo.SaveToPlayerPref();
                     AccountController.Instance.FacebookUserInfo = userInfo;
                 }
