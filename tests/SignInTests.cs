@@ -67,4 +67,37 @@ public class SignInTests
         Assert.Equal(1, errors);
         Assert.Empty(UnityEngine.Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The data load of an account that already played on this device: the login fail-safe mends
+    /// the selected bus, duplicate buses leave the player's inventory (and the server's), and the
+    /// Facebook data record of a linked account reaches the player's prefs.
+    /// </summary>
+    [Fact]
+    public void DataLoadMendsTheAccountAndRestoresFacebookData()
+    {
+        ServerAccount account = null;
+        GameController gameController = Boot(nameof(DataLoadMendsTheAccountAndRestoresFacebookData), () =>
+        {
+            PlayerPrefs.SetString("CustomDeviceID", "device-1");
+            account = PlayFabServer.CreateAccount("device-1", "fb-9");
+            account.GiftGranted = true;
+            foreach (string bus in new[] { "bus02", "bus03", "bus02", "bus03" }) PlayFabServer.Grant(account, "bus-main", bus);
+            account.SetData("BUSSID_SelectedBusId", "bus01");
+            account.SetData("facebookData", "{\"Name\":\"Budi\",\"Email\":\"budi@example.com\"}");
+        });
+
+        Assert.Same(account, PlayFabServer.CurrentPlayer);
+        Assert.Equal("bus02", gameController.player.selectedBusID);
+        Assert.Equal(new[] { "bus02", "bus03" }, account.Inventory.Select(i => i.ItemId));
+        Assert.Equal(new[] { "bus02", "bus03" }, gameController.player.inventory.Select(i => i.ItemId));
+        // The Facebook link is judged from the account info of the previous load, so a reload restores it.
+        bool loaded = false;
+        EventManager.TriggerEvent(new BackendEvent.LoadPlayerData(() => loaded = true, null));
+        Assert.True(StandIn.RunUntil(() => loaded, 100));
+        Assert.Equal("Budi", PlayerPrefs.GetString("FBname"));
+        Assert.Equal("budi@example.com", AccountController.Instance.FacebookUserInfo.Email);
+        Assert.Equal(1, PlayerPrefs.GetInt("GIFT"));
+        Assert.Empty(UnityEngine.Debug.Exceptions);
+    }
 }
