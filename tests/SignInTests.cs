@@ -19,11 +19,21 @@ public class SignInTests
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         MainScene.Setup(dataPath);
+        EventManager.RemoveAllListeners(); // the listeners of an earlier test's (destroyed) objects
         prepare?.Invoke();
         GameController gameController = MainScene.Build();
         if (signIn) Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));
         StandIn.RunFrames(3);
         return gameController;
+    }
+
+    /// <summary>
+    /// No script threw, apart from Popup.SetButton: the host's popup button template has no image
+    /// or label (and a popup is set up while inactive), so each popup stops after its texts.
+    /// </summary>
+    static void AssertNoExceptions()
+    {
+        Assert.Empty(UnityEngine.Debug.Exceptions.Where(e => !e.StackTrace.Contains("Popup.SetButton")));
     }
 
     static string PopupMessage()
@@ -65,7 +75,7 @@ public class SignInTests
         Assert.Equal(Account.LoginResultCode.ExistingAccount, codes[2]);
         Assert.Equal(2, PlayFabServer.Accounts.Count);
         Assert.Equal(1, errors);
-        Assert.Empty(UnityEngine.Debug.Exceptions);
+        AssertNoExceptions();
     }
 
     /// <summary>
@@ -98,6 +108,32 @@ public class SignInTests
         Assert.Equal("Budi", PlayerPrefs.GetString("FBname"));
         Assert.Equal("budi@example.com", AccountController.Instance.FacebookUserInfo.Email);
         Assert.Equal(1, PlayerPrefs.GetInt("GIFT"));
-        Assert.Empty(UnityEngine.Debug.Exceptions);
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// Title data closes the game: maintenance shows the server's notice after the start and
+    /// turns a Facebook login away (no account made); a newer game version asks for an update.
+    /// </summary>
+    [Fact]
+    public void GameStatusGatesShowAPopupAndTurnLoginsAway()
+    {
+        Boot(nameof(GameStatusGatesShowAPopupAndTurnLoginsAway), () =>
+        {
+            PlayFabServer.Data.TitleData["maintenance_mode"] = "1";
+            PlayFabServer.Data.TitleData["maintenance_notice"] = "Back at noon";
+        });
+        Assert.Equal("Back at noon", PopupMessage());
+
+        int errors = 0;
+        FB.StandInAcceptLogin("fb-1", null);
+        EventManager.TriggerEvent(new BackendEvent.FacebookLogin(false, true, false, false, true, code => { }, () => errors++));
+        StandIn.RunFrames(10);
+        Assert.Equal(1, errors);
+        Assert.Null(PlayFabServer.FindByFacebook("fb-1"));
+
+        Boot(nameof(GameStatusGatesShowAPopupAndTurnLoginsAway), () => PlayFabServer.Data.TitleData["game_version"] = "2");
+        Assert.Equal(GameController.Instance.GetLanguage("popup_newversion"), PopupMessage());
+        AssertNoExceptions();
     }
 }
