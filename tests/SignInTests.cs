@@ -5,10 +5,12 @@ using System.Linq;
 using System.Reflection;
 using BusSimulator.Backend.Client;
 using BusSimulator.BackendController;
+using BusSimulator.Menu;
 using Facebook.Unity;
 using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SignInTests
@@ -134,6 +136,47 @@ public class SignInTests
 
         Boot(nameof(GameStatusGatesShowAPopupAndTurnLoginsAway), () => PlayFabServer.Data.TitleData["game_version"] = "2");
         Assert.Equal(GameController.Instance.GetLanguage("popup_newversion"), PopupMessage());
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// A banned account: the error reaches the UI log and the ban popup names the device; the
+    /// start goes no further. A login that fails otherwise (a device without an id) goes on
+    /// offline with the player saved in PlayerPrefs.
+    /// </summary>
+    [Fact]
+    public void LoginErrorsShowTheBanOrGoOnOffline()
+    {
+        Text log = null;
+        GameController gameController = Boot(nameof(LoginErrorsShowTheBanOrGoOnOffline), () =>
+        {
+            PlayerPrefs.SetString("CustomDeviceID", "device-1");
+            PlayFabServer.CreateAccount("device-1").Banned = true;
+            GameObject logObject = new GameObject("Log");
+            logObject.SetActive(false);
+            log = logObject.AddComponent<LogListener>().Log = logObject.AddComponent<Text>();
+            logObject.SetActive(true);
+        }, signIn: false);
+        StandIn.RunFrames(30);
+        Assert.False(gameController.firstLoginExecuted);
+        Assert.Contains("1002", log.text);
+        Assert.EndsWith("device id:device-1", PopupMessage());
+        Assert.Null(PlayFabServer.CurrentPlayer);
+
+        gameController = Boot(nameof(LoginErrorsShowTheBanOrGoOnOffline), () =>
+        {
+            PlayerPrefs.SetString("CustomDeviceID", "");
+            PlayerPrefs.SetInt("cash", 1234);
+            PlayerPrefs.SetInt("gold", 7);
+            PlayerPrefs.SetString("busId", "bus03");
+            PlayerPrefs.SetString("name", "Sari");
+        });
+        Assert.Empty(PlayFabServer.Accounts);
+        Assert.Equal(1234, (int)gameController.player.cash);
+        Assert.Equal(7, gameController.player.gold);
+        Assert.Equal("bus03", gameController.player.selectedBusID);
+        Assert.Equal("Sari", AccountController.Instance.PlayerName);
+        Assert.Equal("MainMenu", TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
         AssertNoExceptions();
     }
 }
