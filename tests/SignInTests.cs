@@ -29,6 +29,27 @@ public class SignInTests
         return gameController;
     }
 
+    /// <summary>A menu or panel as the scene holds it (inactive until the caller shows it), its buttons and texts wired.</summary>
+    static T Panel<T>(string name) where T : MonoBehaviour
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        T panel = go.AddComponent<T>();
+        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { go });
+        return panel;
+    }
+
+    /// <summary>Runs frames until done, sleeping between them for replies that come in real time (files, HTTP).</summary>
+    static bool Wait(Func<bool> done)
+    {
+        for (int i = 0; i < 500 && !done(); i++)
+        {
+            StandIn.RunFrames(1);
+            System.Threading.Thread.Sleep(2);
+        }
+        return done();
+    }
+
     /// <summary>
     /// No script threw, apart from Popup.SetButton: the host's popup button template has no image
     /// or label (and a popup is set up while inactive), so each popup stops after its texts.
@@ -177,6 +198,51 @@ public class SignInTests
         Assert.Equal("bus03", gameController.player.selectedBusID);
         Assert.Equal("Sari", AccountController.Instance.PlayerName);
         Assert.Equal("MainMenu", TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
+        AssertNoExceptions();
+    }
+
+    /// <summary>
+    /// The profile menu: a name another player holds is refused and a free one is saved; unlinking
+    /// Facebook clears the link on the server, the saved picture and the buttons.
+    /// </summary>
+    [Fact]
+    public void ProfileSavesTheNameAndUnlinksFacebook()
+    {
+        ServerAccount account = null;
+        string picture = null;
+        Boot(nameof(ProfileSavesTheNameAndUnlinksFacebook), () =>
+        {
+            PlayerPrefs.SetString("CustomDeviceID", "device-1");
+            account = PlayFabServer.CreateAccount("device-1", "fb-9");
+            PlayFabServer.CreateAccount().DisplayName = "Taken";
+            picture = Path.Combine(Application.persistentDataPath, "ProfilePicture.png");
+            File.WriteAllBytes(picture, new Texture2D(2, 2).EncodeToPNG());
+        });
+        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
+        profile.gameObject.SetActive(true);
+        Assert.Equal("ID: " + account.PlayFabId, profile.PlayfabIdText.text);
+        Assert.True(profile.UnlinkFBButton.gameObject.activeSelf);
+
+        profile.PlayerNameInputField.text = "Taken";
+        profile.SavePlayerName();
+        StandIn.RunFrames(10);
+        Assert.Null(account.DisplayName);
+        Assert.Equal(GameController.Instance.GetLanguage("profilemenu_savedisplayname_namenotavailable"), PopupMessage());
+        Assert.True(profile.SetPlayerNameButton.interactable);
+
+        profile.PlayerNameInputField.text = "Sari";
+        profile.SavePlayerName();
+        StandIn.RunFrames(10);
+        Assert.Equal("Sari", account.DisplayName);
+        Assert.Equal("Sari", PlayerPrefs.GetString("name"));
+        Assert.Equal(GameController.Instance.GetLanguage("profilemenu_savedisplayname_success"), PopupMessage());
+
+        profile.UnlinkFBButton.onClick.Invoke();
+        StandIn.RunFrames(10);
+        Assert.Null(account.FacebookId);
+        Assert.False(File.Exists(picture));
+        Assert.True(profile.LinkFBButton.gameObject.activeSelf);
+        Assert.False(profile.UnlinkFBButton.gameObject.activeSelf);
         AssertNoExceptions();
     }
 }
