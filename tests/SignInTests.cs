@@ -245,4 +245,41 @@ public class SignInTests
         Assert.False(profile.UnlinkFBButton.gameObject.activeSelf);
         AssertNoExceptions();
     }
+
+    /// <summary>
+    /// Opening the link menu when the Facebook user has no account of their own links them to the
+    /// player's account; their profile is fetched, its picture saved as ProfilePicture.png and
+    /// shown, and their data stored on the server.
+    /// </summary>
+    [Fact]
+    public void LinkMenuLinksFacebookAndShowsTheProfilePicture()
+    {
+        Boot(nameof(LinkMenuLinksFacebookAndShowsTheProfilePicture));
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        string source = Path.Combine(Application.persistentDataPath, "fb.png");
+        File.WriteAllBytes(source, new Texture2D(4, 3).EncodeToPNG());
+        FB.StandInAcceptLogin("fb-5", new Dictionary<string, object>
+        {
+            { "name", "Budi" },
+            { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", "file://" + source } } } } },
+        });
+        DisplayPicture display = Panel<DisplayPicture>("DisplayPicture");
+        display.gameObject.SetActive(true);
+        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
+        profile.gameObject.SetActive(true);
+        LinkFBMenu linkMenu = Panel<LinkFBMenu>("LinkFBMenu");
+        linkMenu.ProfileMenu = profile;
+
+        linkMenu.gameObject.SetActive(true);
+        Assert.True(Wait(() => account.GetData("facebookData") != null));
+        Assert.Equal("fb-5", account.FacebookId);
+        Assert.Contains("Budi", account.GetData("facebookData"));
+        Assert.Equal(GameController.Instance.GetLanguage("popup_linkfb_sukses"), PopupMessage());
+        Assert.True(profile.UnlinkFBButton.gameObject.activeSelf);
+        Assert.Equal(4, display.DisplayPhoto.sprite.texture.width);
+        Texture2D saved = new Texture2D(2, 2);
+        saved.LoadImage(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "ProfilePicture.png")));
+        Assert.Equal(3, saved.height);
+        AssertNoExceptions();
+    }
 }
