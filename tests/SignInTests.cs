@@ -282,4 +282,60 @@ public class SignInTests
         Assert.Equal(3, saved.height);
         AssertNoExceptions();
     }
+
+    /// <summary>
+    /// The Facebook user already has an account: the link menu logs back in by device and offers
+    /// the choice; option A drops the device's account (it has no Facebook link), moves this device
+    /// to the Facebook account and loads its player. Logging out of Facebook from the dialogue
+    /// then signs Facebook out before the caller goes on.
+    /// </summary>
+    [Fact]
+    public void LinkNewFacebookAccountMovesTheDeviceToIt()
+    {
+        ServerAccount fbAccount = null;
+        Boot(nameof(LinkNewFacebookAccountMovesTheDeviceToIt), () =>
+        {
+            fbAccount = PlayFabServer.CreateAccount(facebookId: "fb-7");
+            fbAccount.GiftGranted = true;
+            fbAccount.DisplayName = "Budi";
+            fbAccount.SetCurrency("RP", 5000);
+            PlayFabServer.Grant(fbAccount, "bus-main", "bus03");
+        });
+        ServerAccount deviceAccount = PlayFabServer.CurrentPlayer;
+        string picture = Path.Combine(Application.persistentDataPath, "fb.png");
+        File.WriteAllBytes(picture, new Texture2D(2, 2).EncodeToPNG());
+        FB.StandInAcceptLogin("fb-7", new Dictionary<string, object>
+        {
+            { "name", "Budi K" },
+            { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", "file://" + picture } } } } },
+        });
+        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
+        LinkFBMenu linkMenu = Panel<LinkFBMenu>("LinkFBMenu");
+        linkMenu.ProfileMenu = profile;
+        linkMenu.gameObject.SetActive(true);
+        StandIn.RunFrames(20);
+        Assert.Equal("Budi K", linkMenu.FBnameText.text);
+        Assert.Same(deviceAccount, PlayFabServer.CurrentPlayer);
+
+        linkMenu.transform.Find("LinkNewFBButton").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Wait(() => !linkMenu.gameObject.activeSelf));
+        StandIn.RunFrames(2);
+        Assert.DoesNotContain(deviceAccount, PlayFabServer.Accounts);
+        Assert.Equal(deviceAccount.AndroidDeviceId, fbAccount.AndroidDeviceId);
+        Assert.Same(fbAccount, PlayFabServer.CurrentPlayer);
+        Assert.Equal(5000, (int)GameController.Instance.player.cash);
+        Assert.Equal("Budi", profile.PlayerNameInputField.text);
+        Assert.Equal(GameController.Instance.GetLanguage("popup_linkfb_sukses"), PopupMessage());
+
+        LogoutFBDialogue dialogue = Panel<LogoutFBDialogue>("LogoutFBDialogue");
+        dialogue.gameObject.SetActive(true);
+        bool signedOutFirst = false;
+        EventManager.TriggerEvent(new UIEvent.ShowLogoutFBDialogue(LogoutFBDialogue.LogoutText.LoginWithOtherFB, () => signedOutFirst = !FB.IsLoggedIn));
+        Assert.True(dialogue.Dialogue.activeSelf);
+        Assert.Equal("LoginWithOtherFB", dialogue.Text.text);
+        dialogue.Yes();
+        Assert.True(signedOutFirst);
+        Assert.False(dialogue.Dialogue.activeSelf);
+        AssertNoExceptions();
+    }
 }
