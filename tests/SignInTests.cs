@@ -64,6 +64,10 @@ public class SignInTests
         return UnityEngine.Object.FindObjectOfType<PopupListener>().Popup.MessageText.text;
     }
 
+    /// <summary>
+    /// Login events after the start: the device finds its account; a Facebook prompt nobody accepts
+    /// fails; an accepted one creates the Facebook account and loads it, and finds it the next time.
+    /// </summary>
     [Fact]
     public void LoginEventsFindTheExistingAccountOrCreateOne()
     {
