@@ -719,7 +719,7 @@ namespace BusSimulator.BackendController
                 if(payload.UserReadOnlyData.ContainsKey("facebookData"))
                 {
                     data = payload.UserReadOnlyData["facebookData"].Value;
-                    userInfo.ConvertFromJson(data);
+                    userInfo = userInfo.ConvertFromJson(data);
                     userInfo.SaveToPlayerPref();
                     AccountController.Instance.FacebookUserInfo = userInfo;
                 }
@@ -839,7 +839,7 @@ namespace BusSimulator.BackendController
                     if (item1.ItemId == item2.ItemId)
                     {
                         hasDuplication = true;
-                        userInventory.Remove(item1);
+                        userInventory.RemoveAt(j--);
                     }
                 }
             }           
