@@ -10,6 +10,7 @@ using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class VehicleTests
 {
@@ -31,11 +32,12 @@ public class VehicleTests
     /// prefab holds it) and the UIController prefab with its controller rig and dashboard; then
     /// runs the first frames with the game on going.
     /// </summary>
-    static Gameplay Build(string name)
+    static Gameplay Build(string name, System.Action<Gameplay> prefab = null)
     {
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         MainScene.Setup(dataPath);
+        EventManager.RemoveAllListeners();
         var g = new Gameplay();
 
         GameObject controller = new GameObject("GameController");
@@ -90,7 +92,11 @@ public class VehicleTests
         g.audio.turnSignal.turnSignalAudioSource = Child<AudioSource>(g.bus, "Signal");
         g.audio.klaxon.klaxonAudioSource = Child<AudioSource>(g.bus, "Klaxon");
         g.audio.wind.windAudioSource = Child<AudioSource>(g.bus, "Wind");
+        g.audio.engine.audioSource.clip = Resources.Load<AudioClip>("Sounds/engine");
         g.audio.klaxon.standardKlaxonAudio = Resources.Load<AudioClip>("Sounds/klaxon");
+        Child<EVP.VehicleViewConfig>(g.bus, "View").driverView = Child<Transform>(g.bus, "DriverView");
+        g.fx.rearCameraLeft.gameObject.SetActive(false);
+        g.fx.rearCameraRight.gameObject.SetActive(false);
         EVP.VehicleController vehicle = g.bus.GetComponent<EVP.VehicleController>();
         vehicle.wheels = new EVP.Wheel[4];
         for (int i = 0; i < 4; i++) vehicle.wheels[i] = new EVP.Wheel { wheelCollider = Child<WheelCollider>(g.bus, "Wheel" + i), drive = i >= 2 };
@@ -105,6 +111,9 @@ public class VehicleTests
         g.hud = g.ui.controllerRig.AddComponent<HUDController>();
         g.ui.controllerRig.AddComponent<SteeringController>();
         Wire(g.ui.controllerRig);
+        uiObject.AddComponent<AudioSource>();
+        g.hud.shutterSound = Resources.Load<AudioClip>("Sounds/shutter");
+        g.hud.touchZone.AddComponent<RectTransform>();
         g.hud.cameraButtons = Buttons(g.hud.gameObject, 4);
         g.hud.headlampButtons = Buttons(g.hud.gameObject, 3);
         g.hud.starterButtons = Buttons(g.hud.gameObject, 2);
@@ -128,6 +137,7 @@ public class VehicleTests
             placement.showButton = Child<Button>(placement.panelInfoObject, "Show");
         }
         g.gc.uiController = g.ui;
+        prefab?.Invoke(g);
 
         g.bus.SetActive(true);
         uiObject.SetActive(true);
@@ -222,6 +232,179 @@ public class VehicleTests
         Press(KeyCode.O);
         Assert.Equal(VehicleState.ENGINE_OFF, m.engineState);
         Assert.Equal(VehicleState.SIGNAL_OFF, m.signalStates);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The bus's sounds: the engine starts and runs with the driven wheels, the standard (F12) and
+    /// custom (F1) horns play and are heard by others (PlayTelolet), pressing the same horn stops
+    /// it, an impact plays its clip, the wind follows the speed, and the engine stops with the key.
+    /// </summary>
+    [Fact]
+    public void BusSoundsFollowEngineHornsImpactsAndWind()
+    {
+        Gameplay g = Build(nameof(BusSoundsFollowEngineHornsImpactsAndWind),
+            p => p.gc.PlayerAudio.SetAudio(0, Resources.Load<AudioClip>("Sounds/custom-horn")));
+        BUSSIDVehicleAudio a = g.audio;
+        EVP.VehicleController v = g.bus.GetComponent<EVP.VehicleController>();
+        var heard = new System.Collections.Generic.List<AudioClip>();
+        EventManager.AddListener<GameplayEvent.PlayTelolet>(e => heard.Add(e.playedTelolet));
+
+        Press(KeyCode.O);
+        StandIn.RunSeconds(3f);
+        v.wheelData[2].angularVelocity = v.wheelData[3].angularVelocity = 20f;
+        StandIn.RunSeconds(1f);
+        Assert.True(a.engine.audioSource.isPlaying);
+        Assert.Equal(1, a.simulatedGear);
+        Assert.True(a.engine.audioSource.pitch > a.engine.idlePitch);
+
+        Press(KeyCode.F12);
+        Assert.Same(a.klaxon.standardKlaxonAudio, a.klaxon.klaxonAudioSource.clip);
+        Press(KeyCode.F1);
+        AudioClip custom = g.gc.PlayerAudio.GetAudioClip(0);
+        Assert.Same(custom, a.klaxon.klaxonAudioSource.clip);
+        Assert.True(a.klaxon.klaxonAudioSource.isPlaying);
+        Press(KeyCode.F1);
+        Assert.False(a.klaxon.klaxonAudioSource.isPlaying);
+        Assert.Equal(new[] { a.klaxon.standardKlaxonAudio, custom }, heard);
+
+        a.impacts.hardImpactAudioClip = Resources.Load<AudioClip>("Sounds/impact");
+        v.localImpactVelocity = new Vector3(5f, 0f, 0f);
+        v.isHardImpact = true;
+        v.onImpact();
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.clip == a.impacts.hardImpactAudioClip && s.isPlaying);
+
+        v.cachedRigidbody.velocity = new Vector3(0f, 0f, 16.5f);
+        StandIn.RunFrames(1);
+        Assert.Equal(0.75f, a.wind.windAudioSource.pitch, 3);
+        Assert.Equal(0.25f, a.wind.windAudioSource.volume, 3);
+
+        Press(KeyCode.O);
+        StandIn.RunSeconds(2.5f);
+        Assert.False(a.engine.audioSource.enabled);
+        Assert.False(a.engine.audioSource.isPlaying);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// What the bus shows: speedometer and steering wheel follow the vehicle, the headlamps light
+    /// the lamps and tail lights, the door key swings the doors, the wiper key sweeps the blades,
+    /// and rain puts drops on the windscreen.
+    /// </summary>
+    [Fact]
+    public void BusShowsGaugesLightsDoorsWipersAndRain()
+    {
+        Gameplay g = Build(nameof(BusShowsGaugesLightsDoorsWipersAndRain));
+        BUSSIDVehicleVisualEffects fx = g.fx;
+        EVP.VehicleController v = g.bus.GetComponent<EVP.VehicleController>();
+        fx.speedoActiveAxis = Vector3.forward;
+        fx.speedoMaxValue = 270f;
+        fx.speedoStep = 1f;
+
+        v.speed = 10f;
+        v.steerAngle = v.maxSteerAngle / 2f;
+        StandIn.RunFrames(1);
+        Assert.Equal(10f * 3.6f * g.gc.speedMarkup, fx.speedometer.localEulerAngles.z, 2);
+        Assert.Equal(105f, fx.steeringWheel.localEulerAngles.z, 2);
+
+        Press(KeyCode.Alpha4);
+        Press(KeyCode.Alpha4);
+        Assert.True(fx.farLight.activeSelf);
+        Assert.False(fx.nearLight.activeSelf);
+        Assert.Equal(Color.white * 0.6f, fx.bodyRenderer.materials[fx.cityLightIndex].GetColor("_EmissionColor"));
+
+        Press(KeyCode.T);
+        StandIn.RunSeconds(1.2f);
+        Assert.True(fx.doorAnimator.GetBool(BUSSIDVehicleVisualEffects.DoorAnimParamIsOpen));
+
+        Press(KeyCode.LeftControl, 0);
+        StandIn.RunSeconds(0.5f);
+        Assert.NotEqual(Quaternion.identity, fx.leftWiper.transform.localRotation);
+
+        // The day/night controller's rain manager, whose medium rain raises RainDropped.
+        GameObject tod = new GameObject("TimeOfDay");
+        tod.SetActive(false);
+        g.gc.todController = tod.AddComponent<DayNightController>();
+        BUSSIDRain rain = g.gc.todController.rainManager = Child<BUSSIDRain>(tod, "Rain");
+        rain.rainStates = new RainState[] { rain.rainStop, rain.rainLight, rain.rainMedium, rain.rainHeavy };
+        fx.rainDropsDensityTextures = new[] { new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2) };
+        EventManager.TriggerEvent(new GameplayEvent.RainDropped(rain.rainMedium));
+        StandIn.RunSeconds(0.2f);
+        Assert.Same(fx.rainDropsDensityTextures[1], fx.rainDropMaterial.GetTexture("_RainTex"));
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// SetPause freezes the bus at the next physics step (kinematic, controller and wheels off) and
+    /// resuming gives back its velocity; the pause key toggles it.
+    /// </summary>
+    [Fact]
+    public void PauseFreezesTheBusAndResumeGivesItsVelocityBack()
+    {
+        Gameplay g = Build(nameof(PauseFreezesTheBusAndResumeGivesItsVelocityBack));
+        BUSSIDRigidbodyPause pause = g.bus.GetComponent<BUSSIDRigidbodyPause>();
+        EVP.VehicleController v = g.bus.GetComponent<EVP.VehicleController>();
+        Rigidbody body = v.cachedRigidbody;
+        Press(KeyCode.O);
+        StandIn.RunSeconds(3f);
+        Assert.False(pause.PausedState);
+
+        body.velocity = new Vector3(0f, 0f, 12f);
+        pause.SetPause(true);
+        StandIn.RunFrames(1);
+        Assert.True(pause.PausedState);
+        Assert.True(body.isKinematic);
+        Assert.False(v.enabled);
+        Assert.All(g.bus.GetComponentsInChildren<WheelCollider>(true), w => Assert.False(w.enabled));
+
+        body.velocity = Vector3.zero;   // a frozen body stands still
+        pause.SetPause(false);
+        StandIn.RunFrames(1);
+        Assert.False(pause.PausedState);
+        Assert.False(body.isKinematic);
+        Assert.True(v.enabled);
+        Assert.Equal(new Vector3(0f, 0f, 12f), body.velocity);
+
+        Press(pause.pauseKey);
+        Assert.True(pause.PausedState);
+        Press(pause.pauseKey);
+        Assert.False(pause.PausedState);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The camera key cycles the vehicle camera: the driver view sits at the bus's driver seat
+    /// with the mirrors, driver sound levels and the minimap on the dashboard; the top view looks
+    /// straight down from above the bus. The HUD's camera button follows each change.
+    /// </summary>
+    [Fact]
+    public void CameraKeySwitchesDriverAndTopViews()
+    {
+        Gameplay g = Build(nameof(CameraKeySwitchesDriverAndTopViews));
+        g.bus.transform.position = new Vector3(10f, 0f, 20f);
+        Transform driverSeat = g.bus.GetComponentInChildren<EVP.VehicleViewConfig>().driverView;
+        driverSeat.localPosition = new Vector3(-1f, 2f, 4f);
+        g.audio.engine.idleDriverVolume = 0.2f;
+
+        Press(g.camera.changeCameraKey);
+        Assert.Equal(BUSSIDVehicleCameraController.Mode.DriverView, g.camera.mode);
+        Assert.Equal(1, Shown(g.hud.cameraButtons));
+        Assert.Equal(driverSeat.position, g.camera.transform.position);
+        Assert.True(g.fx.rearCameraLeft.gameObject.activeSelf);
+        Assert.Equal(0.2f, g.audio.engine.idleVolume);
+        Assert.Same(g.ui.mapAttached, g.ui.minimapPlacement);
+        Assert.False(g.ui.mapOnTop.panelInfoObject.activeSelf);
+
+        Press(g.camera.changeCameraKey);
+        Assert.Equal(BUSSIDVehicleCameraController.Mode.FollowTop, g.camera.mode);
+        Assert.Equal(2, Shown(g.hud.cameraButtons));
+        StandIn.RunSeconds(1.5f);
+        Assert.Equal(90f, g.camera.transform.eulerAngles.x, 1);
+        Assert.True(g.camera.transform.position.y > 10f);
+        Assert.Equal(10f, g.camera.transform.position.x, 1);
+        Assert.Equal(5f, Camera.main.nearClipPlane);
+        Assert.False(g.fx.rearCameraLeft.gameObject.activeSelf);
+        Assert.Same(g.ui.mapOnTop, g.ui.minimapPlacement);
         Assert.Empty(Debug.Exceptions);
     }
 }
