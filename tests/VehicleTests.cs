@@ -407,4 +407,86 @@ public class VehicleTests
         Assert.Same(g.ui.mapOnTop, g.ui.minimapPlacement);
         Assert.Empty(Debug.Exceptions);
     }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    /// <summary>
+    /// The player's bus as SpawnPlayer dresses it: the livery goes on the body, glass and doors;
+    /// the parts the player bought spawn in their containers, the spawned tires become the
+    /// physics wheels; the steering follows the player's sensitivity and the wheel's turn.
+    /// </summary>
+    [Fact]
+    public void BusTakesLiveryPartsWheelsAndSteering()
+    {
+        Gameplay g = Build(nameof(BusTakesLiveryPartsWheelsAndSteering));
+        EVP.VehicleController v = g.bus.GetComponent<EVP.VehicleController>();
+
+        GameObject body = new GameObject("Body");
+        body.transform.SetParent(g.bus.transform, false);
+        body.AddComponent<MeshRenderer>().sharedMaterials = Mats(6);
+        BusTexture livery = body.AddComponent<BusTexture>();
+        MeshRenderer door = Child<MeshRenderer>(g.bus, "FrontDoor");
+        door.sharedMaterials = Mats(2);
+        livery.doors = new[] { new BusTexture.MaterialConfig { materialIndex = 0, glassIndex = 1, renderer = door } };
+        livery.decalGlassColor = new Color(1f, 1f, 1f, 0.5f);
+        Texture2D texture = new Texture2D(4, 4, TextureFormat.RGBA32, false);
+        g.bus.GetComponentInChildren<BusTexture>(true).SetLiveryTexture(texture);
+        Material[] bodyMaterials = body.GetComponent<Renderer>().sharedMaterials;
+        Assert.Same(texture, bodyMaterials[livery.liveryIndex].GetTexture("_MainTex"));
+        Assert.Same(texture, bodyMaterials[livery.glassIndex].GetTexture("_DecalTex"));
+        Assert.Equal(livery.decalGlassColor, bodyMaterials[livery.glassIndex].GetColor("_Color"));
+        Assert.Same(texture, door.materials[0].GetTexture("_MainTex"));
+
+        // The catalogue asset's prefabs, the bus prefab's containers and wheel links, the player's purchases.
+        GameObject roofPrefab = new GameObject("RoofRack");
+        GameObject tirePrefab = new GameObject("Tires");
+        tirePrefab.AddComponent<TireObject>().tires = new GameObject[4];
+        for (int i = 0; i < 4; i++) tirePrefab.GetComponent<TireObject>().tires[i] = Child<Transform>(tirePrefab, "Tire" + i).gameObject;
+        Resources.Register("Accessories/RoofRack", roofPrefab);
+        Resources.Register("Accessories/Tires", tirePrefab);
+        VehicleAccessoryList catalogue = g.gc.database.accessoryList;
+        catalogue.accessoryByID["roofrack"] = new Accessory { id = "roofrack", prefab = roofPrefab };
+        catalogue.accessoryByID["tires"] = new Accessory { id = "tires", prefab = tirePrefab };
+        VehicleAccessoryController parts = Child<VehicleAccessoryController>(g.bus, "Accessories");
+        Set(parts, "busID", g.gc.player.selectedBusID);
+        AccessoryContainer roof = Child<AccessoryContainer>(parts.gameObject, "Roof");
+        roof.ID = "roof0";
+        AccessoryContainer wheels = Child<AccessoryContainer>(parts.gameObject, "Wheels");
+        wheels.ID = "tire0";
+        WheelRegistration registration = g.bus.AddComponent<WheelRegistration>();
+        registration.wheelContainers = new WheelContainerReference[4];
+        for (int i = 0; i < 4; i++) registration.wheelContainers[i] = new WheelContainerReference { tireContainerID = "tire0", tireObjectIndex = i, velgContainerID = "velg0" };
+        g.gc.player.busAccessory = new BusAccessoryData();
+        g.gc.player.busAccessory.accModels.Add(new BusAccessoryModel { busID = g.gc.player.selectedBusID, purchaseIDs = { "roofrack-roof0", "tires-tire0" } });
+
+        g.bus.GetComponentInChildren<VehicleAccessoryController>().SetBusAccessories();
+        Assert.Equal("roofrack", roof.SpawnedAccessory.id);
+        Assert.Same(roof.transform, roof.spawnedAccessoryObject.transform.parent);
+        Assert.Equal("tires", wheels.SpawnedAccessory.id);
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.Same(wheels.spawnedAccessoryObject.GetComponent<TireObject>().tires[i].transform, v.wheels[i].wheelTransform);
+        }
+
+        // Sensitivity 100 scales the steering axis by 1.7; turning the wheel fully pulls it back toward 1.
+        g.gc.player.settings.steerSensitivity = 100;
+        g.ui.ApplyPlayerSettings();
+        Input.StandInSetAxis("Horizontal", 0.5f);
+        StandIn.RunFrames(1);
+        Assert.Equal(0.85f, v.steerInput, 3);
+        g.ui.controllerRig.GetComponent<SteeringController>().touchSteeringWheel.value = 1f;
+        StandIn.RunFrames(2);
+        Assert.Equal(0.5f * (1.7f - 0.7f * 10f / 12f), v.steerInput, 3);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    static Material[] Mats(int count)
+    {
+        var materials = new Material[count];
+        for (int i = 0; i < count; i++) materials[i] = new Material((Shader)null);
+        return materials;
+    }
 }
