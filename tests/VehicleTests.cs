@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BusSimulator.CustomEVP;
 using BusSimulator.Modules;
@@ -49,7 +50,13 @@ public class VehicleTests
         Wire(controller);
         g.gc.gameMode = GameMode.FREE_MODE;
         controller.SetActive(true);
+        // The title data the server gave at sign-in.
+        var titleData = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(MainScene.DataFile("titledata.json")));
+        g.gc.database.LoadDatabase(titleData.Properties().ToDictionary(p => p.Name,
+            p => p.Value.Type == Newtonsoft.Json.Linq.JTokenType.String ? (string)p.Value : p.Value.ToString(Newtonsoft.Json.Formatting.None)));
         g.gc.player.selectedBusID = g.gc.database.buses[0].id;
+        g.gc.playerTracks = new System.Collections.Generic.List<MapMenu.MapTrack>();   // the route the map menu chose
+        g.gc.minimapIDs = new System.Collections.Generic.List<string>();
 
         // The route scene's streamer with its traffic (its Awake, which finds the traffic, is the route's job).
         GameObject route = new GameObject("SceneStreamer");
@@ -60,6 +67,14 @@ public class VehicleTests
         typeof(RouteSceneController).GetField("_trafficController", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(g.gc.sceneController, traffic.AddComponent<TrafficController>());
 
+        // The time-of-day prefab with its rain manager (their own start is the weather's job).
+        GameObject tod = new GameObject("TimeOfDay");
+        tod.SetActive(false);
+        g.gc.todController = tod.AddComponent<DayNightController>();
+        BUSSIDRain rain = g.gc.todController.rainManager = Child<BUSSIDRain>(tod, "Rain");
+        rain.gameObject.AddComponent<RainGenerator>();
+        rain.rainStates = new RainState[] { rain.rainStop, rain.rainLight, rain.rainMedium, rain.rainHeavy };
+
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
@@ -69,6 +84,7 @@ public class VehicleTests
         g.bus = new GameObject("Bus");
         g.bus.SetActive(false);
         g.bus.AddComponent<BUSSIDVehicleStandardInput>();
+        g.bus.AddComponent<BusSpeedAnalyzer>();
         g.machine = g.bus.AddComponent<MachineController>();
         g.machine.meterPerLiter = 2000f;
         g.machine.updateInSeconds = 0.5f;
@@ -321,12 +337,7 @@ public class VehicleTests
         StandIn.RunSeconds(0.5f);
         Assert.NotEqual(Quaternion.identity, fx.leftWiper.transform.localRotation);
 
-        // The day/night controller's rain manager, whose medium rain raises RainDropped.
-        GameObject tod = new GameObject("TimeOfDay");
-        tod.SetActive(false);
-        g.gc.todController = tod.AddComponent<DayNightController>();
-        BUSSIDRain rain = g.gc.todController.rainManager = Child<BUSSIDRain>(tod, "Rain");
-        rain.rainStates = new RainState[] { rain.rainStop, rain.rainLight, rain.rainMedium, rain.rainHeavy };
+        BUSSIDRain rain = g.gc.todController.rainManager;
         fx.rainDropsDensityTextures = new[] { new Texture2D(2, 2), new Texture2D(2, 2), new Texture2D(2, 2) };
         EventManager.TriggerEvent(new GameplayEvent.RainDropped(rain.rainMedium));
         StandIn.RunSeconds(0.2f);
@@ -413,6 +424,11 @@ public class VehicleTests
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
     }
 
+    static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
     /// <summary>
     /// The player's bus as SpawnPlayer dresses it: the livery goes on the body, glass and doors;
     /// the parts the player bought spawn in their containers, the spawned tires become the
@@ -488,5 +504,179 @@ public class VehicleTests
         var materials = new Material[count];
         for (int i = 0; i < count; i++) materials[i] = new Material((Shader)null);
         return materials;
+    }
+
+    /// <summary>
+    /// The UIController hub: the player's settings apply to the controls, mirrors and traffic;
+    /// the dashboard shows cash, speed and fuel; the pause key opens the pause menu, F5 offers the
+    /// crane service, and game over offers the way out to the main menu.
+    /// </summary>
+    [Fact]
+    public void UIControllerAppliesSettingsShowsDashboardAndMenus()
+    {
+        Gameplay g = Build(nameof(UIControllerAppliesSettingsShowsDashboardAndMenus));
+        HUDController hud = g.hud;
+        Transform accel = Child<Transform>(hud.dynamicController, "AccelRegion");
+        accel.localPosition = new Vector3(300f, -100f, 0f);
+        var popups = new System.Collections.Generic.List<PopupParam>();
+        EventManager.AddListener<UIEvent.ShowPopup>(e => popups.Add(e.parameter));
+
+        var settings = g.gc.player.settings;
+        settings.steerLeft = false;
+        settings.steerID = "GameTuning";
+        settings.trafficDensity = 3;
+        settings.leftRearView = false;
+        g.ui.ApplyPlayerSettings();
+        Assert.Equal(new Vector3(-300f, -100f, 0f), accel.localPosition);
+        Assert.False(hud.hornButton.activeSelf);
+        Assert.True(hud.nativeUnit.gameObject.activeSelf);
+        Assert.True(g.ui.controllerRig.GetComponent<InputRig>().GetSwitchState("GameTuning"));
+        Assert.Equal(TrafficController.Density.High, g.gc.sceneController.Traffic.density);
+        Assert.Equal("leftOff", g.fx.bodyMeshRenderer.sharedMaterials[g.fx.leftRearviewMatIndex].name);
+        Assert.Equal("rightOn", g.fx.bodyMeshRenderer.sharedMaterials[g.fx.rightRearviewMatIndex].name);
+
+        g.gc.player.cash = 1234567;
+        g.bus.GetComponent<EVP.VehicleController>().speed = 10f;
+        StandIn.RunFrames(1);
+        Assert.Equal("1.234.567", g.ui.mapOnTop.cashText.text);
+        Assert.Equal("47", g.ui.mapOnTop.speedText.text);
+        Assert.Equal("67", g.ui.mapOnTop.fuelText.text);
+
+        Press(KeyCode.P);
+        Assert.True(g.ui.pauseMenu.activeSelf);
+        Press(KeyCode.F5);
+        Assert.Equal(g.gc.GetLanguage("popuptitle_craneservice"), popups[popups.Count - 1].title);
+
+        EventManager.TriggerEvent(new GameplayEvent.GameOver());
+        PopupParam gameOver = popups[popups.Count - 1];
+        Assert.Equal(g.gc.GetLanguage("popuptitle_gameover"), gameOver.title);
+        gameOver.actions[0].Action();
+        StandIn.RunFrames(2);
+        Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.True(g.bus == null);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The V key steps the touch HUD through its presets: normal, low (dimmed), invisible, and
+    /// back to normal; the controls and the signal indicators take each preset's look.
+    /// </summary>
+    [Fact]
+    public void VKeyStepsTheHUDThroughNormalLowAndInvisible()
+    {
+        Gameplay g = Build(nameof(VKeyStepsTheHUDThroughNormalLowAndInvisible), p =>
+            Child<TouchButtonSpriteAnimator>(Child<Transform>(p.hud.dynamicController, "AccelRegion").gameObject, "Pedal"));
+        TouchButtonSpriteAnimator pedal = g.hud.dynamicController.GetComponentInChildren<TouchButtonSpriteAnimator>();
+        Assert.Equal(1f, pedal.spriteNeutral.color.a);
+        Assert.Equal(Color.white, g.hud.signalLeftAnimator.spriteNeutral.color);
+
+        Press(KeyCode.V);
+        Assert.Equal(0.3f, pedal.spriteNeutral.color.a, 3);
+        Assert.Equal(0.3f, g.hud.nativeUnit.color.a, 3);
+        Assert.Equal(new Color(1f, 1f, 1f, 0.3f), g.hud.signalLeftAnimator.spriteNeutral.color);
+
+        Press(KeyCode.V);
+        Assert.Equal(0f, pedal.spriteNeutral.color.a);
+        Assert.Equal(Color.clear, g.hud.signalLeftAnimator.spriteNeutral.color);
+
+        Press(KeyCode.V);
+        Assert.Equal(1f, pedal.spriteNeutral.color.a);
+        Assert.Equal(Color.white, g.hud.signalRightAnimator.spriteNeutral.color);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The minimap places the bus marker and the route's signs from world positions and turns
+    /// with the bus; the dashboard's hide button slides the info panel away and shows the show
+    /// button, which brings it back.
+    /// </summary>
+    [Fact]
+    public void MinimapFollowsTheBusAndItsPanelHidesAndShows()
+    {
+        Gameplay g = Build(nameof(MinimapFollowsTheBusAndItsPanelHidesAndShows));
+        GameObject panel = new GameObject("MinimapPanel");
+        MinimapUI minimap = Child<MinimapUI>(panel, "MinimapCameraUI");
+        Wire(minimap.gameObject);
+        foreach (string field in new[] { "_MapImageContainer", "_MinimapContainer", "_SignsContainer", "_MinimapRotationContainer", "_CharacterMarker" })
+        {
+            Set(minimap, field, Child<RectTransform>(minimap.gameObject, field));
+        }
+        Image map = Get<Image>(minimap, "_MapImage");
+        map.rectTransform.sizeDelta = new Vector2(1000f, 500f);
+        MinimapData data = ScriptableObject.CreateInstance<MinimapData>();
+        data.signs.Add(new SignModel { Tag = "toll" });
+        data.minimaps.Add(new MinimapModel
+        {
+            ID = "jakarta",
+            CornerData = new TextAsset("{\"Corner\":{\"BottomLeft\":{\"x\":0,\"y\":0},\"TopRight\":{\"x\":200,\"y\":100},\"BottomRight\":{\"x\":200,\"y\":0}},"
+                + "\"Signs\":[{\"Tag\":\"toll\",\"Position\":{\"x\":100,\"y\":50}}]}")
+        });
+        StandIn.RunFrames(1);
+
+        g.bus.transform.position = new Vector3(50f, 0f, 25f);
+        g.bus.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        minimap.Init(data, "jakarta", g.bus.transform);
+        StandIn.RunFrames(1);
+        RectTransform marker = Get<RectTransform>(minimap, "_CharacterMarker");
+        Assert.Equal(new Vector2(250f, 125f), marker.anchoredPosition);
+        Assert.Equal(270f, marker.localRotation.eulerAngles.z, 1);
+        RectTransform sign = (RectTransform)Get<RectTransform>(minimap, "_SignsContainer").GetChild(0);
+        Assert.Equal("toll", sign.name);
+        Assert.Equal(new Vector2(500f, 250f), sign.anchoredPosition);
+
+        UpperRight top = g.ui.mapOnTop;
+        top.panelInfoObject.transform.position = new Vector3(0f, 900f, 0f);
+        top.Initialize();
+        top.hideButton.onClick.Invoke();
+        StandIn.RunSeconds(1f);
+        Assert.Equal(-900f, top.panelInfoObject.transform.position.y, 1);
+        Assert.True(top.showButton.gameObject.activeSelf);
+        top.showButton.onClick.Invoke();
+        StandIn.RunSeconds(1.2f);
+        Assert.Equal(900f, top.panelInfoObject.transform.position.y, 1);
+        Assert.False(top.showButton.gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The zoom slider moves the camera along its axis and puts it back when the slider closes;
+    /// the game timer counts a convoy's time down in multiplayer and hides itself in other modes.
+    /// </summary>
+    [Fact]
+    public void ZoomSliderMovesTheCameraAndTimerCountsDownInMultiplayer()
+    {
+        Gameplay g = Build(nameof(ZoomSliderMovesTheCameraAndTimerCountsDownInMultiplayer));
+        Camera zoomed = Child<Camera>(g.ui.gameObject, "ZoomCamera");
+        zoomed.transform.localPosition = new Vector3(0f, 0f, -10f);
+        zoomed.gameObject.AddComponent<CameraZoom>();
+        GameObject sliderObject = new GameObject("ZoomSlider");
+        sliderObject.SetActive(false);
+        Slider slider = sliderObject.AddComponent<Slider>();
+        slider.minValue = -20f;
+        slider.maxValue = 0f;
+        sliderObject.AddComponent<ZoomSlider>();
+        sliderObject.SetActive(true);
+        slider.value = -4f;
+        Assert.Equal(-4f, zoomed.transform.localPosition.z);
+        sliderObject.SetActive(false);
+        Assert.Equal(-10f, zoomed.transform.localPosition.z);
+
+        TMPro.TextMeshProUGUI text = Child<TMPro.TextMeshProUGUI>(g.ui.dashboardCanvas, "Timer");
+        GameObject timerObject = text.gameObject;
+        GameTimer freeTimer = timerObject.AddComponent<GameTimer>();
+        Set(freeTimer, "TimerText", text);
+        StandIn.RunFrames(1);
+        Assert.False(timerObject.activeSelf);
+
+        g.gc.gameMode = GameMode.MULTIPLAYER_MODE;
+        GameMode.MULTIPLAYER_MODE.mode = MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY;
+        GameMode.MULTIPLAYER_MODE.SetCurrentTime();
+        Object.Destroy(freeTimer);
+        StandIn.RunFrames(1);
+        timerObject.SetActive(true);
+        Set(timerObject.AddComponent<GameTimer>(), "TimerText", text);
+        StandIn.RunSeconds(0.2f);
+        Assert.Matches("^0(0:59:5[0-9]|1:00:00)$", text.text);
+        Assert.Empty(Debug.Exceptions);
     }
 }
