@@ -4,6 +4,7 @@ using System.Reflection;
 using BusSimulator.BackendController;
 using BusSimulator.Menu;
 using UnityEngine;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -24,6 +25,8 @@ namespace Host
             dataPath = dataPath ?? Environment.GetEnvironmentVariable("BUS_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "bus-data");
             Directory.CreateDirectory(dataPath);
             StandIn.Reset(dataPath);
+            // A new start: no script's listener from an earlier run is left on the game's events.
+            EventManager.RemoveAllListeners();
             return dataPath;
         }
 
@@ -54,15 +57,27 @@ namespace Host
             titleScreen.menu = menus;
             menus.loadingListener = Child<LoadingListener>(menus.gameObject, "Loading");
             menus.popupText = Child<PopupText>(menus.gameObject, "PopupText");
-            HeaderMenu header = Child<HeaderMenu>(menus.gameObject, "Header");
-            Set(menus, "headerMenu", header);
-            Set(header, "panelEnergy", Child<TTCountdown>(header.gameObject, "Energy"));
             Popup popup = Child<Popup>(menus.gameObject, "Popup");
+            popup.ButtonTemplate = Child<Button>(popup.gameObject, "ButtonTemplate");
+            popup.ButtonTemplate.gameObject.AddComponent<Image>();
+            popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
+            Child<Text>(popup.ButtonTemplate.gameObject, "Label");
             popup.gameObject.SetActive(false);
-            Child<PopupListener>(menus.gameObject, "PopupListener").Popup = popup;
+            PopupListener popupListener = Child<PopupListener>(menus.gameObject, "PopupListener");
+            popupListener.Popup = popup;
 
             MenusHolder holder = Child<MenusHolder>(menus.gameObject, "MenusHolder");
             titleScreen.menuHolder = holder;
+            Set(popupListener, "menusHolder", holder);
+            popup.MenuId = "Popup";
+            popup.DontHideOther = true;
+            holder.Menus.Add(new MenuModel { Id = popup.MenuId, Controller = popup });
+            HeaderMenu header = Child<HeaderMenu>(holder.gameObject, "Header");
+            Set(menus, "headerMenu", header);
+            Set(header, "panelEnergy", Child<TTCountdown>(header.gameObject, "Energy"));
+            header.MenuId = MenuNames.HeaderMenu;
+            header.StaticMenu = header.DontHideOther = true;
+            holder.Menus.Add(new MenuModel { Id = header.MenuId, Controller = header });
             MainMenu mainMenu = Child<MainMenu>(holder.gameObject, "MainMenu");
             mainMenu.MenuId = "MainMenu";
             holder.Menus.Add(new MenuModel { Id = mainMenu.MenuId, Controller = mainMenu });
@@ -106,7 +121,7 @@ namespace Host
         /// texts, images, child objects) an object of its own, as the scene's inspector does.
         /// The game's own components are wired above, by name.
         /// </summary>
-        static void WireEngineFields(GameObject owner)
+        public static void WireEngineFields(GameObject owner)
         {
             Assembly game = typeof(GameController).Assembly;
             foreach (MonoBehaviour behaviour in owner.GetComponents<MonoBehaviour>())

@@ -49,10 +49,6 @@ public class MenuTests
         holderObject.SetActive(true);
         title.menuHolder = holder;
 
-        Popup popup = title.menu.GetComponentInChildren<Popup>(true);
-        popup.ButtonTemplate.gameObject.AddComponent<Image>();
-        Add<Text>(popup.ButtonTemplate.transform, "Label");
-
         Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
         StandIn.RunFrames(2);
         return gc;

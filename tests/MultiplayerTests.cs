@@ -267,7 +267,7 @@ public class MultiplayerTests
         GameObject go = new GameObject(name);
         go.SetActive(false);
         T component = go.AddComponent<T>();
-        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { go });
+        MainScene.WireEngineFields(go);
         return component;
     }
 

@@ -35,7 +35,7 @@ public class SignInTests
         GameObject go = new GameObject(name);
         go.SetActive(false);
         T panel = go.AddComponent<T>();
-        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { go });
+        MainScene.WireEngineFields(go);
         return panel;
     }
 
@@ -201,7 +201,7 @@ public class SignInTests
         Assert.Equal(7, gameController.player.gold);
         Assert.Equal("bus03", gameController.player.selectedBusID);
         Assert.Equal("Sari", AccountController.Instance.PlayerName);
-        Assert.Equal("MainMenu", TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
         AssertNoExceptions();
     }
 

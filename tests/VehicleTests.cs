@@ -166,7 +166,7 @@ public class VehicleTests
     /// <summary>Gives every empty engine or UI reference of the object's game components an object of its own, as the prefab's inspector does.</summary>
     static void Wire(GameObject owner)
     {
-        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { owner });
+        MainScene.WireEngineFields(owner);
     }
 
     static T Child<T>(GameObject parent, string name) where T : Component

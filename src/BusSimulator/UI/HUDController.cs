@@ -43,7 +43,7 @@ namespace BusSimulator.UI
 
         [Header("Screenshot")]
         public AudioClip shutterSound;
-        public KeyCode screenshootKey = KeyCode.F12;
+        public KeyCode screenshootKey = KeyCode.F11;
 
         /// <summary>
         /// True while the bus is near an ad board, which keeps the float unit from being hidden.
