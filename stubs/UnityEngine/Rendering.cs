@@ -161,6 +161,7 @@ namespace UnityEngine
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
         public int maximumLOD { get; set; } = -1;
         public static void SetGlobalFloat(string name, float value) => globals[name] = value;
+        public static float GetGlobalFloat(string name) => globals.TryGetValue(name, out object value) && value is float f ? f : 0f;
         public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
         public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
     }
