@@ -119,7 +119,7 @@ public class BUSSIDRain : MonoBehaviour
             {
                 var trigger = rainCore.trigger;
 
-                if (!trigger.enabled)
+                if (trigger.enabled)
                     trigger.enabled = false;
             }
         }
