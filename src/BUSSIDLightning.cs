@@ -162,8 +162,9 @@ public class BUSSIDLightning : MonoBehaviour
                     else
                     {
                         // Once this group's strikes are used up, this picks a new spawn time and
-                        // strike count.
+                        // strike count, and the group ends until that time.
                         GetSpawnTime();
+                        break;
                     }
                 }
                 while (maxStrike > 0);
