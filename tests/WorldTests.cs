@@ -42,7 +42,7 @@ public class WorldTests
         lightning.transform.SetParent(tod.transform);
         lightning.AddComponent<AudioSource>();
         controller.lightningManager = lightning.AddComponent<BUSSIDLightning>();
-        controller.lightningManager.level = new[] { new Lightning { id = "storm", enabled = true, randomTimeMin = 30, randomTimeMax = 30, groupMaxOccurance = 1, sounds = new[] { Resources.Load<AudioClip>("Sounds/thunder") } } };
+        controller.lightningManager.level = new[] { new Lightning { id = "storm", enabled = true, randomTimeMin = 60, randomTimeMax = 60, groupMaxOccurance = 1, sounds = new[] { Resources.Load<AudioClip>("Sounds/thunder") } } };
         GameObject rain = new GameObject("Rain");
         rain.transform.SetParent(tod.transform);
         rain.AddComponent<AudioSource>();
@@ -158,6 +158,126 @@ public class WorldTests
         Assert.Equal(night, Shader.GetGlobalFloat("_PL_INTENSITY"), 3);
         Assert.Equal(tod.worldTimeHour.ToString("D2"), hour.text);
         Assert.Equal(tod.minutes.ToString("D2"), minute.text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A resumed trip starts from its saved clock; with the time cycle switched off the lighting
+    /// holds that time and the HUD clock hides. Rain pulls fog, sun and sky toward the rain look
+    /// over 5 s.
+    /// </summary>
+    [Fact]
+    public void ResumedTripHoldsItsSavedTimeAndRainDarkensTheDay()
+    {
+        GameController gc = Game(nameof(ResumedTripHoldsItsSavedTimeAndRainDarkensTheDay), Settings(10, 60f));
+        gc.player.settings.timeCycle = false;
+        gc.gameMode.LastState.worldPosition = new Vector3(5f, 0f, 5f);
+        gc.gameMode.LastState.cycleTime = 720f;
+        gc.gameMode.LastRoute.trackIndex = 0;
+        gc.todController.rainManager.state = BUSSIDRain.State.RainLight;
+        GameObject clock = new GameObject("WorldClock");
+        clock.AddComponent<WorldClock>();
+        Wire(clock);
+
+        StandIn.RunSeconds(6f);
+
+        DayNightController tod = gc.todController;
+        Assert.False(clock.activeSelf);
+        Assert.Equal(0.5f, tod.fullDayDelta);
+        Assert.InRange(tod.currentCycleTime, 1075f, 1085f);
+        Assert.False(tod.rainManager.hasStopped);
+        AssertColor(new Color(0.5f, 0.5f, 0.5f), RenderSettings.ambientLight);
+        AssertColor(new Color(0.4f, 0.4f, 0.4f), RenderSettings.fogColor);
+        AssertColor(new Color(0.3f, 0.27f, 0.15f), Sun.instance.GetComponent<Light>().color);
+        Assert.Equal(1f, RenderSettings.skybox.GetFloat("_Blend2"));
+        Assert.Equal(0f, RenderSettings.skybox.GetFloat("_Blend"));
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A fresh trip's rain generator waits for its first rain time on the day clock, rains up to
+    /// the level it drew (the particles and the rain sound come on after the level's transition),
+    /// stops when the duration has passed and schedules the next rain; out of the driver's view
+    /// the rain no longer collides with the bus.
+    /// </summary>
+    [Fact]
+    public void RainComesAtItsTimeReachesItsLevelAndStops()
+    {
+        GameController gc = Game(nameof(RainComesAtItsTimeReachesItsLevelAndStops), Settings(10, 60f));
+        BUSSIDRain rain = gc.todController.rainManager;
+        RainGenerator generator = rain.GetComponent<RainGenerator>();
+        generator.isGenerating = true;
+        generator.firstRandomTimeMin = generator.firstRandomTimeMax = 30f;
+        generator.durationMin = generator.durationMax = 60f;
+        generator.randomTimeMin = generator.randomTimeMax = 500f;
+        int drops = 0;
+        EventManager.AddListener<GameplayEvent.RainDropped>(e => drops++);
+
+        Assert.True(StandIn.RunUntil(() => rain.state != BUSSIDRain.State.Stop, 120));
+        Assert.InRange(gc.todController.currentCycleTime, 628f, 632f);
+        Assert.NotEqual(BUSSIDRain.State.Stop, generator.TargetState);
+        Assert.True(StandIn.RunUntil(() => rain.state == generator.TargetState, 60));
+        StandIn.RunFrames(31);
+        Assert.True(drops > 0);
+        Assert.False(rain.hasStopped);
+        Assert.True(rain.rainCores[0].gameObject.activeSelf);
+        AudioSource sound = rain.GetComponent<AudioSource>();
+        Assert.True(sound.isPlaying && sound.clip.name == "rain");
+
+        EventManager.TriggerEvent(new GameplayEvent.VehicleCameraChanged(BUSSIDVehicleCameraController.Mode.DriverView));
+        Assert.All(rain.rainCores, c => Assert.True(c.trigger.enabled));
+        EventManager.TriggerEvent(new GameplayEvent.VehicleCameraChanged(BUSSIDVehicleCameraController.Mode.FollowTop));
+        Assert.All(rain.rainCores, c => Assert.False(c.trigger.enabled));
+
+        Assert.True(StandIn.RunUntil(() => rain.state == BUSSIDRain.State.Stop, 60));
+        Assert.InRange(gc.todController.currentCycleTime, 685f, 692f);
+        Assert.InRange(generator.timeToRain, 1185f, 1192f);
+        StandIn.RunFrames(31);
+        Assert.True(rain.hasStopped);
+        Assert.False(rain.rainCores[0].gameObject.activeSelf);
+        Assert.Equal(0f, sound.volume);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A trip resumed in a heavy storm keeps its storm (the wave particles come on) and its saved
+    /// lightning time: the sky flashes then and the thunder plays; when the rain stops at its
+    /// saved stop time, the lightning stops with it.
+    /// </summary>
+    [Fact]
+    public void ResumedStormKeepsItsLightningTimeAndStopsAtItsSavedTime()
+    {
+        GameController gc = Game(nameof(ResumedStormKeepsItsLightningTimeAndStopsAtItsSavedTime), Settings(10, 60f));
+        gc.gameMode.LastState.worldPosition = new Vector3(5f, 0f, 5f);
+        gc.gameMode.LastState.cycleTime = 600f;
+        gc.gameMode.LastRoute.trackIndex = 0;
+        JsonDatabase.RainData saved = gc.gameMode.LastRainData;
+        saved.currentState = saved.targetState = BUSSIDRain.State.RainHeavy;
+        saved.timeToChange = 680f;
+        saved.timeToLightning = 650f;
+        saved.isStorm = true;
+        BUSSIDRain rain = gc.todController.rainManager;
+        RainGenerator generator = rain.GetComponent<RainGenerator>();
+        generator.isGenerating = true;
+        generator.randomTimeMin = generator.randomTimeMax = 500f;
+        BUSSIDLightning lightning = gc.todController.lightningManager;
+
+        StandIn.RunFrames(35);
+        Assert.Equal(BUSSIDRain.State.RainHeavy, rain.state);
+        Assert.True(rain.rainHeavy.withStorm);
+        Assert.True(rain.rainCores[2].gameObject.activeSelf);
+        Assert.Equal(650f, lightning.timeToSpawnLightning);
+
+        Assert.True(StandIn.RunUntil(() => RenderSettings.ambientLight == Color.white, 60));
+        Assert.InRange(gc.todController.currentCycleTime, 648f, 652f);
+        StandIn.RunFrames(5);
+        AudioSource thunder = lightning.GetComponent<AudioSource>();
+        Assert.True(thunder.isPlaying && thunder.clip.name == "thunder");
+        Assert.InRange(lightning.timeToSpawnLightning, 708f, 715f);
+
+        Assert.True(StandIn.RunUntil(() => rain.state == BUSSIDRain.State.Stop, 60));
+        Assert.InRange(gc.todController.currentCycleTime, 678f, 682f);
+        Assert.False(StandIn.RunUntil(() => lightning.ambientFlash > 0f, 60));
         Assert.Empty(Debug.Exceptions);
     }
 }
