@@ -68,14 +68,14 @@ public class BODayNightController : Photon.PunBehaviour
 		}
 
 		dayNightController = GameController.Instance.todController;
-		// The copy is taken before timeSpeed is set to 1, so the copy keeps the old speed; from
-		// here on the controller works only on the copy.
+		// From here on the controller works only on the copy, which runs at speed 1; the shared
+		// settings asset keeps its own speed.
 		copiedSettings = new DayNightSettings();
 		copiedSettings.Copy(dayNightController.settings);
 
-		dayNightController.settings.timeSpeed = 1.0f;
-
 		dayNightController.settings = copiedSettings;
+
+		dayNightController.settings.timeSpeed = 1.0f;
 
 		bussidRain = dayNightController.rainManager.GetComponent<BUSSIDRain>();
 		rainGenerator = dayNightController.rainManager.GetComponent<RainGenerator>();
