@@ -280,4 +280,85 @@ public class WorldTests
         Assert.False(StandIn.RunUntil(() => lightning.ambientFlash > 0f, 60));
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The multiplayer time-of-day object as BOGameObjectHandler spawns it (view 5, Init at once),
+    /// once the local player is in a room with another player; the game is under way.
+    /// </summary>
+    static BODayNightController MultiplayerClock(bool master)
+    {
+        PhotonNetwork.ConnectToRegion(CloudRegionCode.eu, "1");
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 60));
+        if (master)
+        {
+            PhotonNetwork.CreateRoom("convoy", new RoomOptions(), null);
+        }
+        else
+        {
+            PhotonStandIn.CreateRemoteRoom("convoy", new RoomOptions(), null, "host", "host-id");
+            PhotonNetwork.JoinRoom("convoy");
+        }
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        if (master) PhotonStandIn.AddRemotePlayer("guest", "guest-id");
+        GameController.Instance.GameState = GameState.ON_GOING;
+        GameObject clock = new GameObject("TimeOfDayController_Multiplayer");
+        clock.AddComponent<PhotonView>();
+        BODayNightController controller = clock.AddComponent<BODayNightController>();
+        controller.Init();
+        clock.GetComponent<PhotonView>().viewID = 5;
+        return controller;
+    }
+
+    /// <summary>
+    /// On the master the day clock runs at speed 1 on its own copy of the settings (the scene's
+    /// asset keeps its speed) and the clock and rain are streamed to the others.
+    /// </summary>
+    [Fact]
+    public void MultiplayerMasterRunsTheClockAtSpeedOneAndStreamsIt()
+    {
+        DayNightSettings asset = Settings(10, 60f);
+        GameController gc = Game(nameof(MultiplayerMasterRunsTheClockAtSpeedOneAndStreamsIt), asset);
+        MultiplayerClock(true);
+
+        StandIn.RunSeconds(2f);
+
+        DayNightController tod = gc.todController;
+        Assert.Equal(60f, asset.timeSpeed);
+        Assert.Equal(1f, tod.settings.timeSpeed);
+        Assert.InRange(tod.currentCycleTime, 601f, 603f);
+        object[] sent = PhotonStandIn.Written[5];
+        Assert.Equal(10, sent.Length);
+        Assert.Equal(tod.rainManager.state, sent[4]);
+        Assert.Equal(1440f, sent[6]);
+        Assert.Equal(24, sent[7]);
+        Assert.Equal(1f, sent[8]);
+        Assert.InRange((float)sent[9], 600.5f, tod.currentCycleTime);
+        Assert.Equal((float)sent[9] / 1440f, (float)sent[0], 4);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A guest's clock snaps to the master's streamed time and then runs at the streamed speed;
+    /// the streamed rain level is entered, and the guest's own generator stops drawing rain.
+    /// </summary>
+    [Fact]
+    public void MultiplayerGuestFollowsTheStreamedClockAndRain()
+    {
+        GameController gc = Game(nameof(MultiplayerGuestFollowsTheStreamedClockAndRain), Settings(10, 60f));
+        MultiplayerClock(false);
+        StandIn.RunFrames(2);
+        PhotonStandIn.Serialize(PhotonNetwork.masterClient, 5, 0.75f, 2000f, 1200f, 100f, BUSSIDRain.State.RainMedium, 1150f, 1440f, 24, 2f, 1080f);
+
+        StandIn.RunFrames(3);
+        DayNightController tod = gc.todController;
+        Assert.InRange(tod.currentCycleTime, 1080f, 1081f);
+        Assert.Equal(BUSSIDRain.State.RainMedium, tod.rainManager.state);
+        Assert.False(tod.rainManager.GetComponent<RainGenerator>().isGenerating);
+        StandIn.RunSeconds(1f);
+        Assert.True(tod.settings.runTime);
+        Assert.Equal(2f, tod.settings.timeSpeed);
+        Assert.InRange(tod.currentCycleTime, 1081.5f, 1082.5f);
+        Assert.True(tod.IsLightTurnedOn);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
