@@ -361,4 +361,122 @@ public class WorldTests
         Assert.True(tod.IsLightTurnedOn);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// A free-mode route scene in Jakarta (vehicle group "city"): the scene streamer with its
+    /// TrafficController and TrafficAutomater, the iTS spawner/unspawner prefabs, traffic car
+    /// prefabs named Sedan and CityBus, the main camera, the player's bus with its lane finder,
+    /// and the area's iTS manager; the game is under way.
+    /// </summary>
+    static TrafficController TrafficScene(GameController gc)
+    {
+        gc.playerTracks = new System.Collections.Generic.List<MapMenu.MapTrack> { new MapMenu.MapTrack("jakarta", "Jakarta", BusSimulator.Core.AreaType.INBETWEEN, false, "", "Terminal Jakarta", 0f, 0f, "city") };
+        gc.minimapIDs = new System.Collections.Generic.List<string> { "jakarta" };
+        new GameObject("Photon").AddComponent<BOMultiplayerAuth>();
+        GameObject camera = new GameObject("Main Camera") { tag = "MainCamera" };
+        camera.AddComponent<Camera>();
+        GameObject spawner = new GameObject("iTSSpawner"), unspawner = new GameObject("iTSUnspawner");
+        spawner.AddComponent<TSTrafficSpawner>().cars = new[] { new TSTrafficSpawner.TSSpawnVehicles() };
+        unspawner.AddComponent<TSTrafficUnspawner>();
+        gc.playerBus = new GameObject("Bus");
+        gc.playerBus.AddComponent<BUSSIDPlayerFinder>().enabled = false;
+
+        GameObject streamer = new GameObject("SceneStreamer") { tag = "SceneStreamer" };
+        streamer.SetActive(false);
+        RouteSceneController route = streamer.AddComponent<RouteSceneController>();
+        route.MinimapCameraUI = new GameObject("MinimapCameraUI").AddComponent<MinimapUI>();
+        route.MinimapCameraUI.transform.SetParent(new GameObject("Minimap").transform);
+        GameObject trafficObject = new GameObject("Traffic");
+        trafficObject.transform.SetParent(streamer.transform);
+        TrafficController traffic = trafficObject.AddComponent<TrafficController>();
+        traffic.spawnerPrefab = spawner;
+        traffic.unspawnerPrefab = unspawner;
+        traffic.Vehicles = new[] { new GameObject("Sedan"), new GameObject("CityBus") };
+        TrafficAutomater automater = trafficObject.AddComponent<TrafficAutomater>();
+        automater.maxFrameRate = 50;
+        automater.minFrameRate = 20;
+        automater.switchThreshold = 2;
+        automater.trafficOnStart = 4;
+        automater.trafficIncrement = 2;
+        automater.auto = new DensityType { frequency = 0.5f, maxCityTraffic = 10, maxCountyTraffic = 6, totalCars = 20 };
+        automater.low = new DensityType { frequency = 0.5f, maxCityTraffic = 3, maxCountyTraffic = 2, totalCars = 6 };
+        automater.medium = new DensityType { frequency = 0.5f, maxCityTraffic = 8, maxCountyTraffic = 5, totalCars = 12 };
+        automater.high = new DensityType { frequency = 0.5f, maxCityTraffic = 14, maxCountyTraffic = 9, totalCars = 24 };
+        gc.sceneController = route;
+        streamer.SetActive(true);
+        gc.GameState = GameState.ON_GOING;
+        new GameObject("iTS Manager") { tag = "iTSManager" }.AddComponent<TSMainManager>();
+        return traffic;
+    }
+
+    /// <summary>
+    /// When the area's iTS manager is loaded, the spawner under the camera gets its cars from the
+    /// scene's vehicle group (prefabs by name, frequency from the group; an id without a prefab
+    /// leaves its slot empty) at the starting amount; the bus's lane finder and the area's traffic
+    /// lights come on; a crane move clears the traffic at its target before it finishes.
+    /// </summary>
+    [Fact]
+    public void LoadedAreaGetsTrafficFromItsVehicleGroupAndTheCraneClearsItsTarget()
+    {
+        GameController gc = Game(nameof(LoadedAreaGetsTrafficFromItsVehicleGroupAndTheCraneClearsItsTarget));
+        gc.player.settings.trafficDensity = 2;
+        TrafficController traffic = TrafficScene(gc);
+        GameObject lights = new GameObject("TrafficLights");
+        lights.AddComponent<TrafficLightsController>();
+        GameObject signal = new GameObject("Signal");
+        signal.transform.SetParent(lights.transform);
+        signal.SetActive(false);
+        StandIn.RunFrames(1);
+
+        traffic.GetiTSManager();
+
+        TSTrafficSpawner spawner = traffic.Spawner;
+        Assert.Same(Camera.main.transform, spawner.transform.parent);
+        Assert.True(spawner.initialized);
+        Assert.NotNull(spawner.manager);
+        Assert.Equal(3, spawner.cars.Length);
+        Assert.Equal(new[] { "Sedan", null, "CityBus" }, spawner.cars.Select(c => c == null ? null : c.cars.name));
+        Assert.Equal(new[] { 3, 1 }, new[] { spawner.cars[0].frequency, spawner.cars[2].frequency });
+        Assert.Equal(4, spawner.amount);
+        Assert.Equal(TrafficController.Density.Medium, traffic.density);
+        Assert.True(gc.playerBus.GetComponent<BUSSIDPlayerFinder>().enabled);
+        Assert.True(signal.activeSelf);
+
+        TSTrafficUnspawner unspawner = Camera.main.GetComponentInChildren<TSTrafficUnspawner>();
+        bool craned = false;
+        EventManager.TriggerEvent(new GameplayEvent.CranePlayerToPosition(new Vector3(100f, 0f, 50f), () => craned = true));
+        Assert.True(craned);
+        Assert.Equal(new Vector3(100f, 0f, 50f), unspawner.transform.position);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// On Auto the traffic grows while the frame rate stays high, up to the city cap; choosing a
+    /// lower density cuts the amount to its cap at once, a higher one grows it step by step.
+    /// </summary>
+    [Fact]
+    public void TrafficAmountFollowsTheFrameRateOnAutoAndTheChosenDensityCap()
+    {
+        GameController gc = Game(nameof(TrafficAmountFollowsTheFrameRateOnAutoAndTheChosenDensityCap));
+        TrafficController traffic = TrafficScene(gc);
+        StandIn.RunFrames(1);
+        traffic.GetiTSManager();
+        TSTrafficSpawner spawner = traffic.Spawner;
+
+        StandIn.RunSeconds(0.9f);
+        Assert.Equal(6, spawner.amount);
+        StandIn.RunSeconds(3f);
+        Assert.Equal(10, spawner.amount);
+
+        traffic.ChangeTrafficDensity((int)TrafficController.Density.Low);
+        StandIn.RunSeconds(1f);
+        Assert.Equal(3, spawner.amount);
+
+        traffic.ChangeTrafficDensity((int)TrafficController.Density.High);
+        StandIn.RunSeconds(1.2f);
+        Assert.InRange(spawner.amount, 5, 9);
+        StandIn.RunSeconds(3f);
+        Assert.Equal(14, spawner.amount);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
