@@ -594,7 +594,7 @@ public class PlayerSignsController : MonoBehaviour
 
                             if (prevPoint != null && prevPoint.carwhoReserved != null)
                             {
-                                BeamCar(point.carwhoReserved);
+                                BeamCar(prevPoint.carwhoReserved);
                                 hitEnemy = true;
                             }
 
