@@ -182,8 +182,8 @@ public class BUSSIDTrafficCar : MonoBehaviour
                 }
             }
         }
-        // Called after the klaxon and beam checks, so whatever it sets or releases is the throttle
-        // state left for this frame.
+        // Called after the klaxon and beam checks, so overtaking's boost wins this frame; otherwise
+        // the throttle they left stands (the klaxon check releases it when nobody honked).
         DetectOvertaking();
         if (Type == CarType.MOTORCYCLE)
         {
@@ -217,10 +217,6 @@ public class BUSSIDTrafficCar : MonoBehaviour
                 // SetForcedThrottle also writes this into maxSpeed and maxAcceleration, so 10000
                 // lifts both limits while overtaking.
                 SetForcedThrottle(10000);
-            }
-            else
-            {
-                    ReleaseForcedThrottle();
             }
     }
 
