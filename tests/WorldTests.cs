@@ -479,4 +479,121 @@ public class WorldTests
         Assert.Equal(14, spawner.amount);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>The player's bus with its lane finder, vehicle and PlayerSignsController (horn, large horn and engine-audio triggers as children).</summary>
+    static PlayerSignsController PlayerSigns(GameController gc, TSMainManager manager, Vector3 position, float yaw)
+    {
+        GameObject bus = new GameObject("Bus");
+        bus.SetActive(false);
+        bus.transform.position = position;
+        bus.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+        bus.AddComponent<BUSSIDPlayerFinder>().manager = manager;
+        bus.AddComponent<EVP.VehicleController>();
+        PlayerSignsController signs = bus.AddComponent<PlayerSignsController>();
+        signs.PlayerTransform = bus.transform;
+        foreach (string field in new[] { "KlaxonTrigger", "KlaxonLargeTrigger", "EngineAudioTrigger" })
+        {
+            GameObject trigger = new GameObject(field);
+            trigger.transform.SetParent(bus.transform, false);
+            typeof(PlayerSignsController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(signs, trigger.AddComponent<PlayerSignTrigger>());
+        }
+        Wire(bus);
+        gc.playerBus = bus;
+        bus.SetActive(true);
+        return signs;
+    }
+
+    /// <summary>An iTS traffic car with the game's layer (BUSSIDTrafficAI, BUSSIDTrafficCar) and its collider body, driving at 15 with limits 20/5.</summary>
+    static BUSSIDTrafficCar Car(string name, Vector3 position, float yaw, int lane, int rightLane = -1)
+    {
+        GameObject car = new GameObject(name);
+        car.SetActive(false);
+        car.transform.position = position;
+        car.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
+        TSSimpleCar simple = car.AddComponent<TSSimpleCar>();
+        simple.maxSpeed = 20f;
+        simple.maxAcceleration = 5f;
+        simple.currentSpeed = 15f;
+        TSNavigation navigation = car.AddComponent<TSNavigation>();
+        navigation.currentLane = lane;
+        navigation.rightLane = rightLane;
+        car.AddComponent<TSTrafficAI>();
+        car.AddComponent<BUSSIDTrafficAI>();
+        BUSSIDTrafficCar traffic = car.AddComponent<BUSSIDTrafficCar>();
+        GameObject body = new GameObject("Body");
+        body.transform.SetParent(car.transform, false);
+        body.AddComponent<AIBody>();
+        body.AddComponent<BoxCollider>();
+        traffic.DimRayStartPos = new GameObject("DimRayStart").transform;
+        traffic.DimRayStartPos.SetParent(car.transform, false);
+        car.SetActive(true);
+        return traffic;
+    }
+
+    /// <summary>
+    /// A horn opens the horn zone for a second: a car ahead going the bus's way moves aside and
+    /// slows (or changes into its free right lane); an oncoming car stays. Once the bus has
+    /// passed, the car comes back and drives at its own limits again.
+    /// </summary>
+    [Fact]
+    public void HornSendsTheCarsAheadAsideUntilTheBusHasPassed()
+    {
+        GameController gc = Game(nameof(HornSendsTheCarsAheadAsideUntilTheBusHasPassed));
+        PlayerSignsController signs = PlayerSigns(gc, null, Vector3.zero, 0f);
+        BUSSIDTrafficCar ahead = Car("Ahead", new Vector3(0f, 0f, 10f), 0f, 0);
+        BUSSIDTrafficCar withFreeLane = Car("WithFreeLane", new Vector3(3.5f, 0f, 12f), 0f, 0, 1);
+        BUSSIDTrafficCar oncoming = Car("Oncoming", new Vector3(-3.5f, 0f, 15f), 180f, 1);
+        StandIn.RunFrames(1);
+
+        EventManager.TriggerEvent(new GameplayEvent.PlayTelolet(Resources.Load<AudioClip>("Sounds/telolet")));
+        GameObject horn = signs.transform.Find("KlaxonTrigger").gameObject;
+        Assert.True(horn.activeSelf);
+        foreach (BUSSIDTrafficCar car in new[] { ahead, withFreeLane, oncoming })
+        {
+            horn.SendMessage("OnTriggerEnter", car.GetComponentInChildren<Collider>());
+        }
+        StandIn.RunSeconds(4.5f);
+
+        Assert.False(horn.activeSelf);
+        TSSimpleCar aheadCar = ahead.GetComponent<TSSimpleCar>();
+        Assert.Equal(-4f, ahead.transform.position.x, 3);
+        Assert.True(aheadCar.isForcedThrottle);
+        Assert.Equal(0.2f, aheadCar.maxSpeed);
+        Assert.Equal(1, withFreeLane.itsNavigation.currentLane);
+        Assert.Equal(3.5f, withFreeLane.transform.position.x);
+        Assert.Equal(new Vector3(-3.5f, 0f, 15f), oncoming.transform.position);
+
+        signs.transform.position = new Vector3(0f, 0f, 40f);
+        StandIn.RunSeconds(4.5f);
+        Assert.Equal(0f, ahead.transform.position.x, 3);
+        Assert.False(aheadCar.isForcedThrottle);
+        Assert.Equal(20f, aheadCar.maxSpeed);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// Flashing the lights walks the bus's lane ahead (here against the lane's point order, on into
+    /// the connector past its end) and the oncoming car that reserved a point there is beamed: it
+    /// brakes.
+    /// </summary>
+    [Fact]
+    public void FlashingTheLightsBrakesTheOncomingCarOnTheLaneAhead()
+    {
+        GameController gc = Game(nameof(FlashingTheLightsBrakesTheOncomingCarOnTheLaneAhead));
+        TSMainManager manager = new GameObject("iTS Manager").AddComponent<TSMainManager>();
+        TSLaneInfo lane = new TSLaneInfo { points = new[] { 0f, 10f, 20f }.Select(z => new TSPoints { point = new Vector3(0f, 0f, z) }).ToArray() };
+        lane.connectors = new[] { new TSLaneConnector { points = new[] { new TSPoints { point = new Vector3(0f, 0f, -5f) } }, previousLane = 0, nextLane = 1 } };
+        lane.points[0].nearbyPoints.Add(new TSConnectorOtherPoints { lane = 0, connector = 0, pointIndex = 0 });
+        manager.lanes = new[] { lane, new TSLaneInfo { points = new[] { new TSPoints { point = new Vector3(0f, 0f, -15f) } } } };
+        PlayerSignsController signs = PlayerSigns(gc, manager, new Vector3(0f, 0f, 20f), 180f);
+        BUSSIDTrafficCar oncoming = Car("Oncoming", new Vector3(0f, 0f, -5f), 0f, 1);
+        lane.connectors[0].points[0].carwhoReserved = oncoming.GetComponent<TSTrafficAI>();
+        StandIn.RunFrames(2);
+
+        EventManager.TriggerEvent(new GameplayEvent.GiveDim(true));
+        StandIn.RunFrames(10);
+
+        Assert.InRange(oncoming.GetComponent<TSSimpleCar>().currentSpeed, 0f, 14f);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
