@@ -72,7 +72,7 @@ public class WorldTests
     /// <summary>Gives the object's empty inspector references and lists their own objects, as the host does for the scene.</summary>
     static void Wire(GameObject owner)
     {
-        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { owner });
+        MainScene.WireEngineFields(owner);
     }
 
     static Gradient Gradient(Color from, Color to, params float[] alphaTimeValue)
