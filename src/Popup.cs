@@ -135,7 +135,7 @@ public class Popup : MenuController
         var bImage = button.GetComponent<Image>();
         bImage.color = popupAction.color;
 
-        var bText = button.GetComponentInChildren<Text>();
+        var bText = button.GetComponentInChildren<Text>(true);
         bText.text = popupAction.Message;
 
         if (popupAction.bigButton)
