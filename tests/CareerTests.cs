@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using BusSimulator.Menu;
+using Tapdaq;
 using BusSimulator.Modules;
 using Host;
 using PlayFab.LocalServer;
@@ -17,15 +20,15 @@ public class CareerTests
     {
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        // The event hub is static: listeners of an earlier test's destroyed objects would answer this test's events.
+        EventManager.RemoveAllListeners();
         MainScene.Setup(dataPath);
         GameController gc = MainScene.Build();
         Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
         StandIn.RunFrames(2);
         gc.gameMode = mode;
-        // The popup prefab's button template: an image, a label and a layout element; its sprite bank holds the play
-        // icon. Its button row stays active while the popup is hidden, so Setup finds the new buttons' labels.
+        // The popup prefab's button template: an image, a label and a layout element; its sprite bank holds the play icon.
         Popup popup = OpenPopup();
-        popup.ButtonsParent.SetParent(popup.transform.parent, false);
         popup.ButtonTemplate.gameObject.AddComponent<Image>();
         popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
         new GameObject("Text").AddComponent<Text>().transform.SetParent(popup.ButtonTemplate.transform, false);
@@ -33,6 +36,24 @@ public class CareerTests
         play.name = "icon_play";
         popup.spriteBank = new[] { play };
         return gc;
+    }
+
+    /// <summary>Gives the object's empty engine and UI references objects of their own, as the scene's inspector does (the host's wiring).</summary>
+    static void Wire(GameObject owner)
+    {
+        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { owner });
+    }
+
+    /// <summary>A component on a new object, wired as the scene would (under a parent, if given), inactive until activate.</summary>
+    static T Make<T>(string name, Transform parent = null, bool activate = true) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent, false);
+        T component = go.AddComponent<T>();
+        Wire(go);
+        go.SetActive(activate);
+        return component;
     }
 
     static Popup OpenPopup()
@@ -86,5 +107,46 @@ public class CareerTests
         Assert.False(string.IsNullOrEmpty(account.CareerToken));
         Assert.Equal(account.CareerToken, (string)GameMode.CAREER_MODE.LastPassengerData.careerToken);
         Assert.Equal("Gameplay", loaded);
+    }
+
+    /// <summary>
+    /// A side job: the player watches a rewarded video to the end and the day's next reward (title data) is paid on
+    /// the server and shown in the player's money; an unready ad offers a retry and pays nothing.
+    /// </summary>
+    [Fact]
+    public void SideJobPaysTheNextRewardAfterTheVideo()
+    {
+        GameController gc = SignIn(nameof(SideJobPaysTheNextRewardAfterTheVideo), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int cash = account.Balance("RP");
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        SideJobsDialog dialog = Make<SideJobsDialog>("SideJobMenu", holder.transform, false);
+        dialog.MenuId = "SideJobMenu";
+        dialog.Header = UnityEngine.Object.FindObjectOfType<HeaderMenu>();
+        // The scene holds the side-job menu from the start: the holder registers it as its Awake does.
+        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(holder, new object[] { new[] { new MenuModel { Id = dialog.MenuId, Controller = dialog } } });
+        holder.Goto("SideJobMenu");
+        StandIn.RunFrames(5);
+        Assert.True(dialog.gameObject.activeSelf, string.Join("\n", Debug.Exceptions));
+        Assert.Equal("5", dialog.CeperanTersediaText.text);
+        Assert.Equal("Rp. 5,000", dialog.UpahValueText.text);
+
+        dialog.DoSideJob();
+        StandIn.RunFrames(5);
+        Assert.Equal("Can't load ad", OpenPopup().MessageText.text);
+        Tap("Close");
+        Assert.Equal(cash, account.Balance("RP"));
+
+        holder.Goto("SideJobMenu");
+        StandIn.RunFrames(5);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        dialog.DoSideJob();
+        StandIn.RunFrames(3);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(10);
+        Assert.Equal(cash + 5000, account.Balance("RP"));
+        Assert.Equal(cash + 5000, (int)gc.player.cash);
+        Assert.Equal(1, account.SideJobsDone);
+        Assert.Equal(gc.GetLanguage("sidejob_rewardprocess_success"), OpenPopup().MessageText.text);
     }
 }
