@@ -295,8 +295,6 @@ public class TollGate : MonoBehaviour
             EventManager.TriggerEvent(new UIEvent.ShowLoading("Process payment", LoadingMode.Plain, true, null));
             EventManager.TriggerEvent(new GameplayEvent.TollPayment(transactionId, paymentMultiplier, (result) => {
                 if(result.isSuccess) {
-                    // Cash is overwritten with the server's balance rather than deducted locally.
-                    GameController.Instance.player.cash = (ObscuredInt)result.currentMoney;
                     // Reported amount is fee × multiplier; for example, a fee of 5000 for 7 people
                     // reports 35000.
                     EventManager.TriggerEvent(new GameplayEvent.TollPaid(Database.GetTransactionData(transactionId).Value * paymentMultiplier, tollGateId, playerId));
