@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using BusSimulator.Core;
+using BusSimulator.CustomEVP;
 using BusSimulator.Menu;
+using BusSimulator.UI;
+using BusSimulator.Vehicle;
 using Tapdaq;
 using BusSimulator.Modules;
 using Host;
@@ -35,6 +39,7 @@ public class CareerTests
         Sprite play = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
         play.name = "icon_play";
         popup.spriteBank = new[] { play };
+        popup.spriteByName = null;
         return gc;
     }
 
@@ -54,6 +59,95 @@ public class CareerTests
         Wire(go);
         go.SetActive(activate);
         return component;
+    }
+
+    /// <summary>
+    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung: the route's scene controller,
+    /// the minimap camera, the bus (tag Player, its vehicle components), the gameplay UI with its menus, and the
+    /// follow camera on the main camera. The gameplay listeners are on, as StartGamev2 leaves them.
+    /// </summary>
+    static void Gameplay(GameController gc)
+    {
+        gc.backendListener.AddGameplayEventListener();
+        gc.playerTracks = new List<MapMenu.MapTrack>
+        {
+            new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "g1", "Pulo Gebang", 0, 0, null),
+            new MapMenu.MapTrack("tol-cikampek", "Tol", AreaType.TOLL, true, "g2", null, 1, 0, null),
+            new MapMenu.MapTrack("bandung", "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
+        };
+        gc.minimapIDs = new List<string>();
+        Make<BOMultiplayerAuth>("BOMultiplayerAuth");
+        Make<MinimapUI>("MinimapCameraUI", new GameObject("Minimap").transform);
+        Camera.main.gameObject.AddComponent<BUSSIDVehicleCameraController>();
+        Wire(Camera.main.gameObject);
+        RouteSceneController route = Make<RouteSceneController>("SceneStreamer", null, false);
+        Make<TrafficController>("Traffic", route.transform);
+        route.gameObject.SetActive(true);
+        gc.sceneController = route;
+
+        GameObject bus = new GameObject("Bus");
+        bus.SetActive(false);
+        bus.tag = "Player";
+        bus.AddComponent<Rigidbody>();
+        bus.AddComponent<BUSSIDVehicleStandardInput>();
+        MachineController machine = bus.AddComponent<MachineController>();
+        machine.meterPerLiter = 2000;
+        machine.updateInSeconds = 0.5f;
+        BUSSIDVehicleVisualEffects effects = bus.GetComponent<BUSSIDVehicleVisualEffects>();
+        MeshRenderer body = new GameObject("Body").AddComponent<MeshRenderer>();
+        body.transform.SetParent(bus.transform, false);
+        body.materials = new[] { new Material((Shader)null), new Material((Shader)null) };
+        effects.bodyRenderer = effects.bodyMeshRenderer = body;
+        Fill(effects, bus.transform);
+        BUSSIDVehicleAudio audio = bus.GetComponent<BUSSIDVehicleAudio>();
+        foreach (object part in new object[] { audio.engine, audio.engineExtras, audio.wheels, audio.impacts, audio.drags, audio.wind, audio.airBrake, audio.turnSignal, audio.reverseSignal, audio.klaxon })
+            Fill(part, bus.transform);
+        Wire(bus);
+        bus.SetActive(true);
+        gc.playerBus = bus;
+        if (gc.gameMode == GameMode.CAREER_MODE)
+        {
+            gc.passengerController = new GameObject("PassengerController").AddComponent<PassengerController>();
+            gc.passengerController.Init(bus);
+        }
+
+        UIController ui = Make<UIController>("UIController", null, false);
+        foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu, ui.completeMenu })
+            menu.SetActive(false);
+        ui.controllerRig.AddComponent<HUDController>();
+        ui.controllerRig.AddComponent<ControlFreak2.InputRig>();
+        ui.controllerRig.AddComponent<SteeringController>();
+        ui.serviceMenu.AddComponent<ServiceMenuContainer>();
+        ui.settingMenu.AddComponent<SettingsMenu>();
+        ui.fuelMenu.AddComponent<FuelMenu>();
+        foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu })
+            Wire(menu);
+        Fill(ui.mapOnTop, ui.transform);
+        Fill(ui.mapAttached, ui.transform);
+        Make<InfoAreaController>("InfoArea", ui.transform);
+        ui.controllerRig.SetActive(true);
+        ui.gameObject.SetActive(true);
+        gc.uiController = ui;
+        gc.GameState = GameState.ON_GOING;
+        StandIn.RunFrames(3);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>Fills a part's empty object, component and material fields, as the prefab's inspector does (objects under owner).</summary>
+    static void Fill(object part, Transform owner)
+    {
+        foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(part) as UnityEngine.Object != null) continue;
+            if (type == typeof(Material)) field.SetValue(part, new Material((Shader)null));
+            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+            {
+                GameObject go = new GameObject(field.Name);
+                go.transform.SetParent(owner, false);
+                field.SetValue(part, type == typeof(GameObject) ? (object)go : go.AddComponent(type));
+            }
+        }
     }
 
     static Popup OpenPopup()
@@ -148,5 +242,41 @@ public class CareerTests
         Assert.Equal(cash + 5000, (int)gc.player.cash);
         Assert.Equal(1, account.SideJobsDone);
         Assert.Equal(gc.GetLanguage("sidejob_rewardprocess_success"), OpenPopup().MessageText.text);
+    }
+
+    /// <summary>
+    /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; the fee of
+    /// title data is taken on the server, the player's money shows the new balance and the bar opens.
+    /// </summary>
+    [Fact]
+    public void TollGateTakesTheFeeAndOpens()
+    {
+        GameController gc = SignIn(nameof(TollGateTakesTheFeeAndOpens), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 1);
+        TollGate gate = Make<TollGate>("TollGate", null, false);
+        gate.tollGateId = "gate-1";
+        gate.isPayingGate = true;
+        gate.openRotation = new Vector3(0, 0, 90);
+        TollPayingArea lane = Make<TollPayingArea>("PayingArea", gate.transform);
+        gate.GetType().GetField("payingArea", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gate, lane);
+        gate.gameObject.SetActive(true);
+        StandIn.RunFrames(2);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        Collider busCollider = gc.playerBus.AddComponent<BoxCollider>();
+
+        lane.SendMessage("OnTriggerEnter", busCollider);
+        gate.SendMessage("OnTriggerStay", busCollider);
+        StandIn.RunFrames(2);
+        UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+        StandIn.RunFrames(3);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(60);
+
+        Assert.Equal(balance - 15000, account.Balance("RP"));
+        Assert.Equal(balance - 15000, (int)gc.player.cash);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(gate.openRotation), gate.Bar.transform.localRotation) < 0.1f);
+        Assert.Empty(Debug.Exceptions);
     }
 }
