@@ -279,4 +279,35 @@ public class CareerTests
         Assert.True(Quaternion.Angle(Quaternion.Euler(gate.openRotation), gate.Bar.transform.localRotation) < 0.1f);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// F5 in a trip: the crane service popup; paying with money takes the CraneService fee on the server and sets the
+    /// bus down at the restore point.
+    /// </summary>
+    [Fact]
+    public void CraneServicePaysAndResetsTheBusToTheRestorePoint()
+    {
+        GameController gc = SignIn(nameof(CraneServicePaysAndResetsTheBusToTheRestorePoint), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        Transform restore = new GameObject("Restore").transform;
+        restore.position = new Vector3(40, 0, 12);
+        gc.sceneController.restorePoint.Set(restore);
+        gc.uiController.serviceMenu.GetComponent<ServiceMenuContainer>().craneToggle.isOn = true;
+        gc.playerBus.GetComponent<MachineController>().SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        Input.StandInSetKey(KeyCode.F5, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F5, false);
+        StandIn.RunFrames(2);
+        Assert.Equal(gc.GetLanguage("popuptitle_craneservice"), OpenPopup().TitleText.text);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(30);
+
+        Assert.Equal(balance - 25000, account.Balance("RP"));
+        Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
