@@ -310,4 +310,33 @@ public class CareerTests
         Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The tank runs dry while driving: the game pauses with the run-out popup; paying with money takes the
+    /// ExchangeEmptyFuel fee on the server and from the player's money and refills a third of the tank.
+    /// </summary>
+    [Fact]
+    public void EmptyTankIsRefilledForMoney()
+    {
+        GameController gc = SignIn(nameof(EmptyTankIsRefilledForMoney), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunFrames(3);
+        Assert.Equal(GameState.ON_PAUSED, gc.GameState);
+        Assert.Equal(gc.GetLanguage("popupmessage_fuelrunout"), OpenPopup().MessageText.text);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(10);
+
+        Assert.Equal(balance - 20000, account.Balance("RP"));
+        Assert.Equal(balance - 20000, (int)gc.player.cash);
+        Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
