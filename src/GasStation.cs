@@ -50,7 +50,7 @@ public class GasStation : MonoBehaviour
     BUSSIDVehicleCameraController camController;
     BUSSIDRigidbodyPause v_rigidbodyPause;
     float current;
-    Transform oldPosCam;
+    Vector3 oldPosCam;
     float _gasPrice;
     float _fuelFinal;
     AudioSource _audioSource;
@@ -170,7 +170,7 @@ public class GasStation : MonoBehaviour
         _gc.uiController.controllerRig.SetActive(false);
         camController = Camera.main.gameObject.GetComponent<BUSSIDVehicleCameraController>();
         camController.enabled = false;
-        oldPosCam = Camera.main.transform;
+        oldPosCam = Camera.main.transform.position;
         Camera.main.nearClipPlane = 0.1f;
         // The pump count starts when this 3 s move ends, while the 5 s turn toward zoomTarget is
         // still running.
@@ -183,7 +183,7 @@ public class GasStation : MonoBehaviour
 
     void EndRefillAnimation()
     {
-        mainCamera.transform.DOMove(oldPosCam.position, 3f)
+        mainCamera.transform.DOMove(oldPosCam, 3f)
                     .OnComplete(EnableCameraController);
     }
 
