@@ -128,6 +128,7 @@ public class CareerTests
         ui.controllerRig.SetActive(true);
         ui.gameObject.SetActive(true);
         gc.uiController = ui;
+        Camera.main.GetComponent<BUSSIDVehicleCameraController>().target = bus.transform;
         gc.GameState = GameState.ON_GOING;
         StandIn.RunFrames(3);
         Assert.Empty(Debug.Exceptions);
@@ -337,6 +338,48 @@ public class CareerTests
         Assert.Equal(balance - 20000, (int)gc.player.cash);
         Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
         Assert.Equal(GameState.ON_GOING, gc.GameState);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A gas station: the bus stops in the zone, the fuel menu opens; paying for 50 L takes the price of title data on
+    /// the server and from the player's money, the pump counts up, the tank gets the fuel and the camera comes back.
+    /// </summary>
+    [Fact]
+    public void GasStationSellsFuelAndReturnsTheCamera()
+    {
+        GameController gc = SignIn(nameof(GasStationSellsFuelAndReturnsTheCamera), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SetFuel(20f);
+        GasStation station = Make<GasStation>("GasStation", null, false);
+        station.gameObject.AddComponent<AudioSource>();
+        station.beginClip = Resources.Load<AudioClip>("Sound/fuel-begin");
+        station.updateSpeed = 0.05f;
+        station.refillStep = 10f;
+        station.waitTime = 0.1f;
+        station.zoomPosition.position = new Vector3(5, 2, 5);
+        station.gameObject.SetActive(true);
+        StandIn.RunSeconds(2);
+        Vector3 cameraAt = Camera.main.transform.position;
+
+        station.SendMessage("OnTriggerEnter", gc.playerBus.AddComponent<BoxCollider>());
+        StandIn.RunSeconds(1);
+        FuelMenu menu = gc.uiController.fuelMenu.GetComponent<FuelMenu>();
+        Assert.True(menu.gameObject.activeSelf);
+        menu.slider.value = 70;
+        menu.OnPay(true);
+        // The fuel comes in when the camera's way back from the pump ends: back at its height (the follow camera, on
+        // again in that frame, turns it round the bus).
+        Assert.True(StandIn.RunUntil(() => machine.FuelLevel > 60f, 1200));
+        Assert.Equal(cameraAt.y, Camera.main.transform.position.y, 2);
+
+        Assert.Equal(balance - 5000, account.Balance("RP"));
+        Assert.Equal(balance - 5000, (int)gc.player.cash);
+        Assert.Equal(70f, (float)machine.FuelLevel, 0.5f);
+        Assert.Equal("    50", station.totalFuelText.text);
         Assert.Empty(Debug.Exceptions);
     }
 }
