@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BusSimulator.Core;
+using BusSimulator.CustomEVP;
+using BusSimulator.Menu;
+using BusSimulator.UI;
+using BusSimulator.Vehicle;
+using Tapdaq;
+using BusSimulator.Modules;
+using Host;
+using PlayFab.LocalServer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class CareerTests
+{
+    /// <summary>Starts the engine on the test's own folder, signs in and returns the game controller in the given mode.</summary>
+    static GameController SignIn(string name, GameMode mode)
+    {
+        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        // The event hub is static: listeners of an earlier test's destroyed objects would answer this test's events.
+        EventManager.RemoveAllListeners();
+        MainScene.Setup(dataPath);
+        GameController gc = MainScene.Build();
+        Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        StandIn.RunFrames(2);
+        gc.gameMode = mode;
+        // The popup prefab's button template: an image, a label and a layout element; its sprite bank holds the play icon.
+        Popup popup = OpenPopup();
+        popup.ButtonTemplate.gameObject.AddComponent<Image>();
+        popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
+        new GameObject("Text").AddComponent<Text>().transform.SetParent(popup.ButtonTemplate.transform, false);
+        Sprite play = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+        play.name = "icon_play";
+        popup.spriteBank = new[] { play };
+        popup.spriteByName = null;
+        return gc;
+    }
+
+    /// <summary>Gives the object's empty engine and UI references objects of their own, as the scene's inspector does (the host's wiring).</summary>
+    static void Wire(GameObject owner)
+    {
+        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { owner });
+    }
+
+    /// <summary>A component on a new object, wired as the scene would (under a parent, if given), inactive until activate.</summary>
+    static T Make<T>(string name, Transform parent = null, bool activate = true) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent, false);
+        T component = go.AddComponent<T>();
+        Wire(go);
+        go.SetActive(activate);
+        return component;
+    }
+
+    /// <summary>
+    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung: the route's scene controller,
+    /// the minimap camera, the bus (tag Player, its vehicle components), the gameplay UI with its menus, and the
+    /// follow camera on the main camera. The gameplay listeners are on, as StartGamev2 leaves them.
+    /// </summary>
+    static void Gameplay(GameController gc)
+    {
+        gc.backendListener.AddGameplayEventListener();
+        gc.playerTracks = new List<MapMenu.MapTrack>
+        {
+            new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "g1", "Pulo Gebang", 0, 0, null),
+            new MapMenu.MapTrack("tol-cikampek", "Tol", AreaType.TOLL, true, "g2", null, 1, 0, null),
+            new MapMenu.MapTrack("bandung", "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
+        };
+        gc.minimapIDs = new List<string>();
+        Make<BOMultiplayerAuth>("BOMultiplayerAuth");
+        Make<MinimapUI>("MinimapCameraUI", new GameObject("Minimap").transform);
+        Camera.main.gameObject.AddComponent<BUSSIDVehicleCameraController>();
+        Wire(Camera.main.gameObject);
+        RouteSceneController route = Make<RouteSceneController>("SceneStreamer", null, false);
+        Make<TrafficController>("Traffic", route.transform);
+        route.gameObject.SetActive(true);
+        gc.sceneController = route;
+
+        GameObject bus = new GameObject("Bus");
+        bus.SetActive(false);
+        bus.tag = "Player";
+        bus.AddComponent<Rigidbody>();
+        bus.AddComponent<BUSSIDVehicleStandardInput>();
+        MachineController machine = bus.AddComponent<MachineController>();
+        machine.meterPerLiter = 2000;
+        machine.updateInSeconds = 0.5f;
+        BUSSIDVehicleVisualEffects effects = bus.GetComponent<BUSSIDVehicleVisualEffects>();
+        MeshRenderer body = new GameObject("Body").AddComponent<MeshRenderer>();
+        body.transform.SetParent(bus.transform, false);
+        body.materials = new[] { new Material((Shader)null), new Material((Shader)null) };
+        effects.bodyRenderer = effects.bodyMeshRenderer = body;
+        Fill(effects, bus.transform);
+        BUSSIDVehicleAudio audio = bus.GetComponent<BUSSIDVehicleAudio>();
+        foreach (object part in new object[] { audio.engine, audio.engineExtras, audio.wheels, audio.impacts, audio.drags, audio.wind, audio.airBrake, audio.turnSignal, audio.reverseSignal, audio.klaxon })
+            Fill(part, bus.transform);
+        Wire(bus);
+        bus.SetActive(true);
+        gc.playerBus = bus;
+        if (gc.gameMode == GameMode.CAREER_MODE)
+        {
+            gc.passengerController = new GameObject("PassengerController").AddComponent<PassengerController>();
+            gc.passengerController.Init(bus);
+        }
+
+        UIController ui = Make<UIController>("UIController", null, false);
+        foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu, ui.completeMenu })
+            menu.SetActive(false);
+        ui.controllerRig.AddComponent<HUDController>();
+        ui.controllerRig.AddComponent<ControlFreak2.InputRig>();
+        ui.controllerRig.AddComponent<SteeringController>();
+        ui.serviceMenu.AddComponent<ServiceMenuContainer>();
+        ui.settingMenu.AddComponent<SettingsMenu>();
+        ui.fuelMenu.AddComponent<FuelMenu>();
+        foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu })
+            Wire(menu);
+        Fill(ui.mapOnTop, ui.transform);
+        Fill(ui.mapAttached, ui.transform);
+        Make<InfoAreaController>("InfoArea", ui.transform);
+        ui.controllerRig.SetActive(true);
+        ui.gameObject.SetActive(true);
+        gc.uiController = ui;
+        Camera.main.GetComponent<BUSSIDVehicleCameraController>().target = bus.transform;
+        gc.GameState = GameState.ON_GOING;
+        StandIn.RunFrames(3);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>Fills a part's empty object, component and material fields, as the prefab's inspector does (objects under owner).</summary>
+    static void Fill(object part, Transform owner)
+    {
+        foreach (FieldInfo field in part.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            Type type = field.FieldType;
+            if (field.GetValue(part) as UnityEngine.Object != null) continue;
+            if (type == typeof(Material)) field.SetValue(part, new Material((Shader)null));
+            else if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+            {
+                GameObject go = new GameObject(field.Name);
+                go.transform.SetParent(owner, false);
+                field.SetValue(part, type == typeof(GameObject) ? (object)go : go.AddComponent(type));
+            }
+        }
+    }
+
+    static Popup OpenPopup()
+    {
+        return UnityEngine.Object.FindObjectOfType<PopupListener>().Popup;
+    }
+
+    /// <summary>Taps the open popup's button whose label starts with the given text.</summary>
+    static void Tap(string label)
+    {
+        Popup popup = OpenPopup();
+        Assert.True(popup.gameObject.activeSelf, string.Join("\n", Debug.Exceptions));
+        Button button = popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text.StartsWith(label));
+        button.onClick.Invoke();
+        StandIn.RunFrames(2);
+    }
+
+    static int Stamina(ServerAccount account)
+    {
+        KeyValuePair<int, DateTime> token;
+        return account.TimeTokens.TryGetValue("stamina", out token) ? token.Key : PlayFabServer.Data.TimeTokens["stamina"].Max;
+    }
+
+    /// <summary>
+    /// A new career run spends one stamina on the server, stores the run's career token and loads the
+    /// "Gameplay" scene; with no stamina left the run does not start and the player sees why.
+    /// </summary>
+    [Fact]
+    public void CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay()
+    {
+        GameController gc = SignIn(nameof(CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        string loaded = null;
+        SceneManager.sceneLoaded += (scene, mode) => loaded = scene.name;
+        int started = 0, failed = 0;
+
+        account.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(0, PlayFabServer.Now());
+        TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
+        StandIn.RunFrames(10);
+        Assert.Equal((0, 1), (started, failed));
+        Assert.Equal(string.Empty, account.CareerToken);
+        Assert.Equal(gc.GetLanguage("popuptitle_narikfailstaminarunout"), OpenPopup().MessageText.text);
+        Tap(gc.GetLanguage("popup_ok"));
+
+        account.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(3, PlayFabServer.Now());
+        TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
+        Assert.True(StandIn.RunUntil(() => loaded != null, 120));
+
+        Assert.Equal((1, 1), (started, failed));
+        Assert.Equal(2, Stamina(account));
+        Assert.False(string.IsNullOrEmpty(account.CareerToken));
+        Assert.Equal(account.CareerToken, (string)GameMode.CAREER_MODE.LastPassengerData.careerToken);
+        Assert.Equal("Gameplay", loaded);
+    }
+
+    /// <summary>
+    /// A side job: the player watches a rewarded video to the end and the day's next reward (title data) is paid on
+    /// the server and shown in the player's money; an unready ad offers a retry and pays nothing.
+    /// </summary>
+    [Fact]
+    public void SideJobPaysTheNextRewardAfterTheVideo()
+    {
+        GameController gc = SignIn(nameof(SideJobPaysTheNextRewardAfterTheVideo), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int cash = account.Balance("RP");
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        SideJobsDialog dialog = Make<SideJobsDialog>("SideJobMenu", holder.transform, false);
+        dialog.MenuId = "SideJobMenu";
+        dialog.Header = UnityEngine.Object.FindObjectOfType<HeaderMenu>();
+        // The scene holds the side-job menu from the start: the holder registers it as its Awake does.
+        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(holder, new object[] { new[] { new MenuModel { Id = dialog.MenuId, Controller = dialog } } });
+        holder.Goto("SideJobMenu");
+        StandIn.RunFrames(5);
+        Assert.True(dialog.gameObject.activeSelf, string.Join("\n", Debug.Exceptions));
+        Assert.Equal("5", dialog.CeperanTersediaText.text);
+        Assert.Equal("Rp. 5,000", dialog.UpahValueText.text);
+
+        dialog.DoSideJob();
+        StandIn.RunFrames(5);
+        Assert.Equal("Can't load ad", OpenPopup().MessageText.text);
+        Tap("Close");
+        Assert.Equal(cash, account.Balance("RP"));
+
+        holder.Goto("SideJobMenu");
+        StandIn.RunFrames(5);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        dialog.DoSideJob();
+        StandIn.RunFrames(3);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(10);
+        Assert.Equal(cash + 5000, account.Balance("RP"));
+        Assert.Equal(cash + 5000, (int)gc.player.cash);
+        Assert.Equal(1, account.SideJobsDone);
+        Assert.Equal(gc.GetLanguage("sidejob_rewardprocess_success"), OpenPopup().MessageText.text);
+    }
+
+    /// <summary>
+    /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; the fee of
+    /// title data is taken on the server, the player's money shows the new balance and the bar opens.
+    /// </summary>
+    [Fact]
+    public void TollGateTakesTheFeeAndOpens()
+    {
+        GameController gc = SignIn(nameof(TollGateTakesTheFeeAndOpens), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 1);
+        TollGate gate = Make<TollGate>("TollGate", null, false);
+        gate.tollGateId = "gate-1";
+        gate.isPayingGate = true;
+        gate.openRotation = new Vector3(0, 0, 90);
+        TollPayingArea lane = Make<TollPayingArea>("PayingArea", gate.transform);
+        gate.GetType().GetField("payingArea", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gate, lane);
+        gate.gameObject.SetActive(true);
+        StandIn.RunFrames(2);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        Collider busCollider = gc.playerBus.AddComponent<BoxCollider>();
+
+        lane.SendMessage("OnTriggerEnter", busCollider);
+        gate.SendMessage("OnTriggerStay", busCollider);
+        StandIn.RunFrames(2);
+        UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+        StandIn.RunFrames(3);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(60);
+
+        Assert.Equal(balance - 15000, account.Balance("RP"));
+        Assert.Equal(balance - 15000, (int)gc.player.cash);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(gate.openRotation), gate.Bar.transform.localRotation) < 0.1f);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// F5 in a trip: the crane service popup; paying with money takes the CraneService fee on the server and sets the
+    /// bus down at the restore point.
+    /// </summary>
+    [Fact]
+    public void CraneServicePaysAndResetsTheBusToTheRestorePoint()
+    {
+        GameController gc = SignIn(nameof(CraneServicePaysAndResetsTheBusToTheRestorePoint), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        Transform restore = new GameObject("Restore").transform;
+        restore.position = new Vector3(40, 0, 12);
+        gc.sceneController.restorePoint.Set(restore);
+        gc.uiController.serviceMenu.GetComponent<ServiceMenuContainer>().craneToggle.isOn = true;
+        gc.playerBus.GetComponent<MachineController>().SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        Input.StandInSetKey(KeyCode.F5, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F5, false);
+        StandIn.RunFrames(2);
+        Assert.Equal(gc.GetLanguage("popuptitle_craneservice"), OpenPopup().TitleText.text);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(30);
+
+        Assert.Equal(balance - 25000, account.Balance("RP"));
+        Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The tank runs dry while driving: the game pauses with the run-out popup; paying with money takes the
+    /// ExchangeEmptyFuel fee on the server and from the player's money and refills a third of the tank.
+    /// </summary>
+    [Fact]
+    public void EmptyTankIsRefilledForMoney()
+    {
+        GameController gc = SignIn(nameof(EmptyTankIsRefilledForMoney), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunFrames(3);
+        Assert.Equal(GameState.ON_PAUSED, gc.GameState);
+        Assert.Equal(gc.GetLanguage("popupmessage_fuelrunout"), OpenPopup().MessageText.text);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(10);
+
+        Assert.Equal(balance - 20000, account.Balance("RP"));
+        Assert.Equal(balance - 20000, (int)gc.player.cash);
+        Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A gas station: the bus stops in the zone, the fuel menu opens; paying for 50 L takes the price of title data on
+    /// the server and from the player's money, the pump counts up, the tank gets the fuel and the camera comes back.
+    /// </summary>
+    [Fact]
+    public void GasStationSellsFuelAndReturnsTheCamera()
+    {
+        GameController gc = SignIn(nameof(GasStationSellsFuelAndReturnsTheCamera), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SetFuel(20f);
+        GasStation station = Make<GasStation>("GasStation", null, false);
+        station.gameObject.AddComponent<AudioSource>();
+        station.beginClip = Resources.Load<AudioClip>("Sound/fuel-begin");
+        station.updateSpeed = 0.05f;
+        station.refillStep = 10f;
+        station.waitTime = 0.1f;
+        station.zoomPosition.position = new Vector3(5, 2, 5);
+        station.gameObject.SetActive(true);
+        StandIn.RunSeconds(2);
+        Vector3 cameraAt = Camera.main.transform.position;
+
+        station.SendMessage("OnTriggerEnter", gc.playerBus.AddComponent<BoxCollider>());
+        StandIn.RunSeconds(1);
+        FuelMenu menu = gc.uiController.fuelMenu.GetComponent<FuelMenu>();
+        Assert.True(menu.gameObject.activeSelf);
+        menu.slider.value = 70;
+        menu.OnPay(true);
+        // The fuel comes in when the camera's way back from the pump ends: back at its height (the follow camera, on
+        // again in that frame, turns it round the bus).
+        Assert.True(StandIn.RunUntil(() => machine.FuelLevel > 60f, 1200));
+        Assert.Equal(cameraAt.y, Camera.main.transform.position.y, 2);
+
+        Assert.Equal(balance - 5000, account.Balance("RP"));
+        Assert.Equal(balance - 5000, (int)gc.player.cash);
+        Assert.Equal(70f, (float)machine.FuelLevel, 0.5f);
+        Assert.Equal("    50", station.totalFuelText.text);
+        Assert.Empty(Debug.Exceptions);
+    }
+}
