@@ -135,7 +135,7 @@ public class Popup : MenuController
         var bImage = button.GetComponent<Image>();
         bImage.color = popupAction.color;
 
-        var bText = button.GetComponentInChildren<Text>(true);
+        var bText = button.GetComponentInChildren<Text>();
         bText.text = popupAction.Message;
 
         if (popupAction.bigButton)
