@@ -46,7 +46,7 @@ public class CareerTests
     /// <summary>Gives the object's empty engine and UI references objects of their own, as the scene's inspector does (the host's wiring).</summary>
     static void Wire(GameObject owner)
     {
-        typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { owner });
+        MainScene.WireEngineFields(owner);
     }
 
     /// <summary>A component on a new object, wired as the scene would (under a parent, if given), inactive until activate.</summary>
