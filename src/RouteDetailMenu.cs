@@ -21,7 +21,8 @@ public class RouteDetailMenu : MonoBehaviour
     public List<string> CityList { get; set; }
 
     /// <summary>
-    /// Distance from the source to each city.
+    /// Distance from the destination to each city (the route is searched from the destination), so
+    /// the source's entry is the route's length.
     /// </summary>
     public Dictionary<string, int> DistanceList
     {
@@ -50,7 +51,7 @@ public class RouteDetailMenu : MonoBehaviour
             : string.Empty);
 
         int distance;
-        SetText(distanceText, hasRoute && _distanceList != null && _distanceList.TryGetValue(destination, out distance)
+        SetText(distanceText, hasRoute && _distanceList != null && _distanceList.TryGetValue(source, out distance)
             ? distance + " km"
             : string.Empty);
     }
