@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BusSimulator.Core;
+using BusSimulator.CustomEVP;
 using BusSimulator.Menu;
 using BusSimulator.Modules;
 using BusSimulator.UI;
@@ -62,7 +63,61 @@ public class RouteTests
         Assert.True(Debug.Exceptions.Count == 0, string.Join("\n", Debug.Exceptions));
     }
 
+
+    /// <summary>
+    /// Ready on the route map starts free mode: the Gameplay scene loads, the player's bus is
+    /// spawned with the day/night controller and the HUD, the first area is loaded beside it, the
+    /// route is saved, and the game runs. Ending the game saves the bus's state and goes back to
+    /// the main scene.
+    /// </summary>
+    [Fact]
+    public void ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves()
+    {
+        GameController gc = StartDriving(nameof(ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves));
+
+        Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+        Assert.True(SceneManager.GetSceneByName("jakarta").isLoaded);
+        Assert.Equal("Bus/" + gc.player.selectedBusID, gc.playerBus.name.Replace("(Clone)", "").Insert(0, "Bus/"));
+        Assert.Same(GameObject.FindWithTag("Spawner").transform, gc.playerBus.transform.parent);
+        Assert.NotNull(gc.todController);
+        Assert.NotNull(gc.uiController);
+        Assert.Same(GameState.ON_GOING, gc.GameState);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(gc.uiController.dashboardCanvas.activeSelf);
+        JsonDatabase.GameplayRoute saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.Equal("jakarta", saved.sourceCity);
+        Assert.Equal("bandung", saved.destinationCity);
+        Assert.Equal(0, saved.trackIndex);
+        SignPostSlotsHolder board = Object.FindObjectOfType<SignPostSlotsHolder>();
+        Assert.Equal(new[] { "Terminal", "Cikampek" }, board.Slots.Select(slot => slot.Label.text));
+        Assert.Equal(270f, board.Slots[0].Arrow.transform.localEulerAngles.z, 3);
+        Assert.StartsWith("B ", Object.FindObjectOfType<LicensePlate>().NumberTexts[0].text);
+
+        gc.playerBus.transform.position = new Vector3(3, 0, 40);
+        gc.uiController.ExitGame();
+        StandIn.RunFrames(2);
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Same(GameState.NOT_STARTED, gc.GameState);
+        Assert.Null(gc.playerBus);
+        JsonDatabase.GameplayState state = JsonUtility.FromJson<JsonDatabase.GameplayState>(ObscuredPrefs.GetString("fState"));
+        Assert.Equal(new Vector3(3, 0, 40), state.worldPosition);
+        Assert.True(ObscuredPrefs.HasKey("fFuelSecure"));
+        Assert.True(PlayerPrefs.HasKey("fRain"));
+        AssertNoRouteFaults();
+    }
+
     // ---------------------------------------------------------------- building
+
+    /// <summary>
+    /// The bus and day/night prefabs here hold only what the route needs (no renderers, audio or
+    /// sky), so their own components log faults; none may come from the route's code.
+    /// </summary>
+    static void AssertNoRouteFaults()
+    {
+        string[] route = { "Route", "MapMenu", "GameController", "GameMode", "SignPost", "LicensePlate", "TriggerMonitor", "ScreenShooter", "ScreenshotMenu", "UIController.DisplaySummary" };
+        var faults = Debug.Exceptions.Where(e => route.Any(r => (e.StackTrace ?? "").Contains(r))).ToList();
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
 
     static void Tap(MapMenu map, string city)
     {
@@ -130,6 +185,127 @@ public class RouteTests
         Assert.Same(GameMode.FREE_MODE, gc.gameMode);
         Assert.Equal(MenuNames.RouteSelection, holder.GetCurrentMenu().Id);
         return route;
+    }
+
+    /// <summary>
+    /// Picks Jakarta → Bandung, registers what the Gameplay scene and its area scenes hold, taps
+    /// Go and runs until the first area's loading is over.
+    /// </summary>
+    static GameController StartDriving(string name)
+    {
+        RouteSelectionMenuV2 route = StartAtRouteMap(name);
+        Tap(route.mapMenu, "jakarta");
+        Tap(route.mapMenu, "bandung");
+        GameController gc = GameController.Instance;
+        RegisterGameplayPrefabs(gc);
+        SceneManager.sceneLoaded += BuildScene;
+        route.goButton.onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && !gc.sceneController.IsLoading, 1200), string.Join("\n", Debug.Exceptions));
+        StandIn.RunSeconds(1.5f);
+        return gc;
+    }
+
+    /// <summary>The prefabs the scene's GameController names and the bus under Resources.</summary>
+    static void RegisterGameplayPrefabs(GameController gc)
+    {
+        GameObject bus = Inactive(gc.player.selectedBusID, typeof(Rigidbody), typeof(BoxCollider), typeof(MachineController), typeof(BUSSIDVehicleStandardInput), typeof(TriggerMonitor), typeof(BusSpeedAnalyzer), typeof(BUSSIDPlayerReservePoints));
+        bus.tag = TagManager.Player;
+        bus.GetComponent<TriggerMonitor>().enabled = false;
+        Child<BoxCollider>(bus, "AdTrigger").gameObject.AddComponent<GreedyNativeTrigger>();
+        Child<BusTexture>(bus, "Body");
+        Prefab("Bus/" + gc.player.selectedBusID, bus);
+
+        GameObject tod = Inactive("TOD", typeof(DayNightController));
+        DayNightController dayNight = tod.GetComponent<DayNightController>();
+        dayNight.settings = ScriptableObject.CreateInstance<DayNightSettings>();
+        dayNight.rainManager = Child<BUSSIDRain>(tod, "Rain");
+        dayNight.rainManager.gameObject.AddComponent<RainGenerator>();
+        dayNight.lightningManager = Child<BUSSIDLightning>(tod, "Lightning");
+        gc.todControllerPrefab = Prefab("Prefabs/TimeOfDay", tod);
+
+        GameObject ui = Inactive("UI", typeof(UIController), typeof(AudioSource));
+        UIController controller = ui.GetComponent<UIController>();
+        controller.controllerRig = Child<HUDController>(ui, "ControllerRig").gameObject;
+        controller.controllerRig.AddComponent<ControlFreak2.InputRig>();
+        controller.controllerRig.AddComponent<SteeringController>();
+        controller.serviceMenu = Child<ServiceMenuContainer>(ui, "Service").gameObject;
+        controller.settingMenu = Child<SettingsMenu>(ui, "Settings").gameObject;
+        controller.settingMenu.SetActive(false);
+        controller.shareScreenshotMenu = Child<ScreenshotMenu>(ui, "Screenshot").gameObject;
+        controller.shareScreenshotMenu.SetActive(false);
+        gc.uiControllerPrefab = Prefab("Prefabs/UIController", ui);
+    }
+
+    /// <summary>
+    /// What each scene holds, created as it loads: the Gameplay scene's camera, spawner, minimap,
+    /// loading overlay and route scene controller; each area's gates (S-01 in cities, the gate
+    /// the route enters by, and an exit ahead), a sign post and a parked car's plate.
+    /// </summary>
+    static void BuildScene(Scene scene, LoadSceneMode mode)
+    {
+        Scene active = SceneManager.GetActiveScene();
+        SceneManager.SetActiveScene(scene);
+        if (scene.name == "Gameplay")
+        {
+            GameObject camera = Inactive("Main Camera", typeof(Camera), typeof(BUSSIDVehicleCameraController));
+            camera.tag = "MainCamera";
+            new GameObject("Spawner").tag = TagManager.Spawner;
+            new GameObject("Multiplayer", typeof(BOMultiplayerAuth));
+            GameObject streamer = Inactive("RouteScene", typeof(RouteSceneController));
+            streamer.tag = TagManager.Streamer;
+            RouteSceneController controller = streamer.GetComponent<RouteSceneController>();
+            controller.MinimapCameraUI = Child<MinimapUI>(streamer, "MinimapCameraUI");
+            controller.loadingListener = Child<LoadingListener>(streamer, "Loading");
+            controller.loadingListener.ProgressBarSpeedMin = 20;
+            controller.loadingListener.ProgressBarSpeedMax = 30;
+            controller.licensePlateSetter = Child<LicensePlateSetter>(streamer, "Plates");
+            controller.licensePlateSetter.currentCityPercentage = 1;
+            controller.licensePlateSetter.prevCityPercentage = controller.licensePlateSetter.nextCityPercentage = controller.licensePlateSetter.randomCityPercentage = 0;
+            controller.licensePlateSetter.nearestCityPercentage = 1;
+            controller.licensePlateSetter.otherCityPercentage = 0;
+            controller.sceneObjectsToLoad = new RouteSceneController.SceneObjectModel[0];
+            Wire(camera);
+            Wire(streamer);
+            camera.SetActive(true);
+            streamer.SetActive(true);
+        }
+        else if (Database.GetCity(scene.name) != null || scene.name.EndsWith("-toll") || scene.name.EndsWith("-road"))
+        {
+            MapMenu.MapTrack track = GameController.Instance.playerTracks.First(t => t.Name == scene.name);
+            GameObject area = Inactive("SceneData", typeof(RouteSceneData));
+            area.tag = TagManager.SceneData;
+            RouteSceneData data = area.GetComponent<RouteSceneData>();
+            var gates = new List<Gate>();
+            if (!track.IsInBetween) gates.Add(Portal(area, "S-01", Vector3.zero, true));
+            if (track.GateId != "S-01") gates.Add(Portal(area, track.GateId, new Vector3(0, 0, -200), false));
+            gates.Add(Portal(area, "exit", new Vector3(0, 0, 200), false));
+            data.gates = gates.ToArray();
+            data.multiplayerSpawnPos = new Transform[0];
+
+            SignPostController sign = Child<SignPostController>(area, "SignPost");
+            SignPostSlotsHolder board = Child<SignPostSlotsHolder>(sign.gameObject, "Board");
+            for (int i = 0; i < 2; i++)
+            {
+                board.Slots.Add(new SignPostSlotsHolder.SignSlot { Label = Child<TextMeshProUGUI>(board.gameObject, "Label" + i), IconSlot = Child<Image>(board.gameObject, "Icon" + i), Arrow = new GameObject("Arrow" + i) });
+            }
+            sign.signBoards.Add(board);
+            sign.signPortalData.Add(new SignPostController.SignPortalModel { portalFrom = "S-01", signRules = new List<SignPostController.SignSlotModel>
+            {
+                new SignPostController.SignSlotModel { Priority = 2, Type = SignPostController.SignType.NEXT_CITY, Direction = SignPostController.SignDirection.RIGHT },
+                new SignPostController.SignSlotModel { Priority = 1, Type = SignPostController.SignType.CURRENT_STATION, Direction = SignPostController.SignDirection.FORWARD },
+            } });
+            Child<TextMeshPro>(area, "Plate").gameObject.AddComponent<LicensePlate>().NumberTexts = new[] { area.transform.Find("Plate").GetComponent<TextMeshPro>() };
+            Wire(area);
+            area.SetActive(true);
+        }
+        SceneManager.SetActiveScene(active);
+    }
+
+    static Gate Portal(GameObject area, string id, Vector3 position, bool entry)
+    {
+        BoxCollider portal = Child<BoxCollider>(area, id);
+        portal.transform.position = position;
+        return new Gate { id = id, portal = portal.gameObject, roadWidth = 10, isEntry = entry };
     }
 
     /// <summary>An object standing where a prefab stands: out of the scene, its copies live.</summary>
