@@ -106,6 +106,46 @@ public class RouteTests
         AssertNoRouteFaults();
     }
 
+
+    /// <summary>
+    /// Driving into an area's exit portal unloads it and loads the next track's area, placing the
+    /// bus at the entry gate where its offset from the exit maps to (turned round, 15 m in); a
+    /// restore point the bus passes becomes the crane's; parking at the next city's station
+    /// completes the stop: the summary shows, the station is saved as visited and its portal goes.
+    /// </summary>
+    [Fact]
+    public void ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt()
+    {
+        GameController gc = StartDriving(nameof(ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt));
+        RouteSceneController scene = gc.sceneController;
+
+        DriveThroughExit(gc, new Vector3(2, 0, 195));
+        Assert.Equal(1, scene.TrackIndex);
+        Assert.False(SceneManager.GetSceneByName("jakarta").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("jakarta-cikampek-toll").isLoaded);
+        Assert.True(Vector3.Distance(new Vector3(-2, 0, -180), gc.playerBus.transform.position) < 0.01f, gc.playerBus.transform.position.ToString());
+        Assert.Equal(180f, gc.playerBus.transform.eulerAngles.y, 3);
+        JsonDatabase.GameplayRoute saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.Equal(1, saved.trackIndex);
+        Assert.Equal(new[] { "S-01", "jakarta-east" }, saved.enterGate);
+
+        GameObject restore = new GameObject("RestorePoint", typeof(BoxCollider)) { tag = TagManager.RestorePoint };
+        gc.playerBus.transform.position = new Vector3(5, 0, 20);
+        gc.playerBus.SendMessage("OnTriggerEnter", restore.GetComponent<Collider>());
+        Assert.Equal(new Vector3(5, 0, 20), scene.restorePoint.Get().position);
+
+        DriveThroughExit(gc, new Vector3(0, 0, 190));
+        Assert.Equal("cikampek", scene.CurrentScene.Name);
+        GameObject station = GameObject.FindWithTag(TagManager.DestinationPoint);
+        station.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        StandIn.RunSeconds(1.5f);
+        Assert.False(station.activeSelf);
+        Assert.True(gc.uiController.completeMenu.activeSelf);
+        saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.True(saved.IsStationVisited("cikampek"));
+        AssertNoRouteFaults();
+    }
+
     // ---------------------------------------------------------------- building
 
     /// <summary>
@@ -205,6 +245,16 @@ public class RouteTests
         return gc;
     }
 
+    /// <summary>Puts the bus at the area's exit portal and sends it the bus's collider, as physics would.</summary>
+    static void DriveThroughExit(GameController gc, Vector3 position)
+    {
+        int next = gc.sceneController.TrackIndex + 1;
+        gc.playerBus.transform.position = position;
+        gc.sceneController.CurrentSceneData.GetGate("exit").portal.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        Assert.True(StandIn.RunUntil(() => gc.sceneController.TrackIndex == next && !gc.sceneController.IsLoading, 1200));
+        StandIn.RunSeconds(1.5f);
+    }
+
     /// <summary>The prefabs the scene's GameController names and the bus under Resources.</summary>
     static void RegisterGameplayPrefabs(GameController gc)
     {
@@ -294,6 +344,10 @@ public class RouteTests
                 new SignPostController.SignSlotModel { Priority = 2, Type = SignPostController.SignType.NEXT_CITY, Direction = SignPostController.SignDirection.RIGHT },
                 new SignPostController.SignSlotModel { Priority = 1, Type = SignPostController.SignType.CURRENT_STATION, Direction = SignPostController.SignDirection.FORWARD },
             } });
+            if (!track.IsInBetween)
+            {
+                Child<RouteScenePortal>(area, "Station").tag = TagManager.DestinationPoint;
+            }
             Child<TextMeshPro>(area, "Plate").gameObject.AddComponent<LicensePlate>().NumberTexts = new[] { area.transform.Find("Plate").GetComponent<TextMeshPro>() };
             Wire(area);
             area.SetActive(true);
