@@ -110,7 +110,7 @@ namespace BusSimulator.Modules
                 _lastState = JsonUtility.FromJson<JsonDatabase.GameplayState>(ObscuredPrefs.GetString(_stateKey));
             }
 
-            if (ObscuredPrefs.HasKey(_rainKey))
+            if (PlayerPrefs.HasKey(_rainKey))
             {
                 _lastRainData = JsonUtility.FromJson<JsonDatabase.RainData>(PlayerPrefs.GetString(_rainKey));
             }
