@@ -146,6 +146,40 @@ public class RouteTests
         AssertNoRouteFaults();
     }
 
+
+    /// <summary>
+    /// A trip left with the game closed: on the next start the route map offers to continue it,
+    /// and continuing puts the bus back where it was, with the saved fuel and the saved rain
+    /// schedule.
+    /// </summary>
+    [Fact]
+    public void AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain()
+    {
+        string name = nameof(AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain);
+        GameController gc = StartDriving(name);
+        gc.playerBus.GetComponent<MachineController>().SetFuel(42f);
+        float timeToRain = gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain = 321f;
+        gc.playerBus.transform.position = new Vector3(3, 0, 40);
+        gc.uiController.ExitGame();
+        StandIn.RunFrames(2);
+        PlayerPrefs.Save();                       // as quitting the app does
+        GameMode.FREE_MODE = new FreeMode();      // a new process starts with new modes
+
+        StartAtRouteMap(name, false);
+        Popup popup = Object.FindObjectOfType<PopupListener>().Popup;
+        Assert.Equal("warning_contFree", popup.MessageText.text);
+        RegisterGameplayPrefabs(GameController.Instance);
+        SceneManager.sceneLoaded += BuildScene;
+        GameController.Instance.gameMode.OnContinue();   // the popup's continue button
+        gc = GameController.Instance;
+        Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && gc.sceneController != null && !gc.sceneController.IsLoading, 1200));
+
+        Assert.True(Vector3.Distance(new Vector3(3, 0, 40), gc.playerBus.transform.position) < 0.01f, gc.playerBus.transform.position.ToString());
+        Assert.Equal(42f, (float)gc.playerBus.GetComponent<MachineController>().FuelLevel, 3);
+        Assert.Equal(timeToRain, gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain);
+        AssertNoRouteFaults();
+    }
+
     // ---------------------------------------------------------------- building
 
     /// <summary>
@@ -169,10 +203,10 @@ public class RouteTests
     /// Signs in on the main scene, adds the route selection menu (map, tabs, detail panel, stop
     /// list) as the main scene holds it, and taps Free mode on the main menu.
     /// </summary>
-    static RouteSelectionMenuV2 StartAtRouteMap(string name)
+    static RouteSelectionMenuV2 StartAtRouteMap(string name, bool freshData = true)
     {
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        if (freshData && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         MainScene.Setup(dataPath);
         GameController gc = MainScene.Build();
         Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
