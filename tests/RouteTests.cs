@@ -180,6 +180,39 @@ public class RouteTests
         AssertNoRouteFaults();
     }
 
+
+    /// <summary>
+    /// The screenshot key hides the HUD, saves the frame to the gallery and opens the screenshot
+    /// menu, which pauses the game; sharing hands the picture to the share sheet, and closing the
+    /// menu resumes the game with its HUD.
+    /// </summary>
+    [Fact]
+    public void ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt()
+    {
+        GameController gc = StartDriving(nameof(ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt));
+        Input.StandInSetKey(KeyCode.F12, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F12, false);
+        StandIn.RunSeconds(1.5f);
+
+        string gallery = Path.Combine(Application.persistentDataPath, "Pictures", "BUSSID");
+        Assert.Single(Directory.GetFiles(gallery, "Screenshot-*.jpg"));
+        ScreenshotMenu menu = gc.uiController.shareScreenshotMenu.GetComponent<ScreenshotMenu>();
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Same(GameState.ON_PAUSED, gc.GameState);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(gc.uiController.dashboardCanvas.activeSelf);
+        Assert.Same(menu.texture, menu.screenshot.sprite.texture);
+
+        menu.OnShareScreenshot();
+        Assert.Same(menu.texture, DeadMosquito.AndroidGoodies.AGShare.StandInShared.Single().image);
+        menu.gameObject.SetActive(false);
+        Assert.Same(GameState.ON_GOING, gc.GameState);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(gc.uiController.dashboardCanvas.activeSelf);
+        AssertNoRouteFaults();
+    }
+
     // ---------------------------------------------------------------- building
 
     /// <summary>
@@ -309,7 +342,9 @@ public class RouteTests
 
         GameObject ui = Inactive("UI", typeof(UIController), typeof(AudioSource));
         UIController controller = ui.GetComponent<UIController>();
-        controller.controllerRig = Child<HUDController>(ui, "ControllerRig").gameObject;
+        HUDController hud = Child<HUDController>(ui, "ControllerRig");
+        hud.shutterSound = Resources.Load<AudioClip>("Sounds/Shutter");
+        controller.controllerRig = hud.gameObject;
         controller.controllerRig.AddComponent<ControlFreak2.InputRig>();
         controller.controllerRig.AddComponent<SteeringController>();
         controller.serviceMenu = Child<ServiceMenuContainer>(ui, "Service").gameObject;
