@@ -77,7 +77,7 @@ public class RouteTests
 
         Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
         Assert.True(SceneManager.GetSceneByName("jakarta").isLoaded);
-        Assert.Equal("Bus/" + gc.player.selectedBusID, gc.playerBus.name.Replace("(Clone)", "").Insert(0, "Bus/"));
+        Assert.Equal(gc.player.selectedBusID + "(Clone)", gc.playerBus.name);
         Assert.Same(GameObject.FindWithTag("Spawner").transform, gc.playerBus.transform.parent);
         Assert.NotNull(gc.todController);
         Assert.NotNull(gc.uiController);
