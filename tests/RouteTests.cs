@@ -1,0 +1,478 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BusSimulator.Core;
+using BusSimulator.CustomEVP;
+using BusSimulator.Menu;
+using BusSimulator.Modules;
+using BusSimulator.UI;
+using BusSimulator.Vehicle;
+using CodeStage.AntiCheat.ObscuredTypes;
+using Host;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class RouteTests
+{
+    /// <summary>
+    /// Free mode from the main menu, then the player taps Jakarta and Bandung on the map: the route
+    /// runs through Cikampek over the two roads' tracks, the stop list shows each leg's km, and the
+    /// Ready tab's detail panel shows the cities and the whole distance.
+    /// </summary>
+    [Fact]
+    public void TappingTwoCitiesDrawsTheShortestRouteWithItsTracksStopsAndMinimaps()
+    {
+        RouteSelectionMenuV2 route = StartAtRouteMap(nameof(TappingTwoCitiesDrawsTheShortestRouteWithItsTracksStopsAndMinimaps));
+        MapMenu map = route.mapMenu;
+
+        Tap(map, "jakarta");
+        Assert.Equal(1, route.CurrentTab);
+        Tap(map, "jakarta");                       // the source can't be the destination too
+        Assert.Null(map.DestinationCity);
+        Tap(map, "bandung");
+        Assert.Equal(2, route.CurrentTab);
+
+        Assert.Equal(new[] { "jakarta", "jakarta-cikampek-toll", "cikampek", "cikampek-bandung-road", "bandung" }, map.SelectedTrack.Select(t => t.Name));
+        Assert.Equal(new[] { "S-01", "jakarta-east", "jakarta-east", "cikampek-south", "cikampek-south" }, map.SelectedTrack.Select(t => t.GateId));
+        Assert.Equal(new[] { 70, 0, 80, 0, 0 }, map.SelectedTrack.Select(t => t.Distance));
+        Assert.Equal(new[] { "jakarta", "jakarta-cikampek", "jakarta-cikampek", "cikampek-bandung", "cikampek-bandung" }, map.SelectedMinimapList);
+        Assert.Equal(4, map.UILineRenderer.transform.childCount);
+
+        var rows = Object.FindObjectsOfType<MapRouteListComponent>().ToList();
+        Assert.Equal(2, rows.Count);
+        Assert.Equal("Terminal Jakarta (Jakarta)", rows[0].OriginText.text);
+        Assert.Equal("Terminal Cikampek (Cikampek)", rows[0].DestinationText.text);
+        Assert.Equal("70 km", rows[0].DistanceText.text);
+        Assert.Equal("80 km", rows[1].DistanceText.text);
+
+        Assert.True(route.detailPanel.gameObject.activeSelf);
+        Assert.Equal("jakarta", route.detailPanel.sourceText.text);
+        Assert.Equal("bandung", route.detailPanel.destinationText.text);
+        Assert.Equal("cikampek", route.detailPanel.viaText.text);
+        Assert.Equal("150 km", route.detailPanel.distanceText.text);
+
+        route.resetButton.onClick.Invoke();
+        Assert.Null(map.SourceCity);
+        Assert.Equal(0, route.CurrentTab);
+        Assert.True(Debug.Exceptions.Count == 0, string.Join("\n", Debug.Exceptions));
+    }
+
+
+    /// <summary>
+    /// Ready on the route map starts free mode: the Gameplay scene loads, the player's bus is
+    /// spawned with the day/night controller and the HUD, the first area is loaded beside it, the
+    /// route is saved, and the game runs. Ending the game saves the bus's state and goes back to
+    /// the main scene.
+    /// </summary>
+    [Fact]
+    public void ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves()
+    {
+        GameController gc = StartDriving(nameof(ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves));
+
+        Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
+        Assert.True(SceneManager.GetSceneByName("jakarta").isLoaded);
+        Assert.Equal(gc.player.selectedBusID + "(Clone)", gc.playerBus.name);
+        Assert.Same(GameObject.FindWithTag("Spawner").transform, gc.playerBus.transform.parent);
+        Assert.NotNull(gc.todController);
+        Assert.NotNull(gc.uiController);
+        Assert.Same(GameState.ON_GOING, gc.GameState);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(gc.uiController.dashboardCanvas.activeSelf);
+        JsonDatabase.GameplayRoute saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.Equal("jakarta", saved.sourceCity);
+        Assert.Equal("bandung", saved.destinationCity);
+        Assert.Equal(0, saved.trackIndex);
+        SignPostSlotsHolder board = Object.FindObjectOfType<SignPostSlotsHolder>();
+        Assert.Equal(new[] { "Terminal", "Cikampek" }, board.Slots.Select(slot => slot.Label.text));
+        Assert.Equal(270f, board.Slots[0].Arrow.transform.localEulerAngles.z, 3);
+        Assert.StartsWith("B ", Object.FindObjectOfType<LicensePlate>().NumberTexts[0].text);
+
+        gc.playerBus.transform.position = new Vector3(3, 0, 40);
+        gc.uiController.ExitGame();
+        StandIn.RunFrames(2);
+        Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        Assert.Same(GameState.NOT_STARTED, gc.GameState);
+        Assert.Null(gc.playerBus);
+        JsonDatabase.GameplayState state = JsonUtility.FromJson<JsonDatabase.GameplayState>(ObscuredPrefs.GetString("fState"));
+        Assert.Equal(new Vector3(3, 0, 40), state.worldPosition);
+        Assert.True(ObscuredPrefs.HasKey("fFuelSecure"));
+        Assert.True(PlayerPrefs.HasKey("fRain"));
+        AssertNoRouteFaults();
+    }
+
+
+    /// <summary>
+    /// Driving into an area's exit portal unloads it and loads the next track's area, placing the
+    /// bus at the entry gate where its offset from the exit maps to (turned round, 15 m in); a
+    /// restore point the bus passes becomes the crane's; parking at the next city's station
+    /// completes the stop: the summary shows, the station is saved as visited and its portal goes.
+    /// </summary>
+    [Fact]
+    public void ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt()
+    {
+        GameController gc = StartDriving(nameof(ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt));
+        RouteSceneController scene = gc.sceneController;
+
+        DriveThroughExit(gc, new Vector3(2, 0, 195));
+        Assert.Equal(1, scene.TrackIndex);
+        Assert.False(SceneManager.GetSceneByName("jakarta").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("jakarta-cikampek-toll").isLoaded);
+        Assert.True(Vector3.Distance(new Vector3(-2, 0, -180), gc.playerBus.transform.position) < 0.01f, gc.playerBus.transform.position.ToString());
+        Assert.Equal(180f, gc.playerBus.transform.eulerAngles.y, 3);
+        JsonDatabase.GameplayRoute saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.Equal(1, saved.trackIndex);
+        Assert.Equal(new[] { "S-01", "jakarta-east" }, saved.enterGate);
+
+        GameObject restore = new GameObject("RestorePoint", typeof(BoxCollider)) { tag = TagManager.RestorePoint };
+        gc.playerBus.transform.position = new Vector3(5, 0, 20);
+        gc.playerBus.SendMessage("OnTriggerEnter", restore.GetComponent<Collider>());
+        Assert.Equal(new Vector3(5, 0, 20), scene.restorePoint.Get().position);
+
+        DriveThroughExit(gc, new Vector3(0, 0, 190));
+        Assert.Equal("cikampek", scene.CurrentScene.Name);
+        GameObject station = GameObject.FindWithTag(TagManager.DestinationPoint);
+        station.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        StandIn.RunSeconds(1.5f);
+        Assert.False(station.activeSelf);
+        Assert.True(gc.uiController.completeMenu.activeSelf);
+        saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
+        Assert.True(saved.IsStationVisited("cikampek"));
+        AssertNoRouteFaults();
+    }
+
+
+    /// <summary>
+    /// A trip left with the game closed: on the next start the route map offers to continue it,
+    /// and continuing puts the bus back where it was, with the saved fuel and the saved rain
+    /// schedule.
+    /// </summary>
+    [Fact]
+    public void AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain()
+    {
+        string name = nameof(AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain);
+        GameController gc = StartDriving(name);
+        gc.playerBus.GetComponent<MachineController>().SetFuel(42f);
+        float timeToRain = gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain = 321f;
+        gc.playerBus.transform.position = new Vector3(3, 0, 40);
+        gc.uiController.ExitGame();
+        StandIn.RunFrames(2);
+        PlayerPrefs.Save();                       // as quitting the app does
+        GameMode.FREE_MODE = new FreeMode();      // a new process starts with new modes
+
+        StartAtRouteMap(name, false);
+        Popup popup = Object.FindObjectOfType<PopupListener>().Popup;
+        Assert.Equal("warning_contFree", popup.MessageText.text);
+        RegisterGameplayPrefabs(GameController.Instance);
+        SceneManager.sceneLoaded += BuildScene;
+        GameController.Instance.gameMode.OnContinue();   // the popup's continue button
+        gc = GameController.Instance;
+        Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && gc.sceneController != null && !gc.sceneController.IsLoading, 1200));
+
+        Assert.True(Vector3.Distance(new Vector3(3, 0, 40), gc.playerBus.transform.position) < 0.01f, gc.playerBus.transform.position.ToString());
+        Assert.Equal(42f, (float)gc.playerBus.GetComponent<MachineController>().FuelLevel, 3);
+        Assert.Equal(timeToRain, gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain);
+        AssertNoRouteFaults();
+    }
+
+
+    /// <summary>
+    /// The screenshot key hides the HUD, saves the frame to the gallery and opens the screenshot
+    /// menu, which pauses the game; sharing hands the picture to the share sheet, and closing the
+    /// menu resumes the game with its HUD.
+    /// </summary>
+    [Fact]
+    public void ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt()
+    {
+        GameController gc = StartDriving(nameof(ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt));
+        Input.StandInSetKey(KeyCode.F12, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F12, false);
+        StandIn.RunSeconds(1.5f);
+
+        string gallery = Path.Combine(Application.persistentDataPath, "Pictures", "BUSSID");
+        Assert.Single(Directory.GetFiles(gallery, "Screenshot-*.jpg"));
+        ScreenshotMenu menu = gc.uiController.shareScreenshotMenu.GetComponent<ScreenshotMenu>();
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Same(GameState.ON_PAUSED, gc.GameState);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.False(gc.uiController.dashboardCanvas.activeSelf);
+        Assert.Same(menu.texture, menu.screenshot.sprite.texture);
+
+        menu.OnShareScreenshot();
+        Assert.Same(menu.texture, DeadMosquito.AndroidGoodies.AGShare.StandInShared.Single().image);
+        menu.gameObject.SetActive(false);
+        Assert.Same(GameState.ON_GOING, gc.GameState);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(gc.uiController.dashboardCanvas.activeSelf);
+        AssertNoRouteFaults();
+    }
+
+    // ---------------------------------------------------------------- building
+
+    /// <summary>
+    /// The bus and day/night prefabs here hold only what the route needs (no renderers, audio or
+    /// sky), so their own components log faults; none may come from the route's code.
+    /// </summary>
+    static void AssertNoRouteFaults()
+    {
+        string[] route = { "Route", "MapMenu", "GameController", "GameMode", "SignPost", "LicensePlate", "TriggerMonitor", "ScreenShooter", "ScreenshotMenu", "UIController.DisplaySummary" };
+        var faults = Debug.Exceptions.Where(e => route.Any(r => (e.StackTrace ?? "").Contains(r))).ToList();
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    static void Tap(MapMenu map, string city)
+    {
+        map.citiesLookup[city].GetComponent<Button>().onClick.Invoke();
+        StandIn.RunFrames(1);
+    }
+
+    /// <summary>
+    /// Signs in on the main scene, adds the route selection menu (map, tabs, detail panel, stop
+    /// list) as the main scene holds it, and taps Free mode on the main menu.
+    /// </summary>
+    static RouteSelectionMenuV2 StartAtRouteMap(string name, bool freshData = true)
+    {
+        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
+        if (freshData && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        MainScene.Setup(dataPath);
+        GameController gc = MainScene.Build();
+        Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        StandIn.RunFrames(2);
+
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        GameObject menuObject = Inactive("RouteSelection");
+        menuObject.transform.SetParent(holder.transform, false);
+        RouteSelectionMenuV2 route = menuObject.AddComponent<RouteSelectionMenuV2>();
+        route.MenuId = MenuNames.RouteSelection;
+        route.tabButton = new[] { Child<Button>(menuObject, "Source"), Child<Button>(menuObject, "Destination"), Child<Button>(menuObject, "Ready") };
+        route.detailPanel = Child<RouteDetailMenu>(menuObject, "Detail");
+        route.MultiplayerMenu = Child<MultiplayerLobby>(menuObject, "Lobby");
+        route.MultiplayerMenu.gameObject.SetActive(false);
+        Set(route.MultiplayerMenu, "routeSelection", route);
+        route.goButton = Child<Button>(menuObject, "Go");
+        route.goButton.onClick.AddListener(() => route.OnClickReady(false));
+
+        MapMenu map = Child<MapMenu>(menuObject, "Map");
+        route.mapMenu = map;
+        map.routeMenu = route;
+        map.mapContent = new GameObject("MapContent");
+        map.mapContent.transform.SetParent(map.transform, false);
+        map.PositionHolder = Child<RectTransform>(map.gameObject, "Positions");
+        string[] points = { "jakarta", "cikampek", "bandung", "toll-1", "road-1" };
+        for (int i = 0; i < points.Length; i++)
+        {
+            Child<RectTransform>(map.PositionHolder.gameObject, points[i]).localPosition = new Vector3(100 * i, 40 * i, 0);
+        }
+        GameObject city = Inactive("City", typeof(RectTransform), typeof(Button), typeof(Image), typeof(CityOnMap));
+        CityOnMap marker = city.GetComponent<CityOnMap>();
+        marker.title = Child<Text>(city, "Title").gameObject;
+        marker.title.AddComponent<Outline>();
+        marker.image = city.GetComponent<Image>();
+        map.cityPrefab = Prefab("Prefabs/CityOnMap", city);
+        map.UILineRenderer = Child<UILineRenderer>(map.gameObject, "Line");
+        map.UILineRenderer.prefab = Prefab("Prefabs/Line", Inactive("Line", typeof(RectTransform), typeof(Image), typeof(LineFromImage)));
+        RouteScrollView stops = Child<RouteScrollView>(map.gameObject, "Stops");
+        Set(map, "routeScrollView", stops);
+        Set(stops, "RouteListComponentPrefab", Prefab("Prefabs/RouteRow", Inactive("Row", typeof(RectTransform), typeof(MapRouteListComponent))));
+        Set(stops, "Viewport", Child<RectTransform>(stops.gameObject, "Viewport"));
+        Set(stops, "Content", Child<RectTransform>(stops.gameObject, "Content"));
+        Wire(menuObject);
+
+        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(holder, new object[] { new[] { new MenuModel { Id = route.MenuId, Controller = route } } });
+
+        Get<Button>(TitleScreenController.Instance.GetComponentInChildren<MainMenu>(true), "freeModeButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Same(GameMode.FREE_MODE, gc.gameMode);
+        Assert.Equal(MenuNames.RouteSelection, holder.GetCurrentMenu().Id);
+        return route;
+    }
+
+    /// <summary>
+    /// Picks Jakarta → Bandung, registers what the Gameplay scene and its area scenes hold, taps
+    /// Go and runs until the first area's loading is over.
+    /// </summary>
+    static GameController StartDriving(string name)
+    {
+        RouteSelectionMenuV2 route = StartAtRouteMap(name);
+        Tap(route.mapMenu, "jakarta");
+        Tap(route.mapMenu, "bandung");
+        GameController gc = GameController.Instance;
+        RegisterGameplayPrefabs(gc);
+        SceneManager.sceneLoaded += BuildScene;
+        route.goButton.onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && !gc.sceneController.IsLoading, 1200), string.Join("\n", Debug.Exceptions));
+        StandIn.RunSeconds(1.5f);
+        return gc;
+    }
+
+    /// <summary>Puts the bus at the area's exit portal and sends it the bus's collider, as physics would.</summary>
+    static void DriveThroughExit(GameController gc, Vector3 position)
+    {
+        int next = gc.sceneController.TrackIndex + 1;
+        gc.playerBus.transform.position = position;
+        gc.sceneController.CurrentSceneData.GetGate("exit").portal.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        Assert.True(StandIn.RunUntil(() => gc.sceneController.TrackIndex == next && !gc.sceneController.IsLoading, 1200));
+        StandIn.RunSeconds(1.5f);
+    }
+
+    /// <summary>The prefabs the scene's GameController names and the bus under Resources.</summary>
+    static void RegisterGameplayPrefabs(GameController gc)
+    {
+        GameObject bus = Inactive(gc.player.selectedBusID, typeof(Rigidbody), typeof(BoxCollider), typeof(MachineController), typeof(BUSSIDVehicleStandardInput), typeof(TriggerMonitor), typeof(BusSpeedAnalyzer), typeof(BUSSIDPlayerReservePoints));
+        bus.tag = TagManager.Player;
+        bus.GetComponent<TriggerMonitor>().enabled = false;
+        Child<BoxCollider>(bus, "AdTrigger").gameObject.AddComponent<GreedyNativeTrigger>();
+        Child<BusTexture>(bus, "Body");
+        Prefab("Bus/" + gc.player.selectedBusID, bus);
+
+        GameObject tod = Inactive("TOD", typeof(DayNightController));
+        DayNightController dayNight = tod.GetComponent<DayNightController>();
+        dayNight.settings = ScriptableObject.CreateInstance<DayNightSettings>();
+        dayNight.rainManager = Child<BUSSIDRain>(tod, "Rain");
+        dayNight.rainManager.gameObject.AddComponent<RainGenerator>();
+        dayNight.lightningManager = Child<BUSSIDLightning>(tod, "Lightning");
+        gc.todControllerPrefab = Prefab("Prefabs/TimeOfDay", tod);
+
+        GameObject ui = Inactive("UI", typeof(UIController), typeof(AudioSource));
+        UIController controller = ui.GetComponent<UIController>();
+        HUDController hud = Child<HUDController>(ui, "ControllerRig");
+        hud.shutterSound = Resources.Load<AudioClip>("Sounds/Shutter");
+        controller.controllerRig = hud.gameObject;
+        controller.controllerRig.AddComponent<ControlFreak2.InputRig>();
+        controller.controllerRig.AddComponent<SteeringController>();
+        controller.serviceMenu = Child<ServiceMenuContainer>(ui, "Service").gameObject;
+        controller.settingMenu = Child<SettingsMenu>(ui, "Settings").gameObject;
+        controller.settingMenu.SetActive(false);
+        controller.shareScreenshotMenu = Child<ScreenshotMenu>(ui, "Screenshot").gameObject;
+        controller.shareScreenshotMenu.SetActive(false);
+        gc.uiControllerPrefab = Prefab("Prefabs/UIController", ui);
+    }
+
+    /// <summary>
+    /// What each scene holds, created as it loads: the Gameplay scene's camera, spawner, minimap,
+    /// loading overlay and route scene controller; each area's gates (S-01 in cities, the gate
+    /// the route enters by, and an exit ahead), a sign post and a parked car's plate.
+    /// </summary>
+    static void BuildScene(Scene scene, LoadSceneMode mode)
+    {
+        Scene active = SceneManager.GetActiveScene();
+        SceneManager.SetActiveScene(scene);
+        if (scene.name == "Gameplay")
+        {
+            GameObject camera = Inactive("Main Camera", typeof(Camera), typeof(BUSSIDVehicleCameraController));
+            camera.tag = "MainCamera";
+            new GameObject("Spawner").tag = TagManager.Spawner;
+            new GameObject("Multiplayer", typeof(BOMultiplayerAuth));
+            GameObject streamer = Inactive("RouteScene", typeof(RouteSceneController));
+            streamer.tag = TagManager.Streamer;
+            RouteSceneController controller = streamer.GetComponent<RouteSceneController>();
+            controller.MinimapCameraUI = Child<MinimapUI>(streamer, "MinimapCameraUI");
+            controller.loadingListener = Child<LoadingListener>(streamer, "Loading");
+            controller.loadingListener.ProgressBarSpeedMin = 20;
+            controller.loadingListener.ProgressBarSpeedMax = 30;
+            controller.licensePlateSetter = Child<LicensePlateSetter>(streamer, "Plates");
+            controller.licensePlateSetter.currentCityPercentage = 1;
+            controller.licensePlateSetter.prevCityPercentage = controller.licensePlateSetter.nextCityPercentage = controller.licensePlateSetter.randomCityPercentage = 0;
+            controller.licensePlateSetter.nearestCityPercentage = 1;
+            controller.licensePlateSetter.otherCityPercentage = 0;
+            controller.sceneObjectsToLoad = new RouteSceneController.SceneObjectModel[0];
+            Wire(camera);
+            Wire(streamer);
+            camera.SetActive(true);
+            streamer.SetActive(true);
+        }
+        else if (Database.GetCity(scene.name) != null || scene.name.EndsWith("-toll") || scene.name.EndsWith("-road"))
+        {
+            MapMenu.MapTrack track = GameController.Instance.playerTracks.First(t => t.Name == scene.name);
+            GameObject area = Inactive("SceneData", typeof(RouteSceneData));
+            area.tag = TagManager.SceneData;
+            RouteSceneData data = area.GetComponent<RouteSceneData>();
+            var gates = new List<Gate>();
+            if (!track.IsInBetween) gates.Add(Portal(area, "S-01", Vector3.zero, true));
+            if (track.GateId != "S-01") gates.Add(Portal(area, track.GateId, new Vector3(0, 0, -200), false));
+            gates.Add(Portal(area, "exit", new Vector3(0, 0, 200), false));
+            data.gates = gates.ToArray();
+            data.multiplayerSpawnPos = new Transform[0];
+
+            SignPostController sign = Child<SignPostController>(area, "SignPost");
+            SignPostSlotsHolder board = Child<SignPostSlotsHolder>(sign.gameObject, "Board");
+            for (int i = 0; i < 2; i++)
+            {
+                board.Slots.Add(new SignPostSlotsHolder.SignSlot { Label = Child<TextMeshProUGUI>(board.gameObject, "Label" + i), IconSlot = Child<Image>(board.gameObject, "Icon" + i), Arrow = new GameObject("Arrow" + i) });
+            }
+            sign.signBoards.Add(board);
+            sign.signPortalData.Add(new SignPostController.SignPortalModel { portalFrom = "S-01", signRules = new List<SignPostController.SignSlotModel>
+            {
+                new SignPostController.SignSlotModel { Priority = 2, Type = SignPostController.SignType.NEXT_CITY, Direction = SignPostController.SignDirection.RIGHT },
+                new SignPostController.SignSlotModel { Priority = 1, Type = SignPostController.SignType.CURRENT_STATION, Direction = SignPostController.SignDirection.FORWARD },
+            } });
+            if (!track.IsInBetween)
+            {
+                Child<RouteScenePortal>(area, "Station").tag = TagManager.DestinationPoint;
+            }
+            Child<TextMeshPro>(area, "Plate").gameObject.AddComponent<LicensePlate>().NumberTexts = new[] { area.transform.Find("Plate").GetComponent<TextMeshPro>() };
+            Wire(area);
+            area.SetActive(true);
+        }
+        SceneManager.SetActiveScene(active);
+    }
+
+    static Gate Portal(GameObject area, string id, Vector3 position, bool entry)
+    {
+        BoxCollider portal = Child<BoxCollider>(area, id);
+        portal.transform.position = position;
+        return new Gate { id = id, portal = portal.gameObject, roadWidth = 10, isEntry = entry };
+    }
+
+    /// <summary>An object standing where a prefab stands: out of the scene, its copies live.</summary>
+    static GameObject Prefab(string path, GameObject go)
+    {
+        go.SetActive(false);
+        Wire(go);
+        Resources.Register(path, go);
+        go.SetActive(true);
+        return go;
+    }
+
+    static GameObject Inactive(string name, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        foreach (Type t in components) go.AddComponent(t);
+        return go;
+    }
+
+    static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go.AddComponent<T>();
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>Fills the empty engine and UI references under root as the host fills the main scene's.</summary>
+    static void Wire(GameObject root)
+    {
+        MethodInfo wire = typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.Static | BindingFlags.NonPublic);
+        foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            wire.Invoke(null, new object[] { behaviour.gameObject });
+        }
+    }
+}
