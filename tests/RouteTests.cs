@@ -167,10 +167,10 @@ public class RouteTests
 
         StartAtRouteMap(name, false);
         Popup popup = Object.FindObjectOfType<PopupListener>().Popup;
-        Assert.Equal("warning_contFree", popup.MessageText.text);
+        Assert.Equal("You have an unfinished trip. Continue it?", popup.MessageText.text);
         RegisterGameplayPrefabs(GameController.Instance);
         SceneManager.sceneLoaded += BuildScene;
-        GameController.Instance.gameMode.OnContinue();   // the popup's continue button
+        popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == "Continue career").onClick.Invoke();
         gc = GameController.Instance;
         Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && gc.sceneController != null && !gc.sceneController.IsLoading, 1200));
 
@@ -190,9 +190,9 @@ public class RouteTests
     public void ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt()
     {
         GameController gc = StartDriving(nameof(ScreenshotKeySavesToTheGalleryPausesOnTheScreenshotMenuAndSharesIt));
-        Input.StandInSetKey(KeyCode.F12, true);
+        Input.StandInSetKey(KeyCode.F11, true);
         StandIn.RunFrames(1);
-        Input.StandInSetKey(KeyCode.F12, false);
+        Input.StandInSetKey(KeyCode.F11, false);
         StandIn.RunSeconds(1.5f);
 
         string gallery = Path.Combine(Application.persistentDataPath, "Pictures", "BUSSID");
@@ -290,7 +290,7 @@ public class RouteTests
         Get<Button>(TitleScreenController.Instance.GetComponentInChildren<MainMenu>(true), "freeModeButton").onClick.Invoke();
         StandIn.RunFrames(2);
         Assert.Same(GameMode.FREE_MODE, gc.gameMode);
-        Assert.Equal(MenuNames.RouteSelection, holder.GetCurrentMenu().Id);
+        Assert.True(route.gameObject.activeInHierarchy);
         return route;
     }
 
@@ -469,10 +469,9 @@ public class RouteTests
     /// <summary>Fills the empty engine and UI references under root as the host fills the main scene's.</summary>
     static void Wire(GameObject root)
     {
-        MethodInfo wire = typeof(MainScene).GetMethod("WireEngineFields", BindingFlags.Static | BindingFlags.NonPublic);
         foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
-            wire.Invoke(null, new object[] { behaviour.gameObject });
+            MainScene.WireEngineFields(behaviour.gameObject);
         }
     }
 }
