@@ -114,12 +114,13 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => InParent(type, includeInactive).ToArray();
 
+        /// <summary>The object called on is always searched; includeInactive decides which children are (an inactive object's own active children are).</summary>
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             foreach (var c in GetComponents(type)) yield return c;
             foreach (var child in tr.children.ToArray())
-                foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
         }
         IEnumerable<Component> InParent(Type type, bool includeInactive)
         {
