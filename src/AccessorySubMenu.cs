@@ -291,7 +291,7 @@ public class AccessorySubMenu : GarageSubMenu
                 for (int i = 0; i < viewsInContainer.Count; i++)
                 {
                     // check bus compat
-                    if (!bus.IsCompatible(viewsInContainer[i].associatedAccessory.id) || bus.IsDefault(viewsInContainer[i].associatedAccessory.id))
+                    if (!bus.IsCompatible(viewsInContainer[i].associatedAccessory.id) || bus.IsDefault(viewsInContainer[i].ID))
                     {
                         viewsInContainer[i].gameObject.SetActive(false);
                         continue;
