@@ -10,6 +10,7 @@ using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using DeadMosquito.AndroidGoodies;
 using Object = UnityEngine.Object;
 
 public class GarageTests
@@ -41,20 +42,27 @@ public class GarageTests
         /// <summary>Taps the button of the open popup whose label starts with the text.</summary>
         public void Press(string label)
         {
-            Assert.True(Popup.gameObject.activeSelf, "no popup open");
-            Popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text.StartsWith(label)).onClick.Invoke();
+            Assert.True(Popup.gameObject.activeSelf, "no popup open\n" + Trace());
+            string shown = Game.GetLanguage(label);
+            Popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text.StartsWith(shown ?? label)).onClick.Invoke();
             StandIn.RunFrames(2);
         }
 
-        public void RunUntil(Func<bool> done) => Assert.True(StandIn.RunUntil(done, 600), string.Join("\n", Logs.Concat(Debug.Exceptions.Select(e => e.ToString()))));
+        public void RunUntil(Func<bool> done) => Assert.True(StandIn.RunUntil(done, 600), Trace());
     }
 
-    public static System.Collections.Generic.List<string> Logs = new System.Collections.Generic.List<string>();
+    /// <summary>The errors and exceptions logged since the start, for failure messages.</summary>
+    static readonly System.Collections.Generic.List<string> Logs = new System.Collections.Generic.List<string>();
+    static string Trace() => string.Join("\n", Logs.Concat(Debug.Exceptions.Select(e => e.ToString())));
+
     static Scene Start(string name, int cash = 100000, params string[] ownedBuses)
     {
         var s = new Scene { DataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name) };
         if (Directory.Exists(s.DataPath)) Directory.Delete(s.DataPath, true);
+        // A fresh start: no listener of an earlier test's (destroyed) objects hears this test's events.
+        ((System.Collections.IDictionary)typeof(EventManager).GetField("delegates", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
         MainScene.Setup(s.DataPath);
+        Logs.Clear();
         Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) Logs.Add(t + ": " + m); };
         foreach (string id in new[] { "bus01", "bus02", "bus03" })
         {
@@ -70,10 +78,9 @@ public class GarageTests
         {
             // The accessory list's prefab of each accessory: a tagged renderer and a text mesh.
             a.prefab = new GameObject(a.id);
-            a.prefab.AddComponent<MeshRenderer>();
+            a.prefab.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             a.prefab.tag = "AccessoryObject";
             Child(a.prefab, "text").AddComponent<TMPro.TextMeshPro>();
-            a.prefab.SetActive(false);
         }
         s.RunUntil(() => s.Game.firstLoginExecuted);
         StandIn.RunFrames(2);
@@ -85,6 +92,10 @@ public class GarageTests
         s.Popup.ButtonTemplate.gameObject.AddComponent<Image>();
         s.Popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
         Child(s.Popup.ButtonTemplate.gameObject, "label").AddComponent<Text>();
+        Sprite play = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
+        play.name = "icon_play";
+        s.Popup.spriteBank = new[] { play };
+        s.Popup.spriteByName = null;
 
         // Garage menu.
         GameObject garage = Inactive("GarageMenu", s.Holder.gameObject);
@@ -95,6 +106,7 @@ public class GarageTests
         s.Tabs = Inactive("Tabs", garage).AddComponent<GarageTabs>();
         s.Cart = Child(garage, "Cart").AddComponent<Cart>();
         Set(s.Cart, "garageTabs", s.Tabs);
+        Set(s.Cart, "costText", new[] { Child(s.Cart.gameObject, "cost").AddComponent<Text>() });
         GameObject cartItem = Inactive("CartItemView", null);
         Wire(cartItem.AddComponent<CartItemView>());
         Set(s.Cart, "cartItemViewPrefab", cartItem);
@@ -121,6 +133,7 @@ public class GarageTests
         Wire(s.ColorWindow);
         s.ColorWindow.panel.SetActive(false);
         Register(s.Holder, s.Garage);
+        foreach (GarageTabs.Tab tab in s.Tabs.tabs) Register(s.Holder, tab.subMenu);
 
         // Shop menu.
         GameObject shop = Inactive("ShopMenu", s.Holder.gameObject);
@@ -136,6 +149,7 @@ public class GarageTests
     static T SubMenu<T>(Scene s, GameObject parent) where T : GarageSubMenu
     {
         T menu = Child(parent, typeof(T).Name).AddComponent<T>();
+        menu.MenuId = typeof(T).Name;
         menu.tabHandler = s.Tabs;
         menu.cart = s.Cart;
         return menu;
@@ -168,6 +182,7 @@ public class GarageTests
             var container = Child(bus, "container" + type).AddComponent<AccessoryContainer>();
             container.ID = "RT" + type + "I0";
             GameObject pinObject = Child(container.gameObject, "pin");
+            pinObject.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
             pinObject.AddComponent<SpriteRenderer>();
             pinObject.AddComponent<BoxCollider>();
             var pin = pinObject.AddComponent<InteractablePin>();
@@ -176,9 +191,12 @@ public class GarageTests
             if (type == 0)
             {
                 var colorPin = Child(container.gameObject, "colorPin");
+                colorPin.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
                 colorPin.AddComponent<SpriteRenderer>();
                 colorPin.AddComponent<BoxCollider>();
-                colorPin.AddComponent<InteractableColorPin>().container = container;
+                var cp = colorPin.AddComponent<InteractableColorPin>();
+                cp.container = container;
+                cp.accID = new[] { "acc1" };
             }
         }
         return bus;
@@ -217,6 +235,11 @@ public class GarageTests
         StandIn.RunFrames(3);
         Assert.Equal("bus01-default", BodyTexture(s.LoadBus.CurrentActiveBus).name);
         Assert.Equal(1f, s.Field<CanvasGroup>(s.Garage, "_TabButtons").alpha);
+        // Dragging sideways turns the showroom.
+        Input.StandInSetAxis("Mouse X", 1f);
+        StandIn.RunFrames(1);
+        Input.StandInSetAxis("Mouse X", 0f);
+        Assert.NotEqual(Quaternion.identity, TitleScreenController.Instance.rotateGarasi.rotatingObject.transform.rotation);
 
         s.Garage.ChooseBusMenu.Up();
         s.RunUntil(() => s.Garage.ChooseBusMenu.BusIdText.text == "bus02");
@@ -230,6 +253,215 @@ public class GarageTests
         Assert.Equal("bus02", s.Account.GetData("BUSSID_SelectedBusId"));
         Assert.Equal(1f, s.Field<CanvasGroup>(s.Garage, "_TabButtons").alpha);
         Assert.Equal(1, PlayerPrefs.GetInt("liveryChanged"));
-        Assert.Empty(Debug.Exceptions);
+        Assert.True(Debug.Exceptions.Count == 0, Trace());
+    }
+
+    static string WritePicture(Scene s, string file)
+    {
+        var picture = new Texture2D(8, 4);
+        string path = Path.Combine(s.DataPath, file);
+        File.WriteAllBytes(path, picture.EncodeToPNG());
+        return path;
+    }
+
+    void OpenGarage(Scene s)
+    {
+        s.Holder.Goto("GarageMenu");
+        s.RunUntil(() => s.Garage.ChooseBusMenu.BusIdText.text == "bus01");
+        StandIn.RunFrames(3);
+    }
+
+    /// <summary>
+    /// A picked picture previews on the bus; paying with too little money saves nothing; paying
+    /// the fee writes livery/bus01.png and keeps the livery; leaving the tab with a new preview
+    /// asks first and discards it; reset returns the default livery.
+    /// </summary>
+    [Fact]
+    public void CustomLiveryIsPaidSavedConfirmedOnTabSwitchAndReset()
+    {
+        Scene s = Start(nameof(CustomLiveryIsPaidSavedConfirmedOnTabSwitchAndReset), 10000);
+        OpenGarage(s);
+        GameObject bus = s.LoadBus.CurrentActiveBus;
+        AGGallery.StandInHandFile(WritePicture(s, "picked.png"));
+        s.Livery.pickButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("popup_devicegallery");
+        s.RunUntil(() => s.Livery.applyButton.gameObject.activeSelf);
+        Assert.Equal(1024, BodyTexture(bus).width);
+
+        string money = s.Game.GetLanguage("popup_paymentalt_money");
+        s.Livery.applyButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press(money);
+        StandIn.RunFrames(10);
+        string saved = Path.Combine(s.DataPath, "livery", "bus01.png");
+        Assert.False(File.Exists(saved));
+        Assert.Equal(10000, s.Account.Balance("RP"));
+
+        s.Account.SetCurrency("RP", 60000);
+        s.Livery.applyButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press(money);
+        s.RunUntil(() => File.Exists(saved));
+        StandIn.RunFrames(5);
+        Assert.Equal(10000, s.Account.Balance("RP"));
+        Assert.Equal(10000, (int)s.Game.player.cash);
+        Assert.Equal("bus01.png", s.Game.player.settings.customLivery.GetLivery("bus01").liveryName);
+        Texture2D livery = BodyTexture(bus);
+        Assert.Equal(1024, livery.width);
+        Assert.False(s.Livery.applyButton.gameObject.activeSelf);
+
+        // A new preview, then the horn tab: the player is asked; yes discards the preview.
+        AGGallery.StandInHandFile(WritePicture(s, "other.png"));
+        s.Livery.pickButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("popup_devicegallery");
+        s.RunUntil(() => BodyTexture(bus) != livery);
+        s.Tabs.tabs[1].button.onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal(s.Game.GetLanguage("garage_tab_navtitle"), s.Popup.TitleText.text);
+        Assert.True(s.Livery.gameObject.activeSelf);
+        s.Press("popup_yes");
+        Assert.True(s.Horn.gameObject.activeSelf);
+        Assert.False(s.Livery.gameObject.activeSelf);
+        Assert.Same(livery, BodyTexture(bus));
+
+        s.Tabs.tabs[0].button.onClick.Invoke();
+        s.Livery.resetButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("popup_yes");
+        Assert.Equal("bus01-default", BodyTexture(bus).name);
+        Assert.Null(s.Game.player.settings.customLivery.GetLivery("bus01"));
+        Assert.True(Debug.Exceptions.Count == 0, Trace());
+    }
+
+    /// <summary>
+    /// A picked sound plays from its slot; a rewarded ad pays for it (no money taken) and saves
+    /// horn/bus01/Horn-000.wav; reset deletes it.
+    /// </summary>
+    [Fact]
+    public void CustomHornIsPaidByAdSavedAndReset()
+    {
+        Scene s = Start(nameof(CustomHornIsPaidByAdSavedAndReset));
+        OpenGarage(s);
+        s.Tabs.tabs[1].button.onClick.Invoke();
+        string picked = Path.Combine(s.DataPath, "horn.wav");
+        File.WriteAllBytes(picked, new byte[] { 1, 2, 3, 4 });
+        AGFilePicker.StandInHandFile(picked);
+        s.Horn.customHornMenu[0].pickButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("popup_devicegallery");
+        s.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("horn.wav"));
+        Assert.True(s.Horn.applyButton.gameObject.activeSelf);
+
+        s.Horn.customHornMenu[0].hornButton.onClick.Invoke();
+        Assert.True(s.Horn.source.isPlaying);
+        Assert.Equal("horn", s.Horn.source.clip.name);
+
+        Tapdaq.AdManager.StandInMakeReady(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
+        s.Horn.applyButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("\t\t" + s.Game.GetLanguage("popup_paymentalt_ad"));
+        s.RunUntil(() => Tapdaq.AdManager.StandInShowing != null);
+        Tapdaq.AdManager.StandInCloseAd(true);
+        string saved = Path.Combine(s.DataPath, "horn", "bus01", "Horn-000.wav");
+        s.RunUntil(() => File.Exists(saved));
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(saved));
+        Assert.Equal("Horn-000.wav", s.Game.player.settings.customHorn.GetBusHornModelAt("bus01", 0).fileName);
+        Assert.Equal(100000, s.Account.Balance("RP"));
+        Assert.False(s.Horn.applyButton.gameObject.activeSelf);
+
+        s.Horn.customHornMenu[0].resetButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("popup_yes");
+        Assert.False(File.Exists(saved));
+        Assert.Null(s.Game.player.settings.customHorn.GetBusHornModelAt("bus01", 0));
+        Assert.True(Debug.Exceptions.Count == 0, Trace());
+    }
+
+    /// <summary>
+    /// The shop buys a bus the player can pay for (server inventory and cash, local cash, the
+    /// Bought button) and refuses one they cannot (InsufficientFunds popup, nothing bought).
+    /// </summary>
+    [Fact]
+    public void ShopBuysABusWithCashAndRefusesWhenShort()
+    {
+        Scene s = Start(nameof(ShopBuysABusWithCashAndRefusesWhenShort), 200000);
+        ShopChooseBus chooser = s.Field<ShopChooseBus>(s.Shop, "_shopChooseBusMenu");
+        Button buy = s.Field<Button>(s.Shop, "_buyButton"), bought = s.Field<Button>(s.Shop, "_boughtButton");
+        s.Holder.Goto("ShopMenu");
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus01" && bought.gameObject.activeSelf);
+        StandIn.RunFrames(3);
+
+        chooser.Up();
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus02");
+        Assert.EndsWith("150,000", s.Field<Text>(chooser, "_BusPrice").text.Replace('.', ','));
+        Assert.True(buy.gameObject.activeSelf);
+        buy.onClick.Invoke();
+        s.RunUntil(() => bought.gameObject.activeSelf);
+        Assert.Contains("bus02", s.Account.Inventory.Select(i => i.ItemId));
+        Assert.Equal(50000, s.Account.Balance("RP"));
+        Assert.Equal(50000, (int)s.Game.player.cash);
+
+        chooser.Up();
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus03");
+        buy.onClick.Invoke();
+        s.RunUntil(() => s.Popup.gameObject.activeSelf);
+        Assert.Equal(s.Game.GetLanguage("warning_shop_error_out_money"), s.Popup.MessageText.text);
+        Assert.DoesNotContain("bus03", s.Account.Inventory.Select(i => i.ItemId));
+        Assert.DoesNotContain("bus03", s.Game.player.inventory.Select(i => i.ItemId));
+        Assert.Equal(50000, s.Account.Balance("RP"));
+        Assert.True(Debug.Exceptions.Count == 0, Trace());
+    }
+
+    /// <summary>
+    /// In the accessory tab a pin lists what its container takes (not the bus's default there);
+    /// a chosen accessory goes on the bus and into the cart with a colour picked for it; checkout
+    /// buys it on the server and keeps it, with its colour, in the player's accessories; the
+    /// colour of an owned accessory is saved at once.
+    /// </summary>
+    [Fact]
+    public void AccessoryCartCheckoutBuysTheAccessoryWithItsColour()
+    {
+        Scene s = Start(nameof(AccessoryCartCheckoutBuysTheAccessoryWithItsColour));
+        OpenGarage(s);
+        s.Tabs.tabs[2].button.onClick.Invoke();
+        StandIn.RunFrames(2);
+        InteractablePin Pin(string container) => s.LoadBus.CurrentActiveBus.GetComponentsInChildren<InteractablePin>().First(p => p.container.ID == container);
+        AccessoryItemView View(string id) => s.Accessory.contentParent.GetComponentsInChildren<AccessoryItemView>(true).First(v => v.ID == id);
+
+        Pin("RT1I0").OnInteracted();
+        Assert.False(View("acc2-RT1I0").gameObject.activeSelf);
+        Pin("RT0I0").OnInteracted();
+        Assert.True(View("acc1-RT0I0").gameObject.activeSelf);
+        View("acc1-RT0I0").PurchaseToggle.isOn = true;
+        AccessoryContainer roof = Pin("RT0I0").container;
+        Assert.Equal("acc1", roof.SpawnedAccessory.id);
+        Assert.Equal("Rp. 10.000", s.Field<Text[]>(s.Cart, "costText")[0].text);
+
+        InteractableColorPin colorPin = roof.GetComponentInChildren<InteractableColorPin>();
+        colorPin.OnInteracted();
+        s.ColorWindow.colorPicker.PickByUser(Color.red);
+        s.ColorWindow.submitButton.onClick.Invoke();
+
+        s.Field<Button>(s.Cart, "purchaseButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("shop_buy");
+        s.RunUntil(() => s.Account.GetData("BUSSID_Accessories_bus01") != null);
+        StandIn.RunFrames(3);
+        Assert.Equal(90000, s.Account.Balance("RP"));
+        Assert.Equal(90000, (int)s.Game.player.cash);
+        BusAccessoryData owned = s.Game.player.busAccessory;
+        Assert.Contains("acc1-RT0I0", owned.GetBusAccessoryModel("bus01").purchaseIDs);
+        Assert.Equal(Color.red, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);
+        Assert.True(s.Cart.IsEmpty());
+
+        Pin("RT0I0").OnInteracted();
+        colorPin.OnInteracted();
+        s.ColorWindow.colorPicker.PickByUser(Color.blue);
+        s.ColorWindow.submitButton.onClick.Invoke();
+        Assert.Equal(Color.blue, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);
+        Assert.True(s.Cart.IsEmpty());
+        Assert.True(Debug.Exceptions.Count == 0, Trace());
     }
 }
