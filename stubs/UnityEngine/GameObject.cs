@@ -114,9 +114,9 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => InParent(type, includeInactive).ToArray();
 
+        /// <summary>As Unity: the object called on is always searched; below it, inactive objects only with includeInactive.</summary>
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            // As Unity: the object called on is always searched; below it, inactive objects only with includeInactive.
             foreach (var c in GetComponents(type)) yield return c;
             foreach (var child in tr.children.ToArray())
                 if (includeInactive || child.gameObject.activeSelf)
