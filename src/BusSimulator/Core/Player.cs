@@ -185,8 +185,7 @@ namespace BusSimulator.Core
             Dictionary<string, string> data = new Dictionary<string, string>();
             List<string> keys = GetKeys();
 
-            data.Add(keys[0], Stamina.ToString());
-            data.Add(keys[1], selectedBusID);
+            data.Add(keys[0], selectedBusID);
 
             return data;
         }
