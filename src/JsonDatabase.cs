@@ -69,7 +69,7 @@ public class JsonDatabase : MonoBehaviour {
 	public void ConvertLinkDataToJson(bool PrettyPrint)
     {
 		ExternalLinkData ld = new ExternalLinkData(externalLinks);
-        JsonData = PlayFab.Json.JsonWrapper.SerializeObject(externalLinks);
+        JsonData = PlayFab.Json.JsonWrapper.SerializeObject(ld);
     }
 
 	#region JsonData
