@@ -336,6 +336,31 @@ public class AdsAndDataTests
     }
 
     /// <summary>
+    /// The shop loads the catalog once and the store on every load, marking the buses the player owns.
+    /// </summary>
+    [Fact]
+    public void ShopLoadsTheCatalogOnceAndTheStoreEachTime()
+    {
+        GameController gc = Boot(nameof(ShopLoadsTheCatalogOnceAndTheStoreEachTime));
+        var catalogLoads = new List<Database.ShopCatalogResult>();
+        bool LoadShop()
+        {
+            bool done = false;
+            gc.database.LoadShop(() => done = true, (result, items) => catalogLoads.Add(result), e => { }, items => { }, e => { });
+            return StandIn.RunUntil(() => done, 100);
+        }
+        Assert.True(LoadShop());
+        PlayFabServer.Data.Stores["bus"].Store.Single(i => i.ItemId == "bus02").VirtualCurrencyPrices["RP"] = 120000;
+        Assert.True(LoadShop());
+
+        Assert.Equal(new[] { Database.ShopCatalogResult.LOADED_NEW, Database.ShopCatalogResult.LOADED_CACHED }, catalogLoads);
+        Assert.Equal(120000u, gc.database.GetBusModel("bus02").VirtualCurrencyPrices["RP"]);
+        Assert.True(gc.database.GetBusModel("bus01").IsInInventory);
+        Assert.False(gc.database.GetBusModel("bus02").IsInInventory);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
     /// The editor's JSON tool writes rewards, transactions and links in the form the database
     /// reads from title data.
     /// </summary>
