@@ -62,18 +62,18 @@ public class CareerTests
     }
 
     /// <summary>
-    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung: the route's scene controller,
+    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the route's scene controller,
     /// the minimap camera, the bus (tag Player, its vehicle components), the gameplay UI with its menus, and the
     /// follow camera on the main camera. The gameplay listeners are on, as StartGamev2 leaves them.
     /// </summary>
-    static void Gameplay(GameController gc)
+    static void Gameplay(GameController gc, string destination = "bandung")
     {
         gc.backendListener.AddGameplayEventListener();
         gc.playerTracks = new List<MapMenu.MapTrack>
         {
             new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "g1", "Pulo Gebang", 0, 0, null),
             new MapMenu.MapTrack("tol-cikampek", "Tol", AreaType.TOLL, true, "g2", null, 1, 0, null),
-            new MapMenu.MapTrack("bandung", "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
+            new MapMenu.MapTrack(destination, "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
         };
         gc.minimapIDs = new List<string>();
         Make<BOMultiplayerAuth>("BOMultiplayerAuth");
@@ -122,6 +122,7 @@ public class CareerTests
         ui.fuelMenu.AddComponent<FuelMenu>();
         foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu })
             Wire(menu);
+        ui.controllerRig.GetComponent<HUDController>().touchZone.AddComponent<RectTransform>();
         Fill(ui.mapOnTop, ui.transform);
         Fill(ui.mapAttached, ui.transform);
         Make<InfoAreaController>("InfoArea", ui.transform);
@@ -164,6 +165,75 @@ public class CareerTests
         Button button = popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text.StartsWith(label));
         button.onClick.Invoke();
         StandIn.RunFrames(2);
+    }
+
+    static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>
+    /// What a career stop needs beside the gameplay scene: the passenger prefab under Resources, the bus's collider
+    /// and trigger monitor, and the career popups of the gameplay UI (the income popup and the statistics table with
+    /// its row prefab; their texts translated with parameters, "{0}" standing for each key).
+    /// </summary>
+    static CareerInfoMenuContainer CareerStop(GameController gc)
+    {
+        GameObject passenger = new GameObject("psg_pljr1");
+        passenger.SetActive(false);
+        passenger.tag = "Passenger";
+        passenger.AddComponent<Rigidbody>();
+        passenger.AddComponent<Animator>();
+        passenger.AddComponent<CapsuleCollider>();
+        passenger.AddComponent<PassengerAI>();
+        Resources.Register("Passenger/psg_pljr1", passenger);
+        passenger.SetActive(true);
+        gc.playerBus.AddComponent<BoxCollider>();
+        gc.playerBus.AddComponent<TriggerMonitor>();
+
+        CareerInfoMenuContainer popups = Make<CareerInfoMenuContainer>("CareerInfo", gc.uiController.transform);
+        GameObject income = Field<GameObject>(popups, "incomeMenu"), complete = Field<GameObject>(popups, "careerCompleteMenu");
+        income.SetActive(false);
+        complete.SetActive(false);
+        foreach (string text in new[] { "infoText", "totalPassengerText", "totalIncomeText", "oldIncomeText", "newIncomeText" })
+            Translated(Field<Text>(popups, text), income.transform);
+        Field<Transform>(popups, "tableContainer").SetParent(complete.transform, false);
+        GameObject row = new GameObject("Row");
+        row.SetActive(false);
+        CareerInfoListComponent cells = row.AddComponent<CareerInfoListComponent>();
+        Wire(row);
+        foreach (string text in new[] { "destination", "passengers", "income" })
+            Translated(Field<Text>(cells, text), row.transform);
+        Resources.Register("Prefabs/CareerInfoRow", row);
+        row.SetActive(true);
+        popups.GetType().GetField("itemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(popups, row);
+        return popups;
+    }
+
+    static void Translated(Text text, Transform parent)
+    {
+        text.transform.SetParent(parent, false);
+        text.gameObject.AddComponent<MultilanguageText>().languageKey = "{0}";
+    }
+
+    /// <summary>
+    /// The bus reaches the trip's last city and enters its drop point; each rider who steps off ends its walk-off
+    /// animation (its animation event), until the income popup shows.
+    /// </summary>
+    static GameObject DropOff(GameController gc, CareerInfoMenuContainer popups)
+    {
+        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 2);
+        GameObject drop = new GameObject("DropPoint", typeof(BoxCollider)) { tag = TagManager.DropPoint };
+        drop.transform.SetParent(new GameObject("Terminal").transform, false);
+        gc.playerBus.SendMessage("OnTriggerEnter", drop.GetComponent<Collider>());
+        GameObject income = Field<GameObject>(popups, "incomeMenu");
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            foreach (PassengerAI rider in UnityEngine.Object.FindObjectsOfType<PassengerAI>())
+                if (rider.passengerState == PassengerAI.State.OffBoarding) rider.OffBoard();
+            return income.activeSelf;
+        }, 1200), string.Join("\n", Debug.Exceptions));
+        return income;
     }
 
     static int Stamina(ServerAccount account)
@@ -380,6 +450,66 @@ public class CareerTests
         Assert.Equal(balance - 5000, (int)gc.player.cash);
         Assert.Equal(70f, (float)machine.FuelLevel, 0.5f);
         Assert.Equal("    50", station.totalFuelText.text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A career trip jakarta → cikampek: the passenger spawner fills the station the bus entered by; the bus stops at
+    /// the pickup point, the door opens after the fade, the riders walk to the door and board (their getting-on
+    /// animation ends), and the door closes after the last. At the destination's drop point they step off, the income
+    /// popup shows their count and fare, and taking the plain payment has the server pay each rider's fare (title
+    /// data) into the player's money; the trip's statistics list the riders and the fare.
+    /// </summary>
+    [Fact]
+    public void PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint()
+    {
+        GameController gc = SignIn(nameof(PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        account.CareerToken = GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
+        int cash = account.Balance("RP");
+        Gameplay(gc, "cikampek");
+        CareerInfoMenuContainer popups = CareerStop(gc);
+        Make<PassengerSpawnerController>("PassengerSpawnerController");
+        PassengerSpawner station = Make<PassengerSpawner>("Station", null, false);
+        station.gates = new[] { "S-01" };
+        station.GetType().GetField("passengerPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(station, new[] { Resources.Load<GameObject>("Passenger/psg_pljr1") });
+        station.transform.position = new Vector3(3, 0, 0);
+        station.gameObject.AddComponent<BoxCollider>();
+        station.gameObject.SetActive(true);
+        RouteSceneData area = Make<RouteSceneData>("SceneData");
+        area.tag = TagManager.SceneData;
+        gc.sceneController.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, area);
+        gc.sceneController.GateVisited.Add(new Gate { id = "S-01" }, true);
+        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("jakarta"));
+        List<PassengerAI> riders = station.passengerList.ToList();
+        Assert.InRange(riders.Count, 3, 5);
+
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        GameObject pickup = new GameObject("PickupPoint", typeof(BoxCollider)) { tag = TagManager.PickupPoint };
+        gc.playerBus.SendMessage("OnTriggerEnter", pickup.GetComponent<Collider>());
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            foreach (PassengerAI rider in riders)
+                if (rider.gameObject.activeSelf && rider.passengerState == PassengerAI.State.Boarding) rider.OnBoard();
+            return riders.All(rider => !rider.gameObject.activeSelf);
+        }, 1800), string.Join("\n", Debug.Exceptions));
+        StandIn.RunSeconds(1);
+        Assert.Equal(riders.Count, gc.passengerController.passengerOnBus.Count);
+        Assert.Same(VehicleState.DOOR_CLOSE, machine.doorStates);
+        Assert.True(gc.playerBus.GetComponent<BUSSIDVehicleStandardInput>().enabled);
+
+        GameObject income = DropOff(gc, popups);
+        Assert.Equal(riders.Count.ToString(), Field<Text>(popups, "totalPassengerText").text);
+        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Field<Text>(popups, "totalIncomeText").text);
+        Field<Button>(popups, "rejectButton").onClick.Invoke();
+        StandIn.RunFrames(5);
+
+        Assert.Equal(cash + riders.Count * 20000, account.Balance("RP"));
+        Assert.Equal(cash + riders.Count * 20000, (int)gc.player.cash);
+        Assert.Empty(gc.passengerController.passengerOnBus);
+        Assert.True(Field<GameObject>(popups, "careerCompleteMenu").activeSelf);
+        Text[] row = Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
         Assert.Empty(Debug.Exceptions);
     }
 }
