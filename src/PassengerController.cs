@@ -704,20 +704,20 @@ public class PassengerController : MonoBehaviour
 		EventManager.TriggerEvent(new UIEvent.ShowLoading("Process payment", LoadingMode.Plain, true));
 		EventManager.TriggerEvent(new GameplayEvent.FarePayment(tripRecords, bonusTaken, careerToken,
 			(int result) => {
-				// Only the first payment at a city is recorded, so a retry doesn't overwrite it.
-				// Example: 8 riders, fare 400, no bonus gives "8|400".
-				if (!this.passengerDroppedInfo.ContainsKey(_gc.sceneController.CurrentScene.Name)) {
-					this.passengerDroppedInfo.Add(
-						_gc.sceneController.CurrentScene.Name,
-						totalPassengerToDrop + "|" + (totalFare * (bonusTaken ? Database.bonusMultiplier : 1)).ToString()
-					);
-				}
-
 				EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
 
 				// A negative result means the payment failed. The riders stay on the bus and the
 				// retry reuses the same records and bonus flag.
 				if(result >= 0) {
+					// Only the first payment at a city is recorded, so a later one doesn't overwrite it.
+					// Example: 8 riders, fare 400, no bonus gives "8|400".
+					if (!this.passengerDroppedInfo.ContainsKey(_gc.sceneController.CurrentScene.Name)) {
+						this.passengerDroppedInfo.Add(
+							_gc.sceneController.CurrentScene.Name,
+							totalPassengerToDrop + "|" + (totalFare * (bonusTaken ? Database.bonusMultiplier : 1)).ToString()
+						);
+					}
+
 					BusSimulator.Core.Player player = GameController.Instance.player;
 					player.cash += result;
 
