@@ -174,7 +174,7 @@ public class CareerTests
 
     /// <summary>
     /// What a career stop needs beside the gameplay scene: the passenger prefab under Resources, the bus's collider
-    /// and trigger monitor, and the career popups of the gameplay UI (the income popup and the statistics table with
+    /// and trigger monitor, the loaded area's scene data, and the career popups of the gameplay UI (the income popup and the statistics table with
     /// its row prefab; their texts translated with parameters, "{0}" standing for each key).
     /// </summary>
     static CareerInfoMenuContainer CareerStop(GameController gc)
@@ -190,6 +190,9 @@ public class CareerTests
         passenger.SetActive(true);
         gc.playerBus.AddComponent<BoxCollider>();
         gc.playerBus.AddComponent<TriggerMonitor>();
+        RouteSceneData area = Make<RouteSceneData>("SceneData");
+        area.tag = TagManager.SceneData;
+        gc.sceneController.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, area);
 
         CareerInfoMenuContainer popups = Make<CareerInfoMenuContainer>("CareerInfo", gc.uiController.transform);
         GameObject income = Field<GameObject>(popups, "incomeMenu"), complete = Field<GameObject>(popups, "careerCompleteMenu");
@@ -476,9 +479,6 @@ public class CareerTests
         station.transform.position = new Vector3(3, 0, 0);
         station.gameObject.AddComponent<BoxCollider>();
         station.gameObject.SetActive(true);
-        RouteSceneData area = Make<RouteSceneData>("SceneData");
-        area.tag = TagManager.SceneData;
-        gc.sceneController.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, area);
         gc.sceneController.GateVisited.Add(new Gate { id = "S-01" }, true);
         EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("jakarta"));
         List<PassengerAI> riders = station.passengerList.ToList();
@@ -510,6 +510,43 @@ public class CareerTests
         Assert.True(Field<GameObject>(popups, "careerCompleteMenu").activeSelf);
         Text[] row = Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
         Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The income popup's bonus: the rewarded video plays to the end and the fare is paid times bonusMultiplier. When
+    /// the server refuses the payment (the run's career token is no longer the account's), the player sees the error,
+    /// nothing is paid and the trip's statistics count no fare; trying again once the token is right pays the bonus.
+    /// </summary>
+    [Fact]
+    public void FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry()
+    {
+        GameController gc = SignIn(nameof(FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
+        account.CareerToken = "run-2";
+        int cash = account.Balance("RP");
+        Gameplay(gc, "cikampek");
+        CareerInfoMenuContainer popups = CareerStop(gc);
+        gc.passengerController.AddPassengers("jakarta", "cikampek", 3);
+        GameObject income = DropOff(gc, popups);
+
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Field<Button>(popups, "approveButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(10);
+        Assert.False(income.activeSelf);
+        Assert.Equal(gc.GetLanguage("popup_payment_error"), OpenPopup().MessageText.text);
+        Assert.Equal(cash, account.Balance("RP"));
+        Assert.Equal(new[] { "0", "0" }, Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>().Skip(1).Select(t => t.text));
+
+        account.CareerToken = "run-1";
+        Tap(gc.GetLanguage("popup_tryagain"));
+        StandIn.RunFrames(5);
+        Assert.Equal(cash + 3 * 20000 * 2, account.Balance("RP"));
+        Assert.Equal(cash + 3 * 20000 * 2, (int)gc.player.cash);
+        Assert.Empty(gc.passengerController.passengerOnBus);
         Assert.Empty(Debug.Exceptions);
     }
 }
