@@ -62,9 +62,10 @@ public class CareerTests
     }
 
     /// <summary>
-    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the route's scene controller,
-    /// the minimap camera, the bus (tag Player, its vehicle components), the gameplay UI with its menus, and the
-    /// follow camera on the main camera. The gameplay listeners are on, as StartGamev2 leaves them.
+    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the
+    /// route's scene controller, the loaded area's scene data, the minimap camera, the bus (tag Player, its vehicle
+    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The gameplay listeners
+    /// are on, as StartGamev2 leaves them.
     /// </summary>
     static void Gameplay(GameController gc, string destination = "bandung")
     {
@@ -84,6 +85,9 @@ public class CareerTests
         Make<TrafficController>("Traffic", route.transform);
         route.gameObject.SetActive(true);
         gc.sceneController = route;
+        RouteSceneData area = Make<RouteSceneData>("SceneData");
+        area.tag = TagManager.SceneData;
+        route.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(route, area);
 
         GameObject bus = new GameObject("Bus");
         bus.SetActive(false);
@@ -174,7 +178,7 @@ public class CareerTests
 
     /// <summary>
     /// What a career stop needs beside the gameplay scene: the passenger prefab under Resources, the bus's collider
-    /// and trigger monitor, the loaded area's scene data, and the career popups of the gameplay UI (the income popup and the statistics table with
+    /// and trigger monitor, and the career popups of the gameplay UI (the income popup and the statistics table with
     /// its row prefab; their texts translated with parameters, "{0}" standing for each key).
     /// </summary>
     static CareerInfoMenuContainer CareerStop(GameController gc)
@@ -190,9 +194,6 @@ public class CareerTests
         passenger.SetActive(true);
         gc.playerBus.AddComponent<BoxCollider>();
         gc.playerBus.AddComponent<TriggerMonitor>();
-        RouteSceneData area = Make<RouteSceneData>("SceneData");
-        area.tag = TagManager.SceneData;
-        gc.sceneController.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, area);
 
         CareerInfoMenuContainer popups = Make<CareerInfoMenuContainer>("CareerInfo", gc.uiController.transform);
         GameObject income = Field<GameObject>(popups, "incomeMenu"), complete = Field<GameObject>(popups, "careerCompleteMenu");
@@ -547,6 +548,46 @@ public class CareerTests
         Assert.Equal(cash + 3 * 20000 * 2, account.Balance("RP"));
         Assert.Equal(cash + 3 * 20000 * 2, (int)gc.player.cash);
         Assert.Empty(gc.passengerController.passengerOnBus);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// Free mode, a trip resumed from a save: the bus drives at 10 m/s and parks at a station; the complete menu shows
+    /// the station, the whole travel time (the saved part too), the mean of the saved and current average speeds and
+    /// the higher top speed, and pauses the game; Continue closes it and the game goes on.
+    /// </summary>
+    [Fact]
+    public void FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues()
+    {
+        GameController gc = SignIn(nameof(FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues), GameMode.FREE_MODE);
+        JsonDatabase.GameplayState saved = GameMode.FREE_MODE.LastState;
+        saved.worldPosition = new Vector3(5, 0, 5);
+        saved.travelDur = 600;
+        saved.avgSpeed = 20;
+        saved.maxSpeed = 90;
+        Gameplay(gc);
+        gc.playerBus.AddComponent<BusSpeedAnalyzer>();
+        CompleteMenuContainer menu = gc.uiController.completeMenu.AddComponent<CompleteMenuContainer>();
+        Wire(menu.gameObject);
+        menu.infoText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0}";
+        menu.travelDurText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0} min {1} s";
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 10;
+        StandIn.RunSeconds(3.5f);
+
+        TransactionResult result = TransactionResult.Error;
+        EventManager.TriggerEvent(new GameplayEvent.ArrivedAtStation(false, r => result = r));
+        StandIn.RunFrames(2);
+        Assert.Equal(TransactionResult.Success, result);
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Equal("Pulo Gebang", menu.infoText.text);
+        Assert.StartsWith("10 min ", menu.travelDurText.text);
+        Assert.Equal(":  33.4 km/h", menu.avgSpeedText.text);
+        Assert.Equal(":  90.0 km/h", menu.maxSpeedText.text);
+        Assert.Equal(GameState.ON_PAUSED, gc.GameState);
+
+        menu.continueButton.onClick.Invoke();
+        Assert.False(menu.gameObject.activeSelf);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
         Assert.Empty(Debug.Exceptions);
     }
 }
