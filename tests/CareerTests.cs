@@ -590,4 +590,51 @@ public class CareerTests
         Assert.Equal(GameState.ON_GOING, gc.GameState);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The ad options in a trip: with the tank run dry the player watches a rewarded video to the end and, after the
+    /// notice, a third of the tank is refilled; F5's crane service paid by a rewarded video sets the bus down at the
+    /// restore point. Neither takes money on the server.
+    /// </summary>
+    [Fact]
+    public void RewardedVideosRefillAnEmptyTankAndPayForTheCrane()
+    {
+        GameController gc = SignIn(nameof(RewardedVideosRefillAnEmptyTankAndPayForTheCrane), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunFrames(3);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Tap(gc.GetLanguage("popup_paymentalt_ad"));
+        Assert.NotNull(AdManager.StandInShowing);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(3);
+        Assert.Equal(gc.GetLanguage("popup_fuel_ad_exchanged"), OpenPopup().MessageText.text);
+        Tap(gc.GetLanguage("popup_ok"));
+        Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
+
+        Transform restore = new GameObject("Restore").transform;
+        restore.position = new Vector3(40, 0, 12);
+        gc.sceneController.restorePoint.Set(restore);
+        gc.uiController.serviceMenu.GetComponent<ServiceMenuContainer>().craneToggle.isOn = true;
+        Input.StandInSetKey(KeyCode.F5, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F5, false);
+        StandIn.RunFrames(2);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Tap("\t\t" + gc.GetLanguage("popup_paymentalt_ad"));
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(30);
+
+        Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
+        Assert.Equal(balance, account.Balance("RP"));
+        Assert.Equal(balance, (int)gc.player.cash);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
