@@ -637,4 +637,35 @@ public class CareerTests
         Assert.Equal(balance, (int)gc.player.cash);
         Assert.Empty(Debug.Exceptions);
     }
+
+    /// <summary>
+    /// The stamina token on the server (2 of 5, the next point due in 5 minutes): the time-token info reaches the
+    /// header's energy panel, which lights two of its five tokens and counts down to the full recharge (two more
+    /// 15-minute points after the next one: 35:00), or to the next point only (05:00).
+    /// </summary>
+    [Fact]
+    public void StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown()
+    {
+        GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), GameMode.CAREER_MODE);
+        PlayFabServer.CurrentPlayer.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
+        TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
+        Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();
+        panel.GetType().GetField("CurrentValueTokens", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, tokens);
+        TimeTokenBackend.ReturnData info = null;
+        TimeTokenBackend.GetTimeTokenInfo("stamina", data => info = data, error => Assert.Fail(error.ErrorMessage));
+        Assert.True(StandIn.RunUntil(() => info != null, 60));
+        Assert.Equal((2, 900, 5, 300), (info.CurrentValue, info.RechargeTime, info.RechargeMax, info.SecondsToRecharge));
+
+        int updated = -1;
+        panel.StartUpdateStamina(new TTCountdown.StartCountdownRequest { Stamina = info.CurrentValue, StaminaRechargeRate = info.RechargeTime, MaxStamina = info.RechargeMax, SecondsToRecharge = info.SecondsToRecharge, OnUpdate = value => updated = value });
+        StandIn.RunFrames(2);
+        Text countdown = Field<Text>(panel, "NextTimeText");
+        Assert.Equal("35:00", countdown.text);
+        Assert.Equal(2, updated);
+        Assert.Equal(new byte[] { 255, 255, 90, 90, 90 }, tokens.Select(t => ((Color32)t.color).a));
+        panel.TimeDisplaySetting = TTCountdown.TimeDisplay.NEXT_RECHARGE;
+        StandIn.RunFrames(1);
+        Assert.Equal("05:00", countdown.text);
+        Assert.Empty(Debug.Exceptions);
+    }
 }
