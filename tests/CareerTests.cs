@@ -62,18 +62,19 @@ public class CareerTests
     }
 
     /// <summary>
-    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung: the route's scene controller,
-    /// the minimap camera, the bus (tag Player, its vehicle components), the gameplay UI with its menus, and the
-    /// follow camera on the main camera. The gameplay listeners are on, as StartGamev2 leaves them.
+    /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the
+    /// route's scene controller, the loaded area's scene data, the minimap camera, the bus (tag Player, its vehicle
+    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The gameplay listeners
+    /// are on, as StartGamev2 leaves them.
     /// </summary>
-    static void Gameplay(GameController gc)
+    static void Gameplay(GameController gc, string destination = "bandung")
     {
         gc.backendListener.AddGameplayEventListener();
         gc.playerTracks = new List<MapMenu.MapTrack>
         {
             new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "g1", "Pulo Gebang", 0, 0, null),
             new MapMenu.MapTrack("tol-cikampek", "Tol", AreaType.TOLL, true, "g2", null, 1, 0, null),
-            new MapMenu.MapTrack("bandung", "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
+            new MapMenu.MapTrack(destination, "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
         };
         gc.minimapIDs = new List<string>();
         Make<BOMultiplayerAuth>("BOMultiplayerAuth");
@@ -84,6 +85,9 @@ public class CareerTests
         Make<TrafficController>("Traffic", route.transform);
         route.gameObject.SetActive(true);
         gc.sceneController = route;
+        RouteSceneData area = Make<RouteSceneData>("SceneData");
+        area.tag = TagManager.SceneData;
+        route.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(route, area);
 
         GameObject bus = new GameObject("Bus");
         bus.SetActive(false);
@@ -122,6 +126,7 @@ public class CareerTests
         ui.fuelMenu.AddComponent<FuelMenu>();
         foreach (GameObject menu in new[] { ui.controllerRig, ui.serviceMenu, ui.settingMenu, ui.fuelMenu })
             Wire(menu);
+        ui.controllerRig.GetComponent<HUDController>().touchZone.AddComponent<RectTransform>();
         Fill(ui.mapOnTop, ui.transform);
         Fill(ui.mapAttached, ui.transform);
         Make<InfoAreaController>("InfoArea", ui.transform);
@@ -164,6 +169,75 @@ public class CareerTests
         Button button = popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text.StartsWith(label));
         button.onClick.Invoke();
         StandIn.RunFrames(2);
+    }
+
+    static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    /// <summary>
+    /// What a career stop needs beside the gameplay scene: the passenger prefab under Resources, the bus's collider
+    /// and trigger monitor, and the career popups of the gameplay UI (the income popup and the statistics table with
+    /// its row prefab; their texts translated with parameters, "{0}" standing for each key).
+    /// </summary>
+    static CareerInfoMenuContainer CareerStop(GameController gc)
+    {
+        GameObject passenger = new GameObject("psg_pljr1");
+        passenger.SetActive(false);
+        passenger.tag = "Passenger";
+        passenger.AddComponent<Rigidbody>();
+        passenger.AddComponent<Animator>();
+        passenger.AddComponent<CapsuleCollider>();
+        passenger.AddComponent<PassengerAI>();
+        Resources.Register("Passenger/psg_pljr1", passenger);
+        passenger.SetActive(true);
+        gc.playerBus.AddComponent<BoxCollider>();
+        gc.playerBus.AddComponent<TriggerMonitor>();
+
+        CareerInfoMenuContainer popups = Make<CareerInfoMenuContainer>("CareerInfo", gc.uiController.transform);
+        GameObject income = Field<GameObject>(popups, "incomeMenu"), complete = Field<GameObject>(popups, "careerCompleteMenu");
+        income.SetActive(false);
+        complete.SetActive(false);
+        foreach (string text in new[] { "infoText", "totalPassengerText", "totalIncomeText", "oldIncomeText", "newIncomeText" })
+            Translated(Field<Text>(popups, text), income.transform);
+        Field<Transform>(popups, "tableContainer").SetParent(complete.transform, false);
+        GameObject row = new GameObject("Row");
+        row.SetActive(false);
+        CareerInfoListComponent cells = row.AddComponent<CareerInfoListComponent>();
+        Wire(row);
+        foreach (string text in new[] { "destination", "passengers", "income" })
+            Translated(Field<Text>(cells, text), row.transform);
+        Resources.Register("Prefabs/CareerInfoRow", row);
+        row.SetActive(true);
+        popups.GetType().GetField("itemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(popups, row);
+        return popups;
+    }
+
+    static void Translated(Text text, Transform parent)
+    {
+        text.transform.SetParent(parent, false);
+        text.gameObject.AddComponent<MultilanguageText>().languageKey = "{0}";
+    }
+
+    /// <summary>
+    /// The bus reaches the trip's last city and enters its drop point; each rider who steps off ends its walk-off
+    /// animation (its animation event), until the income popup shows.
+    /// </summary>
+    static GameObject DropOff(GameController gc, CareerInfoMenuContainer popups)
+    {
+        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 2);
+        GameObject drop = new GameObject("DropPoint", typeof(BoxCollider)) { tag = TagManager.DropPoint };
+        drop.transform.SetParent(new GameObject("Terminal").transform, false);
+        gc.playerBus.SendMessage("OnTriggerEnter", drop.GetComponent<Collider>());
+        GameObject income = Field<GameObject>(popups, "incomeMenu");
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            foreach (PassengerAI rider in UnityEngine.Object.FindObjectsOfType<PassengerAI>())
+                if (rider.passengerState == PassengerAI.State.OffBoarding) rider.OffBoard();
+            return income.activeSelf;
+        }, 1200), string.Join("\n", Debug.Exceptions));
+        return income;
     }
 
     static int Stamina(ServerAccount account)
@@ -380,6 +454,218 @@ public class CareerTests
         Assert.Equal(balance - 5000, (int)gc.player.cash);
         Assert.Equal(70f, (float)machine.FuelLevel, 0.5f);
         Assert.Equal("    50", station.totalFuelText.text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// A career trip jakarta → cikampek: the passenger spawner fills the station the bus entered by; the bus stops at
+    /// the pickup point, the door opens after the fade, the riders walk to the door and board (their getting-on
+    /// animation ends), and the door closes after the last. At the destination's drop point they step off, the income
+    /// popup shows their count and fare, and taking the plain payment has the server pay each rider's fare (title
+    /// data) into the player's money; the trip's statistics list the riders and the fare.
+    /// </summary>
+    [Fact]
+    public void PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint()
+    {
+        GameController gc = SignIn(nameof(PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        account.CareerToken = GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
+        int cash = account.Balance("RP");
+        Gameplay(gc, "cikampek");
+        CareerInfoMenuContainer popups = CareerStop(gc);
+        Make<PassengerSpawnerController>("PassengerSpawnerController");
+        PassengerSpawner station = Make<PassengerSpawner>("Station", null, false);
+        station.gates = new[] { "S-01" };
+        station.GetType().GetField("passengerPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(station, new[] { Resources.Load<GameObject>("Passenger/psg_pljr1") });
+        station.transform.position = new Vector3(3, 0, 0);
+        station.gameObject.AddComponent<BoxCollider>();
+        station.gameObject.SetActive(true);
+        gc.sceneController.GateVisited.Add(new Gate { id = "S-01" }, true);
+        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("jakarta"));
+        List<PassengerAI> riders = station.passengerList.ToList();
+        Assert.InRange(riders.Count, 3, 5);
+
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        GameObject pickup = new GameObject("PickupPoint", typeof(BoxCollider)) { tag = TagManager.PickupPoint };
+        gc.playerBus.SendMessage("OnTriggerEnter", pickup.GetComponent<Collider>());
+        Assert.True(StandIn.RunUntil(() =>
+        {
+            foreach (PassengerAI rider in riders)
+                if (rider.gameObject.activeSelf && rider.passengerState == PassengerAI.State.Boarding) rider.OnBoard();
+            return riders.All(rider => !rider.gameObject.activeSelf);
+        }, 1800), string.Join("\n", Debug.Exceptions));
+        StandIn.RunSeconds(1);
+        Assert.Equal(riders.Count, gc.passengerController.passengerOnBus.Count);
+        Assert.Same(VehicleState.DOOR_CLOSE, machine.doorStates);
+        Assert.True(gc.playerBus.GetComponent<BUSSIDVehicleStandardInput>().enabled);
+
+        GameObject income = DropOff(gc, popups);
+        Assert.Equal(riders.Count.ToString(), Field<Text>(popups, "totalPassengerText").text);
+        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Field<Text>(popups, "totalIncomeText").text);
+        Field<Button>(popups, "rejectButton").onClick.Invoke();
+        StandIn.RunFrames(5);
+
+        Assert.Equal(cash + riders.Count * 20000, account.Balance("RP"));
+        Assert.Equal(cash + riders.Count * 20000, (int)gc.player.cash);
+        Assert.Empty(gc.passengerController.passengerOnBus);
+        Assert.True(Field<GameObject>(popups, "careerCompleteMenu").activeSelf);
+        Text[] row = Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
+        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The income popup's bonus: the rewarded video plays to the end and the fare is paid times bonusMultiplier. When
+    /// the server refuses the payment (the run's career token is no longer the account's), the player sees the error,
+    /// nothing is paid and the trip's statistics count no fare; trying again once the token is right pays the bonus.
+    /// </summary>
+    [Fact]
+    public void FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry()
+    {
+        GameController gc = SignIn(nameof(FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry), GameMode.CAREER_MODE);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
+        account.CareerToken = "run-2";
+        int cash = account.Balance("RP");
+        Gameplay(gc, "cikampek");
+        CareerInfoMenuContainer popups = CareerStop(gc);
+        gc.passengerController.AddPassengers("jakarta", "cikampek", 3);
+        GameObject income = DropOff(gc, popups);
+
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Field<Button>(popups, "approveButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(10);
+        Assert.False(income.activeSelf);
+        Assert.Equal(gc.GetLanguage("popup_payment_error"), OpenPopup().MessageText.text);
+        Assert.Equal(cash, account.Balance("RP"));
+        Assert.Equal(new[] { "0", "0" }, Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>().Skip(1).Select(t => t.text));
+
+        account.CareerToken = "run-1";
+        Tap(gc.GetLanguage("popup_tryagain"));
+        StandIn.RunFrames(5);
+        Assert.Equal(cash + 3 * 20000 * 2, account.Balance("RP"));
+        Assert.Equal(cash + 3 * 20000 * 2, (int)gc.player.cash);
+        Assert.Empty(gc.passengerController.passengerOnBus);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// Free mode, a trip resumed from a save: the bus drives at 10 m/s and parks at a station; the complete menu shows
+    /// the station, the whole travel time (the saved part too), the mean of the saved and current average speeds and
+    /// the higher top speed, and pauses the game; Continue closes it and the game goes on.
+    /// </summary>
+    [Fact]
+    public void FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues()
+    {
+        GameController gc = SignIn(nameof(FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues), GameMode.FREE_MODE);
+        JsonDatabase.GameplayState saved = GameMode.FREE_MODE.LastState;
+        saved.worldPosition = new Vector3(5, 0, 5);
+        saved.travelDur = 600;
+        saved.avgSpeed = 20;
+        saved.maxSpeed = 90;
+        Gameplay(gc);
+        gc.playerBus.AddComponent<BusSpeedAnalyzer>();
+        CompleteMenuContainer menu = gc.uiController.completeMenu.AddComponent<CompleteMenuContainer>();
+        Wire(menu.gameObject);
+        menu.infoText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0}";
+        menu.travelDurText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0} min {1} s";
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 10;
+        StandIn.RunSeconds(3.5f);
+
+        TransactionResult result = TransactionResult.Error;
+        EventManager.TriggerEvent(new GameplayEvent.ArrivedAtStation(false, r => result = r));
+        StandIn.RunFrames(2);
+        Assert.Equal(TransactionResult.Success, result);
+        Assert.True(menu.gameObject.activeSelf);
+        Assert.Equal("Pulo Gebang", menu.infoText.text);
+        Assert.StartsWith("10 min ", menu.travelDurText.text);
+        Assert.Equal(":  33.4 km/h", menu.avgSpeedText.text);
+        Assert.Equal(":  90.0 km/h", menu.maxSpeedText.text);
+        Assert.Equal(GameState.ON_PAUSED, gc.GameState);
+
+        menu.continueButton.onClick.Invoke();
+        Assert.False(menu.gameObject.activeSelf);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The ad options in a trip: with the tank run dry the player watches a rewarded video to the end and, after the
+    /// notice, a third of the tank is refilled; F5's crane service paid by a rewarded video sets the bus down at the
+    /// restore point. Neither takes money on the server.
+    /// </summary>
+    [Fact]
+    public void RewardedVideosRefillAnEmptyTankAndPayForTheCrane()
+    {
+        GameController gc = SignIn(nameof(RewardedVideosRefillAnEmptyTankAndPayForTheCrane), GameMode.CAREER_MODE);
+        Gameplay(gc);
+        ServerAccount account = PlayFabServer.CurrentPlayer;
+        int balance = account.Balance("RP");
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunFrames(3);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Tap(gc.GetLanguage("popup_paymentalt_ad"));
+        Assert.NotNull(AdManager.StandInShowing);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(3);
+        Assert.Equal(gc.GetLanguage("popup_fuel_ad_exchanged"), OpenPopup().MessageText.text);
+        Tap(gc.GetLanguage("popup_ok"));
+        Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
+        Assert.Equal(GameState.ON_GOING, gc.GameState);
+
+        Transform restore = new GameObject("Restore").transform;
+        restore.position = new Vector3(40, 0, 12);
+        gc.sceneController.restorePoint.Set(restore);
+        gc.uiController.serviceMenu.GetComponent<ServiceMenuContainer>().craneToggle.isOn = true;
+        Input.StandInSetKey(KeyCode.F5, true);
+        StandIn.RunFrames(1);
+        Input.StandInSetKey(KeyCode.F5, false);
+        StandIn.RunFrames(2);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Tap("\t\t" + gc.GetLanguage("popup_paymentalt_ad"));
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(30);
+
+        Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
+        Assert.Equal(balance, account.Balance("RP"));
+        Assert.Equal(balance, (int)gc.player.cash);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The stamina token on the server (2 of 5, the next point due in 5 minutes): the time-token info reaches the
+    /// header's energy panel, which lights two of its five tokens and counts down to the full recharge (two more
+    /// 15-minute points after the next one: 35:00), or to the next point only (05:00).
+    /// </summary>
+    [Fact]
+    public void StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown()
+    {
+        GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), GameMode.CAREER_MODE);
+        PlayFabServer.CurrentPlayer.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
+        TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
+        Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();
+        panel.GetType().GetField("CurrentValueTokens", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, tokens);
+        TimeTokenBackend.ReturnData info = null;
+        TimeTokenBackend.GetTimeTokenInfo("stamina", data => info = data, error => Assert.Fail(error.ErrorMessage));
+        Assert.True(StandIn.RunUntil(() => info != null, 60));
+        Assert.Equal((2, 900, 5, 300), (info.CurrentValue, info.RechargeTime, info.RechargeMax, info.SecondsToRecharge));
+
+        int updated = -1;
+        panel.StartUpdateStamina(new TTCountdown.StartCountdownRequest { Stamina = info.CurrentValue, StaminaRechargeRate = info.RechargeTime, MaxStamina = info.RechargeMax, SecondsToRecharge = info.SecondsToRecharge, OnUpdate = value => updated = value });
+        StandIn.RunFrames(2);
+        Text countdown = Field<Text>(panel, "NextTimeText");
+        Assert.Equal("35:00", countdown.text);
+        Assert.Equal(2, updated);
+        Assert.Equal(new byte[] { 255, 255, 90, 90, 90 }, tokens.Select(t => ((Color32)t.color).a));
+        panel.TimeDisplaySetting = TTCountdown.TimeDisplay.NEXT_RECHARGE;
+        StandIn.RunFrames(1);
+        Assert.Equal("05:00", countdown.text);
         Assert.Empty(Debug.Exceptions);
     }
 }
