@@ -62,6 +62,10 @@ namespace Host
             popup.ButtonTemplate.gameObject.AddComponent<Image>();
             popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
             Child<Text>(popup.ButtonTemplate.gameObject, "Label");
+            // The popup's sprite bank: the play icon that ad buttons carry (blank art).
+            Sprite play = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            play.name = "icon_play";
+            popup.spriteBank = new[] { play };
             popup.gameObject.SetActive(false);
             PopupListener popupListener = Child<PopupListener>(menus.gameObject, "PopupListener");
             popupListener.Popup = popup;
@@ -141,7 +145,7 @@ namespace Host
                         {
                             field.SetValue(behaviour, Array.CreateInstance(fieldType.GetElementType(), 0));
                         }
-                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) || !typeof(Object).IsAssignableFrom(fieldType) && fieldType.IsClass && fieldType.IsDefined(typeof(SerializableAttribute), false) && fieldType.GetConstructor(Type.EmptyTypes) != null)
+                        else if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) || !typeof(Object).IsAssignableFrom(fieldType) && fieldType.IsClass && !fieldType.IsGenericType && fieldType.Assembly != typeof(object).Assembly && fieldType.IsDefined(typeof(SerializableAttribute), false) && fieldType.GetConstructor(Type.EmptyTypes) != null)
                         {
                             field.SetValue(behaviour, Activator.CreateInstance(fieldType));
                         }

@@ -31,15 +31,6 @@ public class CareerTests
         Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
         StandIn.RunFrames(2);
         gc.gameMode = mode;
-        // The popup prefab's button template: an image, a label and a layout element; its sprite bank holds the play icon.
-        Popup popup = OpenPopup();
-        popup.ButtonTemplate.gameObject.AddComponent<Image>();
-        popup.ButtonTemplate.gameObject.AddComponent<LayoutElement>();
-        new GameObject("Text").AddComponent<Text>().transform.SetParent(popup.ButtonTemplate.transform, false);
-        Sprite play = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
-        play.name = "icon_play";
-        popup.spriteBank = new[] { play };
-        popup.spriteByName = null;
         return gc;
     }
 

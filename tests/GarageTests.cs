@@ -87,10 +87,6 @@ public class GarageTests
         s.LoadBus = title.LoadBus;
         s.Holder = title.menuHolder;
         s.Popup = Object.FindObjectOfType<PopupListener>().Popup;
-        Sprite play = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-        play.name = "icon_play";
-        s.Popup.spriteBank = new[] { play };
-        s.Popup.spriteByName = null;
 
         // Garage menu.
         GameObject garage = Inactive("GarageMenu", s.Holder.gameObject);
