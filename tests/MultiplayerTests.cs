@@ -197,7 +197,7 @@ public class MultiplayerTests
 
     // ---- building what the scenes hold ----
 
-    static GameController StartGame(string name)
+    internal static GameController StartGame(string name)
     {
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
         if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
@@ -208,7 +208,7 @@ public class MultiplayerTests
     }
 
     /// <summary>The title scene's multiplayer object: auth, player queuer (view 2), game object handler, image holder, livery manager.</summary>
-    static BOMultiplayerAuth BuildMultiplayer()
+    internal static BOMultiplayerAuth BuildMultiplayer()
     {
         GameObject go = new GameObject("Multiplayer");
         go.SetActive(false);
@@ -232,7 +232,7 @@ public class MultiplayerTests
     }
 
     /// <summary>Connects through the PlayFab token, then joins a room that another player ("Host", host-id) owns.</summary>
-    static PhotonPlayer JoinRemoteRoom(BOMultiplayerAuth auth)
+    internal static PhotonPlayer JoinRemoteRoom(BOMultiplayerAuth auth)
     {
         auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
         Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 300));
@@ -244,7 +244,7 @@ public class MultiplayerTests
     }
 
     /// <summary>Runs frames until done, sleeping a little between them while HTTP answers in real time.</summary>
-    static bool WaitHttp(Func<bool> done)
+    internal static bool WaitHttp(Func<bool> done)
     {
         for (int i = 0; i < 400 && !done(); i++)
         {
@@ -254,7 +254,7 @@ public class MultiplayerTests
         return done();
     }
 
-    static List<string> ListenPopups()
+    internal static List<string> ListenPopups()
     {
         var titles = new List<string>();
         EventManager.AddListener<UIEvent.ShowPopup>(e => titles.Add(e.parameter.title));
@@ -262,7 +262,7 @@ public class MultiplayerTests
     }
 
     /// <summary>An inactive object with the component, its engine and UI fields wired as the scene's inspector does.</summary>
-    static T Add<T>(string name) where T : Component
+    internal static T Add<T>(string name) where T : Component
     {
         GameObject go = new GameObject(name);
         go.SetActive(false);
@@ -271,7 +271,7 @@ public class MultiplayerTests
         return component;
     }
 
-    static TField Get<TField>(object target, string field)
+    internal static TField Get<TField>(object target, string field)
     {
         return (TField)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
