@@ -8,6 +8,7 @@ using BusSimulator.Menu;
 using BusSimulator.Modules;
 using BusSimulator.Modules.LiveryReporter;
 using BusSimulator.Vehicle;
+using PlayfabPhotonChat;
 using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
@@ -87,7 +88,88 @@ public class MultiplayerMenuTests
         }
     }
 
+    /// <summary>
+    /// The room's chat, spawned from its prefab and connected: RPC chat sends the player's text to
+    /// the room and shows everyone's rows (the oldest dropped past the maximum) with a peek on the
+    /// chat button, which opens the chat; Photon Chat joins the room's channel, shows the others'
+    /// messages beside the floating button, whose quick reply publishes to the channel.
+    /// </summary>
+    [Fact]
+    public void ChatSendsAndShowsMessagesOverRpcAndPhotonChat()
+    {
+        GameController game = StartGame(nameof(ChatSendsAndShowsMessagesOverRpcAndPhotonChat));
+        PhotonPlayer host = JoinRemoteRoom(BuildMultiplayer());
+        string Json(string user, string text) => JsonUtility.ToJson(new ChatController.Message { username = user, text = text });
+        string[] Rows(ChatController c) => c.GetComponentsInChildren<MessageItem>().Select(m => Get<TMPro.TextMeshProUGUI>(m, "MessageText").text).ToArray();
+
+        ChatButton button = Add<ChatButton>("ChatButton");
+        button.gameObject.AddComponent<Button>();
+        ChatController chat = SpawnChat(ChatSpawner.ChatSystem.RPCChat, button);
+        Assert.True(button.gameObject.activeSelf);
+        Assert.Equal(0f, chat.GetComponent<CanvasGroup>().alpha);
+        button.GetComponent<Button>().onClick.Invoke();
+        StandIn.RunSeconds(0.3f);
+        Assert.Equal(1f, chat.GetComponent<CanvasGroup>().alpha);
+        Assert.False(button.gameObject.activeSelf);
+        chat.maxMessage = 2;
+        Get<TMPro.TMP_InputField>(chat, "InputFieldChat").text = "Halo semua";
+        Get<Button>(chat, "SendButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Contains(PhotonStandIn.SentRpcs, r => r.Method == "PublishMessageRPC" && ((string)r.Args[0]).Contains("Halo semua"));
+        Assert.Equal("", Get<TMPro.TMP_InputField>(chat, "InputFieldChat").text);
+        PhotonStandIn.SendRpc(host, ChatViewId, "PublishMessageRPC", Json("Host", "Siap\n"));
+        PhotonStandIn.SendRpc(host, ChatViewId, "PublishMessageRPC", Json("Host", "Berangkat\n"));
+        StandIn.RunFrames(3);
+        Assert.Equal(new[] { "Berangkat\n", "Siap\n" }, Rows(chat));
+
+        game.gameMode = GameMode.MULTIPLAYER_MODE;
+        FloatingChatButton floating = Add<FloatingChatButton>("FloatingChatButton");
+        FloatingContent line = Get<GameObject>(floating, "floatingContentPrefab").AddComponent<FloatingContent>();
+        MainScene.WireEngineFields(line.gameObject);
+        chat = SpawnChat(ChatSpawner.ChatSystem.PhotonChat, floating);
+        string room = PhotonNetwork.room.Name;
+        Assert.True(StandIn.RunUntil(() => Rows(chat).Length == 1, 60));
+        PhotonStandIn.PublishChat("host-id", room, Json("Host", "<b>Tunggu</b>\n"));
+        StandIn.RunFrames(3);
+        Assert.Equal("<noparse><</noparse>b>Tunggu<noparse><</noparse>/b>\n", Rows(chat)[0]);
+        Assert.Equal("<b>Host</b> <noparse><</noparse>b>Tunggu<noparse><</noparse>/b>\n", Get<TMPro.TextMeshProUGUI>(floating.GetComponentsInChildren<FloatingContent>().Last(), "TextContent").text);
+        Get<TMPro.TMP_InputField>(floating, "quickReplyField").onEndEdit.Invoke("OK");
+        StandIn.RunFrames(3);
+        Assert.Equal("OK\n", Rows(chat)[0]);
+        Assert.Empty(Debug.Exceptions);
+    }
+
     // ---- building what the scenes and prefabs hold ----
+
+    const int ChatViewId = 7;
+
+    /// <summary>The room menu's chat spawner with the chat prefab of the system (view ChatViewId for RPC chat): spawned and connected.</summary>
+    static ChatController SpawnChat(ChatSpawner.ChatSystem system, ChatActionButton button)
+    {
+        GameObject prefab = new GameObject(system == ChatSpawner.ChatSystem.PhotonChat ? "Chat_PhotonChat" : "Chat_RPC");
+        prefab.SetActive(false);
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<CanvasGroup>();
+        if (system == ChatSpawner.ChatSystem.RPCChat) prefab.AddComponent<PhotonView>().viewID = ChatViewId;
+        ChatController chat = system == ChatSpawner.ChatSystem.PhotonChat ? prefab.AddComponent<ChatControllerPhotonChat>() : (ChatController)prefab.AddComponent<ChatControllerRPC>();
+        MainScene.WireEngineFields(prefab);
+        chat.MessageItemPrefab = new GameObject("MessageItem");
+        chat.MessageItemPrefab.AddComponent<RectTransform>();
+        chat.MessageItemPrefab.AddComponent<CanvasGroup>();
+        MainScene.WireEngineFields(chat.MessageItemPrefab.AddComponent<MessageItem>().gameObject);
+        Resources.Register(prefab.name, prefab);
+        Resources.Register("MessageItem", chat.MessageItemPrefab);
+        prefab.SetActive(true);
+        button.gameObject.SetActive(true);
+        ChatSpawner spawner = Add<ChatSpawner>("ChatSpawner");
+        Set(spawner, "chatActionButton", button);
+        spawner.chatSystem = system;
+        spawner.gameObject.SetActive(true);
+        ChatController spawned = spawner.Spawn();
+        spawner.ConnectChat();
+        StandIn.RunFrames(2);
+        return spawned;
+    }
 
     /// <summary>The "Bus/&lt;id&gt;" prefab a remote player's bus is made from (vehicle, audio, effects, body texture, accessories, wheels), its lamp meshes and name tag; prefabs are active.</summary>
     static void RegisterRemoteBus(string busId)
