@@ -188,7 +188,7 @@ namespace BusSimulator.Menu
             }
 
             RoomScrollRect.SetLabelData(recyclingRoomModelList);
-            RommCountText.text = PhotonNetwork.countOfRooms.ToString();
+            RommCountText.text = roomCount.ToString();
         }
 
         private void ResetSelectedRoomView()
