@@ -139,12 +139,144 @@ public class MultiplayerMenuTests
         Assert.Empty(Debug.Exceptions);
     }
 
+    /// <summary>
+    /// Reaching the master joins the SQL lobby and shows the room list; a mode filter and a name
+    /// search list the open rooms of that mode and count them; a picked room shows its details, a
+    /// wrong password only a popup, the right one joins and opens the room menu, where the player
+    /// gets ready.
+    /// </summary>
+    [Fact]
+    public void RoomListFiltersSearchesAndJoinsARoomWithItsPassword()
+    {
+        GameController game = StartGame(nameof(RoomListFiltersSearchesAndJoinsARoomWithItsPassword));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
+        Assert.Equal("Asia, Singapore", Get<TMPro.TextMeshProUGUI>(list, "RegionName").text);
+        var sqlLobby = new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby };
+        RemoteRoom("Konvoi Jakarta", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, sqlLobby);
+        RemoteRoom("Konvoi Bandung", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, "rahasia", sqlLobby);
+        RemoteRoom("Kejar Bandung", MultiplayerMode.MultiplayerGameMode.LODGER_CHASE, null, sqlLobby);
+        RemoteRoom("Konvoi Lama", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, null);
+        string[] Rows() => list.RoomScrollRect.GetComponentsInChildren<RecyclingButton>().Select(b => b.Model.Label).ToArray();
+        TMPro.TextMeshProUGUI count = Get<TMPro.TextMeshProUGUI>(list, "RommCountText");
+
+        list.FilterButtons[0].Button.onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal(new[] { "Konvoi Jakarta", "Konvoi Bandung" }, Rows());
+        Assert.Equal("2", count.text);
+        Get<Button>(list, "SearchRoomButton").onClick.Invoke();
+        Get<TMPro.TMP_InputField>(list, "SearchTextField").text = "Bandung";
+        Get<Button>(list, "SearchActionButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal(new[] { "Konvoi Bandung" }, Rows());
+        Assert.Equal("1", count.text);
+        Assert.False(Get<RectTransform>(list, "SearchScreen").gameObject.activeSelf);
+
+        list.RoomScrollRect.GetComponentsInChildren<RecyclingButton>().Single().GetComponent<Button>().onClick.Invoke();
+        StandIn.RunFrames(1);
+        Assert.Equal("Konvoi Bandung", Get<TMPro.TextMeshProUGUI>(list, "NameText").text);
+        Assert.Equal("Pemilik", Get<TMPro.TextMeshProUGUI>(list, "OwnerText").text);
+        Assert.Equal("Happy Convoy", Get<TMPro.TextMeshProUGUI>(list, "ModeText").text);
+        Assert.Equal("1/4", Get<TMPro.TextMeshProUGUI>(list, "PlayerText").text);
+        Assert.True(Get<RectTransform>(list, "PasswordRect").gameObject.activeSelf);
+        Button join = Get<Button>(list, "JoinRoomButton");
+        Get<InputField>(list, "PasswordField").text = "salah";
+        join.onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_passwordwrong_title"), popups);
+        Assert.False(PhotonNetwork.inRoom);
+        Get<InputField>(list, "PasswordField").text = "rahasia";
+        join.onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        StandIn.RunFrames(2);
+        Assert.Equal("Konvoi Bandung", PhotonNetwork.room.Name);
+        Assert.Equal("MultiplayerRoomMenu", holder.GetCurrentMenu().Id);
+        MultiplayerRoomMenu roomMenu = (MultiplayerRoomMenu)holder.GetCurrentMenu().Controller;
+        Assert.True(roomMenu.gameObject.activeSelf);
+        Assert.False(list.gameObject.activeSelf);
+        Assert.Equal("2/4", Get<TMPro.TextMeshProUGUI>(roomMenu, "playerCountText").text);
+        Assert.False(Get<Button>(roomMenu, "startGameButton").gameObject.activeSelf);
+
+        Get<Button>(roomMenu, "readyButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Equal(true, PhotonNetwork.player.CustomProperties["rdy"]);
+        Assert.Contains("Ready", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
+        Assert.DoesNotContain("Not", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
     // ---- building what the scenes and prefabs hold ----
+
+    /// <summary>Another player's room (its owner "Pemilik" in it) with the properties a created room lists in the lobby; no route cities.</summary>
+    static void RemoteRoom(string name, MultiplayerMode.MultiplayerGameMode mode, string password, TypedLobby lobby)
+    {
+        var properties = new ExitGames.Client.Photon.Hashtable { { "C0", name }, { "C1", "" }, { "C2", "" }, { "C3", mode }, { "C4", password == null ? BOMultiplayerAuth.RoomType.OPEN : BOMultiplayerAuth.RoomType.LOCKED },
+            { "ownr", name + "-owner" }, { "ownk", "Pemilik" }, { "mpng", 40 }, { "pass", password == null ? "" : MD5Hasher.GetMd5Hash(password) } };
+        var options = new RoomOptions { MaxPlayers = 4, PlayerTtl = 60000, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "C0", "C1", "C2", "C3", "C4", "ownk", "mpng", "pass" } };
+        PhotonStandIn.CreateRemoteRoom(name, options, lobby, "Pemilik", name + "-owner");
+    }
+
+    /// <summary>
+    /// The route selection's multiplayer lobby with its sub-menus (room list with its filter
+    /// buttons and room rows, create-room, room with its chat and player rows, rejoin, server
+    /// login), registered in the menus holder as it populates its children; the lobby shown.
+    /// </summary>
+    static MultiplayerLobby BuildLobby()
+    {
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        RouteSelectionMenuV2 route = Add<RouteSelectionMenuV2>("RouteSelection");
+        route.mapMenu = Add<MapMenu>("Map");
+        route.detailPanel = Add<RouteDetailMenu>("Detail");
+        MultiplayerLobby lobby = Add<MultiplayerLobby>("MultiplayerLobby");
+        lobby.transform.SetParent(holder.transform, false);
+        lobby.gameObject.AddComponent<CanvasGroup>();
+        lobby.MenuId = "MultiplayerLobby";
+        lobby.routeSelection = route;
+        foreach (Type type in new[] { typeof(MultiplayerRoomListMenu), typeof(MultiplayerCreateRoomMenu), typeof(MultiplayerRoomMenu), typeof(MultiplayerRejoinRoomMenu), typeof(MultiplayerServerLogin) })
+        {
+            GameObject go = new GameObject(type.Name);
+            go.SetActive(false);
+            go.transform.SetParent(lobby.transform, false);
+            go.AddComponent<CanvasGroup>();
+            MenuController menu = (MenuController)go.AddComponent(type);
+            MainScene.WireEngineFields(go);
+            menu.MenuId = type.Name;
+            if (type != typeof(MultiplayerServerLogin)) Set(menu, "multiplayerLobby", lobby);
+        }
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        list.FilterButtons = new[] { MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, MultiplayerMode.MultiplayerGameMode.LODGER_CHASE }
+            .Select(mode => new MultiplayerRoomListMenu.FilterButtonModel { Button = Add<Button>(mode.ToString()), Mode = mode }).ToArray();
+        list.RoomScrollRect = Add<RecyclingListController>("Rooms");
+        list.RoomScrollRect.buttonTemplate = Add<RecyclingButton>("RoomButton");
+        list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<Button>();
+        MainScene.WireEngineFields(list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<BUSSIDOLRoomButton>().gameObject);
+        list.RoomScrollRect.gameObject.SetActive(true);
+
+        RegisterChat(ChatSpawner.ChatSystem.RPCChat);
+        MultiplayerRoomMenu room = lobby.GetComponentInChildren<MultiplayerRoomMenu>(true);
+        ChatSpawner chat = Add<ChatSpawner>("ChatSpawner");
+        chat.chatSystem = ChatSpawner.ChatSystem.RPCChat;
+        Set(room, "chatSpawner", chat);
+        Set(room, "playerPreviewer", Add<BOPlayerPreviewer>("Previewer"));
+        PlayerLobbyItem row = Add<PlayerLobbyItem>("PlayerLobbyItem");
+        Resources.Register("GUI/PlayerLobbyItem", row.gameObject);
+        row.gameObject.SetActive(true);
+
+        holder.UseAutomaticPopulate = true;
+        typeof(MenusHolder).GetMethod("PopulateMenusInChildren", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(holder, null);
+        lobby.gameObject.SetActive(true);
+        return lobby;
+    }
 
     const int ChatViewId = 7;
 
-    /// <summary>The room menu's chat spawner with the chat prefab of the system (view ChatViewId for RPC chat): spawned and connected.</summary>
-    static ChatController SpawnChat(ChatSpawner.ChatSystem system, ChatActionButton button)
+    /// <summary>The chat prefab of the system (view ChatViewId for RPC chat) with its message row.</summary>
+    static void RegisterChat(ChatSpawner.ChatSystem system)
     {
         GameObject prefab = new GameObject(system == ChatSpawner.ChatSystem.PhotonChat ? "Chat_PhotonChat" : "Chat_RPC");
         prefab.SetActive(false);
@@ -160,6 +292,12 @@ public class MultiplayerMenuTests
         Resources.Register(prefab.name, prefab);
         Resources.Register("MessageItem", chat.MessageItemPrefab);
         prefab.SetActive(true);
+    }
+
+    /// <summary>The room menu's chat spawner with the chat prefab of the system: spawned and connected.</summary>
+    static ChatController SpawnChat(ChatSpawner.ChatSystem system, ChatActionButton button)
+    {
+        RegisterChat(system);
         button.gameObject.SetActive(true);
         ChatSpawner spawner = Add<ChatSpawner>("ChatSpawner");
         Set(spawner, "chatActionButton", button);
