@@ -84,6 +84,7 @@ namespace BusSimulator.Menu
             isTryingReJoin = false;
             isRejoinerNotFound = false;
             wasFailedRejoining = false;
+            isAcknowledgedByMaster = false;
 
             canvasGroup.alpha = 1f;
             canvasGroup.interactable = true;
@@ -241,6 +242,7 @@ namespace BusSimulator.Menu
         private void OnRejoined(BOPlayerQueuer.RejoinMessage rejoinMessage, PlayerPosModel playerPosModel)
         {
             Debug.LogError("Rejoin message:" + rejoinMessage);
+            isAcknowledgedByMaster = true;
             if (rejoinMessage == BOPlayerQueuer.RejoinMessage.RejoinSuccess)
             {
                 GameController.Instance.gameMode.LastRoute = playerPosModel.gameplayRoute;
