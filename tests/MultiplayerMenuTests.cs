@@ -210,6 +210,53 @@ public class MultiplayerMenuTests
         Assert.Empty(Debug.Exceptions);
     }
 
+    /// <summary>
+    /// After a dropped connection the player comes back: the lobby opens the rejoin menu, which
+    /// rejoins the saved room and asks the master; the master's answer (not in its history) is
+    /// shown once and stands (no more asks, no time-out leave); OK leaves the room for the lobby.
+    /// </summary>
+    [Fact]
+    public void RejoinAsksTheMasterOnceAndFollowsItsAnswer()
+    {
+        GameController game = StartGame(nameof(RejoinAsksTheMasterOnceAndFollowsItsAnswer));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 300));
+        RemoteRoom("Konvoi", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby });
+        lobby.JoinRoom("Konvoi", false);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        PhotonPlayer master = PhotonNetwork.masterClient;
+        PhotonStandIn.DropConnection(DisconnectCause.DisconnectByServerTimeout);
+        Assert.True(StandIn.RunUntil(() => !PhotonNetwork.connected, 60));
+        Assert.Equal("Konvoi", BOContinue.GetLastJoinedRoom());
+
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 300));
+        MultiplayerRejoinRoomMenu rejoin = lobby.GetComponentInChildren<MultiplayerRejoinRoomMenu>(true);
+        Assert.True(rejoin.gameObject.activeSelf);
+        StandIn.RunFrames(2);
+        int Asks() => PhotonStandIn.SentRpcs.Count(r => r.Method == "AskMasterRejoinRPC");
+        Assert.Equal(1, Asks());
+        PhotonStandIn.SendRpc(master, 2, "PlayerAcknowledgedRPC", PhotonNetwork.player.UserId, BOPlayerQueuer.RejoinMessage.RejoinFailedPlayerNotFoundInHistory, null);
+        StandIn.RunSeconds(30f);
+        Assert.Equal(1, Asks());
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_historynotfound_title"), popups);
+        Assert.DoesNotContain(game.GetLanguage("multiplayer_playeronline"), popups);
+
+        Popup popup = TitleScreenController.Instance.menu.GetComponentInChildren<Popup>(true);
+        Assert.Equal(game.GetLanguage("multiplayer_popup_historynotfound_text"), popup.MessageText.text);
+        popup.ButtonsParent.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 60));
+        StandIn.RunSeconds(2.5f);
+        Assert.False(rejoin.gameObject.activeSelf);
+        Assert.True(lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true).gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
     // ---- building what the scenes and prefabs hold ----
 
     /// <summary>Another player's room (its owner "Pemilik" in it) with the properties a created room lists in the lobby; no route cities.</summary>
@@ -232,6 +279,8 @@ public class MultiplayerMenuTests
         RouteSelectionMenuV2 route = Add<RouteSelectionMenuV2>("RouteSelection");
         route.mapMenu = Add<MapMenu>("Map");
         route.detailPanel = Add<RouteDetailMenu>("Detail");
+        route.mapMenu.UILineRenderer = Add<UILineRenderer>("Line");
+        route.tabButton = new[] { Add<Button>("Source"), Add<Button>("Destination"), Add<Button>("Ready") };
         MultiplayerLobby lobby = Add<MultiplayerLobby>("MultiplayerLobby");
         lobby.transform.SetParent(holder.transform, false);
         lobby.gameObject.AddComponent<CanvasGroup>();
