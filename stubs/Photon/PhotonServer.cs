@@ -62,6 +62,7 @@ internal static class PhotonServer
         allocatedViewIds.Clear();
         serverKey = null;
         ticking = listPushPending = false;
+        nextSerialize = 0;
         lobby = new TypedLobby();
         State = ClientState.Disconnected;
         InitialConnect = InsideLobby = false;
