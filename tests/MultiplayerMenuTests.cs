@@ -211,6 +211,50 @@ public class MultiplayerMenuTests
     }
 
     /// <summary>
+    /// The room list's Create button opens the create-room menu: the player count stays within the
+    /// configured limits, the mode toggles set the multiplayer mode, and creating before a route is
+    /// chosen only says so.
+    /// </summary>
+    [Fact]
+    public void CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute()
+    {
+        GameController game = StartGame(nameof(CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
+
+        Get<Button>(list, "CreateRoomButton").onClick.Invoke();
+        Assert.Equal("MultiplayerCreateRoomMenu", holder.GetCurrentMenu().Id);
+        MultiplayerCreateRoomMenu create = (MultiplayerCreateRoomMenu)holder.GetCurrentMenu().Controller;
+        Assert.True(create.gameObject.activeSelf);
+        Assert.False(list.gameObject.activeSelf);
+        TMPro.TextMeshProUGUI players = Get<TMPro.TextMeshProUGUI>(create, "playerNumText");
+        Assert.Equal("2", players.text);
+        Get<Button>(create, "decreasePlayerButton").onClick.Invoke();
+        Assert.Equal("2", players.text);
+        for (int i = 0; i < 8; i++) Get<Button>(create, "increasePlayerButton").onClick.Invoke();
+        Assert.Equal("8", players.text);
+        Assert.Equal(MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, GameMode.MULTIPLAYER_MODE.mode);
+        Get<Toggle>(create, "lodgerChaseGameModeToggle").isOn = true;
+        Assert.Equal(MultiplayerMode.MultiplayerGameMode.LODGER_CHASE, GameMode.MULTIPLAYER_MODE.mode);
+
+        Get<InputField>(create, "roomNameInputField").text = "Konvoi Kita";
+        Get<Button>(create, "createButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_title_nomap"), popups);
+        Assert.False(PhotonNetwork.inRoom);
+        Get<Button>(create, "cancelButton").onClick.Invoke();
+        Assert.Equal("MultiplayerRoomListMenu", holder.GetCurrentMenu().Id);
+        Assert.True(list.gameObject.activeSelf);
+        Assert.False(create.gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
     /// After a dropped connection the player comes back: the lobby opens the rejoin menu, which
     /// rejoins the saved room and asks the master; the master's answer (not in its history) is
     /// shown once and stands (no more asks, no time-out leave); OK leaves the room for the lobby.
