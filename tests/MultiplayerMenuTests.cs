@@ -1,0 +1,466 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using BusSimulator.BackendController;
+using BusSimulator.CustomEVP;
+using BusSimulator.Menu;
+using BusSimulator.Modules;
+using BusSimulator.Modules.LiveryReporter;
+using BusSimulator.Vehicle;
+using PlayfabPhotonChat;
+using Host;
+using PlayFab.LocalServer;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+using static MultiplayerTests;
+
+public class MultiplayerMenuTests
+{
+    /// <summary>
+    /// In a gameplay scene a rival's bus shows the livery it keeps on the livery server; the pause
+    /// menu's reporter lists it, the player picks reasons and sends the report, the report server
+    /// stores it, and the rival's bus goes back to its default livery.
+    /// </summary>
+    [Fact]
+    public void ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus()
+    {
+        GameController game = StartGame(nameof(ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        BOGameObjectHandler.Instance.loadedScenes.Clear();
+        new GameObject("BussidAPI").AddComponent<BussidAPI>().account = AccountController.Instance;
+        RegisterRemoteBus("bus02");
+        var popups = ListenPopups();
+        ServerAccount rivalAccount = PlayFabServer.CreateAccount("rival-device");
+        rivalAccount.SessionTicket = "rival-session";
+        LiveryStandIn.LiveryServer.Start();
+        try
+        {
+            // The rival's own client uploaded its livery.
+            using (var http = new HttpClient())
+            using (var form = new MultipartFormDataContent())
+            {
+                form.Add(new StringContent("rival-session"), "session");
+                form.Add(new ByteArrayContent(new Texture2D(64, 32).EncodeToPNG()), "file", "livery.png");
+                Assert.True(http.PostAsync("http://127.0.0.1:8090/livery/upload", form).Result.IsSuccessStatusCode);
+            }
+            JoinRemoteRoom(auth);
+            PhotonPlayer rival = PhotonStandIn.AddRemotePlayer("Rival", rivalAccount.PlayFabId);
+            PhotonStandIn.SendRpc(rival, 2, "SpawnOnNetwork", "bus02", Vector3.zero, Quaternion.identity, rival.ID * 1000 + 1, "{}", rival);
+            StandIn.RunFrames(2);
+            NetworkCar rivalCar = BOGameObjectHandler.Instance.GetNetworkCar(rivalAccount.PlayFabId);
+            BusTexture rivalBody = rivalCar.GetComponentInChildren<BusTexture>();
+            Assert.True(rivalCar.isLiveryDefault);
+            Assert.True(WaitHttp(() => !rivalCar.isLiveryDefault));
+            Assert.Equal(64, rivalBody.ShownTexture.width);
+
+            LiveryReporterMenu reporter = BuildLiveryReporter(game);
+            EventManager.TriggerEvent(new UIEvent.ShowLiveryReporter());
+            StandIn.RunFrames(2);
+            Assert.True(reporter.gameObject.activeSelf);
+            LiveryItem row = reporter.GetComponentsInChildren<LiveryItem>().Single();
+            Assert.Equal("Rival", Get<Text>(row, "nickNameText").text);
+            Get<Button>(row, "reportButton").onClick.Invoke();
+            RecyclingListController reasons = Get<RecyclingListController>(reporter, "reasonList");
+            RecyclingButton[] reasonRows = reasons.GetComponentsInChildren<RecyclingButton>();
+            Assert.Equal(game.database.reportReasons.Select(r => r.text), reasonRows.Select(r => r.Model.Label));
+            reasonRows[1].GetComponent<Button>().onClick.Invoke();
+            reasonRows[0].GetComponent<Button>().onClick.Invoke();
+            Get<Button>(reporter, "sendReportButton").onClick.Invoke();
+
+            Assert.True(WaitHttp(() => !reporter.gameObject.activeSelf));
+            LiveryStandIn.LiveryServer.LiveryReport report = LiveryStandIn.LiveryServer.Reports.Single();
+            Assert.Equal(rivalAccount.PlayFabId, report.PlayFabId);
+            Assert.Equal("Rival", report.DisplayName);
+            Assert.Equal(PlayFabServer.CurrentPlayer.PlayFabId, report.Reporter);
+            Assert.Equal(game.database.reportReasons[1].text + "," + game.database.reportReasons[0].text, report.Reason);
+            Assert.Contains(game.GetLanguage("multiplayer_popup_title_report"), popups);
+            Assert.True(rivalCar.isLiveryDefault);
+            Assert.NotEqual(64, rivalBody.ShownTexture.width);
+            Assert.Contains(rivalAccount.PlayFabId, BOGameObjectHandler.Instance.reportedLiveryPhotonUserIds);
+            Assert.Empty(Debug.Exceptions);
+        }
+        finally
+        {
+            LiveryStandIn.LiveryServer.Stop();
+        }
+    }
+
+    /// <summary>
+    /// The room's chat, spawned from its prefab and connected: RPC chat sends the player's text to
+    /// the room and shows everyone's rows (the oldest dropped past the maximum) with a peek on the
+    /// chat button, which opens the chat; Photon Chat joins the room's channel, shows the others'
+    /// messages beside the floating button, whose quick reply publishes to the channel.
+    /// </summary>
+    [Fact]
+    public void ChatSendsAndShowsMessagesOverRpcAndPhotonChat()
+    {
+        GameController game = StartGame(nameof(ChatSendsAndShowsMessagesOverRpcAndPhotonChat));
+        PhotonPlayer host = JoinRemoteRoom(BuildMultiplayer());
+        string Json(string user, string text) => JsonUtility.ToJson(new ChatController.Message { username = user, text = text });
+        string[] Rows(ChatController c) => c.GetComponentsInChildren<MessageItem>().Select(m => Get<TMPro.TextMeshProUGUI>(m, "MessageText").text).ToArray();
+
+        ChatButton button = Add<ChatButton>("ChatButton");
+        button.gameObject.AddComponent<Button>();
+        ChatController chat = SpawnChat(ChatSpawner.ChatSystem.RPCChat, button);
+        Assert.True(button.gameObject.activeSelf);
+        Assert.Equal(0f, chat.GetComponent<CanvasGroup>().alpha);
+        button.GetComponent<Button>().onClick.Invoke();
+        StandIn.RunSeconds(0.3f);
+        Assert.Equal(1f, chat.GetComponent<CanvasGroup>().alpha);
+        Assert.False(button.gameObject.activeSelf);
+        chat.maxMessage = 2;
+        Get<TMPro.TMP_InputField>(chat, "InputFieldChat").text = "Halo semua";
+        Get<Button>(chat, "SendButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Contains(PhotonStandIn.SentRpcs, r => r.Method == "PublishMessageRPC" && ((string)r.Args[0]).Contains("Halo semua"));
+        Assert.Equal("", Get<TMPro.TMP_InputField>(chat, "InputFieldChat").text);
+        PhotonStandIn.SendRpc(host, ChatViewId, "PublishMessageRPC", Json("Host", "Siap\n"));
+        PhotonStandIn.SendRpc(host, ChatViewId, "PublishMessageRPC", Json("Host", "Berangkat\n"));
+        StandIn.RunFrames(3);
+        Assert.Equal(new[] { "Berangkat\n", "Siap\n" }, Rows(chat));
+
+        game.gameMode = GameMode.MULTIPLAYER_MODE;
+        FloatingChatButton floating = Add<FloatingChatButton>("FloatingChatButton");
+        FloatingContent line = Get<GameObject>(floating, "floatingContentPrefab").AddComponent<FloatingContent>();
+        MainScene.WireEngineFields(line.gameObject);
+        chat = SpawnChat(ChatSpawner.ChatSystem.PhotonChat, floating);
+        string room = PhotonNetwork.room.Name;
+        Assert.True(StandIn.RunUntil(() => Rows(chat).Length == 1, 60));
+        PhotonStandIn.PublishChat("host-id", room, Json("Host", "<b>Tunggu</b>\n"));
+        StandIn.RunFrames(3);
+        Assert.Equal("<noparse><</noparse>b>Tunggu<noparse><</noparse>/b>\n", Rows(chat)[0]);
+        Assert.Equal("<b>Host</b> <noparse><</noparse>b>Tunggu<noparse><</noparse>/b>\n", Get<TMPro.TextMeshProUGUI>(floating.GetComponentsInChildren<FloatingContent>().Last(), "TextContent").text);
+        Get<TMPro.TMP_InputField>(floating, "quickReplyField").onEndEdit.Invoke("OK");
+        StandIn.RunFrames(3);
+        Assert.Equal("OK\n", Rows(chat)[0]);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// Reaching the master joins the SQL lobby and shows the room list; a mode filter and a name
+    /// search list the open rooms of that mode and count them; a picked room shows its details, a
+    /// wrong password only a popup, the right one joins and opens the room menu, where the player
+    /// gets ready.
+    /// </summary>
+    [Fact]
+    public void RoomListFiltersSearchesAndJoinsARoomWithItsPassword()
+    {
+        GameController game = StartGame(nameof(RoomListFiltersSearchesAndJoinsARoomWithItsPassword));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
+        Assert.Equal("Asia, Singapore", Get<TMPro.TextMeshProUGUI>(list, "RegionName").text);
+        var sqlLobby = new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby };
+        RemoteRoom("Konvoi Jakarta", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, sqlLobby);
+        RemoteRoom("Konvoi Bandung", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, "rahasia", sqlLobby);
+        RemoteRoom("Kejar Bandung", MultiplayerMode.MultiplayerGameMode.LODGER_CHASE, null, sqlLobby);
+        RemoteRoom("Konvoi Lama", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, null);
+        string[] Rows() => list.RoomScrollRect.GetComponentsInChildren<RecyclingButton>().Select(b => b.Model.Label).ToArray();
+        TMPro.TextMeshProUGUI count = Get<TMPro.TextMeshProUGUI>(list, "RommCountText");
+
+        list.FilterButtons[0].Button.onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal(new[] { "Konvoi Jakarta", "Konvoi Bandung" }, Rows());
+        Assert.Equal("2", count.text);
+        Get<Button>(list, "SearchRoomButton").onClick.Invoke();
+        Get<TMPro.TMP_InputField>(list, "SearchTextField").text = "Bandung";
+        Get<Button>(list, "SearchActionButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        Assert.Equal(new[] { "Konvoi Bandung" }, Rows());
+        Assert.Equal("1", count.text);
+        Assert.False(Get<RectTransform>(list, "SearchScreen").gameObject.activeSelf);
+
+        list.RoomScrollRect.GetComponentsInChildren<RecyclingButton>().Single().GetComponent<Button>().onClick.Invoke();
+        StandIn.RunFrames(1);
+        Assert.Equal("Konvoi Bandung", Get<TMPro.TextMeshProUGUI>(list, "NameText").text);
+        Assert.Equal("Pemilik", Get<TMPro.TextMeshProUGUI>(list, "OwnerText").text);
+        Assert.Equal("Happy Convoy", Get<TMPro.TextMeshProUGUI>(list, "ModeText").text);
+        Assert.Equal("1/4", Get<TMPro.TextMeshProUGUI>(list, "PlayerText").text);
+        Assert.True(Get<RectTransform>(list, "PasswordRect").gameObject.activeSelf);
+        Button join = Get<Button>(list, "JoinRoomButton");
+        Get<InputField>(list, "PasswordField").text = "salah";
+        join.onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_passwordwrong_title"), popups);
+        Assert.False(PhotonNetwork.inRoom);
+        Get<InputField>(list, "PasswordField").text = "rahasia";
+        join.onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        StandIn.RunFrames(2);
+        Assert.Equal("Konvoi Bandung", PhotonNetwork.room.Name);
+        Assert.Equal("MultiplayerRoomMenu", holder.GetCurrentMenu().Id);
+        MultiplayerRoomMenu roomMenu = (MultiplayerRoomMenu)holder.GetCurrentMenu().Controller;
+        Assert.True(roomMenu.gameObject.activeSelf);
+        Assert.False(list.gameObject.activeSelf);
+        Assert.Equal("2/4", Get<TMPro.TextMeshProUGUI>(roomMenu, "playerCountText").text);
+        Assert.False(Get<Button>(roomMenu, "startGameButton").gameObject.activeSelf);
+
+        Get<Button>(roomMenu, "readyButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Equal(true, PhotonNetwork.player.CustomProperties["rdy"]);
+        Assert.Contains("Ready", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
+        Assert.DoesNotContain("Not", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// The room list's Create button opens the create-room menu: the player count stays within the
+    /// configured limits, the mode toggles set the multiplayer mode, and creating before a route is
+    /// chosen only says so.
+    /// </summary>
+    [Fact]
+    public void CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute()
+    {
+        GameController game = StartGame(nameof(CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
+
+        Get<Button>(list, "CreateRoomButton").onClick.Invoke();
+        Assert.Equal("MultiplayerCreateRoomMenu", holder.GetCurrentMenu().Id);
+        MultiplayerCreateRoomMenu create = (MultiplayerCreateRoomMenu)holder.GetCurrentMenu().Controller;
+        Assert.True(create.gameObject.activeSelf);
+        Assert.False(list.gameObject.activeSelf);
+        TMPro.TextMeshProUGUI players = Get<TMPro.TextMeshProUGUI>(create, "playerNumText");
+        Assert.Equal("2", players.text);
+        Get<Button>(create, "decreasePlayerButton").onClick.Invoke();
+        Assert.Equal("2", players.text);
+        for (int i = 0; i < 8; i++) Get<Button>(create, "increasePlayerButton").onClick.Invoke();
+        Assert.Equal("8", players.text);
+        Assert.Equal(MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, GameMode.MULTIPLAYER_MODE.mode);
+        Get<Toggle>(create, "lodgerChaseGameModeToggle").isOn = true;
+        Assert.Equal(MultiplayerMode.MultiplayerGameMode.LODGER_CHASE, GameMode.MULTIPLAYER_MODE.mode);
+
+        Get<InputField>(create, "roomNameInputField").text = "Konvoi Kita";
+        Get<Button>(create, "createButton").onClick.Invoke();
+        StandIn.RunFrames(3);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_title_nomap"), popups);
+        Assert.False(PhotonNetwork.inRoom);
+        Get<Button>(create, "cancelButton").onClick.Invoke();
+        Assert.Equal("MultiplayerRoomListMenu", holder.GetCurrentMenu().Id);
+        Assert.True(list.gameObject.activeSelf);
+        Assert.False(create.gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// After a dropped connection the player comes back: the lobby opens the rejoin menu, which
+    /// rejoins the saved room and asks the master; the master's answer (not in its history) is
+    /// shown once and stands (no more asks, no time-out leave); OK leaves the room for the lobby.
+    /// </summary>
+    [Fact]
+    public void RejoinAsksTheMasterOnceAndFollowsItsAnswer()
+    {
+        GameController game = StartGame(nameof(RejoinAsksTheMasterOnceAndFollowsItsAnswer));
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby();
+        var popups = ListenPopups();
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 300));
+        RemoteRoom("Konvoi", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby });
+        lobby.JoinRoom("Konvoi", false);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        PhotonPlayer master = PhotonNetwork.masterClient;
+        PhotonStandIn.DropConnection(DisconnectCause.DisconnectByServerTimeout);
+        Assert.True(StandIn.RunUntil(() => !PhotonNetwork.connected, 60));
+        Assert.Equal("Konvoi", BOContinue.GetLastJoinedRoom());
+
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 300));
+        MultiplayerRejoinRoomMenu rejoin = lobby.GetComponentInChildren<MultiplayerRejoinRoomMenu>(true);
+        Assert.True(rejoin.gameObject.activeSelf);
+        StandIn.RunFrames(2);
+        int Asks() => PhotonStandIn.SentRpcs.Count(r => r.Method == "AskMasterRejoinRPC");
+        Assert.Equal(1, Asks());
+        PhotonStandIn.SendRpc(master, 2, "PlayerAcknowledgedRPC", PhotonNetwork.player.UserId, BOPlayerQueuer.RejoinMessage.RejoinFailedPlayerNotFoundInHistory, null);
+        StandIn.RunSeconds(30f);
+        Assert.Equal(1, Asks());
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Contains(game.GetLanguage("multiplayer_popup_historynotfound_title"), popups);
+        Assert.DoesNotContain(game.GetLanguage("multiplayer_playeronline"), popups);
+
+        Popup popup = TitleScreenController.Instance.menu.GetComponentInChildren<Popup>(true);
+        Assert.Equal(game.GetLanguage("multiplayer_popup_historynotfound_text"), popup.MessageText.text);
+        popup.ButtonsParent.GetComponentsInChildren<Button>().Single().onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby, 60));
+        StandIn.RunSeconds(2.5f);
+        Assert.False(rejoin.gameObject.activeSelf);
+        Assert.True(lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true).gameObject.activeSelf);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    // ---- building what the scenes and prefabs hold ----
+
+    /// <summary>Another player's room (its owner "Pemilik" in it) with the properties a created room lists in the lobby; no route cities.</summary>
+    static void RemoteRoom(string name, MultiplayerMode.MultiplayerGameMode mode, string password, TypedLobby lobby)
+    {
+        var properties = new ExitGames.Client.Photon.Hashtable { { "C0", name }, { "C1", "" }, { "C2", "" }, { "C3", mode }, { "C4", password == null ? BOMultiplayerAuth.RoomType.OPEN : BOMultiplayerAuth.RoomType.LOCKED },
+            { "ownr", name + "-owner" }, { "ownk", "Pemilik" }, { "mpng", 40 }, { "pass", password == null ? "" : MD5Hasher.GetMd5Hash(password) } };
+        var options = new RoomOptions { MaxPlayers = 4, PlayerTtl = 60000, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "C0", "C1", "C2", "C3", "C4", "ownk", "mpng", "pass" } };
+        PhotonStandIn.CreateRemoteRoom(name, options, lobby, "Pemilik", name + "-owner");
+    }
+
+    /// <summary>
+    /// The route selection's multiplayer lobby with its sub-menus (room list with its filter
+    /// buttons and room rows, create-room, room with its chat and player rows, rejoin, server
+    /// login), registered in the menus holder as it populates its children; the lobby shown.
+    /// </summary>
+    static MultiplayerLobby BuildLobby()
+    {
+        MenusHolder holder = TitleScreenController.Instance.menuHolder;
+        RouteSelectionMenuV2 route = Add<RouteSelectionMenuV2>("RouteSelection");
+        route.mapMenu = Add<MapMenu>("Map");
+        route.detailPanel = Add<RouteDetailMenu>("Detail");
+        route.mapMenu.UILineRenderer = Add<UILineRenderer>("Line");
+        route.tabButton = new[] { Add<Button>("Source"), Add<Button>("Destination"), Add<Button>("Ready") };
+        MultiplayerLobby lobby = Add<MultiplayerLobby>("MultiplayerLobby");
+        lobby.transform.SetParent(holder.transform, false);
+        lobby.gameObject.AddComponent<CanvasGroup>();
+        lobby.MenuId = "MultiplayerLobby";
+        lobby.routeSelection = route;
+        foreach (Type type in new[] { typeof(MultiplayerRoomListMenu), typeof(MultiplayerCreateRoomMenu), typeof(MultiplayerRoomMenu), typeof(MultiplayerRejoinRoomMenu), typeof(MultiplayerServerLogin) })
+        {
+            GameObject go = new GameObject(type.Name);
+            go.SetActive(false);
+            go.transform.SetParent(lobby.transform, false);
+            go.AddComponent<CanvasGroup>();
+            MenuController menu = (MenuController)go.AddComponent(type);
+            MainScene.WireEngineFields(go);
+            menu.MenuId = type.Name;
+            if (type != typeof(MultiplayerServerLogin)) Set(menu, "multiplayerLobby", lobby);
+        }
+        MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
+        list.FilterButtons = new[] { MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, MultiplayerMode.MultiplayerGameMode.LODGER_CHASE }
+            .Select(mode => new MultiplayerRoomListMenu.FilterButtonModel { Button = Add<Button>(mode.ToString()), Mode = mode }).ToArray();
+        list.RoomScrollRect = Add<RecyclingListController>("Rooms");
+        list.RoomScrollRect.buttonTemplate = Add<RecyclingButton>("RoomButton");
+        list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<Button>();
+        MainScene.WireEngineFields(list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<BUSSIDOLRoomButton>().gameObject);
+        list.RoomScrollRect.gameObject.SetActive(true);
+
+        RegisterChat(ChatSpawner.ChatSystem.RPCChat);
+        MultiplayerRoomMenu room = lobby.GetComponentInChildren<MultiplayerRoomMenu>(true);
+        ChatSpawner chat = Add<ChatSpawner>("ChatSpawner");
+        chat.chatSystem = ChatSpawner.ChatSystem.RPCChat;
+        Set(room, "chatSpawner", chat);
+        Set(room, "playerPreviewer", Add<BOPlayerPreviewer>("Previewer"));
+        PlayerLobbyItem row = Add<PlayerLobbyItem>("PlayerLobbyItem");
+        Resources.Register("GUI/PlayerLobbyItem", row.gameObject);
+        row.gameObject.SetActive(true);
+
+        holder.UseAutomaticPopulate = true;
+        typeof(MenusHolder).GetMethod("PopulateMenusInChildren", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(holder, null);
+        lobby.gameObject.SetActive(true);
+        return lobby;
+    }
+
+    const int ChatViewId = 7;
+
+    /// <summary>The chat prefab of the system (view ChatViewId for RPC chat) with its message row.</summary>
+    static void RegisterChat(ChatSpawner.ChatSystem system)
+    {
+        GameObject prefab = new GameObject(system == ChatSpawner.ChatSystem.PhotonChat ? "Chat_PhotonChat" : "Chat_RPC");
+        prefab.SetActive(false);
+        prefab.AddComponent<RectTransform>();
+        prefab.AddComponent<CanvasGroup>();
+        if (system == ChatSpawner.ChatSystem.RPCChat) prefab.AddComponent<PhotonView>().viewID = ChatViewId;
+        ChatController chat = system == ChatSpawner.ChatSystem.PhotonChat ? prefab.AddComponent<ChatControllerPhotonChat>() : (ChatController)prefab.AddComponent<ChatControllerRPC>();
+        MainScene.WireEngineFields(prefab);
+        chat.MessageItemPrefab = new GameObject("MessageItem");
+        chat.MessageItemPrefab.AddComponent<RectTransform>();
+        chat.MessageItemPrefab.AddComponent<CanvasGroup>();
+        MainScene.WireEngineFields(chat.MessageItemPrefab.AddComponent<MessageItem>().gameObject);
+        Resources.Register(prefab.name, prefab);
+        Resources.Register("MessageItem", chat.MessageItemPrefab);
+        prefab.SetActive(true);
+    }
+
+    /// <summary>The room menu's chat spawner with the chat prefab of the system: spawned and connected.</summary>
+    static ChatController SpawnChat(ChatSpawner.ChatSystem system, ChatActionButton button)
+    {
+        RegisterChat(system);
+        button.gameObject.SetActive(true);
+        ChatSpawner spawner = Add<ChatSpawner>("ChatSpawner");
+        Set(spawner, "chatActionButton", button);
+        spawner.chatSystem = system;
+        spawner.gameObject.SetActive(true);
+        ChatController spawned = spawner.Spawn();
+        spawner.ConnectChat();
+        StandIn.RunFrames(2);
+        return spawned;
+    }
+
+    /// <summary>The "Bus/&lt;id&gt;" prefab a remote player's bus is made from (vehicle, audio, effects, body texture, accessories, wheels), its lamp meshes and name tag; prefabs are active.</summary>
+    static void RegisterRemoteBus(string busId)
+    {
+        GameObject bus = new GameObject(busId);
+        bus.SetActive(false);
+        bus.AddComponent<BUSSIDVehicleStandardInput>();
+        bus.AddComponent<MachineController>();
+        bus.AddComponent<WheelRegistration>();
+        GameObject body = new GameObject("Body");
+        body.transform.SetParent(bus.transform, false);
+        body.AddComponent<MeshRenderer>().sharedMaterials = Enumerable.Range(0, 6).Select(i => new Material((Shader)null)).ToArray();
+        body.AddComponent<BusTexture>();
+        GameObject accessories = new GameObject("Accessories");
+        accessories.transform.SetParent(bus.transform, false);
+        Set(accessories.AddComponent<VehicleAccessoryController>(), "busID", busId);
+        foreach (MonoBehaviour behaviour in bus.GetComponentsInChildren<MonoBehaviour>(true)) MainScene.WireEngineFields(behaviour.gameObject);
+        BUSSIDVehicleVisualEffects fx = bus.GetComponent<BUSSIDVehicleVisualEffects>();
+        fx.bodyRenderer.sharedMaterials = new[] { new Material((Shader)null) };
+        fx.bodyMeshRenderer.sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
+        fx.rightRearviewMatIndex = 1;
+        fx.leftRearviewEnabledMat = fx.leftRearviewDisabledMat = fx.rightRearviewEnabledMat = fx.rightRearviewDisabledMat = new Material((Shader)null);
+        fx.rainDropMaterial = fx.rainClearMaterial = new Material((Shader)null);
+        BUSSIDVehicleAudio audio = bus.GetComponent<BUSSIDVehicleAudio>();
+        audio.engine.audioSource = audio.engineExtras.transmissionAudioSource = audio.reverseSignal.reverseSignalAudioSource = audio.turnSignal.turnSignalAudioSource = audio.klaxon.klaxonAudioSource = audio.wind.windAudioSource = bus.AddComponent<AudioSource>();
+        audio.klaxon.customKlaxonAudio = new AudioClip[3];
+        Resources.Register("Bus/" + busId, bus);
+        bus.SetActive(true);
+        foreach (string lamp in new[] { "LightMesh/LampuDekat", "LightMesh/LampuJauh" }) Resources.Register(lamp, new GameObject(lamp));
+        GameObject stats = new GameObject("PlayerStats");
+        stats.SetActive(false);
+        stats.AddComponent<CanvasGroup>();
+        stats.AddComponent<PlayerStats>();
+        MainScene.WireEngineFields(stats);
+        Resources.Register("Multiplayer/PlayerStats", stats);
+        stats.SetActive(true);
+        Resources.Load<GameObject>("MultiplayerModules/OnlinePlayerContainer").SetActive(true);
+    }
+
+    /// <summary>The gameplay UI's livery reporter (inactive until asked) with its holder, row prefab and reason list.</summary>
+    static LiveryReporterMenu BuildLiveryReporter(GameController game)
+    {
+        LiveryReporterMenu menu = Add<LiveryReporterMenu>("LiveryReporter");
+        LiveryItem row = Add<LiveryItem>("LiveryItem");
+        Set(menu, "LiveryItemPrefab", row.gameObject);
+        Get<ScrollRect>(menu, "scrollView").content = menu.gameObject.AddComponent<RectTransform>();
+        RecyclingListController reasons = Add<RecyclingListController>("Reasons");
+        reasons.transform.SetParent(menu.transform, false);
+        reasons.gameObject.SetActive(true);
+        reasons.buttonTemplate = Add<RecyclingButton>("Reason");
+        reasons.buttonTemplate.gameObject.AddComponent<Button>();
+        reasons.buttonTemplate.gameObject.AddComponent<ReasonButtonItem>().toggle = reasons.buttonTemplate.gameObject.AddComponent<Toggle>();
+        Set(menu, "reasonList", reasons);
+        new GameObject("LiveryReporterHolder").AddComponent<LiveryReporterHolder>().liveryReporterMenu = menu;
+        StandIn.RunFrames(1);
+        return menu;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+}
