@@ -1,18 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.BackendController;
 using BusSimulator.Core;
 using BusSimulator.UI;
 using GreedyGame.Runtime;
-using Host;
 using PlayFab.LocalServer;
 using Tapdaq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class AdsAndDataTests
 {
@@ -22,17 +20,10 @@ public class AdsAndDataTests
     /// </summary>
     static GameController Boot(string name, Action prepare = null, bool keep = false)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (!keep && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
-        prepare?.Invoke();
-        GameController gc = MainScene.Build();
-        Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        GameController gc = TestScene.Boot(name, prepare, !keep);
         StandIn.RunFrames(3);
         return gc;
     }
-
-    static Popup ThePopup => UnityEngine.Object.FindObjectOfType<PopupListener>().Popup;
 
     /// <summary>
     /// The main-menu interstitial waits until the game was played tapdaq.delay times (counted once
@@ -154,9 +145,9 @@ public class AdsAndDataTests
         GameObject rig = new GameObject("ControllerRig");
         rig.SetActive(false);
         HUDController hud = rig.AddComponent<HUDController>();
-        MainScene.WireEngineFields(rig);
+        Wire(rig);
         RawImage floatImage = hud.floatUnitButton.gameObject.AddComponent<RawImage>();
-        typeof(UIController).GetField("_carInput", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gc.uiController, hud);
+        Set(gc.uiController, "_carInput", hud);
         rig.SetActive(true);
 
         // The area's board group and the bus's ad sensor.

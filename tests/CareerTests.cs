@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using BusSimulator.Core;
@@ -10,45 +9,31 @@ using BusSimulator.UI;
 using BusSimulator.Vehicle;
 using Tapdaq;
 using BusSimulator.Modules;
-using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class CareerTests
 {
     /// <summary>Starts the engine on the test's own folder, signs in and returns the game controller in the given mode.</summary>
     static GameController SignIn(string name, GameMode mode)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         // The event hub is static: listeners of an earlier test's destroyed objects would answer this test's events.
         EventManager.RemoveAllListeners();
-        MainScene.Setup(dataPath);
-        GameController gc = MainScene.Build();
-        Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        GameController gc = Boot(name);
         StandIn.RunFrames(2);
         gc.gameMode = mode;
         return gc;
     }
 
-    /// <summary>Gives the object's empty engine and UI references objects of their own, as the scene's inspector does (the host's wiring).</summary>
-    static void Wire(GameObject owner)
-    {
-        MainScene.WireEngineFields(owner);
-    }
-
     /// <summary>A component on a new object, wired as the scene would (under a parent, if given), inactive until activate.</summary>
     static T Make<T>(string name, Transform parent = null, bool activate = true) where T : Component
     {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        if (parent != null) go.transform.SetParent(parent, false);
-        T component = go.AddComponent<T>();
-        Wire(go);
-        go.SetActive(activate);
+        T component = Add<T>(name, parent);
+        component.gameObject.SetActive(activate);
         return component;
     }
 
@@ -78,7 +63,7 @@ public class CareerTests
         gc.sceneController = route;
         RouteSceneData area = Make<RouteSceneData>("SceneData");
         area.tag = TagManager.SceneData;
-        route.GetType().GetField("_currentSceneData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(route, area);
+        Set(route, "_currentSceneData", area);
 
         GameObject bus = new GameObject("Bus");
         bus.SetActive(false);
@@ -147,24 +132,14 @@ public class CareerTests
         }
     }
 
-    static Popup OpenPopup()
-    {
-        return UnityEngine.Object.FindObjectOfType<PopupListener>().Popup;
-    }
-
     /// <summary>Taps the open popup's button whose label starts with the given text.</summary>
     static void Tap(string label)
     {
-        Popup popup = OpenPopup();
+        Popup popup = ThePopup;
         Assert.True(popup.gameObject.activeSelf, string.Join("\n", Debug.Exceptions));
         Button button = popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text.StartsWith(label));
         button.onClick.Invoke();
         StandIn.RunFrames(2);
-    }
-
-    static T Field<T>(object target, string name)
-    {
-        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
 
     /// <summary>
@@ -187,21 +162,21 @@ public class CareerTests
         gc.playerBus.AddComponent<TriggerMonitor>();
 
         CareerInfoMenuContainer popups = Make<CareerInfoMenuContainer>("CareerInfo", gc.uiController.transform);
-        GameObject income = Field<GameObject>(popups, "incomeMenu"), complete = Field<GameObject>(popups, "careerCompleteMenu");
+        GameObject income = Get<GameObject>(popups, "incomeMenu"), complete = Get<GameObject>(popups, "careerCompleteMenu");
         income.SetActive(false);
         complete.SetActive(false);
         foreach (string text in new[] { "infoText", "totalPassengerText", "totalIncomeText", "oldIncomeText", "newIncomeText" })
-            Translated(Field<Text>(popups, text), income.transform);
-        Field<Transform>(popups, "tableContainer").SetParent(complete.transform, false);
+            Translated(Get<Text>(popups, text), income.transform);
+        Get<Transform>(popups, "tableContainer").SetParent(complete.transform, false);
         GameObject row = new GameObject("Row");
         row.SetActive(false);
         CareerInfoListComponent cells = row.AddComponent<CareerInfoListComponent>();
         Wire(row);
         foreach (string text in new[] { "destination", "passengers", "income" })
-            Translated(Field<Text>(cells, text), row.transform);
+            Translated(Get<Text>(cells, text), row.transform);
         Resources.Register("Prefabs/CareerInfoRow", row);
         row.SetActive(true);
-        popups.GetType().GetField("itemPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(popups, row);
+        Set(popups, "itemPrefab", row);
         return popups;
     }
 
@@ -217,11 +192,11 @@ public class CareerTests
     /// </summary>
     static GameObject DropOff(GameController gc, CareerInfoMenuContainer popups)
     {
-        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 2);
+        Set(gc.sceneController, "_activeTrackIndex", 2);
         GameObject drop = new GameObject("DropPoint", typeof(BoxCollider)) { tag = TagManager.DropPoint };
         drop.transform.SetParent(new GameObject("Terminal").transform, false);
         gc.playerBus.SendMessage("OnTriggerEnter", drop.GetComponent<Collider>());
-        GameObject income = Field<GameObject>(popups, "incomeMenu");
+        GameObject income = Get<GameObject>(popups, "incomeMenu");
         Assert.True(StandIn.RunUntil(() =>
         {
             foreach (PassengerAI rider in UnityEngine.Object.FindObjectsOfType<PassengerAI>())
@@ -255,7 +230,7 @@ public class CareerTests
         StandIn.RunFrames(10);
         Assert.Equal((0, 1), (started, failed));
         Assert.Equal(string.Empty, account.CareerToken);
-        Assert.Equal(gc.GetLanguage("popuptitle_narikfailstaminarunout"), OpenPopup().MessageText.text);
+        Assert.Equal(gc.GetLanguage("popuptitle_narikfailstaminarunout"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_ok"));
 
         account.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(3, PlayFabServer.Now());
@@ -284,7 +259,7 @@ public class CareerTests
         dialog.MenuId = "SideJobMenu";
         dialog.Header = UnityEngine.Object.FindObjectOfType<HeaderMenu>();
         // The scene holds the side-job menu from the start: the holder registers it as its Awake does.
-        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(holder, new object[] { new[] { new MenuModel { Id = dialog.MenuId, Controller = dialog } } });
+        Populate(holder, dialog);
         holder.Goto("SideJobMenu");
         StandIn.RunFrames(5);
         Assert.True(dialog.gameObject.activeSelf, string.Join("\n", Debug.Exceptions));
@@ -293,7 +268,7 @@ public class CareerTests
 
         dialog.DoSideJob();
         StandIn.RunFrames(5);
-        Assert.Equal("Can't load ad", OpenPopup().MessageText.text);
+        Assert.Equal("Can't load ad", ThePopup.MessageText.text);
         Tap("Close");
         Assert.Equal(cash, account.Balance("RP"));
 
@@ -307,7 +282,7 @@ public class CareerTests
         Assert.Equal(cash + 5000, account.Balance("RP"));
         Assert.Equal(cash + 5000, (int)gc.player.cash);
         Assert.Equal(1, account.SideJobsDone);
-        Assert.Equal(gc.GetLanguage("sidejob_rewardprocess_success"), OpenPopup().MessageText.text);
+        Assert.Equal(gc.GetLanguage("sidejob_rewardprocess_success"), ThePopup.MessageText.text);
     }
 
     /// <summary>
@@ -319,13 +294,13 @@ public class CareerTests
     {
         GameController gc = SignIn(nameof(TollGateTakesTheFeeAndOpens), GameMode.CAREER_MODE);
         Gameplay(gc);
-        gc.sceneController.GetType().GetField("_activeTrackIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gc.sceneController, 1);
+        Set(gc.sceneController, "_activeTrackIndex", 1);
         TollGate gate = Make<TollGate>("TollGate", null, false);
         gate.tollGateId = "gate-1";
         gate.isPayingGate = true;
         gate.openRotation = new Vector3(0, 0, 90);
         TollPayingArea lane = Make<TollPayingArea>("PayingArea", gate.transform);
-        gate.GetType().GetField("payingArea", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(gate, lane);
+        Set(gate, "payingArea", lane);
         gate.gameObject.SetActive(true);
         StandIn.RunFrames(2);
         ServerAccount account = PlayFabServer.CurrentPlayer;
@@ -368,7 +343,7 @@ public class CareerTests
         StandIn.RunFrames(1);
         Input.StandInSetKey(KeyCode.F5, false);
         StandIn.RunFrames(2);
-        Assert.Equal(gc.GetLanguage("popuptitle_craneservice"), OpenPopup().TitleText.text);
+        Assert.Equal(gc.GetLanguage("popuptitle_craneservice"), ThePopup.TitleText.text);
         Tap(gc.GetLanguage("popup_paymentalt_money"));
         StandIn.RunFrames(30);
 
@@ -395,7 +370,7 @@ public class CareerTests
         machine.UpdateFuel(-(float)machine.FuelLevel);
         StandIn.RunFrames(3);
         Assert.Equal(GameState.ON_PAUSED, gc.GameState);
-        Assert.Equal(gc.GetLanguage("popupmessage_fuelrunout"), OpenPopup().MessageText.text);
+        Assert.Equal(gc.GetLanguage("popupmessage_fuelrunout"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_paymentalt_money"));
         StandIn.RunFrames(10);
 
@@ -467,7 +442,7 @@ public class CareerTests
         Make<PassengerSpawnerController>("PassengerSpawnerController");
         PassengerSpawner station = Make<PassengerSpawner>("Station", null, false);
         station.gates = new[] { "S-01" };
-        station.GetType().GetField("passengerPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(station, new[] { Resources.Load<GameObject>("Passenger/psg_pljr1") });
+        Set(station, "passengerPrefabs", new[] { Resources.Load<GameObject>("Passenger/psg_pljr1") });
         station.transform.position = new Vector3(3, 0, 0);
         station.gameObject.AddComponent<BoxCollider>();
         station.gameObject.SetActive(true);
@@ -491,16 +466,16 @@ public class CareerTests
         Assert.True(gc.playerBus.GetComponent<BUSSIDVehicleStandardInput>().enabled);
 
         GameObject income = DropOff(gc, popups);
-        Assert.Equal(riders.Count.ToString(), Field<Text>(popups, "totalPassengerText").text);
-        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Field<Text>(popups, "totalIncomeText").text);
-        Field<Button>(popups, "rejectButton").onClick.Invoke();
+        Assert.Equal(riders.Count.ToString(), Get<Text>(popups, "totalPassengerText").text);
+        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Get<Text>(popups, "totalIncomeText").text);
+        Get<Button>(popups, "rejectButton").onClick.Invoke();
         StandIn.RunFrames(5);
 
         Assert.Equal(cash + riders.Count * 20000, account.Balance("RP"));
         Assert.Equal(cash + riders.Count * 20000, (int)gc.player.cash);
         Assert.Empty(gc.passengerController.passengerOnBus);
-        Assert.True(Field<GameObject>(popups, "careerCompleteMenu").activeSelf);
-        Text[] row = Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
+        Assert.True(Get<GameObject>(popups, "careerCompleteMenu").activeSelf);
+        Text[] row = Get<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
         Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
         Assert.Empty(Debug.Exceptions);
     }
@@ -524,14 +499,14 @@ public class CareerTests
         GameObject income = DropOff(gc, popups);
 
         AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
-        Field<Button>(popups, "approveButton").onClick.Invoke();
+        Get<Button>(popups, "approveButton").onClick.Invoke();
         StandIn.RunFrames(3);
         AdManager.StandInCloseAd(true);
         StandIn.RunFrames(10);
         Assert.False(income.activeSelf);
-        Assert.Equal(gc.GetLanguage("popup_payment_error"), OpenPopup().MessageText.text);
+        Assert.Equal(gc.GetLanguage("popup_payment_error"), ThePopup.MessageText.text);
         Assert.Equal(cash, account.Balance("RP"));
-        Assert.Equal(new[] { "0", "0" }, Field<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>().Skip(1).Select(t => t.text));
+        Assert.Equal(new[] { "0", "0" }, Get<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>().Skip(1).Select(t => t.text));
 
         account.CareerToken = "run-1";
         Tap(gc.GetLanguage("popup_tryagain"));
@@ -605,7 +580,7 @@ public class CareerTests
         Assert.NotNull(AdManager.StandInShowing);
         AdManager.StandInCloseAd(true);
         StandIn.RunFrames(3);
-        Assert.Equal(gc.GetLanguage("popup_fuel_ad_exchanged"), OpenPopup().MessageText.text);
+        Assert.Equal(gc.GetLanguage("popup_fuel_ad_exchanged"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_ok"));
         Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
         Assert.Equal(GameState.ON_GOING, gc.GameState);
@@ -641,7 +616,7 @@ public class CareerTests
         PlayFabServer.CurrentPlayer.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
         TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
         Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();
-        panel.GetType().GetField("CurrentValueTokens", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, tokens);
+        Set(panel, "CurrentValueTokens", tokens);
         TimeTokenBackend.ReturnData info = null;
         TimeTokenBackend.GetTimeTokenInfo("stamina", data => info = data, error => Assert.Fail(error.ErrorMessage));
         Assert.True(StandIn.RunUntil(() => info != null, 60));
@@ -650,7 +625,7 @@ public class CareerTests
         int updated = -1;
         panel.StartUpdateStamina(new TTCountdown.StartCountdownRequest { Stamina = info.CurrentValue, StaminaRechargeRate = info.RechargeTime, MaxStamina = info.RechargeMax, SecondsToRecharge = info.SecondsToRecharge, OnUpdate = value => updated = value });
         StandIn.RunFrames(2);
-        Text countdown = Field<Text>(panel, "NextTimeText");
+        Text countdown = Get<Text>(panel, "NextTimeText");
         Assert.Equal("35:00", countdown.text);
         Assert.Equal(2, updated);
         Assert.Equal(new byte[] { 255, 255, 90, 90, 90 }, tokens.Select(t => ((Color32)t.color).a));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.Core;
 using BusSimulator.Menu;
 using BusSimulator.Shop;
@@ -10,6 +9,7 @@ using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 using DeadMosquito.AndroidGoodies;
 using Object = UnityEngine.Object;
 
@@ -37,8 +37,6 @@ public class GarageTests
         public string DataPath;
         public ServerAccount Account => PlayFabServer.CurrentPlayer;
 
-        public T Field<T>(object target, string name) => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
         /// <summary>Taps the button of the open popup whose label starts with the text.</summary>
         public void Press(string label)
         {
@@ -57,9 +55,7 @@ public class GarageTests
 
     static Scene Start(string name, int cash = 100000, params string[] ownedBuses)
     {
-        var s = new Scene { DataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name) };
-        if (Directory.Exists(s.DataPath)) Directory.Delete(s.DataPath, true);
-        MainScene.Setup(s.DataPath);
+        var s = new Scene { DataPath = StartEngine(name) };
         Logs.Clear();
         Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) Logs.Add(t + ": " + m); };
         foreach (string id in new[] { "bus01", "bus02", "bus03" })
@@ -86,7 +82,7 @@ public class GarageTests
         TitleScreenController title = TitleScreenController.Instance;
         s.LoadBus = title.LoadBus;
         s.Holder = title.menuHolder;
-        s.Popup = Object.FindObjectOfType<PopupListener>().Popup;
+        s.Popup = ThePopup;
 
         // Garage menu.
         GameObject garage = Inactive("GarageMenu", s.Holder.gameObject);
@@ -99,7 +95,8 @@ public class GarageTests
         Set(s.Cart, "garageTabs", s.Tabs);
         Set(s.Cart, "costText", new[] { Child(s.Cart.gameObject, "cost").AddComponent<Text>() });
         GameObject cartItem = Inactive("CartItemView", null);
-        Wire(cartItem.AddComponent<CartItemView>());
+        cartItem.AddComponent<CartItemView>();
+        Wire(cartItem);
         Set(s.Cart, "cartItemViewPrefab", cartItem);
 
         s.Livery = SubMenu<LiverySubMenu>(s, garage);
@@ -118,14 +115,15 @@ public class GarageTests
         s.Accessory.garageMenu = s.Garage;
         s.Accessory.AccessoryTypes = new[] { 0, 1, 2 };
         GameObject itemView = Inactive("AccessoryItemView", null);
-        Wire(itemView.AddComponent<AccessoryItemView>());
+        itemView.AddComponent<AccessoryItemView>();
+        Wire(itemView);
         s.Accessory.accessoryItemViewPrefab = itemView;
         s.Tabs.tabs = new GarageSubMenu[] { s.Livery, s.Horn, s.Accessory }.Select(m => new GarageTabs.Tab { button = Child(s.Tabs.gameObject, "TabButton").AddComponent<Button>(), subMenu = m }).ToArray();
         s.Tabs.gameObject.SetActive(true);
 
         s.ColorWindow = Child(garage, "ColorWindow").AddComponent<CustomColorWindow>();
         s.ColorWindow.colorPicker = Child(s.ColorWindow.gameObject, "Picker").AddComponent<ColorPicker>();
-        Wire(s.ColorWindow);
+        Wire(s.ColorWindow.gameObject);
         s.ColorWindow.panel.SetActive(false);
         Register(s.Holder, s.Garage);
         foreach (GarageTabs.Tab tab in s.Tabs.tabs) Register(s.Holder, tab.subMenu);
@@ -153,13 +151,9 @@ public class GarageTests
     /// <summary>Wires each new object's engine fields as the inspector does, and enters it in the holder's menus.</summary>
     static void Register(MenusHolder holder, MenuController menu)
     {
-        foreach (MonoBehaviour b in menu.GetComponentsInChildren<MonoBehaviour>(true)) Wire(b);
-        var model = new MenuModel { Id = menu.MenuId, Controller = menu };
-        holder.Menus.Add(model);
-        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(holder, new object[] { new[] { model } });
+        WireAll(menu.gameObject);
+        holder.Menus.Add(Populate(holder, menu));
     }
-
-    static void Wire(Component c) => MainScene.WireEngineFields(c.gameObject);
 
     /// <summary>
     /// A preview bus as its prefab stands: the body renderer with the livery slots, and one
@@ -205,14 +199,6 @@ public class GarageTests
         return go;
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
-    static void Set(object target, string field, object value) => target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 
     static Texture2D BodyTexture(GameObject bus) => (Texture2D)bus.GetComponentInChildren<MeshRenderer>().sharedMaterials[4].mainTexture;
 
@@ -229,7 +215,7 @@ public class GarageTests
         s.RunUntil(() => s.Garage.ChooseBusMenu.BusIdText.text == "bus01");
         StandIn.RunFrames(3);
         Assert.Equal("bus01-default", BodyTexture(s.LoadBus.CurrentActiveBus).name);
-        Assert.Equal(1f, s.Field<CanvasGroup>(s.Garage, "_TabButtons").alpha);
+        Assert.Equal(1f, Get<CanvasGroup>(s.Garage, "_TabButtons").alpha);
         // Dragging sideways turns the showroom.
         Input.StandInSetAxis("Mouse X", 1f);
         StandIn.RunFrames(1);
@@ -239,14 +225,14 @@ public class GarageTests
         s.Garage.ChooseBusMenu.Up();
         s.RunUntil(() => s.Garage.ChooseBusMenu.BusIdText.text == "bus02");
         Assert.Equal("bus02-default", BodyTexture(s.LoadBus.CurrentActiveBus).name);
-        Assert.Equal(0f, s.Field<CanvasGroup>(s.Garage, "_TabButtons").alpha);
-        Assert.True(s.Field<Button>(s.Garage, "_SelectButton").gameObject.activeSelf);
+        Assert.Equal(0f, Get<CanvasGroup>(s.Garage, "_TabButtons").alpha);
+        Assert.True(Get<Button>(s.Garage, "_SelectButton").gameObject.activeSelf);
 
-        s.Field<Button>(s.Garage, "_SelectButton").onClick.Invoke();
+        Get<Button>(s.Garage, "_SelectButton").onClick.Invoke();
         s.RunUntil(() => s.Game.player.selectedBusID == "bus02");
         StandIn.RunFrames(3);
         Assert.Equal("bus02", s.Account.GetData("BUSSID_SelectedBusId"));
-        Assert.Equal(1f, s.Field<CanvasGroup>(s.Garage, "_TabButtons").alpha);
+        Assert.Equal(1f, Get<CanvasGroup>(s.Garage, "_TabButtons").alpha);
         Assert.Equal(1, PlayerPrefs.GetInt("liveryChanged"));
         Assert.True(Debug.Exceptions.Count == 0, Trace());
     }
@@ -382,15 +368,15 @@ public class GarageTests
     public void ShopBuysABusWithCashAndRefusesWhenShort()
     {
         Scene s = Start(nameof(ShopBuysABusWithCashAndRefusesWhenShort), 200000);
-        ShopChooseBus chooser = s.Field<ShopChooseBus>(s.Shop, "_shopChooseBusMenu");
-        Button buy = s.Field<Button>(s.Shop, "_buyButton"), bought = s.Field<Button>(s.Shop, "_boughtButton");
+        ShopChooseBus chooser = Get<ShopChooseBus>(s.Shop, "_shopChooseBusMenu");
+        Button buy = Get<Button>(s.Shop, "_buyButton"), bought = Get<Button>(s.Shop, "_boughtButton");
         s.Holder.Goto("ShopMenu");
         s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus01" && bought.gameObject.activeSelf);
         StandIn.RunFrames(3);
 
         chooser.Up();
         s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus02");
-        Assert.EndsWith("150,000", s.Field<Text>(chooser, "_BusPrice").text.Replace('.', ','));
+        Assert.EndsWith("150,000", Get<Text>(chooser, "_BusPrice").text.Replace('.', ','));
         Assert.True(buy.gameObject.activeSelf);
         buy.onClick.Invoke();
         s.RunUntil(() => bought.gameObject.activeSelf);
@@ -432,14 +418,14 @@ public class GarageTests
         View("acc1-RT0I0").PurchaseToggle.isOn = true;
         AccessoryContainer roof = Pin("RT0I0").container;
         Assert.Equal("acc1", roof.SpawnedAccessory.id);
-        Assert.Equal("Rp. 10.000", s.Field<Text[]>(s.Cart, "costText")[0].text);
+        Assert.Equal("Rp. 10.000", Get<Text[]>(s.Cart, "costText")[0].text);
 
         InteractableColorPin colorPin = roof.GetComponentInChildren<InteractableColorPin>();
         colorPin.OnInteracted();
         s.ColorWindow.colorPicker.PickByUser(Color.red);
         s.ColorWindow.submitButton.onClick.Invoke();
 
-        s.Field<Button>(s.Cart, "purchaseButton").onClick.Invoke();
+        Get<Button>(s.Cart, "purchaseButton").onClick.Invoke();
         StandIn.RunFrames(2);
         s.Press("shop_buy");
         s.RunUntil(() => s.Account.GetData("BUSSID_Accessories_bus01") != null);

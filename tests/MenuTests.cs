@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.Core;
 using BusSimulator.Menu;
 using BusSimulator.Modules;
@@ -9,6 +7,7 @@ using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 using Object = UnityEngine.Object;
 
 public class MenuTests
@@ -27,9 +26,7 @@ public class MenuTests
     /// </summary>
     static GameController StartGame(string name, Action<Transform> addMenus = null, Action beforeStart = null)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
+        StartEngine(name);
         beforeStart?.Invoke();
         GameController gc = MainScene.Build();
         TitleScreenController title = TitleScreenController.Instance;
@@ -67,11 +64,6 @@ public class MenuTests
         T menu = Add<T>(holder, id, false);
         menu.MenuId = id;
         return menu;
-    }
-
-    static T Field<T>(object owner, string name)
-    {
-        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
     }
 
     static Popup ThePopup => TitleScreenController.Instance.menu.GetComponentInChildren<Popup>(true);
@@ -123,7 +115,7 @@ public class MenuTests
         MenusHolder menus = TitleScreenController.Instance.menuHolder;
         MainMenu main = (MainMenu)menus.GetCurrentMenu().Controller;
 
-        Field<Button>(main, "settingButton").onClick.Invoke();
+        Get<Button>(main, "settingButton").onClick.Invoke();
         Assert.Equal(MenuNames.SettingsMenu, menus.GetCurrentMenu().Id);
         Assert.True(settings.gameObject.activeSelf);
         Assert.False(main.gameObject.activeSelf);
@@ -147,7 +139,7 @@ public class MenuTests
         Assert.False(ThePopup.gameObject.activeSelf);
         Assert.True(Application.QuitRequested);
 
-        Field<Button>(main, "freeModeButton").onClick.Invoke();
+        Get<Button>(main, "freeModeButton").onClick.Invoke();
         Assert.Equal(MenuNames.RouteSelection, menus.GetCurrentMenu().Id);
         Assert.Same(GameMode.FREE_MODE, gc.gameMode);
         Assert.False(main.gameObject.activeSelf);
@@ -211,7 +203,7 @@ public class MenuTests
         });
         MenusHolder menus = TitleScreenController.Instance.menuHolder;
         MainMenu main = (MainMenu)menus.GetCurrentMenu().Controller;
-        Button multiplayer = Field<Button>(main, "multiplayerModeButton");
+        Button multiplayer = Get<Button>(main, "multiplayerModeButton");
 
         multiplayer.onClick.Invoke();
         StandIn.RunFrames(2);
@@ -239,7 +231,7 @@ public class MenuTests
         Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
 
         PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
-        Field<Button>(main, "careerModeButton").onClick.Invoke();
+        Get<Button>(main, "careerModeButton").onClick.Invoke();
         StandIn.RunFrames(2);
         Assert.Equal("Not signed in", ThePopup.TitleText.text);
         Assert.Equal("Sign in to play the career mode.", ThePopup.MessageText.text);
@@ -255,8 +247,8 @@ public class MenuTests
         StartGame(nameof(SocialButtonsOpenTheLinksFromTitleData));
         MainMenu main = (MainMenu)TitleScreenController.Instance.menuHolder.GetCurrentMenu().Controller;
 
-        Field<Button>(main, "facebookButton").onClick.Invoke();
-        Field<Button>(main, "instagramButton").onClick.Invoke();
+        Get<Button>(main, "facebookButton").onClick.Invoke();
+        Get<Button>(main, "instagramButton").onClick.Invoke();
 
         Assert.Equal(new[] { "http://127.0.0.1:8090/links/facebook", "http://127.0.0.1:8090/links/instagram" }, Application.OpenedUrls);
     }
@@ -386,13 +378,13 @@ public class MenuTests
         Button action = Add<Button>(info.transform, "Action");
         Add<Text>(action.transform, "Label");
         foreach (var (field, value) in new (string, object)[] { ("targetRect", target), ("startPos", start), ("endPos", end), ("actionButton", action), ("InfoText", Add<Text>(info.transform, "Info")) })
-            typeof(InfoAreaController).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, value);
+            Set(info, field, value);
         info.gameObject.SetActive(true);
         StandIn.RunFrames(1);
         int acted = 0;
         EventManager.TriggerEvent(new UIEvent.ShowNotification("Fuel is low", () => acted++));
         StandIn.RunSeconds(0.4f);
-        Assert.Equal("Fuel is low", Field<Text>(info, "InfoText").text);
+        Assert.Equal("Fuel is low", Get<Text>(info, "InfoText").text);
         Assert.Equal(end.position, target.position);
         Assert.Equal("OK", action.GetComponentInChildren<Text>().text);
         action.onClick.Invoke();
@@ -421,15 +413,15 @@ public class MenuTests
         GameController gc = StartGame(nameof(HeaderShowsMoneyAndSideJobsLeft));
         HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true);
         PlayFab.LocalServer.ServerAccount account = PlayFab.LocalServer.PlayFabServer.CurrentPlayer;
-        Assert.Equal("Rp. 100,000", Field<Text>(header, "playerMoney").text);
+        Assert.Equal("Rp. 100,000", Get<Text>(header, "playerMoney").text);
 
         account.SetCurrency("RP", 1234567);
         EventManager.TriggerEvent(new BackendEvent.LoadCurrency(r => { }, null));
         StandIn.RunFrames(3);
-        Assert.Equal("Rp. 1,234,567", Field<Text>(header, "playerMoney").text);
+        Assert.Equal("Rp. 1,234,567", Get<Text>(header, "playerMoney").text);
 
-        GameObject badge = Field<GameObject>(header, "Notif");
-        Text sideJobsLeft = Field<Text>(header, "AvailableSideJobsText");
+        GameObject badge = Get<GameObject>(header, "Notif");
+        Text sideJobsLeft = Get<Text>(header, "AvailableSideJobsText");
         header.ResetData();
         StandIn.RunFrames(3);
         Assert.Equal("5", sideJobsLeft.text);
@@ -495,7 +487,7 @@ public class MenuTests
         string[] Rows(LeaderboardTabMenu tab) => tab.ContentParent.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true);
 
-        Field<Button>(header, "leaderboardButton").onClick.Invoke();
+        Get<Button>(header, "leaderboardButton").onClick.Invoke();
         StandIn.RunFrames(3);
         Assert.Equal(MenuNames.LeaderboardMenu, TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
         Assert.Equal(new[] { "1. Sari", "Rp. 2,500,000", "2. Budi", "Rp. 900,000", "3. Ani", "Rp. 500,000" }, Rows(board.TabKekayaanAllTime));
@@ -531,7 +523,7 @@ public class MenuTests
         });
         MainMenu main = (MainMenu)TitleScreenController.Instance.menuHolder.GetCurrentMenu().Controller;
 
-        Field<Button>(main, "settingButton").onClick.Invoke();
+        Get<Button>(main, "settingButton").onClick.Invoke();
         Assert.Equal(50f, settings.sensitivitySlider.value);
         Assert.True(settings.steerTypeToggleGroup.transform.GetChild(1).GetComponent<Toggle>().isOn);
         Assert.True(settings.graphicToggleGroup.transform.Find("Toggle" + GameSettings.Medium).GetComponent<Toggle>().isOn);
@@ -564,7 +556,7 @@ public class MenuTests
         StartGame(nameof(ScreenResolutionChangerListsSizesAndKeepsTheNativeAspect));
         ScreenResolutionChanger changer = Add<ScreenResolutionChanger>(TitleScreenController.Instance.menu.transform, "Resolution", false);
         Dropdown dropdown = Add<Dropdown>(changer.transform, "Dropdown");
-        typeof(ScreenResolutionChanger).GetField("screenResolutionsDropdown", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(changer, dropdown);
+        Set(changer, "screenResolutionsDropdown", dropdown);
         changer.screenResolutions.Add(new ScreenResolutionChanger.ScreenResolution { width = 1920, height = 1080 });
         changer.screenResolutions.Add(new ScreenResolutionChanger.ScreenResolution { width = 960, height = 540 });
         changer.gameObject.SetActive(true);

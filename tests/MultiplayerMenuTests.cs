@@ -9,13 +9,13 @@ using BusSimulator.Modules;
 using BusSimulator.Modules.LiveryReporter;
 using BusSimulator.Vehicle;
 using PlayfabPhotonChat;
-using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 using static MultiplayerTests;
+using static TestScene;
 
 public class MultiplayerMenuTests
 {
@@ -27,7 +27,7 @@ public class MultiplayerMenuTests
     [Fact]
     public void ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus()
     {
-        GameController game = StartGame(nameof(ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus));
+        GameController game = Boot(nameof(ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus));
         BOMultiplayerAuth auth = BuildMultiplayer();
         BOGameObjectHandler.Instance.loadedScenes.Clear();
         new GameObject("BussidAPI").AddComponent<BussidAPI>().account = AccountController.Instance;
@@ -97,7 +97,7 @@ public class MultiplayerMenuTests
     [Fact]
     public void ChatSendsAndShowsMessagesOverRpcAndPhotonChat()
     {
-        GameController game = StartGame(nameof(ChatSendsAndShowsMessagesOverRpcAndPhotonChat));
+        GameController game = Boot(nameof(ChatSendsAndShowsMessagesOverRpcAndPhotonChat));
         PhotonPlayer host = JoinRemoteRoom(BuildMultiplayer());
         string Json(string user, string text) => JsonUtility.ToJson(new ChatController.Message { username = user, text = text });
         string[] Rows(ChatController c) => c.GetComponentsInChildren<MessageItem>().Select(m => Get<TMPro.TextMeshProUGUI>(m, "MessageText").text).ToArray();
@@ -125,7 +125,7 @@ public class MultiplayerMenuTests
         game.gameMode = GameMode.MULTIPLAYER_MODE;
         FloatingChatButton floating = Add<FloatingChatButton>("FloatingChatButton");
         FloatingContent line = Get<GameObject>(floating, "floatingContentPrefab").AddComponent<FloatingContent>();
-        MainScene.WireEngineFields(line.gameObject);
+        Wire(line.gameObject);
         chat = SpawnChat(ChatSpawner.ChatSystem.PhotonChat, floating);
         string room = PhotonNetwork.room.Name;
         Assert.True(StandIn.RunUntil(() => Rows(chat).Length == 1, 60));
@@ -148,7 +148,7 @@ public class MultiplayerMenuTests
     [Fact]
     public void RoomListFiltersSearchesAndJoinsARoomWithItsPassword()
     {
-        GameController game = StartGame(nameof(RoomListFiltersSearchesAndJoinsARoomWithItsPassword));
+        GameController game = Boot(nameof(RoomListFiltersSearchesAndJoinsARoomWithItsPassword));
         BOMultiplayerAuth auth = BuildMultiplayer();
         MultiplayerLobby lobby = BuildLobby();
         var popups = ListenPopups();
@@ -218,7 +218,7 @@ public class MultiplayerMenuTests
     [Fact]
     public void CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute()
     {
-        GameController game = StartGame(nameof(CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute));
+        GameController game = Boot(nameof(CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute));
         BOMultiplayerAuth auth = BuildMultiplayer();
         MultiplayerLobby lobby = BuildLobby();
         var popups = ListenPopups();
@@ -262,7 +262,7 @@ public class MultiplayerMenuTests
     [Fact]
     public void RejoinAsksTheMasterOnceAndFollowsItsAnswer()
     {
-        GameController game = StartGame(nameof(RejoinAsksTheMasterOnceAndFollowsItsAnswer));
+        GameController game = Boot(nameof(RejoinAsksTheMasterOnceAndFollowsItsAnswer));
         BOMultiplayerAuth auth = BuildMultiplayer();
         MultiplayerLobby lobby = BuildLobby();
         var popups = ListenPopups();
@@ -337,7 +337,7 @@ public class MultiplayerMenuTests
             go.transform.SetParent(lobby.transform, false);
             go.AddComponent<CanvasGroup>();
             MenuController menu = (MenuController)go.AddComponent(type);
-            MainScene.WireEngineFields(go);
+            Wire(go);
             menu.MenuId = type.Name;
             if (type != typeof(MultiplayerServerLogin)) Set(menu, "multiplayerLobby", lobby);
         }
@@ -347,7 +347,7 @@ public class MultiplayerMenuTests
         list.RoomScrollRect = Add<RecyclingListController>("Rooms");
         list.RoomScrollRect.buttonTemplate = Add<RecyclingButton>("RoomButton");
         list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<Button>();
-        MainScene.WireEngineFields(list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<BUSSIDOLRoomButton>().gameObject);
+        Wire(list.RoomScrollRect.buttonTemplate.gameObject.AddComponent<BUSSIDOLRoomButton>().gameObject);
         list.RoomScrollRect.gameObject.SetActive(true);
 
         RegisterChat(ChatSpawner.ChatSystem.RPCChat);
@@ -377,11 +377,11 @@ public class MultiplayerMenuTests
         prefab.AddComponent<CanvasGroup>();
         if (system == ChatSpawner.ChatSystem.RPCChat) prefab.AddComponent<PhotonView>().viewID = ChatViewId;
         ChatController chat = system == ChatSpawner.ChatSystem.PhotonChat ? prefab.AddComponent<ChatControllerPhotonChat>() : (ChatController)prefab.AddComponent<ChatControllerRPC>();
-        MainScene.WireEngineFields(prefab);
+        Wire(prefab);
         chat.MessageItemPrefab = new GameObject("MessageItem");
         chat.MessageItemPrefab.AddComponent<RectTransform>();
         chat.MessageItemPrefab.AddComponent<CanvasGroup>();
-        MainScene.WireEngineFields(chat.MessageItemPrefab.AddComponent<MessageItem>().gameObject);
+        Wire(chat.MessageItemPrefab.AddComponent<MessageItem>().gameObject);
         Resources.Register(prefab.name, prefab);
         Resources.Register("MessageItem", chat.MessageItemPrefab);
         prefab.SetActive(true);
@@ -417,7 +417,7 @@ public class MultiplayerMenuTests
         GameObject accessories = new GameObject("Accessories");
         accessories.transform.SetParent(bus.transform, false);
         Set(accessories.AddComponent<VehicleAccessoryController>(), "busID", busId);
-        foreach (MonoBehaviour behaviour in bus.GetComponentsInChildren<MonoBehaviour>(true)) MainScene.WireEngineFields(behaviour.gameObject);
+        WireAll(bus);
         BUSSIDVehicleVisualEffects fx = bus.GetComponent<BUSSIDVehicleVisualEffects>();
         fx.bodyRenderer.sharedMaterials = new[] { new Material((Shader)null) };
         fx.bodyMeshRenderer.sharedMaterials = new[] { new Material((Shader)null), new Material((Shader)null) };
@@ -434,7 +434,7 @@ public class MultiplayerMenuTests
         stats.SetActive(false);
         stats.AddComponent<CanvasGroup>();
         stats.AddComponent<PlayerStats>();
-        MainScene.WireEngineFields(stats);
+        Wire(stats);
         Resources.Register("Multiplayer/PlayerStats", stats);
         stats.SetActive(true);
         Resources.Load<GameObject>("MultiplayerModules/OnlinePlayerContainer").SetActive(true);
@@ -457,10 +457,5 @@ public class MultiplayerMenuTests
         new GameObject("LiveryReporterHolder").AddComponent<LiveryReporterHolder>().liveryReporterMenu = menu;
         StandIn.RunFrames(1);
         return menu;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
     }
 }

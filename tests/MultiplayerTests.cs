@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using BusSimulator.Menu;
 using BusSimulator.Modules;
-using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
 
@@ -22,7 +20,7 @@ public class MultiplayerTests
     [Fact]
     public void BestServerSignsInWithPlayFabTokenThenRoomsAreCreatedAndJoined()
     {
-        GameController game = StartGame(nameof(BestServerSignsInWithPlayFabTokenThenRoomsAreCreatedAndJoined));
+        GameController game = Boot(nameof(BestServerSignsInWithPlayFabTokenThenRoomsAreCreatedAndJoined));
         BOMultiplayerAuth auth = BuildMultiplayer();
         MultiplayerServerLogin login = Add<MultiplayerServerLogin>("ServerLogin");
         login.gameObject.AddComponent<CanvasGroup>();
@@ -76,7 +74,7 @@ public class MultiplayerTests
     [Fact]
     public void RemotePlayerSpawnsInSyncAndOnlyTheOwnerCanKick()
     {
-        GameController game = StartGame(nameof(RemotePlayerSpawnsInSyncAndOnlyTheOwnerCanKick));
+        GameController game = Boot(nameof(RemotePlayerSpawnsInSyncAndOnlyTheOwnerCanKick));
         BOMultiplayerAuth auth = BuildMultiplayer();
         BOPlayerQueuer queuer = BOPlayerQueuer.Instance;
         BOGameObjectHandler handler = BOGameObjectHandler.Instance;
@@ -117,7 +115,7 @@ public class MultiplayerTests
     [Fact]
     public void ConvoyEndsWithTimesUpPopupLodgerChaseDoesNot()
     {
-        GameController game = StartGame(nameof(ConvoyEndsWithTimesUpPopupLodgerChaseDoesNot));
+        GameController game = Boot(nameof(ConvoyEndsWithTimesUpPopupLodgerChaseDoesNot));
         var popups = ListenPopups();
         game.gameMode = GameMode.MULTIPLAYER_MODE;
         game.database.gameConfig.multiplayer.convoy.maxDuration = 0;
@@ -143,7 +141,7 @@ public class MultiplayerTests
     [Fact]
     public void CustomLiveryIsUploadedDownloadedAndDeletedOnTheLiveryServer()
     {
-        GameController game = StartGame(nameof(CustomLiveryIsUploadedDownloadedAndDeletedOnTheLiveryServer));
+        GameController game = Boot(nameof(CustomLiveryIsUploadedDownloadedAndDeletedOnTheLiveryServer));
         BuildMultiplayer();
         BusSimulator.Modules.BussidAPI api = new GameObject("BussidAPI").AddComponent<BusSimulator.Modules.BussidAPI>();
         api.account = BusSimulator.BackendController.AccountController.Instance;
@@ -197,16 +195,6 @@ public class MultiplayerTests
 
     // ---- building what the scenes hold ----
 
-    internal static GameController StartGame(string name)
-    {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
-        GameController game = MainScene.Build();
-        Assert.True(StandIn.RunUntil(() => game.firstLoginExecuted, 600));
-        return game;
-    }
-
     /// <summary>The title scene's multiplayer object: auth, player queuer (view 2), game object handler, image holder, livery manager.</summary>
     internal static BOMultiplayerAuth BuildMultiplayer()
     {
@@ -259,20 +247,5 @@ public class MultiplayerTests
         var titles = new List<string>();
         EventManager.AddListener<UIEvent.ShowPopup>(e => titles.Add(e.parameter.title));
         return titles;
-    }
-
-    /// <summary>An inactive object with the component, its engine and UI fields wired as the scene's inspector does.</summary>
-    internal static T Add<T>(string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        T component = go.AddComponent<T>();
-        MainScene.WireEngineFields(go);
-        return component;
-    }
-
-    internal static TField Get<TField>(object target, string field)
-    {
-        return (TField)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
 }

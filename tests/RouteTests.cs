@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.Core;
 using BusSimulator.CustomEVP;
 using BusSimulator.Menu;
@@ -10,12 +9,12 @@ using BusSimulator.Modules;
 using BusSimulator.UI;
 using BusSimulator.Vehicle;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Host;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 using Object = UnityEngine.Object;
 
 public class RouteTests
@@ -166,7 +165,7 @@ public class RouteTests
         GameMode.FREE_MODE = new FreeMode();      // a new process starts with new modes
 
         StartAtRouteMap(name, false);
-        Popup popup = Object.FindObjectOfType<PopupListener>().Popup;
+        Popup popup = ThePopup;
         Assert.Equal("You have an unfinished trip. Continue it?", popup.MessageText.text);
         RegisterGameplayPrefabs(GameController.Instance);
         SceneManager.sceneLoaded += BuildScene;
@@ -238,11 +237,7 @@ public class RouteTests
     /// </summary>
     static RouteSelectionMenuV2 StartAtRouteMap(string name, bool freshData = true)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (freshData && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
-        GameController gc = MainScene.Build();
-        Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        GameController gc = Boot(name, null, freshData);
         StandIn.RunFrames(2);
 
         MenusHolder holder = TitleScreenController.Instance.menuHolder;
@@ -282,10 +277,9 @@ public class RouteTests
         Set(stops, "RouteListComponentPrefab", Prefab("Prefabs/RouteRow", Inactive("Row", typeof(RectTransform), typeof(MapRouteListComponent))));
         Set(stops, "Viewport", Child<RectTransform>(stops.gameObject, "Viewport"));
         Set(stops, "Content", Child<RectTransform>(stops.gameObject, "Content"));
-        Wire(menuObject);
+        WireAll(menuObject);
 
-        typeof(MenusHolder).GetMethod("PopulateMenus", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(holder, new object[] { new[] { new MenuModel { Id = route.MenuId, Controller = route } } });
+        Populate(holder, route);
 
         Get<Button>(TitleScreenController.Instance.GetComponentInChildren<MainMenu>(true), "freeModeButton").onClick.Invoke();
         StandIn.RunFrames(2);
@@ -383,8 +377,8 @@ public class RouteTests
             controller.licensePlateSetter.nearestCityPercentage = 1;
             controller.licensePlateSetter.otherCityPercentage = 0;
             controller.sceneObjectsToLoad = new RouteSceneController.SceneObjectModel[0];
-            Wire(camera);
-            Wire(streamer);
+            WireAll(camera);
+            WireAll(streamer);
             camera.SetActive(true);
             streamer.SetActive(true);
         }
@@ -418,7 +412,7 @@ public class RouteTests
                 Child<RouteScenePortal>(area, "Station").tag = TagManager.DestinationPoint;
             }
             Child<TextMeshPro>(area, "Plate").gameObject.AddComponent<LicensePlate>().NumberTexts = new[] { area.transform.Find("Plate").GetComponent<TextMeshPro>() };
-            Wire(area);
+            WireAll(area);
             area.SetActive(true);
         }
         SceneManager.SetActiveScene(active);
@@ -435,7 +429,7 @@ public class RouteTests
     static GameObject Prefab(string path, GameObject go)
     {
         go.SetActive(false);
-        Wire(go);
+        WireAll(go);
         Resources.Register(path, go);
         go.SetActive(true);
         return go;
@@ -447,31 +441,5 @@ public class RouteTests
         go.SetActive(false);
         foreach (Type t in components) go.AddComponent(t);
         return go;
-    }
-
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static T Get<T>(object target, string field)
-    {
-        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-    }
-
-    /// <summary>Fills the empty engine and UI references under root as the host fills the main scene's.</summary>
-    static void Wire(GameObject root)
-    {
-        foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
-        {
-            MainScene.WireEngineFields(behaviour.gameObject);
-        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.Backend.Client;
 using BusSimulator.BackendController;
 using BusSimulator.Menu;
@@ -12,31 +11,20 @@ using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 
 public class SignInTests
 {
     /// <summary>Sets the engine up on the test's own folder; prepare runs before the scene is built (server accounts, prefs).</summary>
     static GameController Boot(string name, Action prepare = null, bool signIn = true)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
+        StartEngine(name);
         EventManager.RemoveAllListeners(); // the listeners of an earlier test's (destroyed) objects
         prepare?.Invoke();
         GameController gameController = MainScene.Build();
         if (signIn) Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));
         StandIn.RunFrames(3);
         return gameController;
-    }
-
-    /// <summary>A menu or panel as the scene holds it (inactive until the caller shows it), its buttons and texts wired.</summary>
-    static T Panel<T>(string name) where T : MonoBehaviour
-    {
-        GameObject go = new GameObject(name);
-        go.SetActive(false);
-        T panel = go.AddComponent<T>();
-        MainScene.WireEngineFields(go);
-        return panel;
     }
 
     /// <summary>Runs frames until done, sleeping between them for replies that come in real time (files, HTTP).</summary>
@@ -61,7 +49,7 @@ public class SignInTests
 
     static string PopupMessage()
     {
-        return UnityEngine.Object.FindObjectOfType<PopupListener>().Popup.MessageText.text;
+        return ThePopup.MessageText.text;
     }
 
     /// <summary>
@@ -222,7 +210,7 @@ public class SignInTests
             picture = Path.Combine(Application.persistentDataPath, "ProfilePicture.png");
             File.WriteAllBytes(picture, new Texture2D(2, 2).EncodeToPNG());
         });
-        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
+        ProfileMenu profile = Add<ProfileMenu>("ProfileMenu");
         profile.gameObject.SetActive(true);
         Assert.Equal("ID: " + account.PlayFabId, profile.PlayfabIdText.text);
         Assert.True(profile.UnlinkFBButton.gameObject.activeSelf);
@@ -267,11 +255,11 @@ public class SignInTests
             { "name", "Budi" },
             { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", "file://" + source } } } } },
         });
-        DisplayPicture display = Panel<DisplayPicture>("DisplayPicture");
+        DisplayPicture display = Add<DisplayPicture>("DisplayPicture");
         display.gameObject.SetActive(true);
-        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
+        ProfileMenu profile = Add<ProfileMenu>("ProfileMenu");
         profile.gameObject.SetActive(true);
-        LinkFBMenu linkMenu = Panel<LinkFBMenu>("LinkFBMenu");
+        LinkFBMenu linkMenu = Add<LinkFBMenu>("LinkFBMenu");
         linkMenu.ProfileMenu = profile;
 
         linkMenu.gameObject.SetActive(true);
@@ -313,8 +301,8 @@ public class SignInTests
             { "name", "Budi K" },
             { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", "file://" + picture } } } } },
         });
-        ProfileMenu profile = Panel<ProfileMenu>("ProfileMenu");
-        LinkFBMenu linkMenu = Panel<LinkFBMenu>("LinkFBMenu");
+        ProfileMenu profile = Add<ProfileMenu>("ProfileMenu");
+        LinkFBMenu linkMenu = Add<LinkFBMenu>("LinkFBMenu");
         linkMenu.ProfileMenu = profile;
         linkMenu.gameObject.SetActive(true);
         StandIn.RunFrames(20);
@@ -331,7 +319,7 @@ public class SignInTests
         Assert.Equal("Budi", profile.PlayerNameInputField.text);
         Assert.Equal(GameController.Instance.GetLanguage("popup_linkfb_sukses"), PopupMessage());
 
-        LogoutFBDialogue dialogue = Panel<LogoutFBDialogue>("LogoutFBDialogue");
+        LogoutFBDialogue dialogue = Add<LogoutFBDialogue>("LogoutFBDialogue");
         dialogue.gameObject.SetActive(true);
         bool signedOutFirst = false;
         EventManager.TriggerEvent(new UIEvent.ShowLogoutFBDialogue(LogoutFBDialogue.LogoutText.LoginWithOtherFB, () => signedOutFirst = !FB.IsLoggedIn));

@@ -1,8 +1,6 @@
-using System.IO;
 using System.Linq;
 using BusSimulator.BackendController;
 using BusSimulator.Menu;
-using Host;
 using PlayFab.LocalServer;
 using UnityEngine;
 using Xunit;
@@ -16,12 +14,7 @@ public class StartTests
     [Fact]
     public void StartSignsInLoadsThePlayerAndShowsTheMainMenu()
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", nameof(StartSignsInLoadsThePlayerAndShowsTheMainMenu));
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
-        GameController gameController = MainScene.Build();
-
-        Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));
+        GameController gameController = TestScene.Boot(nameof(StartSignsInLoadsThePlayerAndShowsTheMainMenu));
         StandIn.RunFrames(2);
 
         ServerAccount account = PlayFabServer.CurrentPlayer;

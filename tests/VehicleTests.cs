@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.CustomEVP;
 using BusSimulator.Modules;
 using BusSimulator.UI;
@@ -11,6 +10,7 @@ using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static TestScene;
 using Object = UnityEngine.Object;
 
 public class VehicleTests
@@ -35,9 +35,7 @@ public class VehicleTests
     /// </summary>
     static Gameplay Build(string name, System.Action<Gameplay> prefab = null)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
+        StartEngine(name);
         EventManager.RemoveAllListeners();
         var g = new Gameplay();
 
@@ -64,8 +62,7 @@ public class VehicleTests
         g.gc.sceneController = route.AddComponent<RouteSceneController>();
         GameObject traffic = new GameObject("Traffic");
         traffic.transform.SetParent(route.transform, false);
-        typeof(RouteSceneController).GetField("_trafficController", BindingFlags.Instance | BindingFlags.NonPublic)
-            .SetValue(g.gc.sceneController, traffic.AddComponent<TrafficController>());
+        Set(g.gc.sceneController, "_trafficController", traffic.AddComponent<TrafficController>());
 
         // The time-of-day prefab with its rain manager (their own start is the weather's job).
         GameObject tod = new GameObject("TimeOfDay");
@@ -161,19 +158,6 @@ public class VehicleTests
         g.gc.GameState = GameState.ON_GOING;
         StandIn.RunFrames(2);
         return g;
-    }
-
-    /// <summary>Gives every empty engine or UI reference of the object's game components an object of its own, as the prefab's inspector does.</summary>
-    static void Wire(GameObject owner)
-    {
-        MainScene.WireEngineFields(owner);
-    }
-
-    static T Child<T>(GameObject parent, string name) where T : Component
-    {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
     }
 
     static GameObject[] Buttons(GameObject parent, int count)
@@ -417,16 +401,6 @@ public class VehicleTests
         Assert.False(g.fx.rearCameraLeft.gameObject.activeSelf);
         Assert.Same(g.ui.mapOnTop, g.ui.minimapPlacement);
         Assert.Empty(Debug.Exceptions);
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    static T Get<T>(object target, string field)
-    {
-        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
 
     /// <summary>

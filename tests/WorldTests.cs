@@ -1,12 +1,12 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BusSimulator.CustomEVP;
 using BusSimulator.Modules;
 using Host;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static TestScene;
 
 public class WorldTests
 {
@@ -18,9 +18,7 @@ public class WorldTests
     /// </summary>
     static GameController Game(string name, DayNightSettings settings = null)
     {
-        string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
+        StartEngine(name);
         GameObject controllerObject = new GameObject("GameController");
         controllerObject.SetActive(false);
         GameController gc = controllerObject.AddComponent<GameController>();
@@ -67,12 +65,6 @@ public class WorldTests
         gc.todController = controller;
         tod.SetActive(true);
         return gc;
-    }
-
-    /// <summary>Gives the object's empty inspector references and lists their own objects, as the host does for the scene.</summary>
-    static void Wire(GameObject owner)
-    {
-        MainScene.WireEngineFields(owner);
     }
 
     static Gradient Gradient(Color from, Color to, params float[] alphaTimeValue)
@@ -493,9 +485,7 @@ public class WorldTests
         signs.PlayerTransform = bus.transform;
         foreach (string field in new[] { "KlaxonTrigger", "KlaxonLargeTrigger", "EngineAudioTrigger" })
         {
-            GameObject trigger = new GameObject(field);
-            trigger.transform.SetParent(bus.transform, false);
-            typeof(PlayerSignsController).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(signs, trigger.AddComponent<PlayerSignTrigger>());
+            Set(signs, field, Child<PlayerSignTrigger>(bus, field));
         }
         Wire(bus);
         gc.playerBus = bus;
