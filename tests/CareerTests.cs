@@ -287,7 +287,8 @@ public class CareerTests
 
     /// <summary>
     /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; the fee of
-    /// title data is taken on the server, the player's money shows the new balance and the bar opens.
+    /// title data is taken on the server, the player's money shows the new balance and the bar opens; once the bus has
+    /// gone through, the bar closes and the next bus pays again to open it.
     /// </summary>
     [Fact]
     public void TollGateTakesTheFeeAndOpens()
@@ -307,17 +308,28 @@ public class CareerTests
         int balance = account.Balance("RP");
         Collider busCollider = gc.playerBus.AddComponent<BoxCollider>();
 
-        lane.SendMessage("OnTriggerEnter", busCollider);
-        gate.SendMessage("OnTriggerStay", busCollider);
-        StandIn.RunFrames(2);
-        UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
-        StandIn.RunFrames(3);
-        Tap(gc.GetLanguage("popup_paymentalt_money"));
-        StandIn.RunFrames(60);
+        for (int bus = 1; bus <= 2; bus++)
+        {
+            lane.SendMessage("OnTriggerEnter", busCollider);
+            gate.SendMessage("OnTriggerStay", busCollider);
+            StandIn.RunFrames(2);
+            UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+            StandIn.RunFrames(3);
+            Tap(gc.GetLanguage("popup_paymentalt_money"));
+            StandIn.RunFrames(60);
 
-        Assert.Equal(balance - 15000, account.Balance("RP"));
-        Assert.Equal(balance - 15000, (int)gc.player.cash);
-        Assert.True(Quaternion.Angle(Quaternion.Euler(gate.openRotation), gate.Bar.transform.localRotation) < 0.1f);
+            Assert.Equal(balance - 15000 * bus, account.Balance("RP"));
+            Assert.Equal(balance - 15000 * bus, (int)gc.player.cash);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(gate.openRotation), gate.Bar.transform.localRotation) < 0.1f);
+            Assert.True(gate.GreenLight.activeSelf);
+
+            // The bus drives on: the bar comes down behind it, ready for the next bus to pay.
+            lane.SendMessage("OnTriggerExit", busCollider);
+            gate.SendMessage("OnTriggerExit", busCollider);
+            StandIn.RunSeconds(3.5f);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(gate.closeRotation), gate.Bar.transform.localRotation) < 0.1f);
+            Assert.True(gate.RedLight.activeSelf);
+        }
         Assert.Empty(Debug.Exceptions);
     }
 
