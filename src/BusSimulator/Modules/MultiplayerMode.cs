@@ -29,9 +29,9 @@ namespace BusSimulator.Modules
             if (!GameMode.MULTIPLAYER_MODE.IsContinue)
             {
                 startTime = DateTime.Now;
-                // ToLongTimeString keeps only the time of day, so parsing it later gives today's
-                // date at that time.
-                PlayerPrefs.SetString("LongPlayStartTime", startTime.ToLongTimeString());
+                // The round-trip format keeps the date, so a start before midnight parses back
+                // to that day.
+                PlayerPrefs.SetString("LongPlayStartTime", startTime.ToString("o"));
             }
             else
             {
@@ -45,7 +45,7 @@ namespace BusSimulator.Modules
                     startTime = DateTime.Now;
                 }
                 // The same stamp is written back so the key is still there on the next continue.
-                PlayerPrefs.SetString("LongPlayStartTime", startTime.ToLongTimeString());
+                PlayerPrefs.SetString("LongPlayStartTime", startTime.ToString("o"));
             }
         }
         public double GetPlayTimeElapsed()
