@@ -134,6 +134,31 @@ public class MultiplayerTests
     }
 
     /// <summary>
+    /// A convoy player who started ten minutes before midnight rejoins after it, twice: each time
+    /// the time limit (under ten minutes here) counts from the stored start and has run out.
+    /// </summary>
+    [Fact]
+    public void RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight()
+    {
+        GameController game = Boot(nameof(RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight));
+        var popups = ListenPopups();
+        game.gameMode = GameMode.MULTIPLAYER_MODE;
+        GameMode.MULTIPLAYER_MODE.mode = MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY;
+        GameMode.MULTIPLAYER_MODE.IsContinue = true;
+        game.database.gameConfig.multiplayer.convoy.maxDuration = 590;
+        PlayerPrefs.SetString(MultiplayerConst.LongPlayStartTime, DateTime.Today.AddMinutes(-10).ToString("o"));
+        for (int rejoin = 1; rejoin <= 2; rejoin++)
+        {
+            var handler = new GameObject("GameHandler").AddComponent<BusSimulator.Multiplayer.MultiplayerGameHandler>();
+            EventManager.TriggerEvent(new GameplayEvent.AllPlayerReady());
+            StandIn.RunFrames(3);
+            Assert.Equal(rejoin, popups.FindAll(t => t == game.GetLanguage("multiplayer_popup_timesup_title")).Count);
+            Object.DestroyImmediate(handler.gameObject);
+        }
+        GameMode.MULTIPLAYER_MODE.IsContinue = false;
+    }
+
+    /// <summary>
     /// Entering the lobby with a changed custom livery: the image holder resizes it and the
     /// livery server stores it for the player; another client's download gets it back. After a
     /// reset the livery is deleted; while the server is down the change stays pending.
