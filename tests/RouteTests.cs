@@ -218,6 +218,34 @@ public class RouteTests
     /// The bus and day/night prefabs here hold only what the route needs (no renderers, audio or
     /// sky), so their own components log faults; none may come from the route's code.
     /// </summary>
+    /// <summary>
+    /// In a multiplayer trip a dropped Photon connection reaches the player as the reconnect
+    /// popup, and the route scene does not end the trip behind it.
+    /// </summary>
+    [Fact]
+    public void InAMultiplayerTripADroppedConnectionOffersToReconnect()
+    {
+        GameController gc = Boot(nameof(InAMultiplayerTripADroppedConnectionOffersToReconnect));
+        MultiplayerTests.JoinRemoteRoom(MultiplayerTests.BuildMultiplayer());
+        var popups = MultiplayerTests.ListenPopups();
+        gc.gameMode = GameMode.MULTIPLAYER_MODE;
+        gc.playerTracks = new List<MapMenu.MapTrack> { new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "S-01", "Terminal", 0, 0, null) };
+        gc.minimapIDs = new List<string> { "jakarta" };
+        Child<MinimapUI>(new GameObject("Minimap"), "MinimapCameraUI");
+        gc.sceneController = Inactive("RouteScene", typeof(RouteSceneController)).GetComponent<RouteSceneController>();
+        gc.sceneController.gameObject.SetActive(true);
+        gc.GameState = GameState.ON_GOING;
+        string scene = SceneManager.GetActiveScene().name;
+
+        PhotonStandIn.DropConnection(DisconnectCause.DisconnectByServerTimeout);
+        Assert.True(StandIn.RunUntil(() => !PhotonNetwork.connected, 60));
+        StandIn.RunFrames(2);
+        Assert.Contains(gc.GetLanguage("popuptitle_multiplayer_reconnect"), popups);
+        Assert.NotSame(GameState.NOT_STARTED, gc.GameState);
+        Assert.Equal(scene, SceneManager.GetActiveScene().name);
+        AssertNoRouteFaults();
+    }
+
     static void AssertNoRouteFaults()
     {
         string[] route = { "Route", "MapMenu", "GameController", "GameMode", "SignPost", "LicensePlate", "TriggerMonitor", "ScreenShooter", "ScreenshotMenu", "UIController.DisplaySummary" };
