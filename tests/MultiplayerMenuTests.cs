@@ -143,7 +143,7 @@ public class MultiplayerMenuTests
     /// Reaching the master joins the SQL lobby and shows the room list; a mode filter and a name
     /// search list the open rooms of that mode and count them; a picked room shows its details, a
     /// wrong password only a popup, the right one joins and opens the room menu, where the player
-    /// gets ready.
+    /// gets ready and another player joining gets one row.
     /// </summary>
     [Fact]
     public void RoomListFiltersSearchesAndJoinsARoomWithItsPassword()
@@ -207,6 +207,11 @@ public class MultiplayerMenuTests
         Assert.Equal(true, PhotonNetwork.player.CustomProperties["rdy"]);
         Assert.Contains("Ready", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
         Assert.DoesNotContain("Not", Get<TMPro.TextMeshProUGUI>(roomMenu.currentPlayerLobbyItemDict[PhotonNetwork.player.UserId], "readyText").text);
+
+        PhotonStandIn.AddRemotePlayer("Teman", "teman-id");
+        StandIn.RunFrames(2);
+        Assert.Equal(3, Object.FindObjectsOfType<PlayerLobbyItem>().Count(row => row.name.EndsWith("(Clone)")));
+        Assert.Equal("3/4", Get<TMPro.TextMeshProUGUI>(roomMenu, "playerCountText").text);
         Assert.Empty(Debug.Exceptions);
     }
 
