@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using BusSimulator.BackendController;
+using BusSimulator.Modules;
 using BusSimulator.Menu;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,8 +26,12 @@ namespace Host
             dataPath = dataPath ?? Environment.GetEnvironmentVariable("BUS_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "bus-data");
             Directory.CreateDirectory(dataPath);
             StandIn.Reset(dataPath);
-            // A new start: no script's listener from an earlier run is left on the game's events.
+            // A new start: no script's listener from an earlier run is left on the game's events,
+            // and the game modes are new, as in a new process.
             EventManager.RemoveAllListeners();
+            GameMode.FREE_MODE = new FreeMode();
+            GameMode.CAREER_MODE = new CareerMode();
+            GameMode.MULTIPLAYER_MODE = new MultiplayerMode();
             return dataPath;
         }
 

@@ -18,14 +18,12 @@ using static TestScene;
 
 public class CareerTests
 {
-    /// <summary>Starts the engine on the test's own folder, signs in and returns the game controller in the given mode.</summary>
-    static GameController SignIn(string name, GameMode mode)
+    /// <summary>Starts the engine on the test's own folder, signs in and returns the game controller in the given mode (one of the start's new modes).</summary>
+    static GameController SignIn(string name, Func<GameMode> mode)
     {
-        // The event hub is static: listeners of an earlier test's destroyed objects would answer this test's events.
-        EventManager.RemoveAllListeners();
         GameController gc = Boot(name);
         StandIn.RunFrames(2);
-        gc.gameMode = mode;
+        gc.gameMode = mode();
         return gc;
     }
 
@@ -219,7 +217,7 @@ public class CareerTests
     [Fact]
     public void CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay()
     {
-        GameController gc = SignIn(nameof(CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay), () => GameMode.CAREER_MODE);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         string loaded = null;
         SceneManager.sceneLoaded += (scene, mode) => loaded = scene.name;
@@ -251,7 +249,7 @@ public class CareerTests
     [Fact]
     public void SideJobPaysTheNextRewardAfterTheVideo()
     {
-        GameController gc = SignIn(nameof(SideJobPaysTheNextRewardAfterTheVideo), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(SideJobPaysTheNextRewardAfterTheVideo), () => GameMode.CAREER_MODE);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int cash = account.Balance("RP");
         MenusHolder holder = TitleScreenController.Instance.menuHolder;
@@ -293,7 +291,7 @@ public class CareerTests
     [Fact]
     public void TollGateTakesTheFeeAndOpens()
     {
-        GameController gc = SignIn(nameof(TollGateTakesTheFeeAndOpens), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(TollGateTakesTheFeeAndOpens), () => GameMode.CAREER_MODE);
         Gameplay(gc);
         Set(gc.sceneController, "_activeTrackIndex", 1);
         TollGate gate = Make<TollGate>("TollGate", null, false);
@@ -340,7 +338,7 @@ public class CareerTests
     [Fact]
     public void CraneServicePaysAndResetsTheBusToTheRestorePoint()
     {
-        GameController gc = SignIn(nameof(CraneServicePaysAndResetsTheBusToTheRestorePoint), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(CraneServicePaysAndResetsTheBusToTheRestorePoint), () => GameMode.CAREER_MODE);
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
@@ -371,7 +369,7 @@ public class CareerTests
     [Fact]
     public void EmptyTankIsRefilledForMoney()
     {
-        GameController gc = SignIn(nameof(EmptyTankIsRefilledForMoney), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(EmptyTankIsRefilledForMoney), () => GameMode.CAREER_MODE);
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
@@ -400,7 +398,7 @@ public class CareerTests
     [Fact]
     public void GasStationSellsFuelAndReturnsTheCamera()
     {
-        GameController gc = SignIn(nameof(GasStationSellsFuelAndReturnsTheCamera), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(GasStationSellsFuelAndReturnsTheCamera), () => GameMode.CAREER_MODE);
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
@@ -445,7 +443,7 @@ public class CareerTests
     [Fact]
     public void PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint()
     {
-        GameController gc = SignIn(nameof(PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint), () => GameMode.CAREER_MODE);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         account.CareerToken = GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
         int cash = account.Balance("RP");
@@ -500,7 +498,7 @@ public class CareerTests
     [Fact]
     public void FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry()
     {
-        GameController gc = SignIn(nameof(FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(FareBonusIsPaidAfterTheVideoAndARefusedPaymentCountsNothingUntilItsRetry), () => GameMode.CAREER_MODE);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
         account.CareerToken = "run-2";
@@ -537,7 +535,7 @@ public class CareerTests
     [Fact]
     public void FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues()
     {
-        GameController gc = SignIn(nameof(FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues), GameMode.FREE_MODE);
+        GameController gc = SignIn(nameof(FreeModeCompleteMenuShowsTheTripsStatisticsAndContinues), () => GameMode.FREE_MODE);
         JsonDatabase.GameplayState saved = GameMode.FREE_MODE.LastState;
         saved.worldPosition = new Vector3(5, 0, 5);
         saved.travelDur = 600;
@@ -577,7 +575,7 @@ public class CareerTests
     [Fact]
     public void RewardedVideosRefillAnEmptyTankAndPayForTheCrane()
     {
-        GameController gc = SignIn(nameof(RewardedVideosRefillAnEmptyTankAndPayForTheCrane), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(RewardedVideosRefillAnEmptyTankAndPayForTheCrane), () => GameMode.CAREER_MODE);
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
@@ -624,7 +622,7 @@ public class CareerTests
     [Fact]
     public void StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown()
     {
-        GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), GameMode.CAREER_MODE);
+        GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), () => GameMode.CAREER_MODE);
         PlayFabServer.CurrentPlayer.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
         TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
         Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();

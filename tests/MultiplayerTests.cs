@@ -155,7 +155,6 @@ public class MultiplayerTests
             Assert.Equal(rejoin, popups.FindAll(t => t == game.GetLanguage("multiplayer_popup_timesup_title")).Count);
             Object.DestroyImmediate(handler.gameObject);
         }
-        GameMode.MULTIPLAYER_MODE.IsContinue = false;
     }
 
     /// <summary>

@@ -162,7 +162,6 @@ public class RouteTests
         gc.uiController.ExitGame();
         StandIn.RunFrames(2);
         PlayerPrefs.Save();                       // as quitting the app does
-        GameMode.FREE_MODE = new FreeMode();      // a new process starts with new modes
 
         StartAtRouteMap(name, false);
         Popup popup = ThePopup;
