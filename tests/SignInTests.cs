@@ -19,7 +19,6 @@ public class SignInTests
     static GameController Boot(string name, Action prepare = null, bool signIn = true)
     {
         StartEngine(name);
-        EventManager.RemoveAllListeners(); // the listeners of an earlier test's (destroyed) objects
         prepare?.Invoke();
         GameController gameController = MainScene.Build();
         if (signIn) Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));

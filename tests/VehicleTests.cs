@@ -36,7 +36,6 @@ public class VehicleTests
     static Gameplay Build(string name, System.Action<Gameplay> prefab = null)
     {
         StartEngine(name);
-        EventManager.RemoveAllListeners();
         var g = new Gameplay();
 
         GameObject controller = new GameObject("GameController");
