@@ -11,6 +11,7 @@ using BusSimulator.Vehicle;
 using PlayfabPhotonChat;
 using PlayFab.LocalServer;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -301,12 +302,171 @@ public class MultiplayerMenuTests
         Assert.Empty(Debug.Exceptions);
     }
 
+    /// <summary>
+    /// The create-room menu's map button shows the route map over the lobby; the player taps
+    /// Jakarta and Bandung and Go: the map closes and the button names the route's cities. Create
+    /// makes the room with the typed name, password, player count, mode and the route's ends in
+    /// its lobby properties, and the room menu opens showing the route and the owner's start.
+    /// </summary>
+    [Fact]
+    public void RoomCreatedWithTheRouteChosenOnTheMapOpensTheRoomMenu()
+    {
+        MultiplayerRoomMenu roomMenu = CreateRoomThroughMap(nameof(RoomCreatedWithTheRouteChosenOnTheMapOpensTheRoomMenu));
+        MultiplayerLobby lobby = roomMenu.GetComponentInParent<MultiplayerLobby>();
+        MultiplayerCreateRoomMenu create = lobby.GetComponentInChildren<MultiplayerCreateRoomMenu>(true);
+        Room room = PhotonNetwork.room;
+        Assert.Equal("Konvoi Kita", room.Name);
+        Assert.Equal(3, room.MaxPlayers);
+        var expected = new ExitGames.Client.Photon.Hashtable { { "C0", "Konvoi Kita" }, { "C1", "jakarta" }, { "C2", "bandung" }, { "C3", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY },
+            { "C4", BOMultiplayerAuth.RoomType.LOCKED }, { "ownr", PhotonNetwork.player.UserId }, { "ownk", PhotonNetwork.player.NickName } };
+        foreach (var key in expected.Keys) Assert.Equal(expected[key], room.CustomProperties[key]);
+        Assert.True(MD5Hasher.VerifyMd5Hash("rahasia", (string)room.CustomProperties["pass"]));
+
+        Assert.Equal("MultiplayerRoomMenu", TitleScreenController.Instance.menuHolder.GetCurrentMenu().Id);
+        Assert.False(create.gameObject.activeSelf);
+        Assert.Equal("Jakarta>Cikampek>Bandung", Get<TMPro.TextMeshProUGUI>(roomMenu, "roomInfo").text);
+        Assert.Equal("1/3", Get<TMPro.TextMeshProUGUI>(roomMenu, "playerCountText").text);
+        Assert.True(Get<Button>(roomMenu, "startGameButton").gameObject.activeSelf);
+        Assert.False(Get<Button>(roomMenu, "startGameButton").interactable);
+        Assert.Empty(Debug.Exceptions);
+    }
+
+    /// <summary>
+    /// In the created room a second player joins, spawns and is ready: the owner's start button
+    /// opens with the wait countdown; start records the player count, tells the others to prepare
+    /// (the room hidden), loads the Gameplay scene, and the convoy fee is charged on the server.
+    /// </summary>
+    [Fact]
+    public void OwnerStartsWhenAllAreReadyAndGameplayChargesTheConvoyFee()
+    {
+        MultiplayerRoomMenu roomMenu = CreateRoomThroughMap(nameof(OwnerStartsWhenAllAreReadyAndGameplayChargesTheConvoyFee));
+        GameController game = GameController.Instance;
+        int cash = PlayFabServer.CurrentPlayer.Balance("RP");
+        PhotonPlayer rival = PhotonStandIn.AddRemotePlayer("Rival", "rival-id", new ExitGames.Client.Photon.Hashtable { { "rdy", true } });
+        PhotonStandIn.SendRpc(rival, 2, "SpawnOnNetwork", "bus02", Vector3.zero, Quaternion.identity, rival.ID * 1000 + 1, "{}", rival);
+        StandIn.RunFrames(3);
+        Button start = Get<Button>(roomMenu, "startGameButton");
+        Assert.Equal("2/3", Get<TMPro.TextMeshProUGUI>(roomMenu, "playerCountText").text);
+        Assert.True(start.interactable);
+        Assert.True(Get<RectTransform>(roomMenu, "playerCountdownRect").gameObject.activeSelf);
+
+        RouteTests.RegisterGameplayPrefabs(game);
+        SceneManager.sceneLoaded += RouteTests.BuildScene;
+        try
+        {
+            start.onClick.Invoke();
+            Assert.Equal(2, PhotonNetwork.room.CustomProperties["maxplyrcount"]);
+            Assert.Contains(PhotonStandIn.SentRpcs, r => r.Method == "PrepareGameRPC" && r.Target == PhotonTargets.Others);
+            Assert.False(PhotonNetwork.room.IsVisible);
+            Assert.True(StandIn.RunUntil(() => SceneManager.GetActiveScene().name == "Gameplay", 300));
+            Assert.True(StandIn.RunUntil(() => game.player.cash != cash, 300));
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= RouteTests.BuildScene;
+        }
+        Assert.Equal(cash - 10000, PlayFabServer.CurrentPlayer.Balance("RP"));
+        Assert.Equal(cash - 10000, (int)game.player.cash);
+        AssertNoRoomFaults();
+    }
+
+    /// <summary>
+    /// A guest in another player's room: when the owner prepares the game, the lobby's overlay
+    /// counts down from 5 and then the Gameplay scene loads; short of the convoy fee, the guest is
+    /// told so and nothing is charged.
+    /// </summary>
+    [Fact]
+    public void GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads()
+    {
+        MultiplayerLobby lobby = EnterLobbyOnTheMap(nameof(GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads));
+        RemoteRoom("Konvoi", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby }, "jakarta", "bandung");
+        lobby.JoinRoom("Konvoi", false);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        StandIn.RunFrames(2);
+        MultiplayerRoomMenu roomMenu = lobby.GetComponentInChildren<MultiplayerRoomMenu>(true);
+        Assert.Equal("Jakarta>Cikampek>Bandung", Get<TMPro.TextMeshProUGUI>(roomMenu, "roomInfo").text);
+        var popups = ListenPopups();
+        PlayFabServer.CurrentPlayer.SetCurrency("RP", 5000);
+
+        RouteTests.RegisterGameplayPrefabs(GameController.Instance);
+        SceneManager.sceneLoaded += RouteTests.BuildScene;
+        try
+        {
+            PhotonStandIn.SendRpc(PhotonNetwork.masterClient, 2, "PrepareGameRPC");
+            StandIn.RunFrames(2);
+            Assert.True(Get<RectTransform>(lobby, "StartGameLoadingverlay").gameObject.activeSelf);
+            TMPro.TextMeshProUGUI countdown = Get<TMPro.TextMeshProUGUI>(lobby, "CountdownText");
+            Assert.Equal(GameController.Instance.GetLanguage("multiplayer_startgame_countdown") + " 5...", countdown.text);
+            StandIn.RunSeconds(1.9f);
+            Assert.EndsWith(" 1...", countdown.text);
+            Assert.NotEqual("Gameplay", SceneManager.GetActiveScene().name);
+            Assert.True(StandIn.RunUntil(() => SceneManager.GetActiveScene().name == "Gameplay", 300));
+            string noMoney = GameController.Instance.GetLanguage("multiplayer_popup_monyeinsufficient_title");
+            Assert.True(StandIn.RunUntil(() => popups.Contains(noMoney), 300));
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= RouteTests.BuildScene;
+        }
+        Assert.Equal(5000, PlayFabServer.CurrentPlayer.Balance("RP"));
+        AssertNoRoomFaults();
+    }
+
     // ---- building what the scenes and prefabs hold ----
 
-    /// <summary>Another player's room (its owner "Pemilik" in it) with the properties a created room lists in the lobby; no route cities.</summary>
-    static void RemoteRoom(string name, MultiplayerMode.MultiplayerGameMode mode, string password, TypedLobby lobby)
+    /// <summary>Faults thrown by the room flow's own code (the gameplay prefabs here are bare, so their parts may log others).</summary>
+    static void AssertNoRoomFaults()
     {
-        var properties = new ExitGames.Client.Photon.Hashtable { { "C0", name }, { "C1", "" }, { "C2", "" }, { "C3", mode }, { "C4", password == null ? BOMultiplayerAuth.RoomType.OPEN : BOMultiplayerAuth.RoomType.LOCKED },
+        var faults = Debug.Exceptions.Where(e => new[] { "Multiplayer", "BOPlayerQueuer", "RouteScene", "TitleScreen" }.Any(k => (e.StackTrace ?? "").Contains(k))).ToList();
+        Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    /// <summary>Signs in on the route map (RouteTests) with its multiplayer lobby, in multiplayer mode, and reaches the room list.</summary>
+    static MultiplayerLobby EnterLobbyOnTheMap(string name)
+    {
+        RouteSelectionMenuV2 route = RouteTests.StartAtRouteMap(name);
+        BOMultiplayerAuth auth = BuildMultiplayer();
+        MultiplayerLobby lobby = BuildLobby(route);
+        GameController.Instance.gameMode = GameMode.MULTIPLAYER_MODE;
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true).gameObject.activeSelf, 300));
+        return lobby;
+    }
+
+    /// <summary>
+    /// From the room list, creates a room as the player does: the map picks Jakarta → Bandung
+    /// (the map closes, its button naming the route), then name, password, 3 players.
+    /// </summary>
+    static MultiplayerRoomMenu CreateRoomThroughMap(string name)
+    {
+        MultiplayerLobby lobby = EnterLobbyOnTheMap(name);
+        RouteSelectionMenuV2 route = lobby.routeSelection;
+        Get<Button>(lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true), "CreateRoomButton").onClick.Invoke();
+        MultiplayerCreateRoomMenu create = lobby.GetComponentInChildren<MultiplayerCreateRoomMenu>(true);
+        Get<Button>(create, "openMapButton").onClick.Invoke();
+        Assert.Equal(0f, lobby.GetComponent<CanvasGroup>().alpha);
+        Assert.True(route.mapMenu.mapContent.activeSelf);
+        RouteTests.Tap(route.mapMenu, "jakarta");
+        RouteTests.Tap(route.mapMenu, "bandung");
+        Assert.Equal("150 km", route.detailPanel.distanceText.text);
+        route.goButton.onClick.Invoke();
+        Assert.Equal("Jakarta>Cikampek>Bandung", Get<TMPro.TextMeshProUGUI>(create, "openMapButtonText").text);
+        Assert.Equal(1f, lobby.GetComponent<CanvasGroup>().alpha);
+        Assert.False(route.mapMenu.mapContent.activeSelf);
+        Get<InputField>(create, "roomNameInputField").text = "Konvoi Kita";
+        Get<InputField>(create, "passwordInputField").text = "rahasia";
+        Get<Button>(create, "increasePlayerButton").onClick.Invoke();
+        Get<Button>(create, "createButton").onClick.Invoke();
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        StandIn.RunFrames(3);
+        return lobby.GetComponentInChildren<MultiplayerRoomMenu>(true);
+    }
+
+
+    /// <summary>Another player's room (its owner "Pemilik" in it) with the properties a created room lists in the lobby; no route cities unless given.</summary>
+    static void RemoteRoom(string name, MultiplayerMode.MultiplayerGameMode mode, string password, TypedLobby lobby, string source = "", string destination = "")
+    {
+        var properties = new ExitGames.Client.Photon.Hashtable { { "C0", name }, { "C1", source }, { "C2", destination }, { "C3", mode }, { "C4", password == null ? BOMultiplayerAuth.RoomType.OPEN : BOMultiplayerAuth.RoomType.LOCKED },
             { "ownr", name + "-owner" }, { "ownk", "Pemilik" }, { "mpng", 40 }, { "pass", password == null ? "" : MD5Hasher.GetMd5Hash(password) } };
         var options = new RoomOptions { MaxPlayers = 4, PlayerTtl = 60000, CustomRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "C0", "C1", "C2", "C3", "C4", "ownk", "mpng", "pass" } };
         PhotonStandIn.CreateRemoteRoom(name, options, lobby, "Pemilik", name + "-owner");
@@ -315,21 +475,26 @@ public class MultiplayerMenuTests
     /// <summary>
     /// The route selection's multiplayer lobby with its sub-menus (room list with its filter
     /// buttons and room rows, create-room, room with its chat and player rows, rejoin, server
-    /// login), registered in the menus holder as it populates its children; the lobby shown.
+    /// login; each keeps the menus beneath shown), registered in the menus holder as it
+    /// populates its children; the lobby shown. Given the route menu with its map (RouteTests), the lobby is that menu's own.
     /// </summary>
-    static MultiplayerLobby BuildLobby()
+    static MultiplayerLobby BuildLobby(RouteSelectionMenuV2 route = null)
     {
         MenusHolder holder = TitleScreenController.Instance.menuHolder;
-        RouteSelectionMenuV2 route = Add<RouteSelectionMenuV2>("RouteSelection");
-        route.mapMenu = Add<MapMenu>("Map");
-        route.detailPanel = Add<RouteDetailMenu>("Detail");
-        route.mapMenu.UILineRenderer = Add<UILineRenderer>("Line");
-        route.tabButton = new[] { Add<Button>("Source"), Add<Button>("Destination"), Add<Button>("Ready") };
-        MultiplayerLobby lobby = Add<MultiplayerLobby>("MultiplayerLobby");
-        lobby.transform.SetParent(holder.transform, false);
+        MultiplayerLobby lobby = route?.MultiplayerMenu;
+        if (route == null)
+        {
+            route = Add<RouteSelectionMenuV2>("RouteSelection");
+            route.mapMenu = Add<MapMenu>("Map");
+            route.detailPanel = Add<RouteDetailMenu>("Detail");
+            route.mapMenu.UILineRenderer = Add<UILineRenderer>("Line");
+            route.tabButton = new[] { Add<Button>("Source"), Add<Button>("Destination"), Add<Button>("Ready") };
+            lobby = Add<MultiplayerLobby>("MultiplayerLobby");
+            lobby.transform.SetParent(holder.transform, false);
+            lobby.routeSelection = route;
+        }
         lobby.gameObject.AddComponent<CanvasGroup>();
         lobby.MenuId = "MultiplayerLobby";
-        lobby.routeSelection = route;
         foreach (Type type in new[] { typeof(MultiplayerRoomListMenu), typeof(MultiplayerCreateRoomMenu), typeof(MultiplayerRoomMenu), typeof(MultiplayerRejoinRoomMenu), typeof(MultiplayerServerLogin) })
         {
             GameObject go = new GameObject(type.Name);
@@ -339,6 +504,7 @@ public class MultiplayerMenuTests
             MenuController menu = (MenuController)go.AddComponent(type);
             Wire(go);
             menu.MenuId = type.Name;
+            menu.DontHideOther = true;
             if (type != typeof(MultiplayerServerLogin)) Set(menu, "multiplayerLobby", lobby);
         }
         MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);

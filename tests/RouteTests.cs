@@ -225,7 +225,7 @@ public class RouteTests
         Assert.True(faults.Count == 0, string.Join("\n", faults));
     }
 
-    static void Tap(MapMenu map, string city)
+    internal static void Tap(MapMenu map, string city)
     {
         map.citiesLookup[city].GetComponent<Button>().onClick.Invoke();
         StandIn.RunFrames(1);
@@ -235,7 +235,7 @@ public class RouteTests
     /// Signs in on the main scene, adds the route selection menu (map, tabs, detail panel, stop
     /// list) as the main scene holds it, and taps Free mode on the main menu.
     /// </summary>
-    static RouteSelectionMenuV2 StartAtRouteMap(string name, bool freshData = true)
+    internal static RouteSelectionMenuV2 StartAtRouteMap(string name, bool freshData = true)
     {
         GameController gc = Boot(name, null, freshData);
         StandIn.RunFrames(2);
@@ -317,7 +317,7 @@ public class RouteTests
     }
 
     /// <summary>The prefabs the scene's GameController names and the bus under Resources.</summary>
-    static void RegisterGameplayPrefabs(GameController gc)
+    internal static void RegisterGameplayPrefabs(GameController gc)
     {
         GameObject bus = Inactive(gc.player.selectedBusID, typeof(Rigidbody), typeof(BoxCollider), typeof(MachineController), typeof(BUSSIDVehicleStandardInput), typeof(TriggerMonitor), typeof(BusSpeedAnalyzer), typeof(BUSSIDPlayerReservePoints));
         bus.tag = TagManager.Player;
@@ -354,7 +354,7 @@ public class RouteTests
     /// loading overlay and route scene controller; each area's gates (S-01 in cities, the gate
     /// the route enters by, and an exit ahead), a sign post and a parked car's plate.
     /// </summary>
-    static void BuildScene(Scene scene, LoadSceneMode mode)
+    internal static void BuildScene(Scene scene, LoadSceneMode mode)
     {
         Scene active = SceneManager.GetActiveScene();
         SceneManager.SetActiveScene(scene);
