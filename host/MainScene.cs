@@ -88,13 +88,13 @@ namespace Host
             header.StaticMenu = header.DontHideOther = true;
             holder.Menus.Add(new MenuModel { Id = header.MenuId, Controller = header });
             MainMenu mainMenu = Child<MainMenu>(holder.gameObject, "MainMenu");
-            mainMenu.MenuId = "MainMenu";
+            mainMenu.MenuId = MenuNames.MainMenu;
             holder.Menus.Add(new MenuModel { Id = mainMenu.MenuId, Controller = mainMenu });
             mainMenu.gameObject.SetActive(false);
 
-            foreach (MonoBehaviour behaviour in title.GetComponentsInChildren<MonoBehaviour>(true))
+            foreach (Transform part in title.GetComponentsInChildren<Transform>(true))
             {
-                WireEngineFields(behaviour.gameObject);
+                WireEngineFields(part.gameObject);
             }
             title.SetActive(true);
             return gameController;
