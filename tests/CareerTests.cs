@@ -140,6 +140,18 @@ public class CareerTests
         StandIn.RunFrames(2);
     }
 
+    /// <summary>Starts the bus's engine, drives a while, then empties its tank; returns the bus's machine.</summary>
+    static MachineController RunTankDry(GameController gc)
+    {
+        MachineController machine = gc.playerBus.GetComponent<MachineController>();
+        machine.SwitchEngine();
+        StandIn.RunSeconds(3);
+
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunFrames(3);
+        return machine;
+    }
+
     /// <summary>
     /// What a career stop needs beside the gameplay scene: the passenger prefab under Resources, the bus's collider
     /// and trigger monitor, and the career popups of the gameplay UI (the income popup and the statistics table with
@@ -373,12 +385,7 @@ public class CareerTests
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
-        MachineController machine = gc.playerBus.GetComponent<MachineController>();
-        machine.SwitchEngine();
-        StandIn.RunSeconds(3);
-
-        machine.UpdateFuel(-(float)machine.FuelLevel);
-        StandIn.RunFrames(3);
+        MachineController machine = RunTankDry(gc);
         Assert.Equal(GameState.ON_PAUSED, gc.GameState);
         Assert.Equal(gc.GetLanguage("popupmessage_fuelrunout"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_paymentalt_money"));
@@ -579,12 +586,7 @@ public class CareerTests
         Gameplay(gc);
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
-        MachineController machine = gc.playerBus.GetComponent<MachineController>();
-        machine.SwitchEngine();
-        StandIn.RunSeconds(3);
-
-        machine.UpdateFuel(-(float)machine.FuelLevel);
-        StandIn.RunFrames(3);
+        MachineController machine = RunTankDry(gc);
         AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
         Tap(gc.GetLanguage("popup_paymentalt_ad"));
         Assert.NotNull(AdManager.StandInShowing);

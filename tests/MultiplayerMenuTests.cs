@@ -150,13 +150,10 @@ public class MultiplayerMenuTests
     public void RoomListFiltersSearchesAndJoinsARoomWithItsPassword()
     {
         GameController game = Boot(nameof(RoomListFiltersSearchesAndJoinsARoomWithItsPassword));
-        BOMultiplayerAuth auth = BuildMultiplayer();
-        MultiplayerLobby lobby = BuildLobby();
         var popups = ListenPopups();
+        MultiplayerLobby lobby = ConnectToLobby(BuildMultiplayer(), BuildLobby());
         MenusHolder holder = TitleScreenController.Instance.menuHolder;
         MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
-        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
-        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
         Assert.Equal("Asia, Singapore", Get<TMPro.TextMeshProUGUI>(list, "RegionName").text);
         var sqlLobby = new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby };
         RemoteRoom("Konvoi Jakarta", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, sqlLobby);
@@ -225,13 +222,10 @@ public class MultiplayerMenuTests
     public void CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute()
     {
         GameController game = Boot(nameof(CreateRoomMenuKeepsPlayerLimitsAndNeedsARoute));
-        BOMultiplayerAuth auth = BuildMultiplayer();
-        MultiplayerLobby lobby = BuildLobby();
         var popups = ListenPopups();
+        MultiplayerLobby lobby = ConnectToLobby(BuildMultiplayer(), BuildLobby());
         MenusHolder holder = TitleScreenController.Instance.menuHolder;
         MultiplayerRoomListMenu list = lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true);
-        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
-        Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && list.gameObject.activeSelf, 300));
 
         Get<Button>(list, "CreateRoomButton").onClick.Invoke();
         Assert.Equal("MultiplayerCreateRoomMenu", holder.GetCurrentMenu().Id);
@@ -433,6 +427,12 @@ public class MultiplayerMenuTests
         BOMultiplayerAuth auth = BuildMultiplayer();
         MultiplayerLobby lobby = BuildLobby(route);
         GameController.Instance.gameMode = GameMode.MULTIPLAYER_MODE;
+        return ConnectToLobby(auth, lobby);
+    }
+
+    /// <summary>Connects to the Asia region and runs until the lobby is joined and its room list shows.</summary>
+    static MultiplayerLobby ConnectToLobby(BOMultiplayerAuth auth, MultiplayerLobby lobby)
+    {
         auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
         Assert.True(StandIn.RunUntil(() => PhotonNetwork.insideLobby && lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true).gameObject.activeSelf, 300));
         return lobby;
