@@ -47,7 +47,7 @@ public class CareerTests
         gc.playerTracks = new List<MapMenu.MapTrack>
         {
             new MapMenu.MapTrack("jakarta", "Jakarta", AreaType.INBETWEEN, false, "g1", "Pulo Gebang", 0, 0, null),
-            new MapMenu.MapTrack("tol-cikampek", "Tol", AreaType.TOLL, true, "g2", null, 1, 0, null),
+            new MapMenu.MapTrack("tol-cikampek", "Tol", Database.GetCity("jakarta").neighbors[0].tracks[0].areaType, true, "g2", null, 1, 0, null),
             new MapMenu.MapTrack(destination, "Bandung", AreaType.INBETWEEN, false, "g3", "Leuwipanjang", 2, 0, null),
         };
         gc.minimapIDs = new List<string>();
@@ -296,9 +296,9 @@ public class CareerTests
     }
 
     /// <summary>
-    /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; the fee of
-    /// title data is taken on the server, the player's money shows the new balance and the bar opens; once the bus has
-    /// gone through, the bar closes and the next bus pays again to open it.
+    /// A paying toll gate on the toll road of data/: the bus stops in the paying lane, the player taps the notice and pays
+    /// with money; the toll fee of title data is taken on the server, the player's money shows the new balance and the
+    /// bar opens; once the bus has gone through, the bar closes and the next bus pays again to open it.
     /// </summary>
     [Fact]
     public void TollGateTakesTheFeeAndOpens()

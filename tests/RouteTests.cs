@@ -64,18 +64,18 @@ public class RouteTests
 
 
     /// <summary>
-    /// Ready on the route map starts free mode: the Gameplay scene loads, the player's bus is
-    /// spawned with the day/night controller and the HUD, the first area is loaded beside it, the
-    /// route is saved, and the game runs. Ending the game saves the bus's state and goes back to
-    /// the main scene.
+    /// Ready on the route map (Bandung → Jakarta) starts free mode: the Gameplay scene loads, the
+    /// player's bus is spawned with the day/night controller and the HUD, the first area is loaded
+    /// beside it with the toll road ahead on its sign post, the route is saved, and the game runs.
+    /// Ending the game saves the bus's state and goes back to the main scene.
     /// </summary>
     [Fact]
     public void ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves()
     {
-        GameController gc = StartDriving(nameof(ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves));
+        GameController gc = StartDriving(nameof(ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves), "bandung", "jakarta");
 
         Assert.Equal("Gameplay", SceneManager.GetActiveScene().name);
-        Assert.True(SceneManager.GetSceneByName("jakarta").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("bandung").isLoaded);
         Assert.Equal(gc.player.selectedBusID + "(Clone)", gc.playerBus.name);
         Assert.Same(GameObject.FindWithTag("Spawner").transform, gc.playerBus.transform.parent);
         Assert.NotNull(gc.todController);
@@ -84,13 +84,13 @@ public class RouteTests
         Assert.Equal(1f, Time.timeScale);
         Assert.True(gc.uiController.dashboardCanvas.activeSelf);
         JsonDatabase.GameplayRoute saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
-        Assert.Equal("jakarta", saved.sourceCity);
-        Assert.Equal("bandung", saved.destinationCity);
+        Assert.Equal("bandung", saved.sourceCity);
+        Assert.Equal("jakarta", saved.destinationCity);
         Assert.Equal(0, saved.trackIndex);
         SignPostSlotsHolder board = Object.FindObjectOfType<SignPostSlotsHolder>();
-        Assert.Equal(new[] { "Terminal", "Cikampek" }, board.Slots.Select(slot => slot.Label.text));
+        Assert.Equal(new[] { "Terminal", "Cikampek", "Bandung-Cikampek" }, board.Slots.Select(slot => slot.Label.text));
         Assert.Equal(270f, board.Slots[0].Arrow.transform.localEulerAngles.z, 3);
-        Assert.StartsWith("B ", Object.FindObjectOfType<LicensePlate>().NumberTexts[0].text);
+        Assert.StartsWith("D ", Object.FindObjectOfType<LicensePlate>().NumberTexts[0].text);
 
         gc.playerBus.transform.position = new Vector3(3, 0, 40);
         gc.uiController.ExitGame();
@@ -316,14 +316,14 @@ public class RouteTests
     }
 
     /// <summary>
-    /// Picks Jakarta → Bandung, registers what the Gameplay scene and its area scenes hold, taps
-    /// Go and runs until the first area's loading is over.
+    /// Picks Jakarta → Bandung (or the given cities), registers what the Gameplay scene and its
+    /// area scenes hold, taps Go and runs until the first area's loading is over.
     /// </summary>
-    static GameController StartDriving(string name)
+    static GameController StartDriving(string name, string from = "jakarta", string to = "bandung")
     {
         RouteSelectionMenuV2 route = StartAtRouteMap(name);
-        Tap(route.mapMenu, "jakarta");
-        Tap(route.mapMenu, "bandung");
+        Tap(route.mapMenu, from);
+        Tap(route.mapMenu, to);
         GameController gc = GameController.Instance;
         RegisterGameplayPrefabs(gc);
         SceneManager.sceneLoaded += BuildScene;
@@ -424,7 +424,7 @@ public class RouteTests
 
             SignPostController sign = Child<SignPostController>(area, "SignPost");
             SignPostSlotsHolder board = Child<SignPostSlotsHolder>(sign.gameObject, "Board");
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 3; i++)
             {
                 board.Slots.Add(new SignPostSlotsHolder.SignSlot { Label = Child<TextMeshProUGUI>(board.gameObject, "Label" + i), IconSlot = Child<Image>(board.gameObject, "Icon" + i), Arrow = new GameObject("Arrow" + i) });
             }
@@ -433,6 +433,7 @@ public class RouteTests
             {
                 new SignPostController.SignSlotModel { Priority = 2, Type = SignPostController.SignType.NEXT_CITY, Direction = SignPostController.SignDirection.RIGHT },
                 new SignPostController.SignSlotModel { Priority = 1, Type = SignPostController.SignType.CURRENT_STATION, Direction = SignPostController.SignDirection.FORWARD },
+                new SignPostController.SignSlotModel { Priority = 3, Type = SignPostController.SignType.NEXT_TOLL, Direction = SignPostController.SignDirection.LEFT },
             } });
             if (!track.IsInBetween)
             {
