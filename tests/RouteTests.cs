@@ -66,8 +66,9 @@ public class RouteTests
     /// <summary>
     /// Ready on the route map (Bandung → Jakarta) starts free mode: the Gameplay scene loads, the
     /// player's bus is spawned with the day/night controller and the HUD, the first area is loaded
-    /// beside it with the toll road ahead on its sign post, the route is saved, and the game runs.
-    /// Ending the game saves the bus's state and goes back to the main scene.
+    /// beside it with the toll road ahead on its sign post and its minimap following the bus, the
+    /// route is saved, and the game runs. Ending the game saves the bus's state and goes back to
+    /// the main scene.
     /// </summary>
     [Fact]
     public void ReadyLoadsGameplaySpawnsTheBusInTheFirstAreaAndEndGameSavesAndLeaves()
@@ -93,6 +94,8 @@ public class RouteTests
         Assert.StartsWith("D ", Object.FindObjectOfType<LicensePlate>().NumberTexts[0].text);
 
         gc.playerBus.transform.position = new Vector3(3, 0, 40);
+        StandIn.RunFrames(1);                     // the minimap's 100 px map spans the area's 512 m around the centre
+        Assert.Equal(new Vector2(50.5859375f, 57.8125f), Get<RectTransform>(gc.sceneController.MinimapCameraUI, "_CharacterMarker").anchoredPosition);
         gc.uiController.ExitGame();
         StandIn.RunFrames(2);
         Assert.Equal("Main", SceneManager.GetActiveScene().name);

@@ -33,6 +33,16 @@ namespace UnityEngine
             return sw.ToString();
         }
 
+        static readonly JsonSerializerSettings assetSettings = new JsonSerializerSettings
+        {
+            ContractResolver = new UnityContractResolver(true),
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            MissingMemberHandling = MissingMemberHandling.Ignore,
+        };
+
+        /// <summary>Stand-in only: fills a data asset from its file, where a field that references another asset holds that asset's path under Resources.</summary>
+        internal static void PopulateAsset(string json, object asset) => JsonConvert.PopulateObject(json, asset, assetSettings);
+
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
         public static object FromJson(string json, Type type)
         {
@@ -64,6 +74,9 @@ namespace UnityEngine
         /// <summary>Unity's field rules: which fields are written and read.</summary>
         sealed class UnityContractResolver : DefaultContractResolver
         {
+            readonly bool assetPaths;
+            public UnityContractResolver(bool assetPaths = false) { this.assetPaths = assetPaths; }
+
             protected override List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 var fields = new List<MemberInfo>();
@@ -86,12 +99,13 @@ namespace UnityEngine
             {
                 var c = base.CreateContract(objectType);
                 if (c is JsonObjectContract oc && !objectType.IsAbstract && !objectType.IsInterface) oc.DefaultCreator = () => New(objectType);
+                if (assetPaths && typeof(Object).IsAssignableFrom(objectType)) c.Converter = new ResourcePath();
                 return c;
             }
 
-            static bool Serializable(Type t)
+            bool Serializable(Type t)
             {
-                if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+                if (t.IsPrimitive || t.IsEnum || t == typeof(string) || assetPaths && typeof(Object).IsAssignableFrom(t)) return true;
                 if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && Serializable(t.GetElementType());
                 if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
                 if (typeof(Object).IsAssignableFrom(t) || typeof(IDictionary).IsAssignableFrom(t) || t.IsAbstract || t.IsInterface) return false;
@@ -99,12 +113,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A reference to another asset, read from its path under Resources.</summary>
+        sealed class ResourcePath : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
+            public override bool CanWrite => false;
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) => reader.Value is string path ? Resources.Load(path, objectType) : null;
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => throw new NotSupportedException();
+        }
+
         /// <summary>Unity writes no nulls: a missing string, array, list or object is written empty.</summary>
         sealed class NullFilling : IValueProvider
         {
             readonly FieldInfo field;
             public NullFilling(FieldInfo field) { this.field = field; }
-            public void SetValue(object target, object value) => field.SetValue(target, value ?? (field.FieldType.IsValueType ? null : New(field.FieldType)));
+            public void SetValue(object target, object value) => field.SetValue(target, value ?? (field.FieldType.IsValueType || typeof(Object).IsAssignableFrom(field.FieldType) ? null : New(field.FieldType)));
             public object GetValue(object target) => field.GetValue(target) ?? New(field.FieldType);
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources: registered objects, files under <app dir>/Resources (text as TextAsset), blank placeholders for missing art.
+// Stand-in for Unity's Resources: registered objects, files under <app dir>/Resources (text as TextAsset, .asset JSON as its ScriptableObject), blank placeholders for missing art.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,12 +63,21 @@ namespace UnityEngine
                 Object o = null;
                 if (textExtensions.Contains(ext)) o = new TextAsset(File.ReadAllBytes(file));
                 else if (imageExtensions.Contains(ext) && ImageFactory != null) o = ImageFactory(File.ReadAllBytes(file), path);
+                else if (ext == ".asset") o = AssetFile(File.ReadAllText(file));
                 if (o == null) continue;
                 o.name = baseName;
                 fromFiles[path] = o;
                 return o;
             }
             return null;
+        }
+
+        /// <summary>A data asset: JSON whose m_Script names its ScriptableObject class.</summary>
+        static Object AssetFile(string json)
+        {
+            string script = (string)Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"] ?? "";
+            Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(script)).FirstOrDefault(t => t != null && typeof(ScriptableObject).IsAssignableFrom(t));
+            return type == null ? null : StandIn.LoadAsset(type, json);
         }
 
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));

@@ -58,18 +58,20 @@ namespace UnityEngine
                 if (!c.destroyed && c.gameObject.activeInHierarchy) Message(c, message, args);
         }
 
-        /// <summary>Destroys every object, clears scenes, time, queues and registered resources; data (PlayerPrefs) comes from dataPath.</summary>
-        /// <summary>Loads an asset (a ScriptableObject) as the engine loads one from the project: its serialized fields from JSON, then Awake and OnEnable.</summary>
-        public static T LoadAsset<T>(string json) where T : ScriptableObject
+        /// <summary>Loads an asset (a ScriptableObject) as the engine loads one from the project: its serialized fields from JSON (a reference to another asset as its path under Resources), then Awake and OnEnable.</summary>
+        public static T LoadAsset<T>(string json) where T : ScriptableObject => (T)LoadAsset(typeof(T), json);
+
+        internal static ScriptableObject LoadAsset(Type type, string json)
         {
-            var asset = (T)Activator.CreateInstance(typeof(T), true);
-            asset.name = typeof(T).Name;
-            JsonUtility.FromJsonOverwrite(json, asset);
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            asset.name = type.Name;
+            JsonUtility.PopulateAsset(json, asset);
             Message(asset, "Awake");
             Message(asset, "OnEnable");
             return asset;
         }
 
+        /// <summary>Destroys every object, clears scenes, time, queues and registered resources; data (PlayerPrefs) comes from dataPath.</summary>
         public static void Reset(string dataPath)
         {
             foreach (var go in objects)
