@@ -208,7 +208,7 @@ public class MenuTests
         multiplayer.onClick.Invoke();
         StandIn.RunFrames(2);
         Assert.Equal("Multiplayer fee", ThePopup.TitleText.text);
-        Assert.Equal("Playing multiplayer costs Rp 10.000. Continue?", ThePopup.MessageText.text);
+        Assert.Equal("Playing multiplayer costs up to Rp 10.000. Continue?", ThePopup.MessageText.text);
         TapPopup("OK");
         Assert.True(StandIn.RunUntil(() => menus.GetCurrentMenu().Id == MenuNames.RouteSelection, 60));
         Assert.Same(GameMode.MULTIPLAYER_MODE, gc.gameMode);
@@ -234,7 +234,7 @@ public class MenuTests
         Get<Button>(main, "careerModeButton").onClick.Invoke();
         StandIn.RunFrames(2);
         Assert.Equal("Not signed in", ThePopup.TitleText.text);
-        Assert.Equal("Sign in to play the career mode.", ThePopup.MessageText.text);
+        Assert.Equal("Sign in to play this mode.", ThePopup.MessageText.text);
         Assert.Equal(MenuNames.MainMenu, menus.GetCurrentMenu().Id);
         Assert.Same(GameMode.MULTIPLAYER_MODE, gc.gameMode);
         Assert.Empty(Debug.Exceptions);
@@ -399,7 +399,7 @@ public class MenuTests
         multilanguage.SetLanguageParam(new[] { "Rp 10.000" });
         label.gameObject.SetActive(true);
         StandIn.RunFrames(1);
-        Assert.Equal("Playing multiplayer costs Rp 10.000. Continue?", label.text);
+        Assert.Equal("Playing multiplayer costs up to Rp 10.000. Continue?", label.text);
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -171,7 +171,7 @@ public class RouteTests
         Assert.Equal("You have an unfinished trip. Continue it?", popup.MessageText.text);
         RegisterGameplayPrefabs(GameController.Instance);
         SceneManager.sceneLoaded += BuildScene;
-        popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == "Continue career").onClick.Invoke();
+        popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == "Continue").onClick.Invoke();
         gc = GameController.Instance;
         Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && gc.sceneController != null && !gc.sceneController.IsLoading, 1200));
 
