@@ -36,6 +36,8 @@ namespace Host
             {
                 Console.WriteLine("popup: " + popup.TitleText.text + ": " + popup.MessageText.text);
             }
+            // The run ends as the player quitting: the engine writes PlayerPrefs.
+            Application.Quit();
             LiveryStandIn.LiveryServer.Stop();
             return started ? 0 : 1;
         }

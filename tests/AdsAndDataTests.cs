@@ -309,7 +309,7 @@ public class AdsAndDataTests
         Assert.Equal(6, gc.database.gameConfig.multiplayer.maxPlayer);
         Assert.Equal(25000, gc.database.GetFare("cikampek", "bandung"));
         Assert.Equal(2, Database.bonusMultiplier);
-        PlayerPrefs.Save();   // as the app quits
+        Application.Quit();
 
         gc = Boot(name, () => PlayerPrefs.SetString("CustomDeviceID", ""), keep: true);
         AssertCachedData();

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application: an Android player whose data folder comes from BUS_DATA_PATH; OpenURL and Quit are recorded.
+// Stand-in for Unity's Application: an Android player whose data folder comes from BUS_DATA_PATH; OpenURL and Quit are recorded, and Quit writes PlayerPrefs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,7 +44,7 @@ namespace UnityEngine
 
         /// <summary>Stand-in only: every URL the code asked to open, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
-        /// <summary>Stand-in only: set when the code called Quit.</summary>
+        /// <summary>Stand-in only: set when the code (or the host, as its run ends) called Quit.</summary>
         public static bool QuitRequested { get; private set; }
 
         public static void OpenURL(string url) => OpenedUrls.Add(url);
@@ -53,6 +53,7 @@ namespace UnityEngine
             if (QuitRequested) return;
             QuitRequested = true;
             StandIn.SendToAll("OnApplicationQuit");
+            PlayerPrefs.Save();
         }
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
