@@ -134,19 +134,22 @@ public class MultiplayerTests
     }
 
     /// <summary>
-    /// A convoy player who started ten minutes before midnight rejoins after it, twice: each time
-    /// the time limit (under ten minutes here) counts from the stored start and has run out.
+    /// A convoy player who started ten minutes before midnight rejoins after it and a restart of
+    /// the game, twice: each time the time limit (under ten minutes here) counts from the stored
+    /// start and has run out.
     /// </summary>
     [Fact]
     public void RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight()
     {
-        GameController game = Boot(nameof(RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight));
+        Boot(nameof(RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight));
+        PlayerPrefs.SetString(MultiplayerConst.LongPlayStartTime, DateTime.Today.AddMinutes(-10).ToString("o"));
+        Application.Quit();
+        GameController game = Boot(nameof(RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight), null, false);
         var popups = ListenPopups();
         game.gameMode = GameMode.MULTIPLAYER_MODE;
         GameMode.MULTIPLAYER_MODE.mode = MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY;
         GameMode.MULTIPLAYER_MODE.IsContinue = true;
         game.database.gameConfig.multiplayer.convoy.maxDuration = 590;
-        PlayerPrefs.SetString(MultiplayerConst.LongPlayStartTime, DateTime.Today.AddMinutes(-10).ToString("o"));
         for (int rejoin = 1; rejoin <= 2; rejoin++)
         {
             var handler = new GameObject("GameHandler").AddComponent<BusSimulator.Multiplayer.MultiplayerGameHandler>();

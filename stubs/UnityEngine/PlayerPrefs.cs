@@ -20,7 +20,7 @@ namespace UnityEngine
         {
             values = new Dictionary<string, object>();
             if (!File.Exists(FilePath)) return;
-            var stored = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath));
+            var stored = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             foreach (var kv in stored)
             {
                 object v = kv.Value;
