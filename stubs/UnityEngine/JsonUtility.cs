@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -59,7 +60,9 @@ namespace UnityEngine
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
-        internal static object New(Type t) => t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t, true);
+        /// <summary>A new object as Unity makes one: through its parameterless constructor, else without calling a constructor.</summary>
+        internal static object New(Type t) => t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0)
+            : t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : FormatterServices.GetUninitializedObject(t);
 
         /// <summary>Unity's field rules: which fields are written and read.</summary>
         sealed class UnityContractResolver : DefaultContractResolver
