@@ -20,12 +20,16 @@ namespace Host
         /// <summary>The version of this build, as the scene's GameController holds it.</summary>
         public const int GameVersion = 1;
 
-        /// <summary>Sets the stand-in engine up on the given data folder (null: BUS_DATA_PATH, or a folder of its own).</summary>
-        public static string Setup(string dataPath = null)
+        /// <summary>
+        /// Sets the stand-in engine up on the given data folder (null: BUS_DATA_PATH, or a folder of
+        /// its own) and the game's server on its folder (null: BUS_SERVER_PATH, or a folder of its own).
+        /// </summary>
+        public static string Setup(string dataPath = null, string serverPath = null)
         {
             dataPath = dataPath ?? Environment.GetEnvironmentVariable("BUS_DATA_PATH") ?? Path.Combine(Path.GetTempPath(), "bus-data");
             Directory.CreateDirectory(dataPath);
             StandIn.Reset(dataPath);
+            PlayFab.LocalServer.PlayFabServer.Open(serverPath ?? Environment.GetEnvironmentVariable("BUS_SERVER_PATH") ?? Path.Combine(Path.GetTempPath(), "bus-server"));
             // A new start: no script's listener from an earlier run is left on the game's events,
             // and the game modes are new, as in a new process.
             EventManager.RemoveAllListeners();

@@ -76,7 +76,7 @@ public class MenuTests
     }
 
     /// <summary>The settings menu as the scene holds it: steer toggles by mode, quality toggles named by level.</summary>
-    static SettingsMenu AddSettings(Transform holder)
+    internal static SettingsMenu AddSettings(Transform holder)
     {
         SettingsMenu settings = Menu<SettingsMenu>(holder, MenuNames.SettingsMenu);
         Transform t = settings.transform;

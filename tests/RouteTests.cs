@@ -147,39 +147,6 @@ public class RouteTests
 
 
     /// <summary>
-    /// A trip left with the game closed: on the next start the route map offers to continue it,
-    /// and continuing puts the bus back where it was, with the saved fuel and the saved rain
-    /// schedule.
-    /// </summary>
-    [Fact]
-    public void AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain()
-    {
-        string name = nameof(AfterARestartContinuingResumesTheSavedTripWithItsFuelAndRain);
-        GameController gc = StartDriving(name);
-        gc.playerBus.GetComponent<MachineController>().SetFuel(42f);
-        float timeToRain = gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain = 321f;
-        gc.playerBus.transform.position = new Vector3(3, 0, 40);
-        gc.uiController.ExitGame();
-        StandIn.RunFrames(2);
-        PlayerPrefs.Save();                       // as quitting the app does
-
-        StartAtRouteMap(name, false);
-        Popup popup = ThePopup;
-        Assert.Equal("You have an unfinished trip. Continue it?", popup.MessageText.text);
-        RegisterGameplayPrefabs(GameController.Instance);
-        SceneManager.sceneLoaded += BuildScene;
-        popup.ButtonsParent.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text == "Continue career").onClick.Invoke();
-        gc = GameController.Instance;
-        Assert.True(StandIn.RunUntil(() => gc.GameState == GameState.ON_GOING && gc.sceneController != null && !gc.sceneController.IsLoading, 1200));
-
-        Assert.True(Vector3.Distance(new Vector3(3, 0, 40), gc.playerBus.transform.position) < 0.01f, gc.playerBus.transform.position.ToString());
-        Assert.Equal(42f, (float)gc.playerBus.GetComponent<MachineController>().FuelLevel, 3);
-        Assert.Equal(timeToRain, gc.todController.rainManager.GetComponent<RainGenerator>().timeToRain);
-        AssertNoRouteFaults();
-    }
-
-
-    /// <summary>
     /// The screenshot key hides the HUD, saves the frame to the gallery and opens the screenshot
     /// menu, which pauses the game; sharing hands the picture to the share sheet, and closing the
     /// menu resumes the game with its HUD.
@@ -245,7 +212,7 @@ public class RouteTests
         AssertNoRouteFaults();
     }
 
-    static void AssertNoRouteFaults()
+    internal static void AssertNoRouteFaults()
     {
         string[] route = { "Route", "MapMenu", "GameController", "GameMode", "SignPost", "LicensePlate", "TriggerMonitor", "ScreenShooter", "ScreenshotMenu", "UIController.DisplaySummary" };
         var faults = Debug.Exceptions.Where(e => route.Any(r => (e.StackTrace ?? "").Contains(r))).ToList();
@@ -316,12 +283,13 @@ public class RouteTests
     }
 
     /// <summary>
-    /// Picks Jakarta → Bandung, registers what the Gameplay scene and its area scenes hold, taps
-    /// Go and runs until the first area's loading is over.
+    /// Picks Jakarta → Bandung (after what atRouteMap does there), registers what the Gameplay
+    /// scene and its area scenes hold, taps Go and runs until the first area's loading is over.
     /// </summary>
-    static GameController StartDriving(string name)
+    internal static GameController StartDriving(string name, Action atRouteMap = null)
     {
         RouteSelectionMenuV2 route = StartAtRouteMap(name);
+        atRouteMap?.Invoke();
         Tap(route.mapMenu, "jakarta");
         Tap(route.mapMenu, "bandung");
         GameController gc = GameController.Instance;

@@ -9,12 +9,15 @@ using Xunit;
 /// <summary>What the test files share: the start on a test's own data folder, objects as a scene holds them, inspector fields.</summary>
 internal static class TestScene
 {
-    /// <summary>Sets the engine up on the test's own data folder (deleted first unless kept, as the same device starting again); returns the folder.</summary>
+    /// <summary>Sets the engine up on the test's own data and server folders (deleted first unless kept, as the same device starting again); returns the data folder.</summary>
     internal static string StartEngine(string name, bool fresh = true)
     {
         string dataPath = Path.Combine(Path.GetTempPath(), "bus-tests", name);
-        if (fresh && Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        MainScene.Setup(dataPath);
+        foreach (string path in new[] { dataPath, dataPath + "-server" })
+        {
+            if (fresh && Directory.Exists(path)) Directory.Delete(path, true);
+        }
+        MainScene.Setup(dataPath, dataPath + "-server");
         return dataPath;
     }
 

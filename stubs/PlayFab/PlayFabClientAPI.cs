@@ -125,6 +125,7 @@ namespace PlayFab
                 LoginResult result;
                 try { result = handler(); }
                 catch (ServerError e) { errorCallback?.Invoke(e.Error); return; }
+                finally { PlayFabServer.Store(); }
                 SessionTicket = result.SessionTicket;
                 resultCallback?.Invoke(result);
             });
@@ -144,6 +145,7 @@ namespace PlayFab
                     result = handler(account);
                 }
                 catch (ServerError e) { errorCallback?.Invoke(e.Error); return; }
+                finally { PlayFabServer.Store(); }
                 resultCallback?.Invoke(result);
             });
         }

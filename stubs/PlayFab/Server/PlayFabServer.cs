@@ -1,13 +1,16 @@
-// Stand-in for the PlayFab server (the game's backend): accounts, links, player data, inventory, currencies and leaderboards, in memory.
+// Stand-in for the PlayFab server (the game's backend): accounts, links, player data, inventory, currencies and leaderboards, kept in a folder of its own.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using PlayFab.ClientModels;
 
 namespace PlayFab.LocalServer
 {
     /// <summary>
-    /// The in-process server behind PlayFabClientAPI. Its state lives in memory until Reset.
+    /// The in-process server behind PlayFabClientAPI. Its state lives in memory until Reset, and
+    /// in the folder that Open names, across starts.
     /// Tests reach it here: CurrentPlayer, Find*, CreateAccount, ServerAccount.SetCurrency, Data.TitleData, Now.
     /// </summary>
     public static class PlayFabServer
@@ -15,6 +18,14 @@ namespace PlayFab.LocalServer
         static ServerData data;
         static readonly List<ServerAccount> accounts = new List<ServerAccount>();
         static long serial;
+        static string folder;
+
+        /// <summary>What the server keeps across starts: every account as stored, and the serial its ids count on from.</summary>
+        class State
+        {
+            public List<ServerAccount> Accounts;
+            public long Serial;
+        }
 
         /// <summary>The server's clock (UTC). Tests may replace it; Reset restores the real clock.</summary>
         public static Func<DateTime> Now = () => DateTime.UtcNow;
@@ -36,15 +47,35 @@ namespace PlayFab.LocalServer
         /// <summary>The account the client is signed in to, or null.</summary>
         public static ServerAccount CurrentPlayer { get { return AccountOfTicket(PlayFabClientAPI.SessionTicket); } }
 
-        /// <summary>Forgets every account, the client's session, and reloads data/ on next use.</summary>
+        /// <summary>Forgets every account, the client's session and the folder, and reloads data/ on next use.</summary>
         public static void Reset()
         {
             accounts.Clear();
+            folder = null;
             data = null;
             serial = 0;
             Now = () => DateTime.UtcNow;
             FacebookIdOfToken = token => token;
             PlayFabClientAPI.SessionTicket = null;
+        }
+
+        /// <summary>Keeps the server's state in the folder: loads what an earlier start stored there; Store writes it back.</summary>
+        public static void Open(string path)
+        {
+            folder = path;
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, "state.json");
+            if (!File.Exists(file)) return;
+            State state = JsonConvert.DeserializeObject<State>(File.ReadAllText(file));
+            accounts.Clear();
+            accounts.AddRange(state.Accounts);
+            serial = state.Serial;
+        }
+
+        /// <summary>Writes the state to the folder that Open named (PlayFabClientAPI calls it after each request).</summary>
+        internal static void Store()
+        {
+            if (folder != null) File.WriteAllText(Path.Combine(folder, "state.json"), JsonConvert.SerializeObject(new State { Accounts = accounts, Serial = serial }, Formatting.Indented));
         }
 
         public static ServerAccount Find(string playFabId) { return accounts.FirstOrDefault(a => a.PlayFabId == playFabId); }
