@@ -219,7 +219,7 @@ public class CareerTests
     static int Stamina(ServerAccount account)
     {
         KeyValuePair<int, DateTime> token;
-        return account.TimeTokens.TryGetValue("stamina", out token) ? token.Key : PlayFabServer.Data.TimeTokens["stamina"].Max;
+        return account.TimeTokens.TryGetValue(TimeTokenIds.STAMINA, out token) ? token.Key : PlayFabServer.Data.TimeTokens[TimeTokenIds.STAMINA].Max;
     }
 
     /// <summary>
@@ -235,7 +235,7 @@ public class CareerTests
         SceneManager.sceneLoaded += (scene, mode) => loaded = scene.name;
         int started = 0, failed = 0;
 
-        account.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(0, PlayFabServer.Now());
+        account.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(0, PlayFabServer.Now());
         TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
         StandIn.RunFrames(10);
         Assert.Equal((0, 1), (started, failed));
@@ -243,7 +243,7 @@ public class CareerTests
         Assert.Equal(gc.GetLanguage("popuptitle_narikfailstaminarunout"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_ok"));
 
-        account.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(3, PlayFabServer.Now());
+        account.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(3, PlayFabServer.Now());
         TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
         Assert.True(StandIn.RunUntil(() => loaded != null, 120));
 
@@ -625,12 +625,12 @@ public class CareerTests
     public void StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown()
     {
         GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), () => GameMode.CAREER_MODE);
-        PlayFabServer.CurrentPlayer.TimeTokens["stamina"] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
+        PlayFabServer.CurrentPlayer.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
         TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
         Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();
         Set(panel, "CurrentValueTokens", tokens);
         TimeTokenBackend.ReturnData info = null;
-        TimeTokenBackend.GetTimeTokenInfo("stamina", data => info = data, error => Assert.Fail(error.ErrorMessage));
+        TimeTokenBackend.GetTimeTokenInfo(TimeTokenIds.STAMINA, data => info = data, error => Assert.Fail(error.ErrorMessage));
         Assert.True(StandIn.RunUntil(() => info != null, 60));
         Assert.Equal((2, 900, 5, 300), (info.CurrentValue, info.RechargeTime, info.RechargeMax, info.SecondsToRecharge));
 

@@ -30,7 +30,7 @@ namespace PlayFab.LocalServer
         public Dictionary<string, string> StatisticResets = new Dictionary<string, string>();
         public float StartingFuel;
         public Dictionary<string, TimeTokenSetting> TimeTokens = new Dictionary<string, TimeTokenSetting>();
-        public string StaminaToken = "stamina";
+        public string StaminaToken = "Stamina";
         public int CareerStaminaCost = 1;
         public int StaminaBonus = 1;
         public int FuelExchangeStaminaCost = 1;
