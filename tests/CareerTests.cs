@@ -224,18 +224,30 @@ public class CareerTests
 
     /// <summary>
     /// A new career run spends one stamina on the server, stores the run's career token and loads the
-    /// "Gameplay" scene; with no stamina left the run does not start and the player sees why.
+    /// "Gameplay" scene; with no stamina left the run does not start and the player sees why. Leaving the app
+    /// then schedules the "stamina full" notification from the player's token (3 of 5, the next 15-minute point
+    /// due in 5 minutes: 20:00).
     /// </summary>
     [Fact]
     public void CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay()
     {
-        GameController gc = SignIn(nameof(CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay), () => GameMode.CAREER_MODE);
-        ServerAccount account = PlayFabServer.CurrentPlayer;
+        DateTime now = DateTime.UtcNow;
+        var token = new KeyValuePair<int, DateTime>(3, now.AddSeconds(-600));
+        ServerAccount account = null;
+        GameController gc = Boot(nameof(CareerStartSpendsStaminaKeepsTheTokenAndLoadsGameplay), () =>
+        {
+            PlayFabServer.Now = () => now;
+            PlayerPrefs.SetString("CustomDeviceID", "device-1");
+            account = PlayFabServer.CreateAccount("device-1");
+            account.TimeTokens[TimeTokenIds.STAMINA] = token;
+        });
+        StandIn.RunFrames(2);
+        gc.gameMode = GameMode.CAREER_MODE;
         string loaded = null;
         SceneManager.sceneLoaded += (scene, mode) => loaded = scene.name;
         int started = 0, failed = 0;
 
-        account.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(0, PlayFabServer.Now());
+        account.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(0, now);
         TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
         StandIn.RunFrames(10);
         Assert.Equal((0, 1), (started, failed));
@@ -243,7 +255,7 @@ public class CareerTests
         Assert.Equal(gc.GetLanguage("popuptitle_narikfailstaminarunout"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_ok"));
 
-        account.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(3, PlayFabServer.Now());
+        account.TimeTokens[TimeTokenIds.STAMINA] = token;
         TitleScreenController.Instance.StartCareerMode(false, () => started++, () => failed++);
         Assert.True(StandIn.RunUntil(() => loaded != null, 120));
 
@@ -252,6 +264,8 @@ public class CareerTests
         Assert.False(string.IsNullOrEmpty(account.CareerToken));
         Assert.Equal(account.CareerToken, (string)GameMode.CAREER_MODE.LastPassengerData.careerToken);
         Assert.Equal("Gameplay", loaded);
+        StandIn.SendToAll("OnApplicationFocus", false);
+        Assert.Equal(20 * 60, Agasper.LocalNotification.StandInPending[1].delaySeconds);
     }
 
     /// <summary>

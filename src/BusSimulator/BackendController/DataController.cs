@@ -580,10 +580,10 @@ namespace BusSimulator.BackendController
 
         /// <summary>
         /// Runs the post-login load as one fixed sequence: gift, login fail-safe, combined data,
-        /// status, player, Facebook conversion, inventory, operator conversion, currency. Each
-        /// backend step sets its own flag or __errorFlag, and the routine yields until one of them
-        /// is set. A callback that never fires leaves the routine waiting for good. Any error ends
-        /// it with yield break, so OnComplete is reached only after every step succeeded.
+        /// status, player, Facebook conversion, inventory, operator conversion, currency, stamina.
+        /// Each backend step sets its own flag or __errorFlag, and the routine yields until one of
+        /// them is set. A callback that never fires leaves the routine waiting for good. Any error
+        /// ends it with yield break, so OnComplete is reached only after every step succeeded.
         /// </summary>
         private IEnumerator GetAllPlayerDataRoutine(bool createAccount, Action OnComplete, Action OnError, Account.LoginResultCode resultCode)
         {
@@ -596,6 +596,7 @@ namespace BusSimulator.BackendController
             bool __checkDuplicateFlag = false;
             bool __convertFacebookHistoryFlag = false;
             bool __loadCurrencyFlag = false;
+            bool __loadStaminaFlag = false;
 
             // A new account on a device that already claimed the gift has its local marker
             // cleared, so the new account is offered the gift as well.
@@ -922,6 +923,21 @@ namespace BusSimulator.BackendController
                 __errorFlag = true;
             });
             yield return new WaitWhile(() => { return __loadCurrencyFlag == false && __errorFlag == false; });
+            if(__errorFlag)
+            {
+                yield break;
+            }
+
+            TimeTokenBackend.GetTimeTokenInfo(TimeTokenIds.STAMINA, (token) =>
+            {
+                GameController.Instance.player.SetStamina(token);
+                __loadStaminaFlag = true;
+            }, (error) =>
+            {
+                ErrorCode.ProcessError(new AccountError(error), OnError);
+                __errorFlag = true;
+            });
+            yield return new WaitWhile(() => { return __loadStaminaFlag == false && __errorFlag == false; });
             if(__errorFlag)
             {
                 yield break;

@@ -68,6 +68,18 @@ namespace BusSimulator.Core
         }
 
         /// <summary>
+        /// Takes the stamina from the server's time token, as of now.
+        /// </summary>
+        public void SetStamina(TimeTokenBackend.ReturnData token)
+        {
+            _stamina = token.CurrentValue;
+            _lastStaminaUpdated = DateTime.Now;
+            _secondsToRecharge = token.SecondsToRecharge;
+            _maxStaminaRecharge = token.RechargeMax;
+            _staminaRechargeRate = token.RechargeTime;
+        }
+
+        /// <summary>
         /// Shows a loading screen, then hides it again on both success and failure before calling
         /// back. Both callbacks must be non-null.
         /// </summary>
