@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using BusSimulator.BackendController;
 using BusSimulator.Modules;
@@ -83,10 +84,15 @@ namespace Host
             holder.Menus.Add(new MenuModel { Id = popup.MenuId, Controller = popup });
             HeaderMenu header = Child<HeaderMenu>(holder.gameObject, "Header");
             Set(menus, "headerMenu", header);
-            Set(header, "panelEnergy", Child<TTCountdown>(header.gameObject, "Energy"));
+            TTCountdown energy = Child<TTCountdown>(header.gameObject, "Energy");
+            Set(header, "panelEnergy", energy);
+            // The energy panel's five stamina tokens.
+            Set(energy, "CurrentValueTokens", new[] { 1, 2, 3, 4, 5 }.Select(i => Child<Image>(energy.gameObject, "Token" + i)).ToArray());
             header.MenuId = MenuNames.HeaderMenu;
             header.StaticMenu = header.DontHideOther = true;
             holder.Menus.Add(new MenuModel { Id = header.MenuId, Controller = header });
+            // Shown after sign-in, as the scene holds it.
+            header.gameObject.SetActive(false);
             MainMenu mainMenu = Child<MainMenu>(holder.gameObject, "MainMenu");
             mainMenu.MenuId = MenuNames.MainMenu;
             holder.Menus.Add(new MenuModel { Id = mainMenu.MenuId, Controller = mainMenu });

@@ -143,9 +143,19 @@ public class HeaderMenu : MenuController
         }
     }
     
+    /// <summary>
+    /// Reloads the player's stamina from the server and counts down from it.
+    /// </summary>
     public void SetAvailableStamina() =>
         EventManager.TriggerEvent(new BackendEvent.GetAvailableStamina(
-            () => panelEnergy.FillStamina(GameController.Instance.player.Stamina), null
+            () => panelEnergy.StartUpdateStamina(new TTCountdown.StartCountdownRequest
+            {
+                Stamina = GameController.Instance.player.Stamina,
+                MaxStamina = GameController.Instance.player.MaxStaminaRecharge,
+                StaminaRechargeRate = GameController.Instance.player.StaminaRechargeRate,
+                SecondsToRecharge = GameController.Instance.player.SecondsToRecharge,
+                OnUpdate = stamina => { }
+            }), null
         ));
 
     /// <summary>
@@ -261,11 +271,12 @@ public class HeaderMenu : MenuController
         DisplayPlayerInfo();
         UpdateLoggedInIcon();
         
-        // The side-job count comes from the backend, so it is requested only when logged in to
-        // PlayFab.
+        // The side-job count and the stamina come from the backend, so they are requested only
+        // when logged in to PlayFab.
         if (PlayFabClientAPI.IsClientLoggedIn())
         {
             SetAvailableSideJobs();
+            SetAvailableStamina();
         }
     }
 

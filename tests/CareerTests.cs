@@ -631,33 +631,38 @@ public class CareerTests
     }
 
     /// <summary>
-    /// The stamina token on the server (2 of 5, the next point due in 5 minutes): the time-token info reaches the
-    /// header's energy panel, which lights two of its five tokens and counts down to the full recharge (two more
-    /// 15-minute points after the next one: 35:00), or to the next point only (05:00).
+    /// The header after the start lights as many of its tokens as the server's stamina (a new player's 5 of 5, full:
+    /// 00:00); woken again after a career start has spent one, it lights 4 and counts down to the next point
+    /// (15:00), with the device's clock: 5 minutes on 10:00, 15 minutes on all 5 again.
     /// </summary>
     [Fact]
-    public void StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown()
+    public void HeaderShowsTheServersStaminaAndCountsDownToTheNextPoint()
     {
-        GameController gc = SignIn(nameof(StaminaTokenInfoFromTheServerDrivesTheRechargeCountdown), () => GameMode.CAREER_MODE);
-        PlayFabServer.CurrentPlayer.TimeTokens[TimeTokenIds.STAMINA] = new KeyValuePair<int, DateTime>(2, PlayFabServer.Now().AddSeconds(-600));
-        TTCountdown panel = UnityEngine.Object.FindObjectOfType<TTCountdown>();
-        Image[] tokens = Enumerable.Range(0, 5).Select(i => Make<Image>("Token" + i, panel.transform)).ToArray();
-        Set(panel, "CurrentValueTokens", tokens);
-        TimeTokenBackend.ReturnData info = null;
-        TimeTokenBackend.GetTimeTokenInfo(TimeTokenIds.STAMINA, data => info = data, error => Assert.Fail(error.ErrorMessage));
-        Assert.True(StandIn.RunUntil(() => info != null, 60));
-        Assert.Equal((2, 900, 5, 300), (info.CurrentValue, info.RechargeTime, info.RechargeMax, info.SecondsToRecharge));
-
-        int updated = -1;
-        panel.StartUpdateStamina(new TTCountdown.StartCountdownRequest { Stamina = info.CurrentValue, StaminaRechargeRate = info.RechargeTime, MaxStamina = info.RechargeMax, SecondsToRecharge = info.SecondsToRecharge, OnUpdate = value => updated = value });
-        StandIn.RunFrames(2);
+        Boot(nameof(HeaderShowsTheServersStaminaAndCountsDownToTheNextPoint));
+        HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>();
+        TTCountdown panel = Get<TTCountdown>(header, "panelEnergy");
+        Image[] tokens = Get<Image[]>(panel, "CurrentValueTokens");
         Text countdown = Get<Text>(panel, "NextTimeText");
-        Assert.Equal("35:00", countdown.text);
-        Assert.Equal(2, updated);
-        Assert.Equal(new byte[] { 255, 255, 90, 90, 90 }, tokens.Select(t => ((Color32)t.color).a));
-        panel.TimeDisplaySetting = TTCountdown.TimeDisplay.NEXT_RECHARGE;
+        Assert.True(StandIn.RunUntil(() => !string.IsNullOrEmpty(countdown.text), 60));
+        Assert.Equal(new byte[] { 255, 255, 255, 255, 255 }, tokens.Select(t => ((Color32)t.color).a));
+        Assert.Equal("00:00", countdown.text);
+
+        DateTime now = PlayFabServer.Now();
+        PlayFabServer.Now = () => now;
+        // A career start's request spends one; back at the main menu the header wakes again (its Awake's ResetData).
+        bool spent = false;
+        EventManager.TriggerEvent(new BackendEvent.PlayCareer(career => spent = career.success, null));
+        Assert.True(StandIn.RunUntil(() => spent, 60));
+        header.ResetData();
+        Assert.True(StandIn.RunUntil(() => countdown.text == "15:00", 60));
+        Assert.Equal(new byte[] { 255, 255, 255, 255, 90 }, tokens.Select(t => ((Color32)t.color).a));
+        // The countdown runs on the device's clock from its start: five minutes on.
+        Set(panel, "startTime", Get<DateTime>(panel, "startTime").AddMinutes(-5));
         StandIn.RunFrames(1);
-        Assert.Equal("05:00", countdown.text);
+        Assert.Equal("10:00", countdown.text);
+        Set(panel, "startTime", Get<DateTime>(panel, "startTime").AddMinutes(-10));
+        StandIn.RunFrames(1);
+        Assert.Equal(("00:00", (byte)255), (countdown.text, ((Color32)tokens[4].color).a));
         Assert.Empty(Debug.Exceptions);
     }
 }

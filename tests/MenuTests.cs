@@ -404,8 +404,8 @@ public class MenuTests
     }
 
     /// <summary>
-    /// The header shows the money the server reports; the side-job badge shows only while side jobs
-    /// are left today.
+    /// The header shows the player's name and the money the server reports; the side-job badge shows
+    /// from the start, and only while side jobs are left today.
     /// </summary>
     [Fact]
     public void HeaderShowsMoneyAndSideJobsLeft()
@@ -413,7 +413,7 @@ public class MenuTests
         GameController gc = StartGame(nameof(HeaderShowsMoneyAndSideJobsLeft));
         HeaderMenu header = TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true);
         PlayFab.LocalServer.ServerAccount account = PlayFab.LocalServer.PlayFabServer.CurrentPlayer;
-        Assert.Equal("Rp. 100,000", Get<Text>(header, "playerMoney").text);
+        Assert.Equal(("Player", "Rp. 100,000"), (Get<Text>(header, "playerName").text, Get<Text>(header, "playerMoney").text));
 
         account.SetCurrency("RP", 1234567);
         EventManager.TriggerEvent(new BackendEvent.LoadCurrency(r => { }, null));
@@ -422,8 +422,6 @@ public class MenuTests
 
         GameObject badge = Get<GameObject>(header, "Notif");
         Text sideJobsLeft = Get<Text>(header, "AvailableSideJobsText");
-        header.ResetData();
-        StandIn.RunFrames(3);
         Assert.Equal("5", sideJobsLeft.text);
         Assert.True(badge.activeSelf);
         account.SideJobsDone = 5;

@@ -18,13 +18,15 @@ internal static class TestScene
         return dataPath;
     }
 
-    /// <summary>The start on the test's own data folder: prepare runs before the main scene is built (server, prefs); runs until the player is signed in.</summary>
+    /// <summary>The start on the test's own data folder: prepare runs before the main scene is built (server, prefs); runs until the player is signed in and the header, shown then, has reloaded the player's data for its stamina countdown.</summary>
     internal static GameController Boot(string name, Action prepare = null, bool fresh = true)
     {
         StartEngine(name, fresh);
         prepare?.Invoke();
         GameController gc = MainScene.Build();
         Assert.True(StandIn.RunUntil(() => gc.firstLoginExecuted, 600));
+        TTCountdown energy = UnityEngine.Object.FindObjectOfType<TTCountdown>();
+        StandIn.RunUntil(() => energy == null || !PlayFab.PlayFabClientAPI.IsClientLoggedIn() || Get<bool>(energy, "_IsUpdating"), 600);
         return gc;
     }
 
