@@ -437,7 +437,8 @@ public class MenuTests
     /// <summary>
     /// The header's leaderboard button opens the wealth boards: the first tab loads the all-time board,
     /// the sort dropdown switches to the monthly and weekly boards, each from its own statistic on
-    /// the server; the toggle loads the entries around the player.
+    /// the server; the toggle loads the entries around the player. With the session lost, a reload
+    /// asks to sign in and Sign in signs in again.
     /// </summary>
     [Fact]
     public void LeaderboardLoadsEachWealthBoardFromTheServer()
@@ -504,6 +505,18 @@ public class MenuTests
         board.TabKekayaanAllTime.SortDropdown.value = 2;
         StandIn.RunFrames(3);
         Assert.Equal(new[] { "1. Me", "Rp. 100,000", "2. Sari", "Rp. 70,000" }, Rows(board.TabKekayaanMingguan));
+
+        // The session is lost: reloading the board asks to sign in again (the scene's popup goes through the
+        // holder, which the reload has emptied), and Sign in signs in.
+        MenusHolder menus = TitleScreenController.Instance.menuHolder;
+        Populate(menus, ThePopup);
+        Set(Object.FindObjectOfType<PopupListener>(), "menusHolder", menus);
+        PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
+        board.LoadLeaderboard();
+        StandIn.RunFrames(2);
+        TapPopup("Sign in");
+        Assert.True(StandIn.RunUntil(() => PlayFab.PlayFabClientAPI.IsClientLoggedIn(), 300));
+        Assert.False(ThePopup.gameObject.activeSelf);
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -158,7 +158,7 @@ namespace BusSimulator.Menu {
 
         /// <summary>
         /// Removes the menu wherever it sits in the stack, not only from the top, then shows the
-        /// new last entry. A static menu is hidden but the stack is left unchanged.
+        /// new last entry, if any. A static menu is hidden but the stack is left unchanged.
         /// </summary>
         public void Finish(string menuId) {
             MenuModel model;
@@ -172,7 +172,9 @@ namespace BusSimulator.Menu {
 
                 if (!model.Controller.StaticMenu) {
                     _lastMenu.Remove(model);
-                    _lastMenu[_lastMenu.Count - 1].Controller.Show();
+                    if (_lastMenu.Count > 0) {
+                        _lastMenu[_lastMenu.Count - 1].Controller.Show();
+                    }
                 }
             }
         }
