@@ -180,7 +180,7 @@ public class VehicleTests
     /// <summary>
     /// The player's keys drive the bus's states, and each change reaches the touch HUD
     /// (GameplayEvent.HUDChanged → UIController.SyncHUD): engine, signals, headlamp, strobes,
-    /// door, wipers and gear.
+    /// door, wipers and gear; an engine turned off during its start leaves the bus held.
     /// </summary>
     [Fact]
     public void KeysDriveTheBusStatesAndTheHUDFollows()
@@ -231,6 +231,11 @@ public class VehicleTests
         Press(KeyCode.O);
         Assert.Equal(VehicleState.ENGINE_OFF, m.engineState);
         Assert.Equal(VehicleState.SIGNAL_OFF, m.signalStates);
+
+        Press(KeyCode.O);           // turned off again during the start: the bus stays held
+        Press(KeyCode.O);
+        StandIn.RunSeconds(3f);
+        Assert.True(g.bus.GetComponent<BUSSIDRigidbodyPause>().pause);
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -683,7 +683,7 @@ namespace BusSimulator.Vehicle
         /// <summary>
         /// Timeline: headlamps are forced off for 0.9 s while the start sound plays, then restored.
         /// After another 1.6 s (2.5 s total), signals, reverse, engine sound, physics and fuel
-        /// drain resume.
+        /// drain resume, unless the engine was turned off meanwhile.
         /// </summary>
         System.Collections.IEnumerator StartEngineProcess()
         {
@@ -695,6 +695,7 @@ namespace BusSimulator.Vehicle
             headlamp = oldState;
             ResetHeadlamp();    // hidupkan lampu setelah mesin aktif kembali atau kondisi yg sebelumnya
             yield return new WaitForSeconds(1.6f);
+            if (engineState != VehicleState.ENGINE_ON) yield break;
             ResetGearSignal();  // seharusnya kondisi gear signal seperti pada kondisi mesin mati
             signalStates.Enter(this);
             if (busSeries == Series.New)
