@@ -186,11 +186,11 @@ public class DayNightController : MonoBehaviour
         if (float.IsNaN(timePerHour) || timePerHour <= 0f)
             timePerHour = settings.dayCycleLength / settings.hoursPerDay;
 
-        // The result is always in 1..24. Example: cycle time 630 of 1440 gives ceil(10.5) = 11, 11
-        // % 24 = 11, plus 1 = 12.
-        worldTimeHour = (int)(Mathf.Ceil((currentCycleTime / settings.dayCycleLength) * settings.hoursPerDay) % settings.hoursPerDay) + 1;
+        // The result is always in 0..23. Example: cycle time 630 of 1440 gives floor(10.5) = 10,
+        // 10 % 24 = 10.
+        worldTimeHour = (int)(Mathf.Floor((currentCycleTime / settings.dayCycleLength) * settings.hoursPerDay) % settings.hoursPerDay);
 
-        // With timePerHour 60 the scale is 1, so cycle time 630 gives 630 % 60 = 30 minutes.
-        minutes = (int)Mathf.Ceil((currentCycleTime * (60 / timePerHour)) % 60);
+        // With timePerHour 60 the scale is 1, so cycle time 630.5 gives 630.5 % 60 = 30 minutes.
+        minutes = (int)Mathf.Floor((currentCycleTime * (60 / timePerHour)) % 60);
     }
 }

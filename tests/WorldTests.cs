@@ -109,7 +109,7 @@ public class WorldTests
     /// <summary>
     /// The day clock runs with the frames from the morning hour into the evening: ambient, fog,
     /// sun and sky follow the settings' gradients, and at nightfall the city's emission and the
-    /// street lights come on; the HUD clock shows the controller's time.
+    /// street lights come on; the HUD clock shows the cycle's hour and minute.
     /// </summary>
     [Fact]
     public void DayTurnsToNightWithTheFramesAndTheStreetLightsComeOn()
@@ -148,8 +148,9 @@ public class WorldTests
         float night = (delta - 0.75f) / 0.05f;
         Assert.Equal(night, RenderSettings.skybox.GetFloat("_Blend"), 3);
         Assert.Equal(night, Shader.GetGlobalFloat("_PL_INTENSITY"), 3);
-        Assert.Equal(tod.worldTimeHour.ToString("D2"), hour.text);
-        Assert.Equal(tod.minutes.ToString("D2"), minute.text);
+        int minutes = (int)tod.currentCycleTime;    // a day of 1440: one cycle unit a minute
+        Assert.Equal((minutes / 60).ToString("D2"), hour.text);
+        Assert.Equal((minutes % 60).ToString("D2"), minute.text);
         Assert.Empty(Debug.Exceptions);
     }
 
