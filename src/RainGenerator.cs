@@ -179,8 +179,9 @@ public class RainGenerator : MonoBehaviour
 
     IEnumerator WaitToRain(dynamicMethod method)
     {
-        // The one-unit tolerance covers frame-sized clock steps.
-        while(Mathf.Abs(todParent.currentCycleTime - timeToRain) > 1.0f && todParent.currentCycleTime < timeToRain)
+        // The one-unit tolerance covers frame-sized clock steps. Only the distance is checked, so a
+        // rain time wrapped past midnight is still waited for.
+        while(Mathf.Abs(todParent.currentCycleTime - timeToRain) > 1.0f)
         {
             yield return null;
         }

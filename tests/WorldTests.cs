@@ -190,8 +190,8 @@ public class WorldTests
     /// <summary>
     /// A fresh trip's rain generator waits for its first rain time on the day clock, rains up to
     /// the level it drew (the particles and the rain sound come on after the level's transition),
-    /// stops when the duration has passed and schedules the next rain; out of the driver's view
-    /// the rain no longer collides with the bus.
+    /// stops when the duration has passed and schedules the next rain (here past midnight); out of
+    /// the driver's view the rain no longer collides with the bus.
     /// </summary>
     [Fact]
     public void RainComesAtItsTimeReachesItsLevelAndStops()
@@ -202,7 +202,7 @@ public class WorldTests
         generator.isGenerating = true;
         generator.firstRandomTimeMin = generator.firstRandomTimeMax = 30f;
         generator.durationMin = generator.durationMax = 60f;
-        generator.randomTimeMin = generator.randomTimeMax = 500f;
+        generator.randomTimeMin = generator.randomTimeMax = 800f;
         int drops = 0;
         EventManager.AddListener<GameplayEvent.RainDropped>(e => drops++);
 
@@ -224,7 +224,7 @@ public class WorldTests
 
         Assert.True(StandIn.RunUntil(() => rain.state == BUSSIDRain.State.Stop, 60));
         Assert.InRange(gc.todController.currentCycleTime, 685f, 692f);
-        Assert.InRange(generator.timeToRain, 1185f, 1192f);
+        Assert.InRange(generator.timeToRain, 45f, 52f);      // past midnight
         StandIn.RunFrames(31);
         Assert.True(rain.hasStopped);
         Assert.False(rain.rainCores[0].gameObject.activeSelf);
