@@ -3,10 +3,11 @@ using UnityEngine;
 public class TrafficLightsController : MonoBehaviour
 {
     /// <summary>
-    /// Assignment replaces any previous handler. OnDisable clears it so lights in a disabled scene
-    /// are not switched on.
+    /// Assigned on enable, before the area scene's sceneLoaded sets its traffic up. Assignment
+    /// replaces any previous handler. OnDisable clears it so lights in a disabled scene are not
+    /// switched on.
     /// </summary>
-    void Start()
+    void OnEnable()
     {
         GameController.Instance.sceneController.Traffic.LoadTrafficLights = EnableTrafficLights;
 	}

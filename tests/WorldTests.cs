@@ -414,13 +414,14 @@ public class WorldTests
         GameController gc = Game(nameof(LoadedAreaGetsTrafficFromItsVehicleGroupAndTheCraneClearsItsTarget));
         gc.player.settings.trafficDensity = 2;
         TrafficController traffic = TrafficScene(gc);
+        StandIn.RunFrames(1);
+
+        // The area's scene loads: its lights wake, then its sceneLoaded sets the traffic up before any Start.
         GameObject lights = new GameObject("TrafficLights");
-        lights.AddComponent<TrafficLightsController>();
         GameObject signal = new GameObject("Signal");
         signal.transform.SetParent(lights.transform);
         signal.SetActive(false);
-        StandIn.RunFrames(1);
-
+        lights.AddComponent<TrafficLightsController>();
         traffic.GetiTSManager();
 
         TSTrafficSpawner spawner = traffic.Spawner;
