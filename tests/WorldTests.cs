@@ -474,7 +474,7 @@ public class WorldTests
         Assert.Empty(Debug.Exceptions);
     }
 
-    /// <summary>The player's bus with its lane finder, vehicle and PlayerSignsController (horn, large horn and engine-audio triggers as children).</summary>
+    /// <summary>The player's bus with its lane finder, reserve points, vehicle and PlayerSignsController (horn, large horn and engine-audio triggers as children).</summary>
     static PlayerSignsController PlayerSigns(GameController gc, TSMainManager manager, Vector3 position, float yaw)
     {
         GameObject bus = new GameObject("Bus");
@@ -482,6 +482,7 @@ public class WorldTests
         bus.transform.position = position;
         bus.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
         bus.AddComponent<BUSSIDPlayerFinder>().manager = manager;
+        bus.AddComponent<BUSSIDPlayerReservePoints>();
         bus.AddComponent<EVP.VehicleController>();
         PlayerSignsController signs = bus.AddComponent<PlayerSignsController>();
         signs.PlayerTransform = bus.transform;
@@ -564,9 +565,9 @@ public class WorldTests
     }
 
     /// <summary>
-    /// Flashing the lights walks the bus's lane ahead (here against the lane's point order, on into
-    /// the connector past its end) and the oncoming car that reserved a point there is beamed: it
-    /// brakes.
+    /// Flashing the lights walks the bus's lane ahead (against the lane's point order, on into the
+    /// connector past its end; then in its order) and the oncoming car that reserved a point there
+    /// is beamed: it brakes.
     /// </summary>
     [Fact]
     public void FlashingTheLightsBrakesTheOncomingCarOnTheLaneAhead()
@@ -586,6 +587,13 @@ public class WorldTests
         StandIn.RunFrames(10);
 
         Assert.InRange(oncoming.GetComponent<TSSimpleCar>().currentSpeed, 0f, 14f);
+
+        // Turned round, the walk goes in the lane's point order, past the points under and ahead of the bus.
+        BUSSIDTrafficCar ahead = Car("Ahead", new Vector3(0f, 0f, 20f), 180f, 0);
+        lane.points[2].carwhoReserved = ahead.GetComponent<TSTrafficAI>();
+        signs.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
+        StandIn.RunFrames(10);
+        Assert.InRange(ahead.GetComponent<TSSimpleCar>().currentSpeed, 0f, 14f);
         Assert.Empty(Debug.Exceptions);
     }
 }
