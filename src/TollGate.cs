@@ -285,7 +285,7 @@ public class TollGate : MonoBehaviour
 
     /// <summary>
     /// playerPaying is set before the request so the tap button and the trigger cannot start a
-    /// second payment meanwhile.
+    /// second payment meanwhile; a refused or failed payment clears it.
     /// </summary>
     void BtnSubmitOnClick() {
         playerPrompted = false;
@@ -300,19 +300,20 @@ public class TollGate : MonoBehaviour
                     EventManager.TriggerEvent(new GameplayEvent.TollPaid(Database.GetTransactionData(transactionId).Value * paymentMultiplier, tollGateId, playerId));
                 } else {
                     Debug.LogError(result.errorMessage); 
+                    playerPaying = false;
                     if(this.paymentType == PaymentType.Toll_PerVehicle) {
                         EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam(){
                             mode = PopupMode.Error,
                             title = "popuptitle_tollpayment",
                             message = "warning_shop_error_out_money",
-                            actions = new List<PopupAction>() { new PopupAction("popup_ok", null, false, false, null)}
+                            actions = new List<PopupAction>() { new PopupAction("popup_ok", BtnCancelOnClick, false, false, null)}
                         }));
                     } else if(this.paymentType == PaymentType.Port_PerPerson) {
                         EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam(){
                             mode = PopupMode.Error,
                             title = "popuptitle_portpayment",
                             message = "warning_shop_error_out_money",
-                            actions = new List<PopupAction>() { new PopupAction("popup_ok", null, false, false, null)}
+                            actions = new List<PopupAction>() { new PopupAction("popup_ok", BtnCancelOnClick, false, false, null)}
                         }));
                     }
                 }
@@ -320,6 +321,7 @@ public class TollGate : MonoBehaviour
                 EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
             }, () => {
                 Debug.Log("TOLL PAYMENT FAILED");
+                playerPaying = false;
                 EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
                 if(this.paymentType == PaymentType.Toll_PerVehicle) {
                     EventManager.TriggerEvent(new UIEvent.ShowPopup(new PopupParam() {

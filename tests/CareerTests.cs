@@ -296,9 +296,10 @@ public class CareerTests
     }
 
     /// <summary>
-    /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; the fee of
-    /// title data is taken on the server, the player's money shows the new balance and the bar opens; once the bus has
-    /// gone through, the bar closes and the next bus pays again to open it.
+    /// A paying toll gate: the bus stops in the paying lane, the player taps the notice and pays with money; short of
+    /// money the server refuses and the notice comes back. Then the fee of title data is taken on the server, the
+    /// player's money shows the new balance and the bar opens; once the bus has gone through, the bar closes and the
+    /// next bus pays again to open it.
     /// </summary>
     [Fact]
     public void TollGateTakesTheFeeAndOpens()
@@ -317,13 +318,31 @@ public class CareerTests
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
         Collider busCollider = gc.playerBus.AddComponent<BoxCollider>();
+        InfoAreaController info = UnityEngine.Object.FindObjectOfType<InfoAreaController>();
+        Button notice = info.GetComponentsInChildren<Button>(true).Single();
+        Get<RectTransform>(info, "endPos").position = Vector3.up;
+
+        // Short of money the server refuses: the player is told, and the notice is back to pay with.
+        account.SetCurrency("RP", 0);
+        lane.SendMessage("OnTriggerEnter", busCollider);
+        gate.SendMessage("OnTriggerStay", busCollider);
+        StandIn.RunFrames(2);
+        notice.onClick.Invoke();
+        StandIn.RunFrames(3);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(10);
+        Assert.Equal(gc.GetLanguage("warning_shop_error_out_money"), ThePopup.MessageText.text);
+        Tap(gc.GetLanguage("popup_ok"));
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(Vector3.up, Get<RectTransform>(info, "targetRect").position);
+        account.SetCurrency("RP", balance);
 
         for (int bus = 1; bus <= 2; bus++)
         {
             lane.SendMessage("OnTriggerEnter", busCollider);
             gate.SendMessage("OnTriggerStay", busCollider);
             StandIn.RunFrames(2);
-            UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+            notice.onClick.Invoke();
             StandIn.RunFrames(3);
             Tap(gc.GetLanguage("popup_paymentalt_money"));
             StandIn.RunFrames(60);
