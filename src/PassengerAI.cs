@@ -85,14 +85,16 @@ public class PassengerAI : MonoBehaviour
 
         // Set Source and Destination Station
         List<string> possibleDest = new List<string>(pc.routes);
-        // The source city is taken as the last entry of the controller's routes.
-        _sourceCity = possibleDest[possibleDest.Count - 1];
         // Removes every track up to and including the current TrackIndex, so only stops still
-        // ahead remain as destinations.
+        // ahead remain as destinations. The last city removed, where the passenger boards, is the
+        // source city.
         for(int i = 0; i <= GameController.Instance.sceneController.TrackIndex; i++)
         {
             if (possibleDest.Contains(GameController.Instance.playerTracks[i].Name))
-                possibleDest.Remove(GameController.Instance.playerTracks[i].Name);
+            {
+                _sourceCity = GameController.Instance.playerTracks[i].Name;
+                possibleDest.Remove(_sourceCity);
+            }
         }
 
         List<float> probList = new List<float>();

@@ -202,7 +202,7 @@ public class CareerTests
     /// </summary>
     static GameObject DropOff(GameController gc, CareerInfoMenuContainer popups)
     {
-        Set(gc.sceneController, "_activeTrackIndex", 2);
+        Set(gc.sceneController, "_activeTrackIndex", gc.playerTracks.Count - 1);
         GameObject drop = new GameObject("DropPoint", typeof(BoxCollider)) { tag = TagManager.DropPoint };
         drop.transform.SetParent(new GameObject("Terminal").transform, false);
         gc.playerBus.SendMessage("OnTriggerEnter", drop.GetComponent<Collider>());
@@ -460,11 +460,11 @@ public class CareerTests
     }
 
     /// <summary>
-    /// A career trip jakarta → cikampek: the passenger spawner fills the station the bus entered by; the bus stops at
-    /// the pickup point, the door opens after the fade, the riders walk to the door and board (their getting-on
-    /// animation ends), and the door closes after the last. At the destination's drop point they step off, the income
-    /// popup shows their count and fare, and taking the plain payment has the server pay each rider's fare (title
-    /// data) into the player's money; the trip's statistics list the riders and the fare.
+    /// A career trip jakarta → bandung, at cikampek: the passenger spawner fills the station the bus entered by; the
+    /// bus stops at the pickup point, the door opens after the fade, the riders walk to the door and board (their
+    /// getting-on animation ends), and the door closes after the last. At the destination's drop point they step off,
+    /// the income popup shows their count and fare, and taking the plain payment has the server pay each rider's fare
+    /// from where it boarded (title data) into the player's money; the trip's statistics list the riders and the fare.
     /// </summary>
     [Fact]
     public void PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint()
@@ -473,7 +473,9 @@ public class CareerTests
         ServerAccount account = PlayFabServer.CurrentPlayer;
         account.CareerToken = GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
         int cash = account.Balance("RP");
-        Gameplay(gc, "cikampek");
+        Gameplay(gc);
+        gc.playerTracks.Insert(2, new MapMenu.MapTrack("cikampek", "Cikampek", AreaType.INBETWEEN, false, "g4", "Cikampek", 0, 0, null));
+        Set(gc.sceneController, "_activeTrackIndex", 2);
         CareerInfoMenuContainer popups = CareerStop(gc);
         Make<PassengerSpawnerController>("PassengerSpawnerController");
         PassengerSpawner station = Make<PassengerSpawner>("Station", null, false);
@@ -483,7 +485,7 @@ public class CareerTests
         station.gameObject.AddComponent<BoxCollider>();
         station.gameObject.SetActive(true);
         gc.sceneController.GateVisited.Add(new Gate { id = "S-01" }, true);
-        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("jakarta"));
+        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("cikampek"));
         List<PassengerAI> riders = station.passengerList.ToList();
         Assert.InRange(riders.Count, 3, 5);
 
@@ -503,16 +505,16 @@ public class CareerTests
 
         GameObject income = DropOff(gc, popups);
         Assert.Equal(riders.Count.ToString(), Get<Text>(popups, "totalPassengerText").text);
-        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Get<Text>(popups, "totalIncomeText").text);
+        Assert.Equal((riders.Count * 25000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Get<Text>(popups, "totalIncomeText").text);
         Get<Button>(popups, "rejectButton").onClick.Invoke();
         StandIn.RunFrames(5);
 
-        Assert.Equal(cash + riders.Count * 20000, account.Balance("RP"));
-        Assert.Equal(cash + riders.Count * 20000, (int)gc.player.cash);
+        Assert.Equal(cash + riders.Count * 25000, account.Balance("RP"));
+        Assert.Equal(cash + riders.Count * 25000, (int)gc.player.cash);
         Assert.Empty(gc.passengerController.passengerOnBus);
         Assert.True(Get<GameObject>(popups, "careerCompleteMenu").activeSelf);
         Text[] row = Get<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
-        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
+        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 25000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Take(2).Select(t => t.text));
         Assert.Empty(Debug.Exceptions);
     }
 
