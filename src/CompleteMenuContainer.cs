@@ -60,7 +60,7 @@ public class CompleteMenuContainer : MonoBehaviour {
     }
 
     private void OnEnable() {
-        JsonDatabase.GameplayState state = _gc.gameMode.LastState;
+        JsonDatabase.GameplayState state = _gc.gameMode.StartState;
 
         // Added on every enable and cleared in OnDisable, so listeners don't stack.
         continueButton.onClick.AddListener(() => {
@@ -69,12 +69,14 @@ public class CompleteMenuContainer : MonoBehaviour {
 
         infoText.GetComponent<MultilanguageText>().SetLanguageParam(new string[]{_gc.sceneController.CurrentScene.StationName});
 
-        // A zero worldPosition means no saved trip, so only this level's time counts. For example
-        // 125.4 s rounds to 125, shown as 2 min 5 s.
+        // A zero worldPosition when the session started means a new trip, so only this level's time
+        // counts; a resumed trip adds its earlier part. For example 125.4 s rounds to 125, shown as
+        // 2 min 5 s.
         float travelDur = state.worldPosition == Vector3.zero ? Time.timeSinceLevelLoad : state.travelDur + Time.timeSinceLevelLoad;
         travelDurText.GetComponent<MultilanguageText>().SetLanguageParam(new string[]{Mathf.FloorToInt(Mathf.Round(travelDur) / 60).ToString(), (Mathf.Round(travelDur) % 60).ToString()});
 
-        // A plain mean of the saved and current averages, not weighted by time.
+        // A plain mean of the average saved before this session and the current one, not weighted
+        // by time.
         float avg = state.worldPosition == Vector3.zero ? speedAnalyzer.AverageSpeed : (state.avgSpeed + speedAnalyzer.AverageSpeed) / 2f;
         avgSpeedText.text = ": " + string.Format("{0,5:0.0} km/h", avg);
 

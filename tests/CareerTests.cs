@@ -38,11 +38,12 @@ public class CareerTests
     /// <summary>
     /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the
     /// route's scene controller, the loaded area's scene data, the minimap camera, the bus (tag Player, its vehicle
-    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The gameplay listeners
-    /// are on, as StartGamev2 leaves them.
+    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The mode is entered and
+    /// the gameplay listeners are on, as StartGamev2 leaves them.
     /// </summary>
     static void Gameplay(GameController gc, string destination = "bandung")
     {
+        gc.gameMode.Enter();
         gc.backendListener.AddGameplayEventListener();
         gc.playerTracks = new List<MapMenu.MapTrack>
         {

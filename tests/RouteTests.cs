@@ -109,14 +109,16 @@ public class RouteTests
     /// <summary>
     /// Driving into an area's exit portal unloads it and loads the next track's area, placing the
     /// bus at the entry gate where its offset from the exit maps to (turned round, 15 m in); a
-    /// restore point the bus passes becomes the crane's; parking at the next city's station
-    /// completes the stop: the summary shows, the station is saved as visited and its portal goes.
+    /// restore point the bus passes becomes the crane's; each area saves the trip's time and average
+    /// speed so far; parking at the next city's station completes the stop: the summary shows the
+    /// trip's time and average, the station is saved as visited and its portal goes.
     /// </summary>
     [Fact]
     public void ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt()
     {
         GameController gc = StartDriving(nameof(ExitPortalLoadsTheNextAreaAtTheMappedGateAndParkingAtAStationCompletesIt));
         RouteSceneController scene = gc.sceneController;
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 10;
 
         DriveThroughExit(gc, new Vector3(2, 0, 195));
         Assert.Equal(1, scene.TrackIndex);
@@ -135,11 +137,19 @@ public class RouteTests
 
         DriveThroughExit(gc, new Vector3(0, 0, 190));
         Assert.Equal("cikampek", scene.CurrentScene.Name);
+        JsonDatabase.GameplayState state = JsonUtility.FromJson<JsonDatabase.GameplayState>(ObscuredPrefs.GetString("fState"));
+        Assert.InRange(state.travelDur, Time.timeSinceLevelLoad - 3f, Time.timeSinceLevelLoad);
+        Assert.Equal(46.8f, state.avgSpeed, 1);
         GameObject station = GameObject.FindWithTag(TagManager.DestinationPoint);
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 0;
         station.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        Assert.True(StandIn.RunUntil(() => gc.uiController.completeMenu.activeSelf, 90));
+        float trip = Mathf.Round(Time.timeSinceLevelLoad), average = gc.playerBus.GetComponent<BusSpeedAnalyzer>().AverageSpeed;
         StandIn.RunSeconds(1.5f);
         Assert.False(station.activeSelf);
-        Assert.True(gc.uiController.completeMenu.activeSelf);
+        CompleteMenuContainer complete = gc.uiController.completeMenu.GetComponent<CompleteMenuContainer>();
+        Assert.Equal($"{(int)trip / 60} min {trip % 60} s", complete.travelDurText.text);
+        Assert.Equal(string.Format(":  {0:0.0} km/h", average), complete.avgSpeedText.text);
         saved = JsonUtility.FromJson<JsonDatabase.GameplayRoute>(ObscuredPrefs.GetString("fRoute"));
         Assert.True(saved.IsStationVisited("cikampek"));
         AssertNoRouteFaults();
@@ -373,7 +383,12 @@ public class RouteTests
         controller.settingMenu.SetActive(false);
         controller.shareScreenshotMenu = Child<ScreenshotMenu>(ui, "Screenshot").gameObject;
         controller.shareScreenshotMenu.SetActive(false);
+        controller.completeMenu = Child<CompleteMenuContainer>(ui, "Complete").gameObject;
+        controller.completeMenu.SetActive(false);
         gc.uiControllerPrefab = Prefab("Prefabs/UIController", ui);
+        CompleteMenuContainer complete = controller.completeMenu.GetComponent<CompleteMenuContainer>();
+        complete.infoText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0}";
+        complete.travelDurText.gameObject.AddComponent<MultilanguageText>().languageKey = "{0} min {1} s";
     }
 
     /// <summary>

@@ -38,6 +38,11 @@ namespace BusSimulator.Modules
         protected ObscuredFloat _lastFuel;
         protected JsonDatabase.RainData _lastRainData;
         protected JsonDatabase.PassengerData _lastPassengerData;
+        /// <summary>
+        /// The state as the session found it (Enter): a resumed trip's earlier part, counted once in
+        /// the trip's time and average speed, or an empty state for a new trip.
+        /// </summary>
+        protected JsonDatabase.GameplayState _startState = new JsonDatabase.GameplayState();
         #endregion
 
         public GameMode()
@@ -59,6 +64,11 @@ namespace BusSimulator.Modules
         {
             get { return _lastState; }
             set { _lastState = value; }
+        }
+
+        public JsonDatabase.GameplayState StartState
+        {
+            get { return _startState; }
         }
 
         public ObscuredFloat LastFuel
@@ -118,6 +128,7 @@ namespace BusSimulator.Modules
 
         public virtual void Enter()
         {
+            _startState = JsonUtility.FromJson<JsonDatabase.GameplayState>(JsonUtility.ToJson(_lastState));
             Answers.LogLevelStart(fabricKey);
         }
 
@@ -189,16 +200,16 @@ namespace BusSimulator.Modules
             _lastState.fullDayDelta = tod.fullDayDelta;
             _lastFuel = machineController.FuelLevel;
 
-            // The first call stores the level time, and later calls add it. For example, 100
-            // stored plus a level time of 30 gives 130.
-            _lastState.travelDur = _lastState.travelDur == JsonDatabase.GameplayData.EMPTY_FLOAT ? Time.timeSinceLevelLoad : (_lastState.travelDur += Time.timeSinceLevelLoad);
+            // A new trip stores the level time, and a resumed one adds it to the time saved before
+            // this session. For example, 100 saved plus a level time of 30 gives 130.
+            _lastState.travelDur = _startState.travelDur == JsonDatabase.GameplayData.EMPTY_FLOAT ? Time.timeSinceLevelLoad : _startState.travelDur + Time.timeSinceLevelLoad;
             _lastState.maxSpeed = (speedAnalyzer.MaxSpeed > _lastState.maxSpeed) ? speedAnalyzer.MaxSpeed : _lastState.maxSpeed;
 
-            if (_lastState.avgSpeed != JsonDatabase.GameplayData.EMPTY_FLOAT)
+            if (_startState.avgSpeed != JsonDatabase.GameplayData.EMPTY_FLOAT)
             {
-                // Averages the stored value with the new one, so 40 and 60 give 50 and the latest
-                // session weighs as much as all earlier ones.
-                _lastState.avgSpeed = (_lastState.avgSpeed + speedAnalyzer.AverageSpeed) / 2;
+                // Averages the value saved before this session with this session's, so 40 and 60
+                // give 50 and the latest session weighs as much as all earlier ones.
+                _lastState.avgSpeed = (_startState.avgSpeed + speedAnalyzer.AverageSpeed) / 2;
             }
             else
             {
