@@ -38,11 +38,12 @@ public class CareerTests
     /// <summary>
     /// What the Gameplay scene and its prefabs hold for a trip jakarta → toll → bandung (or another destination): the
     /// route's scene controller, the loaded area's scene data, the minimap camera, the bus (tag Player, its vehicle
-    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The gameplay listeners
-    /// are on, as StartGamev2 leaves them.
+    /// components), the gameplay UI with its menus, and the follow camera on the main camera. The mode is entered and
+    /// the gameplay listeners are on, as StartGamev2 leaves them.
     /// </summary>
     static void Gameplay(GameController gc, string destination = "bandung")
     {
+        gc.gameMode.Enter();
         gc.backendListener.AddGameplayEventListener();
         gc.playerTracks = new List<MapMenu.MapTrack>
         {
@@ -202,7 +203,7 @@ public class CareerTests
     /// </summary>
     static GameObject DropOff(GameController gc, CareerInfoMenuContainer popups)
     {
-        Set(gc.sceneController, "_activeTrackIndex", 2);
+        Set(gc.sceneController, "_activeTrackIndex", gc.playerTracks.Count - 1);
         GameObject drop = new GameObject("DropPoint", typeof(BoxCollider)) { tag = TagManager.DropPoint };
         drop.transform.SetParent(new GameObject("Terminal").transform, false);
         gc.playerBus.SendMessage("OnTriggerEnter", drop.GetComponent<Collider>());
@@ -311,8 +312,9 @@ public class CareerTests
 
     /// <summary>
     /// A paying toll gate on the toll road of data/: the bus stops in the paying lane, the player taps the notice and pays
-    /// with money; the toll fee of title data is taken on the server, the player's money shows the new balance and the
-    /// bar opens; once the bus has gone through, the bar closes and the next bus pays again to open it.
+    /// with money; short of money the server refuses and the notice comes back. Then the toll fee of title data is taken
+    /// on the server, the player's money shows the new balance and the bar opens; once the bus has gone through, the bar
+    /// closes and the next bus pays again to open it.
     /// </summary>
     [Fact]
     public void TollGateTakesTheFeeAndOpens()
@@ -331,13 +333,31 @@ public class CareerTests
         ServerAccount account = PlayFabServer.CurrentPlayer;
         int balance = account.Balance("RP");
         Collider busCollider = gc.playerBus.AddComponent<BoxCollider>();
+        InfoAreaController info = UnityEngine.Object.FindObjectOfType<InfoAreaController>();
+        Button notice = info.GetComponentsInChildren<Button>(true).Single();
+        Get<RectTransform>(info, "endPos").position = Vector3.up;
+
+        // Short of money the server refuses: the player is told, and the notice is back to pay with.
+        account.SetCurrency("RP", 0);
+        lane.SendMessage("OnTriggerEnter", busCollider);
+        gate.SendMessage("OnTriggerStay", busCollider);
+        StandIn.RunFrames(2);
+        notice.onClick.Invoke();
+        StandIn.RunFrames(3);
+        Tap(gc.GetLanguage("popup_paymentalt_money"));
+        StandIn.RunFrames(10);
+        Assert.Equal(gc.GetLanguage("warning_shop_error_out_money"), ThePopup.MessageText.text);
+        Tap(gc.GetLanguage("popup_ok"));
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(Vector3.up, Get<RectTransform>(info, "targetRect").position);
+        account.SetCurrency("RP", balance);
 
         for (int bus = 1; bus <= 2; bus++)
         {
             lane.SendMessage("OnTriggerEnter", busCollider);
             gate.SendMessage("OnTriggerStay", busCollider);
             StandIn.RunFrames(2);
-            UnityEngine.Object.FindObjectOfType<InfoAreaController>().GetComponentsInChildren<Button>(true).Single().onClick.Invoke();
+            notice.onClick.Invoke();
             StandIn.RunFrames(3);
             Tap(gc.GetLanguage("popup_paymentalt_money"));
             StandIn.RunFrames(60);
@@ -455,11 +475,11 @@ public class CareerTests
     }
 
     /// <summary>
-    /// A career trip jakarta → cikampek: the passenger spawner fills the station the bus entered by; the bus stops at
-    /// the pickup point, the door opens after the fade, the riders walk to the door and board (their getting-on
-    /// animation ends), and the door closes after the last. At the destination's drop point they step off, the income
-    /// popup shows their count and fare, and taking the plain payment has the server pay each rider's fare (title
-    /// data) into the player's money; the trip's statistics list the riders and the fare.
+    /// A career trip jakarta → bandung, at cikampek: the passenger spawner fills the station the bus entered by; the
+    /// bus stops at the pickup point, the door opens after the fade, the riders walk to the door and board (their
+    /// getting-on animation ends), and the door closes after the last. At the destination's drop point they step off,
+    /// the income popup shows their count and fare, and taking the plain payment has the server pay each rider's fare
+    /// from where it boarded (title data) into the player's money; the trip's statistics list the riders and the fare.
     /// </summary>
     [Fact]
     public void PassengersBoardAtThePickupAndTheirFaresArePaidAtTheDropPoint()
@@ -468,7 +488,9 @@ public class CareerTests
         ServerAccount account = PlayFabServer.CurrentPlayer;
         account.CareerToken = GameMode.CAREER_MODE.LastPassengerData.careerToken = "run-1";
         int cash = account.Balance("RP");
-        Gameplay(gc, "cikampek");
+        Gameplay(gc);
+        gc.playerTracks.Insert(2, new MapMenu.MapTrack("cikampek", "Cikampek", AreaType.INBETWEEN, false, "g4", "Cikampek", 0, 0, null));
+        Set(gc.sceneController, "_activeTrackIndex", 2);
         CareerInfoMenuContainer popups = CareerStop(gc);
         Make<PassengerSpawnerController>("PassengerSpawnerController");
         PassengerSpawner station = Make<PassengerSpawner>("Station", null, false);
@@ -478,7 +500,7 @@ public class CareerTests
         station.gameObject.AddComponent<BoxCollider>();
         station.gameObject.SetActive(true);
         gc.sceneController.GateVisited.Add(new Gate { id = "S-01" }, true);
-        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("jakarta"));
+        EventManager.TriggerEvent(new GameplayEvent.SceneLoaded("cikampek"));
         List<PassengerAI> riders = station.passengerList.ToList();
         Assert.InRange(riders.Count, 3, 5);
 
@@ -498,16 +520,16 @@ public class CareerTests
 
         GameObject income = DropOff(gc, popups);
         Assert.Equal(riders.Count.ToString(), Get<Text>(popups, "totalPassengerText").text);
-        Assert.Equal((riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Get<Text>(popups, "totalIncomeText").text);
+        Assert.Equal((riders.Count * 25000).ToString("n0", new System.Globalization.CultureInfo("id-ID")), Get<Text>(popups, "totalIncomeText").text);
         Get<Button>(popups, "rejectButton").onClick.Invoke();
         StandIn.RunFrames(5);
 
-        Assert.Equal(cash + riders.Count * 20000, account.Balance("RP"));
-        Assert.Equal(cash + riders.Count * 20000, (int)gc.player.cash);
+        Assert.Equal(cash + riders.Count * 25000, account.Balance("RP"));
+        Assert.Equal(cash + riders.Count * 25000, (int)gc.player.cash);
         Assert.Empty(gc.passengerController.passengerOnBus);
         Assert.True(Get<GameObject>(popups, "careerCompleteMenu").activeSelf);
         Text[] row = Get<Transform>(popups, "tableContainer").GetComponentsInChildren<Text>();
-        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 20000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Select(t => t.text));
+        Assert.Equal(new[] { riders.Count.ToString(), (riders.Count * 25000).ToString("n0", new System.Globalization.CultureInfo("id-ID")) }, row.Skip(1).Take(2).Select(t => t.text));
         Assert.Empty(Debug.Exceptions);
     }
 

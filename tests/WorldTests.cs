@@ -109,7 +109,7 @@ public class WorldTests
     /// <summary>
     /// The day clock runs with the frames from the morning hour into the evening: ambient, fog,
     /// sun and sky follow the settings' gradients, and at nightfall the city's emission and the
-    /// street lights come on; the HUD clock shows the controller's time.
+    /// street lights come on; the HUD clock shows the cycle's hour and minute.
     /// </summary>
     [Fact]
     public void DayTurnsToNightWithTheFramesAndTheStreetLightsComeOn()
@@ -148,8 +148,9 @@ public class WorldTests
         float night = (delta - 0.75f) / 0.05f;
         Assert.Equal(night, RenderSettings.skybox.GetFloat("_Blend"), 3);
         Assert.Equal(night, Shader.GetGlobalFloat("_PL_INTENSITY"), 3);
-        Assert.Equal(tod.worldTimeHour.ToString("D2"), hour.text);
-        Assert.Equal(tod.minutes.ToString("D2"), minute.text);
+        int minutes = (int)tod.currentCycleTime;    // a day of 1440: one cycle unit a minute
+        Assert.Equal((minutes / 60).ToString("D2"), hour.text);
+        Assert.Equal((minutes % 60).ToString("D2"), minute.text);
         Assert.Empty(Debug.Exceptions);
     }
 
@@ -189,8 +190,8 @@ public class WorldTests
     /// <summary>
     /// A fresh trip's rain generator waits for its first rain time on the day clock, rains up to
     /// the level it drew (the particles and the rain sound come on after the level's transition),
-    /// stops when the duration has passed and schedules the next rain; out of the driver's view
-    /// the rain no longer collides with the bus.
+    /// stops when the duration has passed and schedules the next rain (here past midnight); out of
+    /// the driver's view the rain no longer collides with the bus.
     /// </summary>
     [Fact]
     public void RainComesAtItsTimeReachesItsLevelAndStops()
@@ -201,7 +202,7 @@ public class WorldTests
         generator.isGenerating = true;
         generator.firstRandomTimeMin = generator.firstRandomTimeMax = 30f;
         generator.durationMin = generator.durationMax = 60f;
-        generator.randomTimeMin = generator.randomTimeMax = 500f;
+        generator.randomTimeMin = generator.randomTimeMax = 800f;
         int drops = 0;
         EventManager.AddListener<GameplayEvent.RainDropped>(e => drops++);
 
@@ -223,7 +224,7 @@ public class WorldTests
 
         Assert.True(StandIn.RunUntil(() => rain.state == BUSSIDRain.State.Stop, 60));
         Assert.InRange(gc.todController.currentCycleTime, 685f, 692f);
-        Assert.InRange(generator.timeToRain, 1185f, 1192f);
+        Assert.InRange(generator.timeToRain, 45f, 52f);      // past midnight
         StandIn.RunFrames(31);
         Assert.True(rain.hasStopped);
         Assert.False(rain.rainCores[0].gameObject.activeSelf);
@@ -413,13 +414,14 @@ public class WorldTests
         GameController gc = Game(nameof(LoadedAreaGetsTrafficFromItsVehicleGroupAndTheCraneClearsItsTarget));
         gc.player.settings.trafficDensity = 2;
         TrafficController traffic = TrafficScene(gc);
+        StandIn.RunFrames(1);
+
+        // The area's scene loads: its lights wake, then its sceneLoaded sets the traffic up before any Start.
         GameObject lights = new GameObject("TrafficLights");
-        lights.AddComponent<TrafficLightsController>();
         GameObject signal = new GameObject("Signal");
         signal.transform.SetParent(lights.transform);
         signal.SetActive(false);
-        StandIn.RunFrames(1);
-
+        lights.AddComponent<TrafficLightsController>();
         traffic.GetiTSManager();
 
         TSTrafficSpawner spawner = traffic.Spawner;
@@ -472,7 +474,7 @@ public class WorldTests
         Assert.Empty(Debug.Exceptions);
     }
 
-    /// <summary>The player's bus with its lane finder, vehicle and PlayerSignsController (horn, large horn and engine-audio triggers as children).</summary>
+    /// <summary>The player's bus with its lane finder, reserve points, vehicle and PlayerSignsController (horn, large horn and engine-audio triggers as children).</summary>
     static PlayerSignsController PlayerSigns(GameController gc, TSMainManager manager, Vector3 position, float yaw)
     {
         GameObject bus = new GameObject("Bus");
@@ -480,6 +482,7 @@ public class WorldTests
         bus.transform.position = position;
         bus.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
         bus.AddComponent<BUSSIDPlayerFinder>().manager = manager;
+        bus.AddComponent<BUSSIDPlayerReservePoints>();
         bus.AddComponent<EVP.VehicleController>();
         PlayerSignsController signs = bus.AddComponent<PlayerSignsController>();
         signs.PlayerTransform = bus.transform;
@@ -562,9 +565,9 @@ public class WorldTests
     }
 
     /// <summary>
-    /// Flashing the lights walks the bus's lane ahead (here against the lane's point order, on into
-    /// the connector past its end) and the oncoming car that reserved a point there is beamed: it
-    /// brakes.
+    /// Flashing the lights walks the bus's lane ahead (against the lane's point order, on into the
+    /// connector past its end; then in its order) and the oncoming car that reserved a point there
+    /// is beamed: it brakes.
     /// </summary>
     [Fact]
     public void FlashingTheLightsBrakesTheOncomingCarOnTheLaneAhead()
@@ -584,6 +587,13 @@ public class WorldTests
         StandIn.RunFrames(10);
 
         Assert.InRange(oncoming.GetComponent<TSSimpleCar>().currentSpeed, 0f, 14f);
+
+        // Turned round, the walk goes in the lane's point order, past the points under and ahead of the bus.
+        BUSSIDTrafficCar ahead = Car("Ahead", new Vector3(0f, 0f, 20f), 180f, 0);
+        lane.points[2].carwhoReserved = ahead.GetComponent<TSTrafficAI>();
+        signs.transform.SetPositionAndRotation(Vector3.zero, Quaternion.identity);
+        StandIn.RunFrames(10);
+        Assert.InRange(ahead.GetComponent<TSSimpleCar>().currentSpeed, 0f, 14f);
         Assert.Empty(Debug.Exceptions);
     }
 }
