@@ -376,7 +376,7 @@ public class CareerTests
 
     /// <summary>
     /// The tank runs dry while driving: the game pauses with the run-out popup; paying with money takes the
-    /// ExchangeEmptyFuel fee on the server and from the player's money and refills a third of the tank.
+    /// ExchangeEmptyFuel fee on the server and from the player's money and refills a third of the tank, on the server too.
     /// </summary>
     [Fact]
     public void EmptyTankIsRefilledForMoney()
@@ -394,6 +394,7 @@ public class CareerTests
         Assert.Equal(balance - 20000, account.Balance("RP"));
         Assert.Equal(balance - 20000, (int)gc.player.cash);
         Assert.Equal(machine.capacity / 3, (float)machine.FuelLevel, 1f);
+        Assert.Equal((float)machine.FuelLevel, account.Fuel, 1f);
         Assert.Equal(GameState.ON_GOING, gc.GameState);
         Assert.Empty(Debug.Exceptions);
     }

@@ -17,10 +17,10 @@ namespace PlayFab.LocalServer
             { "RewardProcess", RewardProcess },
             { "PlayCareer", PlayCareer },
             { "GetCareerToken", (a, p) => a.CareerToken ?? string.Empty },
-            { "StaminaExchangeToFuel", (a, p) => SpendToken(a, PlayFabServer.Data.StaminaToken, PlayFabServer.Data.FuelExchangeStaminaCost) },
+            { "StaminaExchangeToFuel", (a, p) => Refuel(a, SpendToken(a, PlayFabServer.Data.StaminaToken, PlayFabServer.Data.FuelExchangeStaminaCost)) },
             { "StaminaBonusReward", StaminaBonusReward },
             { "GetTimeTokenInfo", (a, p) => TokenInfo(a, (string)p["tokenId"]) },
-            { "MoneyExchangeEmptyFuel", (a, p) => Charge(a, "ExchangeEmptyFuel", 1) },
+            { "MoneyExchangeEmptyFuel", (a, p) => Refuel(a, Charge(a, "ExchangeEmptyFuel", 1)) },
             { "CustomLivery", (a, p) => Charge(a, "CustomLivery", 1) },
             { "CustomHorn", (a, p) => Charge(a, "CustomHorn", 1) },
             { "CraneService", (a, p) => Charge(a, "CraneService", 1) },
@@ -112,6 +112,13 @@ namespace PlayFab.LocalServer
             if (account.Balance(currency) < cost) return false;
             Add(account, currency, -cost);
             return true;
+        }
+
+        /// <summary>A paid exchange of an empty tank: the server keeps the third of the tank that the client refills to.</summary>
+        static bool Refuel(ServerAccount account, bool paid)
+        {
+            if (paid) account.Fuel = PlayFabServer.Data.ExchangedFuel;
+            return paid;
         }
 
         static object TollPayment(ServerAccount account, JObject p)

@@ -29,6 +29,7 @@ namespace PlayFab.LocalServer
         public List<string> WealthStatistics = new List<string>();
         public Dictionary<string, string> StatisticResets = new Dictionary<string, string>();
         public float StartingFuel;
+        public float ExchangedFuel;
         public Dictionary<string, TimeTokenSetting> TimeTokens = new Dictionary<string, TimeTokenSetting>();
         public string StaminaToken = "stamina";
         public int CareerStaminaCost = 1;
