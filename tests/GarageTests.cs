@@ -317,8 +317,8 @@ public class GarageTests
     }
 
     /// <summary>
-    /// A picked sound plays from its slot; a rewarded ad pays for it (no money taken) and saves
-    /// horn/bus01/Horn-000.wav; reset deletes it.
+    /// A picked file that is no sound is refused; a picked sound plays from its slot; a
+    /// rewarded ad pays for it (no money taken) and saves horn/bus01/Horn-000.wav; reset deletes it.
     /// </summary>
     [Fact]
     public void CustomHornIsPaidByAdSavedAndReset()
@@ -326,12 +326,20 @@ public class GarageTests
         Scene s = Start(nameof(CustomHornIsPaidByAdSavedAndReset));
         OpenGarage(s);
         s.Tabs.tabs[1].button.onClick.Invoke();
-        string picked = Path.Combine(s.DataPath, "horn.wav");
-        File.WriteAllBytes(picked, new byte[] { 1, 2, 3, 4 });
-        AGFilePicker.StandInHandFile(picked);
-        s.Horn.customHornMenu[0].pickButton.onClick.Invoke();
-        StandIn.RunFrames(2);
-        s.Press("popup_devicegallery");
+        string notes = Path.Combine(s.DataPath, "notes.txt"), picked = Path.Combine(s.DataPath, "horn.wav");
+        File.WriteAllText(notes, "no sound");
+        byte[] wav = System.Text.Encoding.ASCII.GetBytes("RIFF\u0004\0\0\0WAVE");
+        File.WriteAllBytes(picked, wav);
+        void Pick(string file)
+        {
+            AGFilePicker.StandInHandFile(file);
+            s.Horn.customHornMenu[0].pickButton.onClick.Invoke();
+            StandIn.RunFrames(2);
+            s.Press("popup_devicegallery");
+        }
+        Pick(notes);
+        Assert.False(StandIn.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("notes.txt"), 300));
+        Pick(picked);
         s.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("horn.wav"));
         Assert.True(s.Horn.applyButton.gameObject.activeSelf);
 
@@ -347,7 +355,7 @@ public class GarageTests
         Tapdaq.AdManager.StandInCloseAd(true);
         string saved = Path.Combine(s.DataPath, "horn", "bus01", "Horn-000.wav");
         s.RunUntil(() => File.Exists(saved));
-        Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(saved));
+        Assert.Equal(wav, File.ReadAllBytes(saved));
         Assert.Equal("Horn-000.wav", s.Game.player.settings.customHorn.GetBusHornModelAt("bus01", 0).fileName);
         Assert.Equal(100000, s.Account.Balance("RP"));
         Assert.False(s.Horn.applyButton.gameObject.activeSelf);

@@ -125,8 +125,11 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A silent clip named after the URL: the stand-in decodes no audio.</summary>
-        public AudioClip GetAudioClip() => AudioClip.Placeholder(Path.GetFileNameWithoutExtension(url.Split('?')[0]));
+        /// <summary>A silent clip named after the URL when the body reads as audio (a WAV, OGG or MP3 header), else null: the stand-in decodes no audio.</summary>
+        public AudioClip GetAudioClip() => IsAudio(bytes) ? AudioClip.Placeholder(Path.GetFileNameWithoutExtension(url.Split('?')[0])) : null;
+        static bool IsAudio(byte[] b) => b.Length >= 12 && Encoding.ASCII.GetString(b, 0, 4) == "RIFF" && Encoding.ASCII.GetString(b, 8, 4) == "WAVE"
+            || b.Length >= 4 && Encoding.ASCII.GetString(b, 0, 4) == "OggS"
+            || b.Length >= 3 && (Encoding.ASCII.GetString(b, 0, 3) == "ID3" || b[0] == 0xFF && (b[1] & 0xE0) == 0xE0);
         public AudioClip GetAudioClip(bool threeD) => GetAudioClip();
 
         public void Dispose() { }
