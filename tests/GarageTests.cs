@@ -169,6 +169,7 @@ public class GarageTests
         for (int type = 0; type < 3; type++)
         {
             var container = Child(bus, "container" + type).AddComponent<AccessoryContainer>();
+            container.transform.localPosition = new Vector3(2f * type, 0f, 0f);
             container.ID = "RT" + type + "I0";
             GameObject pinObject = Child(container.gameObject, "pin");
             pinObject.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
@@ -181,6 +182,7 @@ public class GarageTests
             {
                 var colorPin = Child(container.gameObject, "colorPin");
                 colorPin.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+                colorPin.transform.localPosition = Vector3.up;
                 colorPin.AddComponent<SpriteRenderer>();
                 colorPin.AddComponent<BoxCollider>();
                 var cp = colorPin.AddComponent<InteractableColorPin>();
@@ -418,10 +420,20 @@ public class GarageTests
         StandIn.RunFrames(2);
         InteractablePin Pin(string container) => s.LoadBus.CurrentActiveBus.GetComponentsInChildren<InteractablePin>().First(p => p.container.ID == container);
         AccessoryItemView View(string id) => s.Accessory.contentParent.GetComponentsInChildren<AccessoryItemView>(true).First(v => v.ID == id);
+        // The garage camera's pin raycaster, as the main scene holds it; a finger taps where a pin shows.
+        Camera.main.transform.position = new Vector3(0f, 1f, -10f);
+        Camera.main.gameObject.AddComponent<PinObjectRaycaster>().layerMask = ~0;
+        StandIn.RunFrames(1);
+        void Tap(Component pin)
+        {
+            Input.StandInSetTouches(new Touch { position = Camera.main.WorldToScreenPoint(pin.transform.position), phase = TouchPhase.Began });
+            StandIn.RunFrames(1);
+            Input.StandInSetTouches();
+        }
 
-        Pin("RT1I0").OnInteracted();
+        Tap(Pin("RT1I0"));
         Assert.False(View("acc2-RT1I0").gameObject.activeSelf);
-        Pin("RT0I0").OnInteracted();
+        Tap(Pin("RT0I0"));
         Assert.True(View("acc1-RT0I0").gameObject.activeSelf);
         View("acc1-RT0I0").PurchaseToggle.isOn = true;
         AccessoryContainer roof = Pin("RT0I0").container;
@@ -429,7 +441,7 @@ public class GarageTests
         Assert.Equal("Rp. 10.000", Get<Text[]>(s.Cart, "costText")[0].text);
 
         InteractableColorPin colorPin = roof.GetComponentInChildren<InteractableColorPin>();
-        colorPin.OnInteracted();
+        Tap(colorPin);
         s.ColorWindow.colorPicker.PickByUser(Color.red);
         s.ColorWindow.submitButton.onClick.Invoke();
 
@@ -445,8 +457,8 @@ public class GarageTests
         Assert.Equal(Color.red, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);
         Assert.True(s.Cart.IsEmpty());
 
-        Pin("RT0I0").OnInteracted();
-        colorPin.OnInteracted();
+        Tap(Pin("RT0I0"));
+        Tap(colorPin);
         s.ColorWindow.colorPicker.PickByUser(Color.blue);
         s.ColorWindow.submitButton.onClick.Invoke();
         Assert.Equal(Color.blue, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);

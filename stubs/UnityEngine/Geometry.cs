@@ -124,7 +124,7 @@ namespace UnityEngine
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
     }
 
-    /// <summary>What a raycast hit; the stand-in's raycasts hit nothing, so these stay empty unless a test fills one.</summary>
+    /// <summary>What a raycast hit: the collider whose bounds the ray entered, where and how far along the ray.</summary>
     public struct RaycastHit
     {
         public Vector3 point { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics (Rigidbody, colliders, Physics queries): values held, no simulation; queries find nothing.
+// Stand-in for Unity's physics (Rigidbody, colliders, Physics queries): values held, no simulation; a Raycast with a hit tests colliders' bounds, other queries find nothing.
 using System;
 using System.Collections.Generic;
 
@@ -57,9 +57,41 @@ namespace UnityEngine
     {
         static readonly HashSet<int> ignored = new HashSet<int>();
 
-        // Nothing is simulated, so every query finds nothing.
+        // Nothing is simulated: the queries find nothing, but for the Raycast below that reports its hit.
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) => false;
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
+
+        /// <summary>The nearest enabled collider of an active object in the mask whose bounds the ray enters within maxDistance.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1)
+        {
+            hitInfo = default(RaycastHit);
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                float enter;
+                if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Enters(ray, c.bounds, out enter) && enter <= maxDistance && (hitInfo.collider == null || enter < hitInfo.distance))
+                    hitInfo = new RaycastHit { collider = c, distance = enter, point = ray.GetPoint(enter) };
+            }
+            return hitInfo.collider != null;
+        }
+
+        /// <summary>Slab test: the distance along the ray at which it enters the box (0 from inside it).</summary>
+        static bool Enters(Ray ray, Bounds box, out float enter)
+        {
+            float near = 0f, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = ray.origin[i], d = ray.direction[i], min = box.min[i], max = box.max[i];
+                if (d == 0f)
+                {
+                    if (o < min || o > max) { enter = 0f; return false; }
+                    continue;
+                }
+                float t1 = (min - o) / d, t2 = (max - o) / d;
+                near = Math.Max(near, Math.Min(t1, t2));
+                far = Math.Min(far, Math.Max(t1, t2));
+            }
+            enter = near;
+            return near <= far;
+        }
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { hitInfo = default(RaycastHit); return false; }
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) => new RaycastHit[0];
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
