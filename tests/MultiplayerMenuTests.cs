@@ -258,6 +258,8 @@ public class MultiplayerMenuTests
     /// After a dropped connection the player comes back: the lobby opens the rejoin menu, which
     /// rejoins the saved room and asks the master; the master's answer (not in its history) is
     /// shown once and stands (no more asks, no time-out leave); OK leaves the room for the lobby.
+    /// Back after the seat expired, the failed rejoin returns to the master server and joins the
+    /// room afresh.
     /// </summary>
     [Fact]
     public void RejoinAsksTheMasterOnceAndFollowsItsAnswer()
@@ -298,6 +300,19 @@ public class MultiplayerMenuTests
         StandIn.RunSeconds(2.5f);
         Assert.False(rejoin.gameObject.activeSelf);
         Assert.True(lobby.GetComponentInChildren<MultiplayerRoomListMenu>(true).gameObject.activeSelf);
+
+        // Dropped again, back after the room's 60 s seat expired: the rejoin fails, and from the master server the menu joins afresh.
+        lobby.JoinRoom("Konvoi", false);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        int seat = PhotonNetwork.player.ID;
+        PhotonStandIn.DropConnection(DisconnectCause.DisconnectByServerTimeout);
+        StandIn.RunSeconds(61f);
+        auth.ConnectPhotonServerRegion(CloudRegionCode.asia);
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 300));
+        StandIn.RunFrames(2);
+        Assert.Equal("Konvoi", PhotonNetwork.room.Name);
+        Assert.NotEqual(seat, PhotonNetwork.player.ID);
+        Assert.Equal(2, Asks());
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -589,6 +589,11 @@ internal static class PhotonServer
             {
                 State = ClientState.Master;
                 Send("OnPhotonJoinRoomFailed", new object[] { failure });
+                // The checks of the user's seat fail on the game server: the client goes back to the master server.
+                if (room != null && (rejoin || same != null))
+                {
+                    Later(() => Send("OnConnectedToMaster"));
+                }
                 return;
             }
             if (rejoin)
