@@ -385,20 +385,30 @@ public class MultiplayerMenuTests
     }
 
     /// <summary>
-    /// A guest in another player's room: when the owner prepares the game, the lobby's overlay
-    /// counts down from 5 and then the Gameplay scene loads; short of the convoy fee, the guest is
-    /// told so and nothing is charged.
+    /// A guest in another player's room: each row shows its player's bus preview; when the owner
+    /// prepares the game, the lobby's overlay counts down from 5 and then the Gameplay scene loads;
+    /// short of the convoy fee, the guest is told so and nothing is charged.
     /// </summary>
     [Fact]
     public void GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads()
     {
         MultiplayerLobby lobby = EnterLobbyOnTheMap(nameof(GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads));
+        GameController game = GameController.Instance;
+        RegisterRemoteBus("bus02");
+        foreach (string bus in new[] { "bus02", game.player.selectedBusID }) Resources.Register("PreviewBus/" + bus, new GameObject(bus));
         RemoteRoom("Konvoi", MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY, null, new TypedLobby { Name = "MainLobby", Type = LobbyType.SqlLobby }, "jakarta", "bandung");
         lobby.JoinRoom("Konvoi", false);
         Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        // The owner's client: connected without a custom livery, its bus spawned.
+        PhotonPlayer owner = PhotonNetwork.masterClient;
+        int ownerView = owner.ID * 1000 + 1;
+        owner.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "b_lvry", false } });
+        PhotonStandIn.SendRpc(owner, 2, "SpawnOnNetwork", "bus02", Vector3.zero, Quaternion.identity, ownerView, "{}", owner);
         StandIn.RunFrames(2);
         MultiplayerRoomMenu roomMenu = lobby.GetComponentInChildren<MultiplayerRoomMenu>(true);
         Assert.Equal("Jakarta>Cikampek>Bandung", Get<TMPro.TextMeshProUGUI>(roomMenu, "roomInfo").text);
+        Assert.Equal(2, roomMenu.currentPlayerLobbyItemDict.Count);
+        Assert.True(StandIn.RunUntil(() => roomMenu.currentPlayerLobbyItemDict.Values.All(row => Get<RawImage>(row, "playerImage").texture is RenderTexture), 300));
         var popups = ListenPopups();
         PlayFabServer.CurrentPlayer.SetCurrency("RP", 5000);
 
@@ -541,7 +551,9 @@ public class MultiplayerMenuTests
         ChatSpawner chat = Add<ChatSpawner>("ChatSpawner");
         chat.chatSystem = ChatSpawner.ChatSystem.RPCChat;
         Set(room, "chatSpawner", chat);
-        Set(room, "playerPreviewer", Add<BOPlayerPreviewer>("Previewer"));
+        BOPlayerPreviewer previewer = Add<BOPlayerPreviewer>("Previewer");
+        previewer.roomMenu = room;
+        Set(room, "playerPreviewer", previewer);
         PlayerLobbyItem row = Add<PlayerLobbyItem>("PlayerLobbyItem");
         Resources.Register("GUI/PlayerLobbyItem", row.gameObject);
         row.gameObject.SetActive(true);

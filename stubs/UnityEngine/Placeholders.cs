@@ -14,7 +14,7 @@ namespace UnityEngine
             Resources.PlaceholderFactory = Make;
         }
 
-        /// <summary>A blank object of the asked art type; for an untyped load, a texture under Textures/ (or an "image" name) and a clip under Sounds/.</summary>
+        /// <summary>A blank object of the asked art type; for an untyped load, a texture under Textures/ (or an "image" name; the render texture Textures/CamTex) and a clip under Sounds/.</summary>
         static Object Make(Type type, string path)
         {
             string name = Path.GetFileName(path);
@@ -22,7 +22,8 @@ namespace UnityEngine
             if (type == typeof(Object))
             {
                 string lower = name.ToLowerInvariant();
-                if (folder == "Textures" || lower.Contains("image")) type = typeof(Texture2D);
+                if (path == "Textures/CamTex") type = typeof(RenderTexture);
+                else if (folder == "Textures" || lower.Contains("image")) type = typeof(Texture2D);
                 else if (folder == "Sounds") type = typeof(AudioClip);
                 else return null;
             }
