@@ -387,12 +387,14 @@ public class MultiplayerMenuTests
     /// <summary>
     /// A guest in another player's room: each row shows its player's bus preview; when the owner
     /// prepares the game, the lobby's overlay counts down from 5 and then the Gameplay scene loads;
-    /// short of the convoy fee, the guest is told so and nothing is charged.
+    /// short of the convoy fee, the guest is told so and nothing is charged. In the trip the owner's
+    /// bus appears and follows the owner's moves, the owner's clock and rain reach the guest, and
+    /// the convoy runs out of time.
     /// </summary>
     [Fact]
-    public void GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads()
+    public void GuestCountsDownThenDrivesWithTheOwnersBusClockAndRainUntilTheConvoyEnds()
     {
-        MultiplayerLobby lobby = EnterLobbyOnTheMap(nameof(GuestCountsDownWhenTheOwnerPreparesTheGameThenGameplayLoads));
+        MultiplayerLobby lobby = EnterLobbyOnTheMap(nameof(GuestCountsDownThenDrivesWithTheOwnersBusClockAndRainUntilTheConvoyEnds));
         GameController game = GameController.Instance;
         RegisterRemoteBus("bus02");
         foreach (string bus in new[] { "bus02", game.player.selectedBusID }) Resources.Register("PreviewBus/" + bus, new GameObject(bus));
@@ -413,6 +415,7 @@ public class MultiplayerMenuTests
         PlayFabServer.CurrentPlayer.SetCurrency("RP", 5000);
 
         RouteTests.RegisterGameplayPrefabs(GameController.Instance);
+        RegisterMultiplayerGameplay(game);
         SceneManager.sceneLoaded += RouteTests.BuildScene;
         try
         {
@@ -433,6 +436,28 @@ public class MultiplayerMenuTests
             SceneManager.sceneLoaded -= RouteTests.BuildScene;
         }
         Assert.Equal(5000, PlayFabServer.CurrentPlayer.Balance("RP"));
+
+        new GameObject("MultiplayerGameHandler").AddComponent<BusSimulator.Multiplayer.MultiplayerGameHandler>();
+        game.database.gameConfig.multiplayer.convoy.maxDuration = 0;
+        NetworkCar ownerCar = BOGameObjectHandler.Instance.GetNetworkCar(owner.UserId);
+        foreach (Vector3 at in new[] { new Vector3(10, 0, 20), new Vector3(10, 0, 40) })
+        {
+            PhotonStandIn.Serialize(owner, ownerView, 0f, 0f, 0f, 0f, at, Quaternion.identity, Vector3.zero, 0, 0, 0, 0, 1, 0, true, 1, 0, 0);
+            StandIn.RunFrames(3);
+            Assert.True(Vector3.Distance(at, ownerCar.carObject.transform.position) < 0.1f, ownerCar.carObject.transform.position.ToString());
+        }
+        Assert.Same(GameState.ON_GOING, game.GameState);
+        Assert.True(StandIn.RunUntil(() => popups.Contains(game.GetLanguage("multiplayer_popup_timesup_title")), 60));
+
+        for (int i = 0; i < 2; i++)   // the owner's time of day (view 5) at its send rate: day delta, rain timers and state, lightning, cycle
+        {
+            PhotonStandIn.Serialize(owner, 5, 0.25f, 100f, 50f, 30f, BUSSIDRain.State.RainMedium, 7f, 1440f, 24, 1f, 360f);
+            StandIn.RunFrames(3);
+        }
+        DayNightController tod = game.todController;
+        Assert.Equal(0.25f, tod.fullDayDelta, 3);
+        Assert.Equal(360f, tod.currentCycleTime, 0);
+        Assert.Equal((100f, BUSSIDRain.State.RainMedium), (tod.rainManager.GetComponent<RainGenerator>().timeToRain, tod.rainManager.state));
         AssertNoRoomFaults();
     }
 
@@ -443,6 +468,31 @@ public class MultiplayerMenuTests
     {
         var faults = Debug.Exceptions.Where(e => new[] { "Multiplayer", "BOPlayerQueuer", "RouteScene", "TitleScreen" }.Any(k => (e.StackTrace ?? "").Contains(k))).ToList();
         Assert.True(faults.Count == 0, string.Join("\n", faults));
+    }
+
+    /// <summary>
+    /// What a multiplayer trip adds to the gameplay prefabs (RouteTests): the shared time-of-day
+    /// object (view 5), the day/night settings' gradients and the scene's skybox it reads, and on
+    /// the player's own bus the wheels and accessories its network car links.
+    /// </summary>
+    static void RegisterMultiplayerGameplay(GameController game)
+    {
+        GameObject tod = new GameObject("TimeOfDayController_Multiplayer");
+        tod.SetActive(false);
+        tod.AddComponent<PhotonView>();
+        tod.AddComponent<BODayNightController>();
+        Resources.Register("MultiplayerModules/TimeOfDayController_Multiplayer", tod);
+        tod.SetActive(true);
+        DayNightSettings settings = game.todControllerPrefab.GetComponent<DayNightController>().settings;
+        settings.citySettings = settings.countySettings = new DayNightSettings.GradientSettings();
+        RenderSettings.skybox = new Material((Shader)null);
+
+        GameObject bus = Resources.Load<GameObject>("Bus/" + game.player.selectedBusID);
+        bus.SetActive(false);
+        bus.AddComponent<WheelRegistration>();
+        Set(Child<VehicleAccessoryController>(bus, "Accessories"), "busID", game.player.selectedBusID);
+        WireAll(bus);
+        bus.SetActive(true);
     }
 
     /// <summary>Signs in on the route map (RouteTests) with its multiplayer lobby, in multiplayer mode, and reaches the room list.</summary>

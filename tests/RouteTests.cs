@@ -420,7 +420,7 @@ public class RouteTests
             if (track.GateId != "S-01") gates.Add(Portal(area, track.GateId, new Vector3(0, 0, -200), false));
             gates.Add(Portal(area, "exit", new Vector3(0, 0, 200), false));
             data.gates = gates.ToArray();
-            data.multiplayerSpawnPos = new Transform[0];
+            data.multiplayerSpawnPos = new[] { Child(area, "MultiplayerSpawn").transform };
 
             SignPostController sign = Child<SignPostController>(area, "SignPost");
             SignPostSlotsHolder board = Child<SignPostSlotsHolder>(sign.gameObject, "Board");

@@ -131,9 +131,9 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(d.handle);
             foreach (var go in scene.GetRootGameObjects()) go.DestroyNow();
             d.loaded = false;
+            Raise(sceneUnloaded, scene);   // as in Unity, the scene still has its name here
             scenes.Remove(d);
             if (activeHandle == d.handle && scenes.Count > 0) activeHandle = scenes[0].handle;
-            Raise(sceneUnloaded, scene);
         }
         static void Raise(Delegate handlers, params object[] args)
         {
