@@ -169,6 +169,7 @@ public class GarageTests
         for (int type = 0; type < 3; type++)
         {
             var container = Child(bus, "container" + type).AddComponent<AccessoryContainer>();
+            container.transform.localPosition = new Vector3(2f * type, 0f, 0f);
             container.ID = "RT" + type + "I0";
             GameObject pinObject = Child(container.gameObject, "pin");
             pinObject.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
@@ -181,6 +182,7 @@ public class GarageTests
             {
                 var colorPin = Child(container.gameObject, "colorPin");
                 colorPin.transform.localRotation = Quaternion.Euler(0f, 180f, 0f);
+                colorPin.transform.localPosition = Vector3.up;
                 colorPin.AddComponent<SpriteRenderer>();
                 colorPin.AddComponent<BoxCollider>();
                 var cp = colorPin.AddComponent<InteractableColorPin>();
@@ -317,8 +319,8 @@ public class GarageTests
     }
 
     /// <summary>
-    /// A picked sound plays from its slot; a rewarded ad pays for it (no money taken) and saves
-    /// horn/bus01/Horn-000.wav; reset deletes it.
+    /// A picked file that is no sound is refused; a picked sound plays from its slot; a
+    /// rewarded ad pays for it (no money taken) and saves horn/bus01/Horn-000.wav; reset deletes it.
     /// </summary>
     [Fact]
     public void CustomHornIsPaidByAdSavedAndReset()
@@ -326,12 +328,20 @@ public class GarageTests
         Scene s = Start(nameof(CustomHornIsPaidByAdSavedAndReset));
         OpenGarage(s);
         s.Tabs.tabs[1].button.onClick.Invoke();
-        string picked = Path.Combine(s.DataPath, "horn.wav");
-        File.WriteAllBytes(picked, new byte[] { 1, 2, 3, 4 });
-        AGFilePicker.StandInHandFile(picked);
-        s.Horn.customHornMenu[0].pickButton.onClick.Invoke();
-        StandIn.RunFrames(2);
-        s.Press("popup_devicegallery");
+        string notes = Path.Combine(s.DataPath, "notes.txt"), picked = Path.Combine(s.DataPath, "horn.wav");
+        File.WriteAllText(notes, "no sound");
+        byte[] wav = System.Text.Encoding.ASCII.GetBytes("RIFF\u0004\0\0\0WAVE");
+        File.WriteAllBytes(picked, wav);
+        void Pick(string file)
+        {
+            AGFilePicker.StandInHandFile(file);
+            s.Horn.customHornMenu[0].pickButton.onClick.Invoke();
+            StandIn.RunFrames(2);
+            s.Press("popup_devicegallery");
+        }
+        Pick(notes);
+        Assert.False(StandIn.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("notes.txt"), 300));
+        Pick(picked);
         s.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("horn.wav"));
         Assert.True(s.Horn.applyButton.gameObject.activeSelf);
 
@@ -347,7 +357,7 @@ public class GarageTests
         Tapdaq.AdManager.StandInCloseAd(true);
         string saved = Path.Combine(s.DataPath, "horn", "bus01", "Horn-000.wav");
         s.RunUntil(() => File.Exists(saved));
-        Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(saved));
+        Assert.Equal(wav, File.ReadAllBytes(saved));
         Assert.Equal("Horn-000.wav", s.Game.player.settings.customHorn.GetBusHornModelAt("bus01", 0).fileName);
         Assert.Equal(100000, s.Account.Balance("RP"));
         Assert.False(s.Horn.applyButton.gameObject.activeSelf);
@@ -410,10 +420,20 @@ public class GarageTests
         StandIn.RunFrames(2);
         InteractablePin Pin(string container) => s.LoadBus.CurrentActiveBus.GetComponentsInChildren<InteractablePin>().First(p => p.container.ID == container);
         AccessoryItemView View(string id) => s.Accessory.contentParent.GetComponentsInChildren<AccessoryItemView>(true).First(v => v.ID == id);
+        // The garage camera's pin raycaster, as the main scene holds it; a finger taps where a pin shows.
+        Camera.main.transform.position = new Vector3(0f, 1f, -10f);
+        Camera.main.gameObject.AddComponent<PinObjectRaycaster>().layerMask = ~0;
+        StandIn.RunFrames(1);
+        void Tap(Component pin)
+        {
+            Input.StandInSetTouches(new Touch { position = Camera.main.WorldToScreenPoint(pin.transform.position), phase = TouchPhase.Began });
+            StandIn.RunFrames(1);
+            Input.StandInSetTouches();
+        }
 
-        Pin("RT1I0").OnInteracted();
+        Tap(Pin("RT1I0"));
         Assert.False(View("acc2-RT1I0").gameObject.activeSelf);
-        Pin("RT0I0").OnInteracted();
+        Tap(Pin("RT0I0"));
         Assert.True(View("acc1-RT0I0").gameObject.activeSelf);
         View("acc1-RT0I0").PurchaseToggle.isOn = true;
         AccessoryContainer roof = Pin("RT0I0").container;
@@ -421,7 +441,7 @@ public class GarageTests
         Assert.Equal("Rp. 10.000", Get<Text[]>(s.Cart, "costText")[0].text);
 
         InteractableColorPin colorPin = roof.GetComponentInChildren<InteractableColorPin>();
-        colorPin.OnInteracted();
+        Tap(colorPin);
         s.ColorWindow.colorPicker.PickByUser(Color.red);
         s.ColorWindow.submitButton.onClick.Invoke();
 
@@ -437,8 +457,8 @@ public class GarageTests
         Assert.Equal(Color.red, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);
         Assert.True(s.Cart.IsEmpty());
 
-        Pin("RT0I0").OnInteracted();
-        colorPin.OnInteracted();
+        Tap(Pin("RT0I0"));
+        Tap(colorPin);
         s.ColorWindow.colorPicker.PickByUser(Color.blue);
         s.ColorWindow.submitButton.onClick.Invoke();
         Assert.Equal(Color.blue, owned.GetBusAccessoryColor("bus01").GetCustomColor("acc1-RT0I0").color);
