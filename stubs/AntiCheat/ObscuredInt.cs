@@ -7,7 +7,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     [Serializable]
     public struct ObscuredInt
     {
-        static int cryptoKey = 444444;
+        static int cryptoKey = 618203;
 
         [SerializeField] int currentCryptoKey;
         [SerializeField] int hiddenValue;

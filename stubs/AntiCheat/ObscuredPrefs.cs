@@ -7,7 +7,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 {
     public static class ObscuredPrefs
     {
-        const string cryptoKey = "e806f6";
+        const string cryptoKey = "Rb3tW9";
 
         static string Encode(string text)
         {
@@ -26,9 +26,10 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             return bytes;
         }
 
+        /// <summary>An entry under the key, stored obscured or as a plain PlayerPrefs entry.</summary>
         public static bool HasKey(string key)
         {
-            return PlayerPrefs.HasKey(Encode(key));
+            return PlayerPrefs.HasKey(Encode(key)) || PlayerPrefs.HasKey(key);
         }
 
         public static void DeleteKey(string key)
@@ -43,7 +44,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static string GetString(string key, string defaultValue = "")
         {
-            return HasKey(key) ? Decode(PlayerPrefs.GetString(Encode(key))) : defaultValue;
+            return PlayerPrefs.HasKey(Encode(key)) ? Decode(PlayerPrefs.GetString(Encode(key))) : defaultValue;
         }
 
         public static void SetFloat(string key, float value)

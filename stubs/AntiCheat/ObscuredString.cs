@@ -6,7 +6,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
     [Serializable]
     public sealed class ObscuredString
     {
-        const string cryptoKey = "4441";
+        const string cryptoKey = "k7Qz";
 
         readonly char[] hiddenValue;
 

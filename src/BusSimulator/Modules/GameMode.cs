@@ -120,7 +120,7 @@ namespace BusSimulator.Modules
                 _lastState = JsonUtility.FromJson<JsonDatabase.GameplayState>(ObscuredPrefs.GetString(_stateKey));
             }
 
-            if (PlayerPrefs.HasKey(_rainKey))
+            if (ObscuredPrefs.HasKey(_rainKey))
             {
                 _lastRainData = JsonUtility.FromJson<JsonDatabase.RainData>(PlayerPrefs.GetString(_rainKey));
             }
