@@ -20,22 +20,8 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         int Value => hiddenValue ^ currentCryptoKey;
 
-        /// <summary>Re-hides the value under a new random key; the value stays.</summary>
-        public void RandomizeCryptoKey()
-        {
-            this = new ObscuredInt(Value, UnityEngine.Random.Range(100000, 999999));
-        }
-
-        /// <summary>Re-hides the value under the type's current key; the value stays.</summary>
-        public void ApplyNewCryptoKey()
-        {
-            this = new ObscuredInt(Value, cryptoKey);
-        }
-
         public static implicit operator ObscuredInt(int value) => new ObscuredInt(value, cryptoKey);
         public static implicit operator int(ObscuredInt value) => value.Value;
-        public static ObscuredInt operator ++(ObscuredInt value) => value.Value + 1;
-        public static ObscuredInt operator --(ObscuredInt value) => value.Value - 1;
 
         public override string ToString() => Value.ToString();
         public string ToString(string format) => Value.ToString(format);

@@ -12,13 +12,8 @@ namespace ControlFreak2
 
         /// <summary>The rig that was enabled first and is still enabled.</summary>
         public static InputRig activeRig { get; set; }
-
-        public static bool GetKey(KeyCode key) { return Input.GetKey(key); }
         public static bool GetKeyDown(KeyCode key) { return Input.GetKeyDown(key); }
         public static bool GetKeyUp(KeyCode key) { return Input.GetKeyUp(key); }
-        public static bool GetButton(string name) { return Input.GetButton(name); }
-        public static bool GetButtonDown(string name) { return Input.GetButtonDown(name); }
-        public static bool GetButtonUp(string name) { return Input.GetButtonUp(name); }
 
         /// <summary>The axis value, times the scale the active rig holds for that axis.</summary>
         public static float GetAxis(string name)

@@ -15,7 +15,6 @@ namespace ControlFreak2.Internal
         public class SpriteConfig
         {
             public bool enabled = true;
-            public Sprite sprite;
             public Color color = Color.white;
             public float scale = 1;
         }

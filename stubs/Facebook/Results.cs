@@ -5,14 +5,11 @@ namespace Facebook.Unity
 {
     public interface IResult
     {
-        string Error { get; }
-        bool Cancelled { get; }
         IDictionary<string, object> ResultDictionary { get; }
     }
 
     public interface ILoginResult : IResult
     {
-        AccessToken AccessToken { get; }
     }
 
     public interface IGraphResult : IResult
@@ -21,7 +18,6 @@ namespace Facebook.Unity
 
     class FBLoginResult : ILoginResult
     {
-        public string Error { get; set; }
         public bool Cancelled { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
         public AccessToken AccessToken { get; set; }
@@ -30,7 +26,6 @@ namespace Facebook.Unity
     class FBGraphResult : IGraphResult
     {
         public string Error { get; set; }
-        public bool Cancelled { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
     }
 

@@ -21,7 +21,6 @@ public class FileBrowser_UI : MonoBehaviour
     [Serializable]
     public class Filter
     {
-        public string name;
         public string[] extensions;
     }
 
@@ -82,12 +81,5 @@ public class FileBrowser_UI : MonoBehaviour
         var files = Directory.GetFiles(CurrentPath).Where(f => extensions.Count == 0 || extensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
             .Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal);
         Entries = folders.Concat(files).ToArray();
-    }
-
-    /// <summary>Stand-in only: the player picks a file (absolute, or an entry of the current folder); the window closes.</summary>
-    public void PickFile(string path)
-    {
-        _sResult = Path.Combine(CurrentPath ?? string.Empty, path);
-        _bIsOpen = false;
     }
 }

@@ -4,10 +4,5 @@ namespace GreedyGame.Commons
     public interface IAgentListener
     {
         void onAvailable(string campaignId);
-        void onUnavailable();
-        void onFound();
-        void onProceed();
-        void onProgress(int progress);
-        void onError(string message);
     }
 }

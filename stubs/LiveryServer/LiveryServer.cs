@@ -62,8 +62,6 @@ namespace LiveryStandIn
             UnityEngine.StandIn.OnReset += Clear;
         }
 
-        public static bool IsRunning { get { return listener != null; } }
-
         /// <summary>Starts listening on http://127.0.0.1:port/ (restarting if it already runs).</summary>
         public static void Start(int port = 8090)
         {

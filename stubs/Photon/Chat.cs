@@ -34,10 +34,7 @@ namespace ExitGames.Client.Photon.Chat
         void OnConnected();
         void OnChatStateChange(ChatState state);
         void OnGetMessages(string channelName, string[] senders, object[] messages);
-        void OnPrivateMessage(string sender, object message, string channelName);
         void OnSubscribed(string[] channels, bool[] results);
-        void OnUnsubscribed(string[] channels);
-        void OnStatusUpdate(string user, int status, bool gotMessage, object message);
     }
 
     /// <summary>A channel the client is subscribed to, with the messages it got there.</summary>

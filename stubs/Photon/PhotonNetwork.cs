@@ -43,7 +43,6 @@ public static class PhotonNetwork
     public static bool isMasterClient => inRoom && player.IsMasterClient;
     public static PhotonPlayer masterClient => room == null ? null : PhotonServer.FindPlayer(room.MasterClientId);
     public static PhotonPlayer[] playerList => room == null ? new[] { player } : room.Players.ToArray();
-    public static int countOfRooms => PhotonServer.Rooms().Count;
     public static int countOfPlayers => PhotonServer.Rooms().Sum(r => r.Active.Count(p => !p.IsLocal)) + (connected ? 1 : 0);
 
     public static bool ConnectToRegion(CloudRegionCode region, string gameVersion)

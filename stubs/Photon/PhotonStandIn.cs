@@ -54,15 +54,6 @@ public static class PhotonStandIn
         return PhotonServer.AddRemotePlayer(PhotonServer.FindRoom(roomName), nickName, userId, properties);
     }
 
-    /// <summary>Another player leaves its room, or stays inactive there (when the room has a PlayerTtl).</summary>
-    public static void RemoveRemotePlayer(PhotonPlayer player, bool becomeInactive = false)
-    {
-        if (player.Room != null && !player.IsLocal)
-        {
-            PhotonServer.RemoveActor(player.Room, player, becomeInactive);
-        }
-    }
-
     /// <summary>Another player in the local player's room calls an RPC on a view here.</summary>
     public static void SendRpc(PhotonPlayer sender, int viewID, string methodName, params object[] args)
     {

@@ -22,13 +22,11 @@ namespace ExitGames.Client.Photon
 /// <summary>Error codes of the Photon server's operation responses.</summary>
 public class ErrorCode
 {
-    public const int InvalidOperation = -2;
     public const int GameIdAlreadyExists = 32766;
     public const int GameFull = 32765;
     public const int GameClosed = 32764;
     public const int NoRandomMatchFound = 32760;
     public const int GameDoesNotExist = 32758;
-    public const int CustomAuthenticationFailed = 32755;
     public const int AuthenticationTicketExpired = 32753;
     public const int JoinFailedFoundInactiveJoiner = 32749;
     public const int JoinFailedWithRejoinerNotFound = 32748;

@@ -62,7 +62,6 @@ public class RoomInfo
     public byte MaxPlayers { get; protected internal set; }
     public Hashtable CustomProperties { get; protected internal set; } = new Hashtable();
     public bool IsOpen => isOpen;
-    public bool IsVisible => isVisible;
     public virtual int PlayerCount => playerCount;
 
     public override string ToString()
@@ -78,7 +77,6 @@ public class Room : RoomInfo
     internal string ServerKey;
     internal int PlayerTtl;
     internal int EmptyRoomTtl;
-    internal bool PublishUserId;
     internal string[] PropertiesListedInLobby = new string[0];
     internal int MasterClientId;
     internal int LastActorNumber;
@@ -93,7 +91,7 @@ public class Room : RoomInfo
         set { isOpen = value; PhotonServer.RoomChanged(this); }
     }
 
-    public new bool IsVisible
+    public bool IsVisible
     {
         get { return isVisible; }
         set { isVisible = value; PhotonServer.RoomChanged(this); }

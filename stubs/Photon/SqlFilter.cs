@@ -5,10 +5,10 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-/// <summary>Comparisons (=, ==, !=, &lt;&gt;, &lt;, &gt;, &lt;=, &gt;=, LIKE), AND, OR, NOT and parentheses over numbers, 'strings' and the properties C0…C9.</summary>
+/// <summary>Conditions on the properties C0…C9 (= or == a number or 'string', LIKE a 'pattern') joined by AND, as the game's filters are written.</summary>
 internal class SqlFilter
 {
-    static readonly Regex TokenPattern = new Regex(@"\s*(?:(?<s>'(?:[^']|'')*')|(?<n>-?\d+(?:\.\d+)?)|(?<w>[A-Za-z_][A-Za-z0-9_]*)|(?<o>==|!=|<>|<=|>=|=|<|>|\(|\)))");
+    static readonly Regex TokenPattern = new Regex(@"\s*(?:(?<s>'(?:[^']|'')*')|(?<n>-?\d+(?:\.\d+)?)|(?<w>[A-Za-z_][A-Za-z0-9_]*)|(?<o>==|=))");
 
     readonly List<string> tokens = new List<string>();
     readonly Hashtable properties;
@@ -42,7 +42,11 @@ internal class SqlFilter
             return true;
         }
         var filter = new SqlFilter(sql, properties);
-        bool result = Truth(filter.Or());
+        bool result = filter.Condition();
+        while (filter.Accept("AND"))
+        {
+            result &= filter.Condition();
+        }
         if (filter.position != filter.tokens.Count)
         {
             throw new FormatException("Unexpected '" + filter.tokens[filter.position] + "' in SQL filter.");
@@ -76,12 +80,6 @@ internal class SqlFilter
         return false;
     }
 
-    static bool Truth(object value)
-    {
-        double number;
-        return value is bool ? (bool)value : Number(value, out number) && number != 0;
-    }
-
     string Peek => position < tokens.Count ? tokens[position] : null;
 
     bool Accept(string word)
@@ -94,118 +92,39 @@ internal class SqlFilter
         return false;
     }
 
-    object Or()
+    bool Condition()
     {
-        object left = And();
-        while (Accept("OR"))
-        {
-            object right = And();
-            left = Truth(left) || Truth(right);
-        }
-        return left;
-    }
-
-    object And()
-    {
-        object left = Not();
-        while (Accept("AND"))
-        {
-            object right = Not();
-            left = Truth(left) && Truth(right);
-        }
-        return left;
-    }
-
-    object Not()
-    {
-        return Accept("NOT") ? (object)!Truth(Not()) : Comparison();
-    }
-
-    object Comparison()
-    {
-        object left = Operand();
-        bool negate = Accept("NOT");
+        object left = properties[Next()];
         if (Accept("LIKE"))
         {
             string text = left as string;
             string pattern = Operand() as string;
-            bool like = text != null && pattern != null && Regex.IsMatch(text, "^" + Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-            return negate ? !like : like;
+            return text != null && pattern != null && Regex.IsMatch(text, "^" + Regex.Escape(pattern).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
-        if (negate)
+        if (!Accept("=") && !Accept("=="))
         {
-            throw new FormatException("NOT must be followed by LIKE here.");
+            throw new FormatException("Expected LIKE, = or == in SQL filter.");
         }
-        string op = Peek;
-        if (op != "=" && op != "==" && op != "!=" && op != "<>" && op != "<" && op != ">" && op != "<=" && op != ">=")
-        {
-            return left;
-        }
-        position++;
         object right = Operand();
-        if (left == null || right == null)
+        return left != null && right != null && SameValue(left, right);
+    }
+
+    string Next()
+    {
+        if (Peek == null)
         {
-            return false;
+            throw new FormatException("SQL filter ends too early.");
         }
-        int order;
-        double x, y;
-        if (Number(left, out x) && Number(right, out y))
-        {
-            order = x.CompareTo(y);
-        }
-        else if (left is string && right is string)
-        {
-            order = string.CompareOrdinal((string)left, (string)right);
-        }
-        else
-        {
-            return false;
-        }
-        switch (op)
-        {
-            case "<": return order < 0;
-            case ">": return order > 0;
-            case "<=": return order <= 0;
-            case ">=": return order >= 0;
-            case "!=":
-            case "<>": return order != 0;
-            default: return order == 0;
-        }
+        return tokens[position++];
     }
 
     object Operand()
     {
-        string token = Peek;
-        if (token == null)
-        {
-            throw new FormatException("SQL filter ends too early.");
-        }
-        position++;
-        if (token == "(")
-        {
-            object value = Or();
-            if (!Accept(")"))
-            {
-                throw new FormatException("Missing ')' in SQL filter.");
-            }
-            return value;
-        }
+        string token = Next();
         if (token.StartsWith("'"))
         {
             return token.Substring(1, token.Length - 2).Replace("''", "'");
         }
-        if (char.IsDigit(token[0]) || token[0] == '-')
-        {
-            return double.Parse(token, CultureInfo.InvariantCulture);
-        }
-        if (string.Equals(token, "NULL", StringComparison.OrdinalIgnoreCase))
-        {
-            return null;
-        }
-        if (!char.IsLetter(token[0]) && token[0] != '_')
-        {
-            throw new FormatException("Unexpected '" + token + "' in SQL filter.");
-        }
-        return properties[token];
+        return double.Parse(token, CultureInfo.InvariantCulture);
     }
 }

@@ -10,7 +10,6 @@ namespace TMPro
     public abstract class TMP_Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
-        public float fontSize { get; set; } = 36f;
     }
 
     /// <summary>Text in the 3D world.</summary>
@@ -53,8 +52,6 @@ namespace TMPro
     public class TMP_Sprite
     {
         public string name;
-        public int id;
-        public uint unicode;
     }
 
     public class TMP_SpriteAsset : ScriptableObject
@@ -69,6 +66,5 @@ namespace TMPro
 
         /// <summary>The default sprite asset: empty unless a test fills its spriteInfoList.</summary>
         public static TMP_SpriteAsset GetSpriteAsset() => sprites ?? (sprites = ScriptableObject.CreateInstance<TMP_SpriteAsset>());
-        public static TMP_SpriteAsset defaultSpriteAsset => GetSpriteAsset();
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbHEAD = "HEAD", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbPOST = "POST", kHttpVerbHEAD = "HEAD";
 
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         HttpContent content;
@@ -20,21 +20,12 @@ namespace UnityEngine.Networking
         {
             this.downloadHandler = downloadHandler; this.uploadHandler = uploadHandler;
         }
-
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Head(string uri) => new UnityWebRequest(uri, kHttpVerbHEAD);
-        public static UnityWebRequest Delete(string uri) => new UnityWebRequest(uri, kHttpVerbDELETE);
-        public static UnityWebRequest Put(string uri, string bodyData) => Put(uri, Encoding.UTF8.GetBytes(bodyData ?? ""));
-        public static UnityWebRequest Put(string uri, byte[] bodyData) => new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), null) { content = formData.ToContent() };
             r.uploadHandler = new UploadHandlerRaw(r.content.ReadAsByteArrayAsync().Result) { contentType = r.content.Headers.ContentType?.ToString() };
             return r;
-        }
-        public static UnityWebRequest Post(string uri, string postData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(Encoding.UTF8.GetBytes(postData ?? "")) { contentType = "application/x-www-form-urlencoded" });
         }
 
         public string url { get; set; }
@@ -45,16 +36,12 @@ namespace UnityEngine.Networking
 
         public bool isDone => outcome != null;
         public bool isNetworkError => outcome?.networkError != null;
-        public bool isHttpError => outcome != null && outcome.networkError == null && outcome.code >= 400;
         /// <summary>The old name of isNetworkError.</summary>
         public bool isError => isNetworkError;
         public long responseCode => outcome?.code ?? -1;
         public string error => outcome == null ? null : outcome.networkError ?? (outcome.code >= 400 ? "HTTP/1.1 " + outcome.code + " " + outcome.reason : null);
-        public float downloadProgress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
-        public string GetResponseHeader(string name) => outcome != null && outcome.headers.TryGetValue(name, out var v) ? v : null;
 
         /// <summary>Starts the request; the operation is done on the frame after the reply arrived.</summary>
         public UnityWebRequestAsyncOperation SendWebRequest()

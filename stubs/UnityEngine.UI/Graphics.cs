@@ -9,9 +9,6 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => GetComponent<RectTransform>();
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetAllDirty() { }
         /// <summary>Whether a point hits this graphic; the stand-in has no raycaster calling it.</summary>
         public virtual bool Raycast(Vector2 sp, Camera eventCamera) => raycastTarget;
         /// <summary>Where a graphic fills its mesh; nothing calls it in the stand-in (no rendering).</summary>
@@ -20,16 +17,13 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     /// <summary>The vertices a graphic would draw; held only.</summary>
     public class VertexHelper
     {
         readonly System.Collections.Generic.List<Vector3> vertices = new System.Collections.Generic.List<Vector3>();
-        public int currentVertCount => vertices.Count;
         public void Clear() => vertices.Clear();
-        public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => vertices.Add(position);
     }
 
     public class Text : MaskableGraphic
@@ -37,23 +31,16 @@ namespace UnityEngine.UI
         public virtual string text { get; set; } = "";
         public TextAnchor alignment { get; set; }
         public float lineSpacing { get; set; } = 1f;
-        public int fontSize { get; set; } = 14;
     }
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        float fill = 1f;
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Shadow : UIBehaviour
@@ -66,12 +53,7 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
-        public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float flexibleWidth { get; set; } = -1f;
-        public float flexibleHeight { get; set; } = -1f;
     }
 
     [RequireComponent(typeof(Canvas))]
@@ -79,6 +61,5 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
     }
 }

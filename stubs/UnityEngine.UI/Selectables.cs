@@ -25,7 +25,6 @@ namespace UnityEngine.UI
     {
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic { get; set; }
         public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
     }
 
@@ -58,7 +57,6 @@ namespace UnityEngine.UI
 
         /// <summary>A change fires onValueChanged; in a group, turning on turns the others off, and the last one on stays on unless the group allows switching off.</summary>
         public bool isOn { get => on; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool notify)
         {
@@ -82,8 +80,6 @@ namespace UnityEngine.UI
             foreach (var other in toggles.ToArray())
                 if (other != t && other.isOn) other.isOn = false;
         }
-        public bool AnyTogglesOn() => toggles.Any(x => x.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(x => x.isOn);
     }
 
     public class Slider : Selectable
@@ -95,12 +91,9 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get => min; set { min = value; Set(current, true); } }
         public float maxValue { get => max; set { max = value; Set(current, true); } }
-        public bool wholeNumbers { get => whole; set { whole = value; Set(current, true); } }
 
         /// <summary>Clamped to min..max (rounded with wholeNumbers); a change fires onValueChanged.</summary>
         public float value { get => current; set => Set(value, true); }
-        public float normalizedValue { get => Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, current); set => this.value = Mathf.Lerp(min, max, value); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify)
         {
@@ -121,9 +114,7 @@ namespace UnityEngine.UI
         {
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
             public string text { get; set; }
-            public Sprite image { get; set; }
         }
 
         int current;
@@ -156,16 +147,11 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
         string current = "";
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        /// <summary>Fired when the player finishes editing; a test stands for that by invoking it.</summary>
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public int characterLimit { get; set; }
-        public ContentType contentType { get; set; }
 
         /// <summary>Cut to characterLimit; a change fires onValueChanged.</summary>
         public string text
@@ -187,6 +173,5 @@ namespace UnityEngine.UI
     {
         public RectTransform content { get; set; }
         public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
     }
 }

@@ -8,27 +8,17 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         [NonSerialized] readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-        public float speed { get; set; } = 1f;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
     }
 
     public class ParticleSystem : Component
     {
         MinMaxCurve rate = 10f;
-        bool emissionOn = true, triggerOn;
+        bool triggerOn;
         readonly List<Component> triggerColliders = new List<Component>();
-        bool playing = true;
-
-        public bool isPlaying => playing;
-        public void Play() => playing = true;
-        public void Stop() => playing = false;
 
         public EmissionModule emission => new EmissionModule(this);
         public TriggerModule trigger => new TriggerModule(this);
@@ -38,7 +28,6 @@ namespace UnityEngine
         {
             readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
-            public bool enabled { get => ps.emissionOn; set => ps.emissionOn = value; }
             public MinMaxCurve rateOverTime { get => ps.rate; set => ps.rate = value; }
         }
 
@@ -52,7 +41,6 @@ namespace UnityEngine
                 while (ps.triggerColliders.Count <= index) ps.triggerColliders.Add(null);
                 ps.triggerColliders[index] = collider;
             }
-            public Component GetCollider(int index) => index < ps.triggerColliders.Count ? ps.triggerColliders[index] : null;
         }
 
         public struct MinMaxCurve

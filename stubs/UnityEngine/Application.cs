@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { WindowsEditor = 7, Android = 11, IPhonePlayer = 8, LinuxPlayer = 13 }
     public enum SystemLanguage { English = 10, Indonesian = 20, Unknown = 42 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -28,19 +27,12 @@ namespace UnityEngine
             Directory.CreateDirectory(path);
             dataFolder = path;
         }
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-        public static string temporaryCachePath { get { string p = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(p); return p; } }
         public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.example.bus";
-        public static string unityVersion => "2018.4.0f1";
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool isMobilePlatform => true;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>Stand-in only: every URL the code asked to open, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();

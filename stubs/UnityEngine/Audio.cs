@@ -10,7 +10,6 @@ namespace UnityEngine
         internal AudioClip(string name, float length) { this.name = name; this.length = length; }
         public float length { get; }
         public AudioDataLoadState loadState { get; private set; } = AudioDataLoadState.Loaded;
-        public bool LoadAudioData() { loadState = AudioDataLoadState.Loaded; return true; }
         /// <summary>A silent clip standing where art or a download would be.</summary>
         internal static AudioClip Placeholder(string name) => new AudioClip(name, 1f);
     }
@@ -24,7 +23,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float spatialBlend { get; set; }
         public float dopplerLevel { get; set; } = 1f;
 
@@ -33,16 +31,9 @@ namespace UnityEngine
         /// <summary>True from Play until Stop, or until a non-looping clip's length has passed (at its pitch).</summary>
         public bool isPlaying => playing && !paused && isActiveAndEnabled && clip != null
             && (loop || Elapsed * Math.Abs(pitch) < clip.length);
-        public float time
-        {
-            get => playing && clip != null && clip.length > 0f ? (Elapsed * Math.Abs(pitch)) % clip.length : 0f;
-            set => startedAt = (paused ? pausedAt : Time.unscaledTime) - value / Math.Max(Math.Abs(pitch), 1e-5f);
-        }
 
         public void Play() { playing = true; paused = false; startedAt = Time.unscaledTime; }
         public void Stop() { playing = false; paused = false; }
-        public void Pause() { if (playing && !paused) { paused = true; pausedAt = Time.unscaledTime; } }
-        public void UnPause() { if (paused) { paused = false; startedAt += Time.unscaledTime - pausedAt; } }
         /// <summary>Plays a clip over the current one; silent, and does not change isPlaying.</summary>
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
     }
@@ -50,6 +41,5 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1f;
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
     }
 
     public class CanvasGroup : Behaviour
@@ -20,8 +19,5 @@ namespace UnityEngine
 
     public class CanvasRenderer : Component
     {
-        public float GetAlpha() => alpha;
-        public void SetAlpha(float alpha) => this.alpha = alpha;
-        float alpha = 1f;
     }
 }

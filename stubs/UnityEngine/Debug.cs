@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         static readonly bool toStderr = Environment.GetEnvironmentVariable("BUS_LOG") == "1";
         public static Logger logger { get; } = new Logger();
-        public static Logger unityLogger => logger;
         /// <summary>Stand-in only: the exceptions logged since the last Reset (from scripts' messages and coroutines).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -31,16 +30,7 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) { Exceptions.Add(exception); Write(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
     }
 }

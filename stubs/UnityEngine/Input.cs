@@ -11,9 +11,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode
@@ -45,16 +43,10 @@ namespace UnityEngine
 
         /// <summary>Stand-in only: presses (true) or releases (false) a key; GetKeyDown/GetKeyUp see it in the next frame only.</summary>
         public static void StandInSetKey(KeyCode key, bool down) => Set("key:" + key, down);
-        /// <summary>Stand-in only: presses or releases a named button (GetButton*).</summary>
-        public static void StandInSetButton(string buttonName, bool down) => Set("button:" + buttonName, down);
         /// <summary>Stand-in only: a named axis's value (GetAxis/GetAxisRaw).</summary>
         public static void StandInSetAxis(string axisName, float value) => axes[axisName] = Mathf.Clamp(value, -1f, 1f);
         /// <summary>Stand-in only: the fingers on the screen now, with the phases given.</summary>
         public static void StandInSetTouches(params Touch[] touches) => touchState = touches ?? new Touch[0];
-        /// <summary>Stand-in only: where the mouse is, in pixels.</summary>
-        public static void StandInSetMousePosition(Vector3 position) => mousePosition = position;
-        /// <summary>Stand-in only: the device's acceleration.</summary>
-        public static void StandInSetAcceleration(Vector3 value) => acceleration = value;
 
         static void Set(string id, bool down)
         {
@@ -63,26 +55,13 @@ namespace UnityEngine
             changedAt[id] = Time.frameCount;
         }
         static bool Edge(string id, bool down) => held.Contains(id) == down && changedAt.TryGetValue(id, out int f) && f == Time.frameCount - 1;
-
-        public static bool GetKey(KeyCode key) => held.Contains("key:" + key);
         public static bool GetKeyDown(KeyCode key) => Edge("key:" + key, true);
         public static bool GetKeyUp(KeyCode key) => Edge("key:" + key, false);
-        public static bool GetButton(string buttonName) => held.Contains("button:" + buttonName);
-        public static bool GetButtonDown(string buttonName) => Edge("button:" + buttonName, true);
-        public static bool GetButtonUp(string buttonName) => Edge("button:" + buttonName, false);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) { float v = GetAxis(axisName); return v > 0f ? 1f : v < 0f ? -1f : 0f; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => held.Any(id => Edge(id, true));
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector3 acceleration { get; private set; }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static int touchCount => touchState.Length;
-        public static Touch[] touches => (Touch[])touchState.Clone();
         public static Touch GetTouch(int index) => touchState[index];
     }
 }

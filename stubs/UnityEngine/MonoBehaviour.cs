@@ -18,32 +18,15 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(this, routine, null);
+            var co = new Coroutine(this, routine);
             coroutines.Add(co);
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = StandIn.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var routine = (IEnumerator)m.Invoke(this, value == null ? new object[0] : new[] { value });
-            var co = StartCoroutine(routine);
-            if (co != null) co.methodName = methodName;
-            return co;
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
         public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.routine == routine) c.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (var c in coroutines.ToArray()) if (c.methodName == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
-
-        public void Invoke(string methodName, float time) => StandIn.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => StandIn.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => StandIn.CancelInvokes(this, null);
-        public void CancelInvoke(string methodName) => StandIn.CancelInvokes(this, methodName);
-        public bool IsInvoking() => StandIn.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => StandIn.IsInvoking(this, methodName);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -55,19 +38,16 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
-        internal string methodName;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingFor;
         internal float resumeAt;
         internal int resumeFrame;
         public bool IsDone { get; private set; }
-        internal Coroutine waitedBy;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
             this.routine = routine;
-            this.methodName = methodName;
             stack.Push(routine);
         }
 
@@ -167,13 +147,6 @@ namespace UnityEngine
         public bool isDone => done;
         public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (done) value(this); else onCompleted += value; }
-            remove { onCompleted -= value; }
-        }
-        Action<AsyncOperation> onCompleted;
 
         internal AsyncOperation() { }
         internal AsyncOperation(Func<AsyncOperation, bool> tick) { this.tick = tick; StandIn.AddOperation(this); }
@@ -188,7 +161,6 @@ namespace UnityEngine
             if (!finished) return false;
             done = true;
             progress = 1f;
-            try { onCompleted?.Invoke(this); } catch (Exception e) { Debug.LogException(e); }
             return true;
         }
     }

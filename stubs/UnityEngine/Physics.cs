@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public class Rigidbody : Component
     {
@@ -17,7 +16,6 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         /// <summary>No simulation: only a velocity change (or an impulse) alters the held velocity.</summary>
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -37,7 +35,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
 
@@ -102,6 +99,5 @@ namespace UnityEngine
             int key = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
             if (ignore) ignored.Add(key); else ignored.Remove(key);
         }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored.Contains(Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2));
     }
 }

@@ -22,8 +22,6 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -73,7 +71,6 @@ namespace UnityEngine
         [NonSerialized] readonly HashSet<Material> own = new HashSet<Material>();  // the copies this renderer made (a clone makes its own)
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => false;
         public Bounds bounds { get => boundsHeld ?? new Bounds(transform.position, Vector3.zero); set => boundsHeld = value; }
         Bounds? boundsHeld;
 
@@ -107,7 +104,6 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
     }
 
@@ -132,7 +128,6 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetColor(string name, Color value) => colors[name] = value;
@@ -140,26 +135,16 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => floats[name] = value;
         public float GetFloat(string name) => floats.TryGetValue(name, out var f) ? f : 0f;
         public void SetVector(string name, Vector4 value) => vectors[name] = value;
-        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var v) ? v : Vector4.zero;
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var t) ? t : null;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
-
-        public static Shader Find(string name) => new Shader { name = name };
-        public static int PropertyToID(string name)
-        {
-            lock (ids) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
-        }
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
-        public int maximumLOD { get; set; } = -1;
         public static void SetGlobalFloat(string name, float value) => globals[name] = value;
         public static float GetGlobalFloat(string name) => globals.TryGetValue(name, out object value) && value is float f ? f : 0f;
         public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
@@ -169,7 +154,6 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -192,7 +176,6 @@ namespace UnityEngine
         static int level;
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index) => level = index;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
         public static float shadowDistance { get; set; } = 150f;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
@@ -200,8 +183,6 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        /// <summary>Copies the pixels (nearest sample) when the source holds them; a material's shader pass is not run.</summary>
-        public static void Blit(Texture source, RenderTexture dest) => Blit(source, dest, null, -1);
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
         {
             if (dest == null || source == null || source.pixels == null) return;

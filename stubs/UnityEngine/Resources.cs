@@ -81,7 +81,6 @@ namespace UnityEngine
         }
 
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path, Type type)
         {
             path = Normal(path);
@@ -103,11 +102,9 @@ namespace UnityEngine
         }
 
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type) =>
             new ResourceRequest(op => { ((ResourceRequest)op).loaded = Load(path, type); return true; });
 
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(op => true);
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

@@ -15,9 +15,7 @@ namespace UnityEngine.SceneManagement
         SceneManager.SceneData Data => SceneManager.Get(handle);
 
         public string name => Data?.name;
-        public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data != null && Data.loaded;
-        public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() { int h = handle; return StandIn.AllGameObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray(); }
 
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
@@ -40,9 +38,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         public static event Action<Scene, Scene> activeSceneChanged;
-
-        /// <summary>Stand-in only: the scene names in build order (buildIndex); names loaded that are not listed are appended. Cleared by StandIn.Reset.</summary>
-        public static IList<string> BuildScenes => buildNames;
         /// <summary>The scene a new GameObject goes into (created on first use).</summary>
         internal static int ActiveHandle { get { if (Get(activeHandle) == null) activeHandle = (scenes.FirstOrDefault() ?? NewScene("main")).handle; return activeHandle; } }
         static readonly SceneData dontDestroy = new SceneData { handle = DontDestroyHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
@@ -64,14 +59,10 @@ namespace UnityEngine.SceneManagement
             scenes.Add(d);
             return d;
         }
-        static string NameOf(int buildIndex) => buildIndex >= 0 && buildIndex < buildNames.Count ? buildNames[buildIndex] : "Scene" + buildIndex;
 
         public static int sceneCount => scenes.Count(s => s.loaded);
-        public static int sceneCountInBuildSettings => buildNames.Count;
         public static Scene GetActiveScene() => new Scene(ActiveHandle);
-        public static Scene GetSceneAt(int index) => new Scene(scenes.Where(s => s.loaded).ElementAt(index).handle);
         public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.loaded && s.name == name)?.handle ?? 0);
-        public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(scenes.FirstOrDefault(s => s.loaded && s.buildIndex == buildIndex)?.handle ?? 0);
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded) return false;
@@ -83,13 +74,10 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>As in Unity, the load happens at the start of the next frame.</summary>
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => StandIn.Post(() => DoLoad(sceneName, mode));
 
         /// <summary>Progress reaches 0.9 on the next frame; the scene comes in on the first frame after that with allowSceneActivation set.</summary>
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             bool prepared = false;
@@ -102,7 +90,6 @@ namespace UnityEngine.SceneManagement
             });
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             if (!scene.isLoaded || sceneCount <= 1) { Debug.LogWarning("Unloading the last loaded scene or an invalid scene is not supported"); return null; }

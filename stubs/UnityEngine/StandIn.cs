@@ -26,9 +26,6 @@ namespace UnityEngine
         /// <summary>Raised by Reset, after the engine's own state is cleared: other stand-ins clear theirs here.</summary>
         public static event Action OnReset;
 
-        /// <summary>Frames run so far (Time.frameCount).</summary>
-        public static int Frame => Time.frameCount;
-
         /// <summary>Runs the action at the start of the next frame (as a reply from a network would arrive).</summary>
         public static void Post(Action action)
         {
@@ -180,7 +177,6 @@ namespace UnityEngine
             foreach (var e in invokes) if (e.owner == (object)owner && (method == null || e.method == method)) e.done = true;
             invokes.RemoveAll(e => e.done);
         }
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invokes.Any(e => !e.done && e.owner == (object)owner && (method == null || e.method == method));
         static void RunInvokes()
         {
             foreach (var e in invokes.ToArray())

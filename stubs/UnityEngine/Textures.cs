@@ -5,8 +5,6 @@ using System.IO;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12, RGBAHalf = 17, RGBAFloat = 20 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public class Texture : Object
     {
@@ -15,8 +13,6 @@ namespace UnityEngine
         protected int w, h;
         public virtual int width { get => w; set => w = value; }
         public virtual int height { get => h; set => h = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
         internal void EnsurePixels() { if (pixels == null || pixels.Length != w * h) pixels = new Color32[w * h]; }
     }
 
@@ -34,8 +30,6 @@ namespace UnityEngine
         {
             get { var t = new Texture2D(4, 4) { name = "UnityWhite" }; for (int i = 0; i < t.pixels.Length; i++) t.pixels[i] = new Color32(255, 255, 255, 255); return t; }
         }
-
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color; }
         public Color[] GetPixels() => Array.ConvertAll(pixels, c => (Color)c);
         public void SetPixels(Color[] colors)
@@ -43,18 +37,11 @@ namespace UnityEngine
             if (colors == null || colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
             for (int i = 0; i < colors.Length; i++) pixels[i] = colors[i];
         }
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors == null || colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, pixels, colors.Length);
-        }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
 
         /// <summary>Reallocates the pixels (blank), as Unity's Resize does without resampling.</summary>
         public bool Resize(int width, int height) { w = width; h = height; pixels = new Color32[w * h]; return true; }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
 
         /// <summary>Reads from RenderTexture.active: blank unless something (Graphics.Blit) put pixels there.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -120,8 +107,6 @@ namespace UnityEngine
         public int depth { get; set; }
         /// <summary>The render target ReadPixels reads from.</summary>
         public static RenderTexture active { get; set; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public class Sprite : Object

@@ -16,12 +16,10 @@ namespace UnityEngine
         public static float realtimeSinceStartup => unscaledTime;
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledTime => unscaledTime;
         public static int frameCount { get; internal set; }
         public static float timeSinceLevelLoad => time - levelLoadTime;
         internal static float levelLoadTime;
         public static float timeScale { get => scale; set => scale = value < 0f ? 0f : value; }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
         /// <summary>One frame: the unscaled clocks by the fixed step, the scaled clock by the step times timeScale.</summary>
         internal static void Advance()

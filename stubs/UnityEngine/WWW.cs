@@ -14,7 +14,6 @@ namespace UnityEngine
         internal readonly List<(string name, byte[] data, string fileName, string mimeType)> files = new List<(string, byte[], string, string)>();
 
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
         public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
             => files.Add((fieldName, contents ?? new byte[0], fileName ?? "file.dat", mimeType ?? "application/octet-stream"));
 
@@ -94,8 +93,6 @@ namespace UnityEngine
         Texture2D tex;
 
         public WWW(string url) : this(url, null, null, "GET") { }
-        public WWW(string url, WWWForm form) : this(url, form.ToContent(), null, "POST") { }
-        public WWW(string url, byte[] postData, Dictionary<string, string> headers) : this(url, new ByteArrayContent(postData ?? new byte[0]), headers, "POST") { }
         WWW(string url, HttpContent content, Dictionary<string, string> headers, string method)
         {
             this.url = url;
@@ -105,13 +102,10 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => outcome != null;
         public override bool keepWaiting => !isDone;
-        public float progress => isDone ? 1f : 0f;
 
         /// <summary>Null when the request worked; the status line for an HTTP error, as Unity's WWW gives it.</summary>
         public string error => outcome == null ? null : outcome.networkError ?? (outcome.code >= 400 ? outcome.code + " " + outcome.reason : null);
         public byte[] bytes => outcome?.body ?? new byte[0];
-        public string text => Encoding.UTF8.GetString(bytes);
-        public Dictionary<string, string> responseHeaders => outcome?.headers ?? new Dictionary<string, string>();
 
         /// <summary>The body decoded as PNG/JPG; null when it isn't one.</summary>
         public Texture2D texture
@@ -130,7 +124,6 @@ namespace UnityEngine
         static bool IsAudio(byte[] b) => b.Length >= 12 && Encoding.ASCII.GetString(b, 0, 4) == "RIFF" && Encoding.ASCII.GetString(b, 8, 4) == "WAVE"
             || b.Length >= 4 && Encoding.ASCII.GetString(b, 0, 4) == "OggS"
             || b.Length >= 3 && (Encoding.ASCII.GetString(b, 0, 3) == "ID3" || b[0] == 0xFF && (b[1] & 0xE0) == 0xE0);
-        public AudioClip GetAudioClip(bool threeD) => GetAudioClip();
 
         public void Dispose() { }
     }
