@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -11,41 +10,11 @@ using PlayFab.LocalServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MultiplayerTests;
 using static TestScene;
 
 public class SignInTests
 {
-    /// <summary>Sets the engine up on the test's own folder; prepare runs before the scene is built (server accounts, prefs).</summary>
-    static GameController Boot(string name, Action prepare = null, bool signIn = true)
-    {
-        StartEngine(name);
-        prepare?.Invoke();
-        GameController gameController = MainScene.Build();
-        if (signIn) Assert.True(StandIn.RunUntil(() => gameController.firstLoginExecuted, 600));
-        StandIn.RunFrames(3);
-        return gameController;
-    }
-
-    /// <summary>Runs frames until done, sleeping between them for replies that come in real time (files, HTTP).</summary>
-    static bool Wait(Func<bool> done)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            StandIn.RunFrames(1);
-            System.Threading.Thread.Sleep(2);
-        }
-        return done();
-    }
-
-    /// <summary>
-    /// No script threw, apart from Popup.SetButton: the host's popup button template has no image
-    /// or label (and a popup is set up while inactive), so each popup stops after its texts.
-    /// </summary>
-    static void AssertNoExceptions()
-    {
-        Assert.Empty(UnityEngine.Debug.Exceptions.Where(e => !e.StackTrace.Contains("Popup.SetButton")));
-    }
-
     static string PopupMessage()
     {
         return ThePopup.MessageText.text;
@@ -89,7 +58,7 @@ public class SignInTests
         Assert.Equal(Account.LoginResultCode.ExistingAccount, codes[2]);
         Assert.Equal(2, PlayFabServer.Accounts.Count);
         Assert.Equal(1, errors);
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -122,7 +91,7 @@ public class SignInTests
         Assert.Equal("Budi", PlayerPrefs.GetString("FBname"));
         Assert.Equal("budi@example.com", AccountController.Instance.FacebookUserInfo.Email);
         Assert.Equal(1, PlayerPrefs.GetInt("GIFT"));
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -148,7 +117,7 @@ public class SignInTests
 
         Boot(nameof(GameStatusGatesShowAPopupAndTurnLoginsAway), () => PlayFabServer.Data.TitleData["game_version"] = "2");
         Assert.Equal(GameController.Instance.GetLanguage("popup_newversion"), PopupMessage());
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -159,16 +128,14 @@ public class SignInTests
     [Fact]
     public void LoginErrorsShowTheBanOrGoOnOffline()
     {
-        Text log = null;
-        GameController gameController = Boot(nameof(LoginErrorsShowTheBanOrGoOnOffline), () =>
-        {
-            PlayerPrefs.SetString("CustomDeviceID", "device-1");
-            PlayFabServer.CreateAccount("device-1").Banned = true;
-            GameObject logObject = new GameObject("Log");
-            logObject.SetActive(false);
-            log = logObject.AddComponent<LogListener>().Log = logObject.AddComponent<Text>();
-            logObject.SetActive(true);
-        }, signIn: false);
+        StartEngine(nameof(LoginErrorsShowTheBanOrGoOnOffline));
+        PlayerPrefs.SetString("CustomDeviceID", "device-1");
+        PlayFabServer.CreateAccount("device-1").Banned = true;
+        GameObject logObject = new GameObject("Log");
+        logObject.SetActive(false);
+        Text log = logObject.AddComponent<LogListener>().Log = logObject.AddComponent<Text>();
+        logObject.SetActive(true);
+        GameController gameController = MainScene.Build();
         StandIn.RunFrames(30);
         Assert.False(gameController.firstLoginExecuted);
         Assert.Contains("1002", log.text);
@@ -189,7 +156,7 @@ public class SignInTests
         Assert.Equal("bus03", gameController.player.selectedBusID);
         Assert.Equal("Sari", AccountController.Instance.PlayerName);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<MainMenu>());
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -234,7 +201,7 @@ public class SignInTests
         Assert.False(File.Exists(picture));
         Assert.True(profile.LinkFBButton.gameObject.activeSelf);
         Assert.False(profile.UnlinkFBButton.gameObject.activeSelf);
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -262,7 +229,7 @@ public class SignInTests
         linkMenu.ProfileMenu = profile;
 
         linkMenu.gameObject.SetActive(true);
-        Assert.True(Wait(() => account.GetData("facebookData") != null));
+        Assert.True(WaitHttp(() => account.GetData("facebookData") != null));
         Assert.Equal("fb-5", account.FacebookId);
         Assert.Contains("Budi", account.GetData("facebookData"));
         Assert.Equal(GameController.Instance.GetLanguage("popup_linkfb_sukses"), PopupMessage());
@@ -271,7 +238,7 @@ public class SignInTests
         Texture2D saved = new Texture2D(2, 2);
         saved.LoadImage(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "ProfilePicture.png")));
         Assert.Equal(3, saved.height);
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
@@ -309,7 +276,7 @@ public class SignInTests
         Assert.Same(deviceAccount, PlayFabServer.CurrentPlayer);
 
         linkMenu.transform.Find("LinkNewFBButton").GetComponent<Button>().onClick.Invoke();
-        Assert.True(Wait(() => !linkMenu.gameObject.activeSelf));
+        Assert.True(WaitHttp(() => !linkMenu.gameObject.activeSelf));
         StandIn.RunFrames(2);
         Assert.DoesNotContain(deviceAccount, PlayFabServer.Accounts);
         Assert.Equal(deviceAccount.AndroidDeviceId, fbAccount.AndroidDeviceId);
@@ -327,6 +294,6 @@ public class SignInTests
         dialogue.Yes();
         Assert.True(signedOutFirst);
         Assert.False(dialogue.Dialogue.activeSelf);
-        AssertNoExceptions();
+        Assert.Empty(Debug.Exceptions);
     }
 }
