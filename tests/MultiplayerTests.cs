@@ -125,18 +125,17 @@ public class MultiplayerTests
             GameMode.MULTIPLAYER_MODE.mode = mode;
             var handler = new GameObject("GameHandler").AddComponent<BusSimulator.Multiplayer.MultiplayerGameHandler>();
             EventManager.TriggerEvent(new GameplayEvent.AllPlayerReady());
-            System.Threading.Thread.Sleep(20);
             StandIn.RunFrames(3);
             Assert.Equal(mode == MultiplayerMode.MultiplayerGameMode.HAPPY_CONVOY ? 1 : 0, popups.FindAll(t => t == timesUp).Count);
             Object.DestroyImmediate(handler.gameObject);
         }
-        // The host's popup button template has no image or label, so showing the popup itself throws; not asserted here.
+        Assert.Empty(Debug.Exceptions);
     }
 
     /// <summary>
     /// A convoy player who started ten minutes before midnight rejoins after it and a restart of
     /// the game, twice: each time the time limit (under ten minutes here) counts from the stored
-    /// start and has run out.
+    /// start and has run out (the second from the start that the first wrote back).
     /// </summary>
     [Fact]
     public void RejoinedConvoyCountsItsTimeLimitFromAStartBeforeMidnight()
