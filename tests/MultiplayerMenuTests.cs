@@ -26,7 +26,7 @@ public class MultiplayerMenuTests
     /// stores it, and the rival's bus goes back to its default livery.
     /// </summary>
     [Fact]
-    public void ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus()
+    public async System.Threading.Tasks.Task ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus()
     {
         GameController game = Boot(nameof(ReportedLiveryIsStoredOnTheServerAndHiddenOnTheRivalsBus));
         BOMultiplayerAuth auth = BuildMultiplayer();
@@ -45,7 +45,7 @@ public class MultiplayerMenuTests
             {
                 form.Add(new StringContent("rival-session"), "session");
                 form.Add(new ByteArrayContent(new Texture2D(64, 32).EncodeToPNG()), "file", "livery.png");
-                Assert.True(http.PostAsync("http://127.0.0.1:8090/livery/upload", form).Result.IsSuccessStatusCode);
+                Assert.True((await http.PostAsync("http://127.0.0.1:8090/livery/upload", form)).IsSuccessStatusCode);
             }
             JoinRemoteRoom(auth);
             PhotonPlayer rival = PhotonStandIn.AddRemotePlayer("Rival", rivalAccount.PlayFabId);
