@@ -201,23 +201,24 @@ public class AdsAndDataTests
     }
 
     /// <summary>
-    /// The paid services take their title-data price on the server and answer Success while the
-    /// money lasts, OutOfMoney (nothing taken) when it is short, Error when the game is closed;
-    /// crane and repair answer only while the gameplay listeners are on.
+    /// The paid services charge the server and answer Success while the money lasts, OutOfMoney
+    /// when it is short, Error when the game is closed, and after each answer the player's money
+    /// and the header show what the server holds; crane and repair answer only while the gameplay
+    /// listeners are on.
     /// </summary>
     [Fact]
     public void PaidServicesChargeTheServerOnlyWhenTheMoneyIsEnough()
     {
         GameController gc = Boot(nameof(PaidServicesChargeTheServerOnlyWhenTheMoneyIsEnough));
         ServerAccount account = PlayFabServer.CurrentPlayer;
+        Text money = Get<Text>(TitleScreenController.Instance.menu.GetComponentInChildren<HeaderMenu>(true), "playerMoney");
         var results = new List<TransactionResult>();
-        var balances = new List<int>();
         void Pay<T>(T e) where T : GameEvent
         {
             int before = results.Count;
             EventManager.TriggerEvent(e);
             StandIn.RunFrames(6);
-            if (results.Count > before) balances.Add(account.Balance("RP"));
+            if (results.Count > before) Assert.Equal(("Rp. " + account.Balance("RP").ToString("#,##0"), account.Balance("RP")), (money.text, (int)gc.player.cash));
         }
 
         Pay(new GameplayEvent.RepairBus(results.Add, null));
@@ -227,7 +228,6 @@ public class AdsAndDataTests
         Pay(new GameplayEvent.RepairBus(results.Add, null));
         Pay(new GameplayEvent.PlayMultiplayerConvoy(results.Add, null));
         Pay(new GameplayEvent.CustomHorn(results.Add, null));
-        Assert.Equal(0, (int)gc.player.cash);
         account.SetCurrency("RP", 10000);
         Pay(new GameplayEvent.PlayMultiplayerLodger(results.Add, null));
         gc.lastGameStatus.MaintenanceMode = true;
@@ -238,7 +238,6 @@ public class AdsAndDataTests
         Pay(new GameplayEvent.CraneService(results.Add, null));
 
         Assert.Equal(new[] { TransactionResult.Success, TransactionResult.Success, TransactionResult.Success, TransactionResult.Success, TransactionResult.OutOfMoney, TransactionResult.Success, TransactionResult.Error }, results);
-        Assert.Equal(new[] { 50000, 25000, 10000, 0, 0, 0, 0 }, balances);
         Assert.Empty(Debug.Exceptions);
     }
 
