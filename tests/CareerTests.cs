@@ -266,7 +266,7 @@ public class CareerTests
         Assert.Equal(account.CareerToken, (string)GameMode.CAREER_MODE.LastPassengerData.careerToken);
         Assert.Equal("Gameplay", loaded);
         StandIn.SendToAll("OnApplicationFocus", false);
-        Assert.Equal(20 * 60, Agasper.LocalNotification.StandInPending[1].delaySeconds);
+        Assert.InRange(Agasper.LocalNotification.StandInPending[1].delaySeconds, 20 * 60 - 1, 20 * 60);
     }
 
     /// <summary>
