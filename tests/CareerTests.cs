@@ -337,15 +337,20 @@ public class CareerTests
         Button notice = info.GetComponentsInChildren<Button>(true).Single();
         Get<RectTransform>(info, "endPos").position = Vector3.up;
 
+        void StopAndPay(int frames)
+        {
+            lane.SendMessage("OnTriggerEnter", busCollider);
+            gate.SendMessage("OnTriggerStay", busCollider);
+            StandIn.RunFrames(2);
+            notice.onClick.Invoke();
+            StandIn.RunFrames(3);
+            Tap(gc.GetLanguage("popup_paymentalt_money"));
+            StandIn.RunFrames(frames);
+        }
+
         // Short of money the server refuses: the player is told, and the notice is back to pay with.
         account.SetCurrency("RP", 0);
-        lane.SendMessage("OnTriggerEnter", busCollider);
-        gate.SendMessage("OnTriggerStay", busCollider);
-        StandIn.RunFrames(2);
-        notice.onClick.Invoke();
-        StandIn.RunFrames(3);
-        Tap(gc.GetLanguage("popup_paymentalt_money"));
-        StandIn.RunFrames(10);
+        StopAndPay(10);
         Assert.Equal(gc.GetLanguage("warning_shop_error_out_money"), ThePopup.MessageText.text);
         Tap(gc.GetLanguage("popup_ok"));
         StandIn.RunSeconds(0.5f);
@@ -354,13 +359,7 @@ public class CareerTests
 
         for (int bus = 1; bus <= 2; bus++)
         {
-            lane.SendMessage("OnTriggerEnter", busCollider);
-            gate.SendMessage("OnTriggerStay", busCollider);
-            StandIn.RunFrames(2);
-            notice.onClick.Invoke();
-            StandIn.RunFrames(3);
-            Tap(gc.GetLanguage("popup_paymentalt_money"));
-            StandIn.RunFrames(60);
+            StopAndPay(60);
 
             Assert.Equal(balance - 15000 * bus, account.Balance("RP"));
             Assert.Equal(balance - 15000 * bus, (int)gc.player.cash);
