@@ -435,8 +435,8 @@ public class MenuTests
     /// <summary>
     /// The header's leaderboard button opens the wealth boards: the first tab loads the all-time board,
     /// the sort dropdown switches to the monthly and weekly boards, each from its own statistic on
-    /// the server; the toggle loads the entries around the player. With the session lost, a reload
-    /// asks to sign in and Sign in signs in again.
+    /// the server; the toggle loads the entries around the player. With the session lost, opening it
+    /// asks to sign in; Sign in signs in again and Later plays offline, both back on the main menu.
     /// </summary>
     [Fact]
     public void LeaderboardLoadsEachWealthBoardFromTheServer()
@@ -505,16 +505,25 @@ public class MenuTests
         Assert.Equal(new[] { "1. Me", "Rp. 100,000", "2. Sari", "Rp. 70,000" }, Rows(board.TabKekayaanMingguan));
 
         // The session is lost: reloading the board asks to sign in again (the scene's popup goes through the
-        // holder, which the reload has emptied), and Sign in signs in.
+        // holder, which the reload has emptied); Sign in signs in and Later plays offline, each back on the
+        // main menu with the header's login icon to match.
         MenusHolder menus = TitleScreenController.Instance.menuHolder;
         Populate(menus, ThePopup);
         Set(Object.FindObjectOfType<PopupListener>(), "menusHolder", menus);
-        PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
-        board.LoadLeaderboard();
-        StandIn.RunFrames(2);
-        TapPopup("Sign in");
-        Assert.True(StandIn.RunUntil(() => PlayFab.PlayFabClientAPI.IsClientLoggedIn(), 300));
-        Assert.False(ThePopup.gameObject.activeSelf);
+        menus.Goback();
+        foreach (bool signIn in new[] { true, false })
+        {
+            PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
+            Get<Button>(header, "leaderboardButton").onClick.Invoke();
+            StandIn.RunFrames(2);
+            Assert.False(board.gameObject.activeSelf);
+            TapPopup(signIn ? "Sign in" : "Later");
+            Assert.True(StandIn.RunUntil(() => menus.GetCurrentMenu().Id == MenuNames.MainMenu, 300));
+            Assert.True(menus.GetCurrentMenu().Controller.gameObject.activeSelf);
+            Assert.Equal(signIn, PlayFab.PlayFabClientAPI.IsClientLoggedIn());
+            Assert.Equal(signIn, Get<Image>(header, "LoggedInIcon").gameObject.activeSelf);
+            Assert.False(ThePopup.gameObject.activeSelf);
+        }
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -116,7 +116,12 @@ namespace BusSimulator.BackendController
                 param.actions = new System.Collections.Generic.List<PopupAction>
                 {
                     new PopupAction("notlogedin_login", Login),
-                    new PopupAction("notlogedin_cancel", LoginOffline)
+                    new PopupAction("notlogedin_cancel", () =>
+                    {
+                        LoginOffline();
+                        if (TitleScreenShowsNoMenu())
+                            TitleScreenController.Instance.ShowStartMenu();
+                    })
                 };
                 EventManager.TriggerEvent(new UIEvent.ShowPopup(param));
             }
@@ -166,13 +171,14 @@ namespace BusSimulator.BackendController
         }
 
         /// <summary>
-        /// Before the first login has finished this shows the start menu at the end, as the title
-        /// screen's own call does.
+        /// Before the first login has finished, or when the title screen shows no menu (a reset
+        /// left only the header), this shows the start menu at the end, as the title screen's own
+        /// call does.
         /// </summary>
         public void LoginAndLoadData()
         {
             Action onFinish = null;
-            if (!GameController.Instance.firstLoginExecuted)
+            if (!GameController.Instance.firstLoginExecuted || TitleScreenShowsNoMenu())
             {
                 onFinish = () =>
                 {
@@ -224,6 +230,16 @@ namespace BusSimulator.BackendController
             {
                 ErrorCode.ProcessError(error, goOffline);
             });
+        }
+
+        /// <summary>
+        /// True when the title screen is up and none of its holder's menus, other than the static
+        /// header, is shown.
+        /// </summary>
+        private static bool TitleScreenShowsNoMenu()
+        {
+            TitleScreenController title = TitleScreenController.Instance;
+            return title != null && !title.menuHolder.Menus.Exists(m => !m.Controller.StaticMenu && m.Controller.gameObject.activeSelf);
         }
 
         #endregion
