@@ -185,6 +185,7 @@ public class BOGameObjectHandler : Photon.PunBehaviour {
         for (int i=networkCarList.Count-1; i>=0; i--) {
             Destroy (networkCarList[i].gameObject);
         }
+        networkCarList.Clear ();
         NetworkCarDictionary.Clear ();
         reportedLiveryPhotonUserIds.Clear();
 
