@@ -122,6 +122,7 @@ public class BOLiveryManager : Photon.PunBehaviour
          networkCarCurrentDownloadQueue.Enqueue(car);
          if (!isDownloadRunning)
          {
+            if (downloadRoutine != null) StopCoroutine(downloadRoutine);
             downloadRoutine = StartCoroutine(IEDownload());
          }
       }
