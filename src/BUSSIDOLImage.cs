@@ -85,7 +85,7 @@ public class BUSSIDOLImage : MonoBehaviour {
     }
 
     public void SetByte (byte[] package, int startByte, int endByte, int totalByte, Action onSetByteCompleted = null) {
-        if(imageData == null){
+        if(imageData == null || imageData.Length != totalByte){
             imageData = new byte[totalByte];
         }
         
