@@ -558,7 +558,7 @@ public class BackendListener : MonoBehaviour {
 			title = "Error",
 			message = "Can't load ad",
 			actions = new System.Collections.Generic.List<PopupAction> {
-				new PopupAction("Retry", () => { new GameplayEvent.FuelRunOut(Fuel_VideoRewarded, tmpOnError); }),
+				new PopupAction("Retry", () => { EventManager.TriggerEvent<GameplayEvent.FuelRunOut> (new GameplayEvent.FuelRunOut(tmpOnComplete, tmpOnError)); }),
 				new PopupAction("Close", tmpOnError)
 			}
 		}));
