@@ -22,6 +22,7 @@ public class BusHornData {
     private Dictionary<string, Dictionary<int, BusHornModel> > _busHornModelListByBusID = new Dictionary<string, Dictionary<int, BusHornModel> >();
     
     public void AddBusHornModel(string busID, BusHornModel model){
+        if(_busHornModelListByBusID.Count <= 0) GetBusHornModelAt(busID, model.hornIndex);
         busHornModelList.Add(model);
 
         Dictionary<int, BusHornModel> tmpModelNextHornDictionaryByBusID;
