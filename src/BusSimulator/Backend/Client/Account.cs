@@ -227,7 +227,7 @@ namespace BusSimulator.Backend.Client
                             successCallback(result.NewlyCreated ? LoginResultCode.NewAccount : LoginResultCode.ExistingAccount);
                     }, () => {
                         if (errorCallback != null)
-                            errorCallback(new AccountError((int)LoginResultCode.CreateCharacterError + 'œ' + LoginResultCode.CreateCharacterError.ToString()));
+                            errorCallback(new AccountError(((int)LoginResultCode.CreateCharacterError).ToString() + "œ" + LoginResultCode.CreateCharacterError.ToString()));
                     });
                 }
                 else if (successCallback != null)
