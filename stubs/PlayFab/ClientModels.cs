@@ -296,6 +296,13 @@ namespace PlayFab.ClientModels
         /// <summary>Deserialised JSON as the SDK gives it: bool, long, double, string, or a JObject/JArray for objects.</summary>
         public object FunctionResult;
         public List<LogStatement> Logs;
+        public ScriptExecutionError Error;
+    }
+
+    public class ScriptExecutionError
+    {
+        public string Error;
+        public string Message;
     }
 
     public class LogStatement

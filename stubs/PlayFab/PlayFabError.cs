@@ -5,6 +5,7 @@ namespace PlayFab
 {
     public enum PlayFabErrorCode
     {
+        Unknown = 1,
         InvalidParams = 1000,
         AccountNotFound = 1001,
         AccountBanned = 1002,

@@ -61,7 +61,13 @@ namespace PlayFab.LocalServer
             if (functionName == null || !functions.TryGetValue(functionName, out function))
                 throw new ServerError(PlayFabErrorCode.CloudScriptNotFound, "No CloudScript function " + functionName);
             var args = parameter == null ? new JObject() : JToken.FromObject(parameter, serializer) as JObject ?? new JObject();
-            object value = function(account, args);
+            object value;
+            try { value = function(account, args); }
+            catch (Exception e)
+            {
+                // A script that throws still answers through the success path, with the error set.
+                return new ExecuteCloudScriptResult { FunctionName = functionName, Logs = new List<LogStatement>(), Error = new ScriptExecutionError { Error = "JavascriptException", Message = e.Message } };
+            }
             JToken token = value == null ? null : JToken.Parse(JsonConvert.SerializeObject(value, serializer.Converters[0]));
             var plain = token as JValue;
             return new ExecuteCloudScriptResult

@@ -392,6 +392,13 @@ namespace BusSimulator.Backend.Server
                     if (result.Logs[i].Data != null) log = log + ", Data : " + result.Logs[i].Data.ToString();
                     Debug.Log(log);
                 }
+                if (result.Error != null)
+                {
+                    Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
+                    if (errorCallback != null)
+                        errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+                    return;
+                }
                 if (successCallback != null)
                 {
                     // Without returnValue the callback gets null even if the script returned a
@@ -437,6 +444,13 @@ namespace BusSimulator.Backend.Server
                     if (result.Logs[i].Message != null) log = log + ", Message : " + result.Logs[i].Message;
                     if (result.Logs[i].Data != null) log = log + ", Data : " + result.Logs[i].Data.ToString();
                     Debug.Log(log);
+                }
+                if (result.Error != null)
+                {
+                    Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
+                    if (errorCallback != null)
+                        errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+                    return;
                 }
                 if (successCallback != null)
                 {
