@@ -440,7 +440,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -453,7 +453,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -466,7 +466,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -479,7 +479,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -492,7 +492,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -504,7 +504,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, null);
+                }, () => OnComplete.Invoke(result));
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -773,6 +773,7 @@ namespace BusSimulator.BackendController
                     __convertFacebookHistoryFlag = true;
                 }, () =>
                 {
+                    OnError.Invoke();
                     __errorFlag = true;
                 });
 
