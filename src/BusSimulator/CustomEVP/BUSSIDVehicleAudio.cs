@@ -149,6 +149,7 @@ namespace BusSimulator.CustomEVP
 
         void OnDisable()
         {
+            m_vehicle.onImpact -= DoImpactAudio;
             StopAudio(engine.audioSource);
         }
 
