@@ -635,12 +635,14 @@ namespace BusSimulator.CustomEVP
                     if (leftLampCoroutine != null)
                     {
                         StopCoroutine(leftLampCoroutine);
+                        turnLeftSignal.SetActive(on);
                         leftLampCoroutine = null;
                     }
 
                     if (rightLampCoroutine != null)
                     {
                         StopCoroutine(rightLampCoroutine);
+                        turnRightSignal.SetActive(on);
                         rightLampCoroutine = null;
                     }
                 }
