@@ -134,6 +134,7 @@ namespace BusSimulator.Menu
         private IEnumerator IEWaitMasterAcknowledgement()
         {
             var itAckRetry = 0;
+            isAcknowledgedByMaster = false;
 
             while (itAckRetry < MASTER_ACK_RETRY && !isAcknowledgedByMaster)
             {
