@@ -88,6 +88,7 @@ namespace BusSimulator.Menu
 
         private void Start()
         {
+            CreateRoomButton.onClick.RemoveListener(CreateRoomButton_OnClick);
             CreateRoomButton.onClick.AddListener(CreateRoomButton_OnClick);
             JoinRandomRoomButton.onClick.AddListener(JoinRandommRoomButton_OnClick);
             JoinRoomButton.onClick.AddListener(JoinRoomButton_OnClick);
@@ -116,6 +117,7 @@ namespace BusSimulator.Menu
             canvasGroup = GetComponent<CanvasGroup>();
             RoomButtonPrefab = Resources.Load("GUI/RoomLobbyItem") as GameObject;
 
+            CreateRoomButton.onClick.RemoveListener(CreateRoomButton_OnClick);
             CreateRoomButton.onClick.AddListener(CreateRoomButton_OnClick);
 
             BOMultiplayerAuth.Instance.OnPJoinedRoom += OnPJoinedRoom;
