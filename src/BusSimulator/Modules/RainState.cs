@@ -124,6 +124,12 @@ namespace BusSimulator.Modules
         public override void Exit(BUSSIDLightning lightningManager)
         {
             lightningManager.Stop();
+
+            if (coroutine != null)
+            {
+                GameController.Instance.StopChildCoroutine(coroutine);
+                coroutine = null;
+            }
         }
     }
 
