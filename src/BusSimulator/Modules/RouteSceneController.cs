@@ -394,7 +394,7 @@ namespace BusSimulator.Modules {
                     shortestPath.Reverse();
                     string searchString = CurrentScene.Name;
                     int searchIndex = shortestPath.FindIndex((string c) => c == searchString) + 1;
-                    entryGate = _currentSceneData.GetEntryGate(shortestPath[searchIndex]);
+                    entryGate = (searchIndex < shortestPath.Count) ? _currentSceneData.GetEntryGate(shortestPath[searchIndex]) : null;
                     if (entryGate != null) {
                         entryGate.Close();
                     }
