@@ -97,7 +97,10 @@ namespace BusSimulator.Modules
             // the automater once.
             if (density != _prevDensity)
             {
-                _trafficAutomater.density = density;
+                if (_trafficAutomater != null)
+                {
+                    _trafficAutomater.density = density;
+                }
                 _prevDensity = density;
             }
         }
