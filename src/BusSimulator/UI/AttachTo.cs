@@ -26,14 +26,17 @@ namespace BusSimulator.UI
         public override void Hide()
         {
             // rect is only set in Initialize, so Initialize must run before Hide.
-            panelInfoStartPos = panelInfoObject.transform.position;
+            if (!isHidden && (tweening == null || !tweening.IsActive()))
+            {
+                panelInfoStartPos = panelInfoObject.transform.position;
+            }
             // Kill any running slide first so two tweens never fight over the same transform.
             if (tweening != null)
             {
                 tweening.Kill();
             }
 
-            // The current position becomes the return point for Show. The panel then slides right
+            // The resting shown position is the return point for Show. The panel then slides right
             // by 2.5 panel widths; a 200-wide panel moves 500 units.
             tweening = panelInfoObject.transform.DOMove(new Vector3(panelInfoStartPos.x + 2.5f * rect.sizeDelta.x, panelInfoStartPos.y, panelInfoStartPos.z), 0.65f).SetEase(Ease.OutQuart);
             showButton.gameObject.SetActive(true);
