@@ -129,7 +129,7 @@ public class BusTexture : MonoBehaviour
     {
         if (texture != null)
         {
-            if (this.ShownTexture != null && this.ShownTexture != this.CurrentTexture)
+            if (this.ShownTexture != null && this.ShownTexture != this.CurrentTexture && this.ShownTexture != texture)
             {
                 Destroy(this.ShownTexture);
             }
