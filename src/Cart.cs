@@ -255,6 +255,7 @@ public class Cart : MonoBehaviour {
                 EventManager.TriggerEvent(new UIEvent.ShowPopup(param));
             }
         }, () => {
+            EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
             Debug.Log("GAME MAINTENANCE");
             PopupParam param = new PopupParam() {
                 title = "popuptitle_notification",
