@@ -70,6 +70,11 @@ public class ChooseBus : MonoBehaviour
         prevSelectedBus = -1;
         lastBusId = null;
         busLiveryModel = null;
+        if (isLoading)
+        {
+            isLoading = false;
+            EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
+        }
     }
 
     public void SaveData()
@@ -255,7 +260,7 @@ public class ChooseBus : MonoBehaviour
     bool isLoading = false;
     private void ShowBus()
     {
-        // A request that arrives while a load is running is dropped.
+        // A request that arrives while a load is running is picked up when that load ends.
         if (!isLoading)
         {
             StartCoroutine(IEShowBus());
@@ -269,21 +274,21 @@ public class ChooseBus : MonoBehaviour
         EventManager.TriggerEvent(new UIEvent.ShowLoading(string.Empty, LoadingMode.PlainTransparent));
 
         bool isFinishShowing = false;
-        TitleScreenController.Instance.LoadBus.ShowBus(buses[selectedBus], () =>
+        string busId = buses[selectedBus];
+        TitleScreenController.Instance.LoadBus.ShowBus(busId, () =>
         {
             isFinishShowing = true;
         });
         // Livery and accessories are applied only after the garage reports the model as shown.
         yield return new WaitWhile(() => !isFinishShowing);
 
-        busData = Database.GetBus(buses[selectedBus]);
+        busData = Database.GetBus(busId);
 
         if (BusIdText != null)
         {
             BusIdText.text = busData.model;
         }
 
-        string busId = buses[selectedBus];
         // Uses the player's custom livery for this bus, or the default livery when none is stored.
         busLiveryModel = GameController.Instance.player.settings.customLivery.GetLivery(busId);
         if (busLiveryModel != null)
@@ -305,5 +310,9 @@ public class ChooseBus : MonoBehaviour
 
         // Cleared last; until this point Up and Down are ignored.
         isLoading = false;
+        if (busId != buses[selectedBus])
+        {
+            ShowBus();
+        }
     }
 }
