@@ -158,6 +158,12 @@ public class CustomTextWindow : MonoBehaviour
 
     void SaveCustomText()
     {
+        if (accessoryTextMesh == null)
+        {
+            panel.SetActive(false);
+            return;
+        }
+
         var selectedBusID = GameController.Instance.player.selectedBusID;
         var busAccessory = GameController.Instance.player.busAccessory;
 
