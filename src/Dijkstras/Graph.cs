@@ -33,7 +33,7 @@ namespace Dijkstras
             var distances = new Dictionary<string, int>();
             var nodes = new List<string>();
 
-            List<string> path = null;
+            List<string> path = new List<string>();
 
             foreach (var vertex in vertices)
             {
