@@ -350,7 +350,8 @@ public class HornSubMenu : GarageSubMenu
             BusHornModel busHornModel = busHornData.GetBusHornModelAt(selectedBusID, index);
             if (busHornModel != null)
             {
-                File.Delete(folderPath + busHornModel.fileName);
+                if (busHornModel.fileName != fileName + hornData.extension)
+                    File.Delete(folderPath + busHornModel.fileName);
                 busHornModel.fileName = fileName + hornData.extension;
                 busHornModel.originalPath = hornData.pathText.text;
             }
