@@ -194,15 +194,14 @@ public class InteractablePin : MonoBehaviour, IInteractable
 
         if(e.rootOnly)
         {
-            // With rootOnly, root pins follow the tab state and non-root pins take the opposite
-            // state.
+            // With rootOnly, root pins follow the tab state and non-root pins stay hidden.
             if (container.tier == AccessoryContainer.Tier.Root)
             {
                 SetPinActive(e.isOpen);
             }
             else
             {
-                SetPinActive(!e.isOpen);
+                SetPinActive(false);
             }
         }
         else
