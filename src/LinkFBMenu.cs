@@ -181,6 +181,8 @@ public class LinkFBMenu : MenuController
                         }, () =>
                         {
                             EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
+                            LinkNewFBButton.interactable = true;
+                            DialogueEnd("warning_linkfb_error", PopupMode.Error, true);
                         }));
                     }, () =>
                     {
