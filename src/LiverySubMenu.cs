@@ -51,6 +51,10 @@ public class LiverySubMenu : GarageSubMenu {
 		AddButtonListeners();
 	}
 
+	private void OnDestroy() {
+		RemoveTapdaqDelegates();
+	}
+
 	void InitLiveryTab(string selectedBusID) {
 		ShowLiveryPath(selectedBusID);
 		ShowApplyButton(false);
@@ -458,7 +462,9 @@ public class LiverySubMenu : GarageSubMenu {
 	void OnVideoRewarded() {
 		TapdaqController.OnRewarded -= OnVideoRewarded;
 		RemoveTapdaqDelegates();
-		OnApplyLiverySuccess();
+		if (_unsavedChanges) {
+			OnApplyLiverySuccess();
+		}
 	}
 	#endregion
 
