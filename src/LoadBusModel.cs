@@ -248,9 +248,11 @@ public class LoadBusModel : MonoBehaviour {
                 _currentActiveBus.SetActive (false);
             }
 
-            if(_currentActiveBusTexture != null && _currentActiveBusTexture != busTextureCache[BusID]){
+            BusTexture nextBusTexture;
+            busTextureCache.TryGetValue(BusID, out nextBusTexture);
+            if(_currentActiveBusTexture != null && _currentActiveBusTexture != nextBusTexture){
                 // Waits for the old bus's livery to clear before the new bus is recorded as
-                // active. Every shown bus needs a BusTexture entry, or the indexer throws.
+                // active. A bus without a BusTexture entry records no active texture.
                 yield return StartCoroutine(_currentActiveBusTexture.ClearLiveryTexture());
             }
 
@@ -258,7 +260,7 @@ public class LoadBusModel : MonoBehaviour {
             busInGarage.SetActive(true);
             _currentActiveBus = busInGarage;
             _currentActiveBusId = BusID;
-            _currentActiveBusTexture = busTextureCache[BusID];
+            _currentActiveBusTexture = nextBusTexture;
 
             // The default look skips horn loading.
             if (isDefault) {
@@ -349,8 +351,10 @@ public class LoadBusModel : MonoBehaviour {
             // The texture is stored both as the live livery and as the bus's default texture, and
             // it is published as the current active texture.
             GameController.Instance.CurrentActiveTexture = tex;
-            busTexture.SetLiveryTexture(tex);
-            busTexture.SetDefaultTexture(tex);
+            if(busTexture != null){
+                busTexture.SetLiveryTexture(tex);
+                busTexture.SetDefaultTexture(tex);
+            }
             Debug.Log("active texture:"+tex);
 		}
     }
@@ -406,7 +410,7 @@ public class LoadBusModel : MonoBehaviour {
                 _texCache.LoadTexture(liveryPath, liveryPath, out tex, PlayerTextureCache.TexSourceType.RESOURCE);
             }
 
-            if(tex != null){
+            if(tex != null && busTexture != null){
                 Debug.Log("Apply texture to bus:"+busId);
                 busTexture.SetLiveryTexture(tex);
             }
