@@ -236,6 +236,9 @@ public class MinimapUI : MonoBehaviour
     }
 
     private void UpdateSigns(){
+        if (_Character == null){
+            return;
+        }
         for(int i =0; i < instantiatedSignsList.Count ; i++){
             RectTransform signRect = instantiatedSignsList[i];
 
