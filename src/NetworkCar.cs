@@ -1163,8 +1163,12 @@ public class NetworkCar : PunBehaviour
     }
 
     [PunRPC]
-    private void SetImage(byte[] image, string userId, int startIndex, int endIndex, int totalByte)
+    private void SetImage(byte[] image, string userId, int startIndex, int endIndex, int totalByte, PhotonMessageInfo info)
     {
+        if (info.sender == null || photonView.owner == null || info.sender.ID != photonView.owner.ID)
+        {
+            return;
+        }
         if (BOGameObjectHandler.Instance.reportedLiveryPhotonUserIds.Contains(this.player.np.UserId))
         {
             return;
