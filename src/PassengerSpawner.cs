@@ -31,6 +31,9 @@ public class PassengerSpawner : MonoBehaviour
 
 	public List<PassengerAI> passengerList;
 
+	private const int MaxSpawnAttempts = 30;
+	private int spawnAttempts;
+
 	/// <summary>
 	/// The last rider of a Street spawner is the only one that gets true. Station riders always get
 	/// false.
@@ -75,12 +78,13 @@ public class PassengerSpawner : MonoBehaviour
 
 		Collider[] res = Physics.OverlapSphere(finalRes, this.minDistPassengers, this.detectLayers);
 
-		// Samples again until no collider on detectLayers is within minDistPassengers, so riders
-		// don't overlap.
-		if (res.Length > 0) {
+		// Samples again, up to MaxSpawnAttempts tries, until no collider on detectLayers is within
+		// minDistPassengers, so riders don't overlap.
+		if (res.Length > 0 && ++this.spawnAttempts < MaxSpawnAttempts) {
 			return GetSpawnPosition(prevPos);
 		}
 
+		this.spawnAttempts = 0;
 		return finalRes;
 	}
 
