@@ -84,7 +84,7 @@ public class PlayerAudio
 		if (!string.IsNullOrEmpty (filePath)) {
 			var www = new WWW ("file:///" + filePath);
 			yield return www;
-			AudioClip clip = www.GetAudioClip ();
+			AudioClip clip = string.IsNullOrEmpty (www.error) ? www.GetAudioClip () : null;
 			SetAudio (index, clip, onComplete); 
 
 		}
