@@ -17,7 +17,7 @@ public class RawImageMinimapUI : MonoBehaviour
     }
 
     public void ShowMinimap(){
-        transform.DOMove(minimapStartPos, 2f).SetEase(Ease.OutQuart);
+        minimapParent.DOMove(minimapStartPos, 2f).SetEase(Ease.OutQuart);
         _ButtonShowImage.gameObject.SetActive(false);
         isHidden = false;
     }
