@@ -106,7 +106,7 @@ public class RouteScenePortal : MonoBehaviour
 
         if (Mathf.RoundToInt(v_controller.speed) != 0)
         {
-            StartCoroutine(WaitForParking(isEnd));
+            waitCoroutine = StartCoroutine(WaitForParking(isEnd));
         }
         else
         {
