@@ -125,6 +125,7 @@ public class RouteSelectionMenuV2 : MenuController
         if (CurrentTab == 0)
         {
             previousTabButton.gameObject.SetActive(false);
+            nextTabButton.gameObject.SetActive(true);
         }
         else if (CurrentTab > 0 && CurrentTab < tabButton.Length - 1)
         {
@@ -133,6 +134,7 @@ public class RouteSelectionMenuV2 : MenuController
         }
         else
         {
+            previousTabButton.gameObject.SetActive(true);
             nextTabButton.gameObject.SetActive(false);
         }
         if (CurrentTab == (int)TabType.Ready)
