@@ -89,9 +89,17 @@ public class ShopChooseBus : MonoBehaviour {
         } else {
             SetChooseButton(false);
         }
-        // Reuses the previous index, so it must still fall inside the filtered list. An empty list
-        // has no valid index.
-        ChangeBus(_SelectedBusIndex);
+        // Reuses the previous index when it still falls inside the filtered list, else starts at
+        // the first bus. An empty list has no valid index, so no bus is shown and the store's
+        // loading overlay is hidden here.
+        if(_SelectedBusIndex < 0 || _SelectedBusIndex >= _ShopBusList.Count) {
+            _SelectedBusIndex = 0;
+        }
+        if(_ShopBusList.Count > 0) {
+            ChangeBus(_SelectedBusIndex);
+        } else {
+            EventManager.TriggerEvent(new UIEvent.ShowLoading(false));
+        }
     }
 
     public void SetChooseButton(bool enable) {
