@@ -241,6 +241,7 @@ public partial class SignPostController : MonoBehaviour
             else {
                 // The sprite must sit at this path under a Resources folder. It is loaded on every
                 // toll fill.
+                slotIcon.gameObject.SetActive(true);
                 slotIcon.sprite = Resources.Load<Sprite>("SignPost/icon-tol");
                 slotIcon.rectTransform.localScale = suitableHolder.IconSlotTemplate.localScale;
                 slotIcon.rectTransform.anchoredPosition = suitableHolder.IconSlotTemplate.anchoredPosition;
