@@ -214,7 +214,7 @@ public class TollGate : MonoBehaviour
         } else if(other. tag == "Player" && isGateClosed && !isGateOpening && !playerPaid && !playerPaying) {
             EvaluatePayingObjects();
             playerDetected = true;
-            if(!payingObjects.Contains(other.gameObject)) {
+            if(!payingObjects.Contains(other.gameObject) && payingArea.payingObjects.Contains(other.gameObject)) {
                 payingObjects.Add(other.gameObject);
                 // The prompt waits until the player is also inside the inner paying area. Until
                 // then only the detection flag is set.
@@ -410,6 +410,7 @@ public class TollGate : MonoBehaviour
 
         toShow.closeAction = () => {
             playerPrompted = false;
+            ShowPayNotification();
         };
 
         // Paying modes offer money or a rewarded ad. Other modes offer one free button that goes
@@ -583,8 +584,8 @@ public class TollGate : MonoBehaviour
             if(TapdaqController.IsRewardedVideoReady()) {
                 TapdaqController.ShowAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             } else {
-                // The loading overlay's cancel action drops the ad handlers.
-                EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, true, RemoveTapdaqDelegates));
+                // The loading overlay's cancel action drops the ad handlers and offers the payment again.
+                EventManager.TriggerEvent(new UIEvent.ShowLoading("Loading ad", LoadingMode.Ad, true, CancelRewardedAd));
                 TapdaqController.LoadAd(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
             }
         } else if(GameController.Instance.gameMode == GameMode.FREE_MODE) {
@@ -632,8 +633,15 @@ public class TollGate : MonoBehaviour
             mode = PopupMode.Error, 
             title = "Error", 
             message = "Can't load ad",
-            actions = new List<PopupAction>() {new PopupAction("Retry", WatchRewardedAd), new PopupAction("Close", RemoveTapdaqDelegates)}
+            actions = new List<PopupAction>() {new PopupAction("Retry", WatchRewardedAd), new PopupAction("Close", CancelRewardedAd)}
         }));
+    }
+
+    private void CancelRewardedAd()
+    {
+        RemoveTapdaqDelegates();
+        playerPaying = false;
+        if(playerDetected && !playerPaid) ShowPayNotification();
     }
 
     void CloseAdLoader(Tapdaq.TDAdEvent e)
