@@ -41,6 +41,12 @@ public class WheelRegistration : MonoBehaviour
 
     public void OnAccessoriesLoaded(GameplayEvent.OnAccessoriesLoaded e)
     {
+        // Only react to the accessory controller that belongs to this vehicle's hierarchy.
+        if (!e.accessoryController.transform.IsChildOf(transform) && !transform.IsChildOf(e.accessoryController.transform))
+        {
+            return;
+        }
+
         RegisterWheel(e.accessoryController);
     }
 
