@@ -115,7 +115,7 @@ public class GasStation : MonoBehaviour
         }
         else
         {
-            StartCoroutine(Wait());
+            waiting = StartCoroutine(Wait());
         }
     }
 
