@@ -111,7 +111,7 @@ public class HornSubMenu : GarageSubMenu
     private void OnFileLoaded(WWW www)
     {
         // A null clip leaves the slot unchanged.
-        AudioClip audioClip = www.GetAudioClip();
+        AudioClip audioClip = string.IsNullOrEmpty(www.error) ? www.GetAudioClip() : null;
         
         if(audioClip != null)
         {
