@@ -238,6 +238,14 @@ public class AdsAndDataTests
         Pay(new GameplayEvent.CraneService(results.Add, null));
 
         Assert.Equal(new[] { TransactionResult.Success, TransactionResult.Success, TransactionResult.Success, TransactionResult.Success, TransactionResult.OutOfMoney, TransactionResult.Success, TransactionResult.Error }, results);
+
+        // The player pays for a livery while the server's transaction data is not JSON: the script fails, so the error callback answers, not out of money.
+        PlayFabServer.Data.TitleData["transactionType"] = "transaction: misconfigured";
+        gc.backendListener.AddGameplayEventListener();
+        bool failed = false;
+        Pay(new GameplayEvent.CustomLivery(results.Add, () => failed = true));
+        Assert.True(failed);
+        Assert.Equal(7, results.Count);
         Assert.Empty(Debug.Exceptions);
     }
 

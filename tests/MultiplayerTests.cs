@@ -99,12 +99,30 @@ public class MultiplayerTests
         StandIn.RunFrames(2);
         Assert.True(remote.isReady);
 
+        // The host streams its livery, then a larger one: the second, with its own total size, loads whole.
+        foreach (Texture2D sent in new[] { new Texture2D(8, 8), new Texture2D(64, 48) })
+        {
+            byte[] png = sent.EncodeToPNG();
+            PhotonStandIn.SendRpc(host, hostView, "SetImage", png, "host-id", 0, png.Length, png.Length);
+            StandIn.RunFrames(2);
+            Assert.Equal((sent.width, sent.height), (remote.LiveryImage.finalTex.width, remote.LiveryImage.finalTex.height));
+        }
+
         PhotonStandIn.SendRpc(rival, 2, "KickPlayerRPC", PhotonNetwork.player.UserId, "host-id");
         StandIn.RunFrames(3);
         Assert.True(PhotonNetwork.inRoom);
         PhotonStandIn.SendRpc(host, 2, "KickPlayerRPC", PhotonNetwork.player.UserId, "host-id");
         Assert.True(StandIn.RunUntil(() => !PhotonNetwork.inRoom, 30));
         Assert.Contains(game.GetLanguage("multiplayer_popup_kicked_title"), popups);
+
+        // The kicked player joins the room again and both buses spawn anew: only the two live containers are listed.
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.connectedAndReady, 60));
+        Assert.True(auth.JoinRoom("Convoy", false));
+        Assert.True(StandIn.RunUntil(() => PhotonNetwork.inRoom, 60));
+        queuer.SpawnPlayer(game.player.selectedBusID, null);
+        PhotonStandIn.SendRpc(host, 2, "SpawnOnNetwork", "bus-2", new Vector3(5, 0, 5), Quaternion.identity, hostView, "{}", host);
+        StandIn.RunFrames(3);
+        Assert.Equal(2, handler.NetworkCarList.Count);
         Assert.Empty(Debug.Exceptions);
     }
 
