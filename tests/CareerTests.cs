@@ -348,6 +348,13 @@ public class CareerTests
             StandIn.RunFrames(frames);
         }
 
+        // The bus rolls into the gate's trigger before its paying lane: once it is in the lane, the notice slides in.
+        gate.SendMessage("OnTriggerStay", busCollider);
+        lane.SendMessage("OnTriggerEnter", busCollider);
+        gate.SendMessage("OnTriggerStay", busCollider);
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(Vector3.up, Get<RectTransform>(info, "targetRect").position);
+
         // Short of money the server refuses: the player is told, and the notice is back to pay with.
         account.SetCurrency("RP", 0);
         StopAndPay(10);
@@ -356,6 +363,16 @@ public class CareerTests
         StandIn.RunSeconds(0.5f);
         Assert.Equal(Vector3.up, Get<RectTransform>(info, "targetRect").position);
         account.SetCurrency("RP", balance);
+
+        // With no video ready the player picks the ad and closes "Can't load ad": the notice is back to pay with.
+        notice.onClick.Invoke();
+        StandIn.RunFrames(3);
+        Tap("\t\t" + gc.GetLanguage("popup_paymentalt_ad"));
+        StandIn.RunFrames(3);
+        Assert.Equal("Can't load ad", ThePopup.MessageText.text);
+        Tap("Close");
+        StandIn.RunSeconds(0.5f);
+        Assert.Equal(Vector3.up, Get<RectTransform>(info, "targetRect").position);
 
         for (int bus = 1; bus <= 2; bus++)
         {
@@ -649,6 +666,19 @@ public class CareerTests
         Assert.Equal(new Vector3(40, 0.1f, 12), gc.playerBus.GetComponent<Rigidbody>().position);
         Assert.Equal(balance, account.Balance("RP"));
         Assert.Equal(balance, (int)gc.player.cash);
+
+        // The tank runs dry again with no video ready: "Can't load ad"; once a video is ready, Retry shows it and refills.
+        machine.UpdateFuel(-(float)machine.FuelLevel);
+        StandIn.RunSeconds(1);
+        Tap(gc.GetLanguage("popup_paymentalt_ad"));
+        StandIn.RunFrames(3);
+        Assert.Equal("Can't load ad", ThePopup.MessageText.text);
+        AdManager.StandInMakeReady(TDAdType.TDAdTypeRewardedVideo);
+        Tap("Retry");
+        Assert.NotNull(AdManager.StandInShowing);
+        AdManager.StandInCloseAd(true);
+        StandIn.RunFrames(3);
+        Assert.Equal(gc.GetLanguage("popup_fuel_ad_exchanged"), ThePopup.MessageText.text);
         Assert.Empty(Debug.Exceptions);
     }
 

@@ -144,6 +144,16 @@ public class RouteTests
         Assert.InRange(state.travelDur, Time.timeSinceLevelLoad - 3f, Time.timeSinceLevelLoad);
         Assert.Equal(46.8f, state.avgSpeed, 1);
         GameObject station = GameObject.FindWithTag(TagManager.DestinationPoint);
+        // The bus stops at the station, moves off within the second, drives out and stops elsewhere: no arrival.
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 0;
+        station.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
+        StandIn.RunSeconds(0.5f);
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 10;
+        StandIn.RunSeconds(1);
+        station.SendMessage("OnTriggerExit", gc.playerBus.GetComponent<Collider>());
+        gc.playerBus.GetComponent<EVP.VehicleController>().speed = 0;
+        StandIn.RunSeconds(2);
+        Assert.False(gc.uiController.completeMenu.activeSelf);
         gc.playerBus.GetComponent<EVP.VehicleController>().speed = 0;
         station.SendMessage("OnTriggerEnter", gc.playerBus.GetComponent<Collider>());
         Assert.True(StandIn.RunUntil(() => gc.uiController.completeMenu.activeSelf, 90));
