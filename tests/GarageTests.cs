@@ -236,6 +236,15 @@ public class GarageTests
         Assert.Equal("bus02", s.Account.GetData("BUSSID_SelectedBusId"));
         Assert.Equal(1f, Get<CanvasGroup>(s.Garage, "_TabButtons").alpha);
         Assert.Equal(1, PlayerPrefs.GetInt("liveryChanged"));
+
+        // The player taps Up and leaves the garage at once, then comes back: the active bus shows and Up browses again.
+        s.Garage.ChooseBusMenu.Up();
+        s.Holder._navigatorButton.onClick.Invoke();
+        StandIn.RunFrames(5);
+        s.Holder.Goto("GarageMenu");
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus02" && s.Garage.ChooseBusMenu.BusIdText.text == "bus02");
+        s.Garage.ChooseBusMenu.Up();
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus01" && s.Garage.ChooseBusMenu.BusIdText.text == "bus01");
         Assert.True(Debug.Exceptions.Count == 0, Trace());
     }
 
@@ -362,6 +371,22 @@ public class GarageTests
         Assert.Equal(100000, s.Account.Balance("RP"));
         Assert.False(s.Horn.applyButton.gameObject.activeSelf);
 
+        // The player picks another sound for the same slot and pays again: the slot's file holds the new sound.
+        string other = Path.Combine(s.DataPath, "other.wav");
+        byte[] otherWav = System.Text.Encoding.ASCII.GetBytes("RIFF\u0008\0\0\0WAVEdata");
+        File.WriteAllBytes(other, otherWav);
+        Pick(other);
+        s.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("other.wav"));
+        Tapdaq.AdManager.StandInMakeReady(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
+        s.Horn.applyButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("\t\t" + s.Game.GetLanguage("popup_paymentalt_ad"));
+        s.RunUntil(() => Tapdaq.AdManager.StandInShowing != null);
+        Tapdaq.AdManager.StandInCloseAd(true);
+        s.RunUntil(() => !s.Horn.applyButton.gameObject.activeSelf);
+        Assert.True(File.Exists(saved));
+        Assert.Equal(otherWav, File.ReadAllBytes(saved));
+
         s.Horn.customHornMenu[0].resetButton.onClick.Invoke();
         StandIn.RunFrames(2);
         s.Press("popup_yes");
@@ -402,6 +427,16 @@ public class GarageTests
         Assert.DoesNotContain("bus03", s.Account.Inventory.Select(i => i.ItemId));
         Assert.DoesNotContain("bus03", s.Game.player.inventory.Select(i => i.ItemId));
         Assert.Equal(50000, s.Account.Balance("RP"));
+
+        // The player leaves on the last bus and the store drops it; reopened, the shop shows its first bus and price, not stuck loading.
+        s.Press("popup_yes");
+        s.Holder._navigatorButton.onClick.Invoke();
+        StandIn.RunFrames(2);
+        PlayFabServer.Data.Stores["bus"].Store.RemoveAll(i => i.ItemId == "bus03");
+        s.Holder.Goto("ShopMenu");
+        s.RunUntil(() => s.LoadBus.CurrentActiveBusId == "bus01" && bought.gameObject.activeSelf);
+        Assert.Equal("Rp. 0", Get<Text>(chooser, "_BusPrice").text);
+        Assert.False(TitleScreenController.Instance.menu.loadingListener.TextLoading.activeSelf);
         Assert.True(Debug.Exceptions.Count == 0, Trace());
     }
 
@@ -444,6 +479,18 @@ public class GarageTests
         Tap(colorPin);
         s.ColorWindow.colorPicker.PickByUser(Color.red);
         s.ColorWindow.submitButton.onClick.Invoke();
+
+        // Checkout while the game is under maintenance: the notice shows with no loading overlay left over it, nothing is bought.
+        s.Game.lastGameStatus.MaintenanceMode = true;
+        Get<Button>(s.Cart, "purchaseButton").onClick.Invoke();
+        StandIn.RunFrames(2);
+        s.Press("shop_buy");
+        StandIn.RunFrames(5);
+        Assert.Equal(s.Game.GetLanguage("maintenance_msg"), s.Popup.MessageText.text);
+        Assert.False(TitleScreenController.Instance.menu.loadingListener.PlainLoading.activeSelf);
+        Assert.Equal(100000, s.Account.Balance("RP"));
+        s.Press("popup_ok");
+        s.Game.lastGameStatus.MaintenanceMode = false;
 
         Get<Button>(s.Cart, "purchaseButton").onClick.Invoke();
         StandIn.RunFrames(2);
