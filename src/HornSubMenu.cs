@@ -111,7 +111,7 @@ public class HornSubMenu : GarageSubMenu
     private void OnFileLoaded(WWW www)
     {
         // A null clip leaves the slot unchanged.
-        AudioClip audioClip = www.GetAudioClip();
+        AudioClip audioClip = string.IsNullOrEmpty(www.error) ? www.GetAudioClip() : null;
         
         if(audioClip != null)
         {
@@ -350,7 +350,8 @@ public class HornSubMenu : GarageSubMenu
             BusHornModel busHornModel = busHornData.GetBusHornModelAt(selectedBusID, index);
             if (busHornModel != null)
             {
-                File.Delete(folderPath + busHornModel.fileName);
+                if (busHornModel.fileName != fileName + hornData.extension)
+                    File.Delete(folderPath + busHornModel.fileName);
                 busHornModel.fileName = fileName + hornData.extension;
                 busHornModel.originalPath = hornData.pathText.text;
             }
