@@ -78,13 +78,8 @@ public class TimeTokenBackend
                     log += ", Data : " + result.Logs[i].Data;
                 Debug.Log(log);
             }
-            if (result.Error != null)
-            {
-                Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
-                if (errorCallback != null)
-                    errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+            if (BusSimulator.Backend.Server.CloudScript.ReportScriptError(result, functionName, errorCallback))
                 return;
-            }
             if (successCallback != null)
             {
                 if (returnValue)

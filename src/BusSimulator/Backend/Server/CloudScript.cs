@@ -392,13 +392,8 @@ namespace BusSimulator.Backend.Server
                     if (result.Logs[i].Data != null) log = log + ", Data : " + result.Logs[i].Data.ToString();
                     Debug.Log(log);
                 }
-                if (result.Error != null)
-                {
-                    Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
-                    if (errorCallback != null)
-                        errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+                if (ReportScriptError(result, functionName, errorCallback))
                     return;
-                }
                 if (successCallback != null)
                 {
                     // Without returnValue the callback gets null even if the script returned a
@@ -445,13 +440,8 @@ namespace BusSimulator.Backend.Server
                     if (result.Logs[i].Data != null) log = log + ", Data : " + result.Logs[i].Data.ToString();
                     Debug.Log(log);
                 }
-                if (result.Error != null)
-                {
-                    Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
-                    if (errorCallback != null)
-                        errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+                if (ReportScriptError(result, functionName, errorCallback))
                     return;
-                }
                 if (successCallback != null)
                 {
                     if (returnValue && result.FunctionResult != null)
@@ -465,6 +455,20 @@ namespace BusSimulator.Backend.Server
                 if (errorCallback != null)
                     errorCallback(error);
             });
+        }
+
+        /// <summary>
+        /// A script that throws still answers through the success path, with its error set; that
+        /// error goes to the error callback. True when there was one.
+        /// </summary>
+        public static bool ReportScriptError(ExecuteCloudScriptResult result, string functionName, Action<PlayFabError> errorCallback)
+        {
+            if (result.Error == null)
+                return false;
+            Debug.Log("Execute cloud script : " + functionName + " fail : " + result.Error.Message);
+            if (errorCallback != null)
+                errorCallback(new PlayFabError { Error = PlayFabErrorCode.Unknown, ErrorMessage = result.Error.Error + " : " + result.Error.Message });
+            return true;
         }
     }
 }
