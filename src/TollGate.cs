@@ -408,10 +408,7 @@ public class TollGate : MonoBehaviour
             toShow.message = string.Format(GameController.Instance.GetLanguage("popup_paymentalt_perPerson"), paymentMultiplier, feeData.Value);
         }
 
-        toShow.closeAction = () => {
-            playerPrompted = false;
-            ShowPayNotification();
-        };
+        toShow.closeAction = BtnCancelOnClick;
 
         // Paying modes offer money or a rewarded ad. Other modes offer one free button that goes
         // through BtnSubmitOnClick.
