@@ -426,8 +426,12 @@ namespace BusSimulator.BackendController
                 OnComplete.Invoke();
             }, () =>
             {
+                // The transaction is already done on the server: without an error handler, a
+                // failed refresh still completes it, with the balances left as they were.
                 if (OnError != null)
                     OnError.Invoke();
+                else
+                    OnComplete.Invoke();
             });
         }
         /// <summary>
@@ -440,7 +444,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -453,7 +457,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -466,7 +470,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -479,7 +483,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -492,7 +496,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
@@ -504,7 +508,7 @@ namespace BusSimulator.BackendController
             {
                 RefreshCurrencyAndUIAfterTransaction(() => {
                     OnComplete.Invoke(result);
-                }, () => OnComplete.Invoke(result));
+                }, null);
             }, (error) =>
             {
                 ErrorCode.ProcessError(new AccountError(error), OnError);
