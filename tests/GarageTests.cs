@@ -348,6 +348,15 @@ public class GarageTests
             StandIn.RunFrames(2);
             s.Press("popup_devicegallery");
         }
+        void PayByAd()
+        {
+            Tapdaq.AdManager.StandInMakeReady(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
+            s.Horn.applyButton.onClick.Invoke();
+            StandIn.RunFrames(2);
+            s.Press("\t\t" + s.Game.GetLanguage("popup_paymentalt_ad"));
+            s.RunUntil(() => Tapdaq.AdManager.StandInShowing != null);
+            Tapdaq.AdManager.StandInCloseAd(true);
+        }
         Pick(notes);
         Assert.False(StandIn.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("notes.txt"), 300));
         Pick(picked);
@@ -358,12 +367,7 @@ public class GarageTests
         Assert.True(s.Horn.source.isPlaying);
         Assert.Equal("horn", s.Horn.source.clip.name);
 
-        Tapdaq.AdManager.StandInMakeReady(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
-        s.Horn.applyButton.onClick.Invoke();
-        StandIn.RunFrames(2);
-        s.Press("\t\t" + s.Game.GetLanguage("popup_paymentalt_ad"));
-        s.RunUntil(() => Tapdaq.AdManager.StandInShowing != null);
-        Tapdaq.AdManager.StandInCloseAd(true);
+        PayByAd();
         string saved = Path.Combine(s.DataPath, "horn", "bus01", "Horn-000.wav");
         s.RunUntil(() => File.Exists(saved));
         Assert.Equal(wav, File.ReadAllBytes(saved));
@@ -377,12 +381,7 @@ public class GarageTests
         File.WriteAllBytes(other, otherWav);
         Pick(other);
         s.RunUntil(() => s.Horn.customHornMenu[0].pathText.text.EndsWith("other.wav"));
-        Tapdaq.AdManager.StandInMakeReady(Tapdaq.TDAdType.TDAdTypeRewardedVideo);
-        s.Horn.applyButton.onClick.Invoke();
-        StandIn.RunFrames(2);
-        s.Press("\t\t" + s.Game.GetLanguage("popup_paymentalt_ad"));
-        s.RunUntil(() => Tapdaq.AdManager.StandInShowing != null);
-        Tapdaq.AdManager.StandInCloseAd(true);
+        PayByAd();
         s.RunUntil(() => !s.Horn.applyButton.gameObject.activeSelf);
         Assert.True(File.Exists(saved));
         Assert.Equal(otherWav, File.ReadAllBytes(saved));
