@@ -515,7 +515,10 @@ public class MenuTests
         {
             PlayFab.LocalServer.PlayFabServer.CurrentPlayer.SessionTicket = null;
             Get<Button>(header, "leaderboardButton").onClick.Invoke();
+            // Back (Escape) on the stack the reload has just emptied changes nothing.
+            Input.StandInSetKey(KeyCode.Escape, true);
             StandIn.RunFrames(2);
+            Input.StandInSetKey(KeyCode.Escape, false);
             Assert.False(board.gameObject.activeSelf);
             TapPopup(signIn ? "Sign in" : "Later");
             Assert.True(StandIn.RunUntil(() => menus.GetCurrentMenu().Id == MenuNames.MainMenu, 300));

@@ -138,8 +138,9 @@ namespace BusSimulator.Menu {
         }
 
         public void Goback() {
-            // With fewer than two entries nothing is popped. Otherwise the top is hidden (or its
-            // overrider runs), popped, and the new top is shown.
+            // With fewer than two entries nothing is popped, and an empty stack leaves the current
+            // menu as it is. Otherwise the top is hidden (or its overrider runs), popped, and the
+            // new top is shown.
             if (_lastMenu.Count > 1) {
 
                 if (_lastMenu[_lastMenu.Count - 1].OnBackOverrider != null) {
@@ -153,7 +154,9 @@ namespace BusSimulator.Menu {
 
             }
 
-            _currentMenu = _lastMenu[_lastMenu.Count - 1];
+            if (_lastMenu.Count > 0) {
+                _currentMenu = _lastMenu[_lastMenu.Count - 1];
+            }
         }
 
         /// <summary>
