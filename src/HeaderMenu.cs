@@ -124,8 +124,9 @@ public class HeaderMenu : MenuController
                 sideJobAnimator.SetBool("isShake", false);
             }
 
-            // The sound resets only its own timer. On the next frame the silent timer is still
-            // past its interval, so the final else resets it and ends the shake.
+            // The sound resets only its own timer. On the next frame the silent timer is past the
+            // sound interval too, so the final else resets it and ends the shake; before that the
+            // shake lasts.
             if (sideJobTimerSound >= intervalSideJobSound)
             {
                 AnimateSideJobButton(true);
@@ -133,7 +134,7 @@ public class HeaderMenu : MenuController
             } else if (sideJobTimerSilent < intervalSideJob) {
                 sideJobAnimator.SetBool("isShake", false);
             }
-            else
+            else if (sideJobTimerSilent >= intervalSideJobSound)
                 sideJobTimerSilent = 0;
         }
         else

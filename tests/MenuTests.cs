@@ -424,6 +424,14 @@ public class MenuTests
         Text sideJobsLeft = Get<Text>(header, "AvailableSideJobsText");
         Assert.Equal("5", sideJobsLeft.text);
         Assert.True(badge.activeSelf);
+        // With side jobs left the button shakes from its interval until the sound, then rests.
+        Animator shake = Get<Button>(header, "sideJobButton").gameObject.AddComponent<Animator>();
+        Set(header, "sideJobAnimator", shake);
+        (header.intervalSideJob, header.intervalSideJobSound) = (3f, 5f);
+        StandIn.RunSeconds(3.5f);
+        Assert.True(shake.GetBool("isShake"));
+        StandIn.RunSeconds(2f);
+        Assert.False(shake.GetBool("isShake"));
         account.SideJobsDone = 5;
         header.ResetData();
         StandIn.RunFrames(3);
