@@ -81,8 +81,11 @@ public class GasStation : MonoBehaviour
         }
     }
 
-    private void OnTriggerExit()
+    private void OnTriggerExit(Collider other)
     {
+        if (other.tag != "Player")
+            return;
+
         if (beingProcessed)
         {
             beingProcessed = false;

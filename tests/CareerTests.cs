@@ -474,6 +474,8 @@ public class CareerTests
         Vector3 cameraAt = Camera.main.transform.position;
 
         station.SendMessage("OnTriggerEnter", gc.playerBus.AddComponent<BoxCollider>());
+        // A traffic car leaving the station meanwhile leaves the bus's wait as it is.
+        station.SendMessage("OnTriggerExit", new GameObject("Car", typeof(BoxCollider)) { tag = "TrafficCar" }.GetComponent<Collider>());
         StandIn.RunSeconds(1);
         FuelMenu menu = gc.uiController.fuelMenu.GetComponent<FuelMenu>();
         Assert.True(menu.gameObject.activeSelf);
