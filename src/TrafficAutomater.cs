@@ -116,17 +116,18 @@ public class TrafficAutomater : MonoBehaviour
 			}
 			else
 			{
+				// The cap follows the zone the player is in now, city or county.
+				if (GameController.Instance.isPlayerInCounty)
+				{
+					maxAllowed = densities[(int)density].maxCountyTraffic;
+				}
+				else
+				{
+					maxAllowed = densities[(int)density].maxCityTraffic;
+				}
+
 				if (density != _prevDensity)
 				{
-					if (GameController.Instance.isPlayerInCounty)
-					{
-						maxAllowed = densities[(int)density].maxCountyTraffic;
-					}
-					else
-					{
-						maxAllowed = densities[(int)density].maxCityTraffic;
-					}
-
 					// Lowering the level cuts the amount straight to the new cap. Raising it grows
 					// the amount by trafficIncrement once per period.
 					if (density < _prevDensity)

@@ -446,7 +446,8 @@ public class WorldTests
 
     /// <summary>
     /// On Auto the traffic grows while the frame rate stays high, up to the city cap; choosing a
-    /// lower density cuts the amount to its cap at once, a higher one grows it step by step.
+    /// lower density cuts the amount to its cap at once, a higher one grows it step by step; the cap
+    /// follows the zone, city or county, the bus is in.
     /// </summary>
     [Fact]
     public void TrafficAmountFollowsTheFrameRateOnAutoAndTheChosenDensityCap()
@@ -471,6 +472,11 @@ public class WorldTests
         Assert.InRange(spawner.amount, 5, 9);
         StandIn.RunSeconds(3f);
         Assert.Equal(14, spawner.amount);
+
+        // The bus drives on into the county: the amount comes down to the county's cap.
+        gc.isPlayerInCounty = true;
+        StandIn.RunSeconds(1f);
+        Assert.Equal(9, spawner.amount);
         Assert.Empty(Debug.Exceptions);
     }
 
