@@ -161,6 +161,7 @@ public class BOPlayerQueuer : PunBehaviour {
             playerInfo.busId = busId;
             playerInfo.pos = pos;
             playerInfo.rot = rot;
+            playerInfo.viewId = viewId;
             playerInfo.np = np;
             playerInfo.playerAccessory = newBusAccessory;
         }else{

@@ -123,6 +123,10 @@ public class MultiplayerTests
         PhotonStandIn.SendRpc(host, 2, "SpawnOnNetwork", "bus-2", new Vector3(5, 0, 5), Quaternion.identity, hostView, "{}", host);
         StandIn.RunFrames(3);
         Assert.Equal(2, handler.NetworkCarList.Count);
+        // The host spawns again on a new view: its entry takes the new view id.
+        PhotonStandIn.SendRpc(host, 2, "SpawnOnNetwork", "bus-2", new Vector3(5, 0, 5), Quaternion.identity, hostView + 1, "{}", host);
+        StandIn.RunFrames(3);
+        Assert.Equal(hostView + 1, queuer.playerViewDictionary["host-id"].viewId);
         Assert.Empty(Debug.Exceptions);
     }
 
