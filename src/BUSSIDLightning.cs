@@ -54,6 +54,10 @@ public class BUSSIDLightning : MonoBehaviour
 
     public void Play()
     {
+        // This replays the level that Play(levelId) selected; with none selected it starts nothing.
+        if (target == null)
+            return;
+
         // A resumed game keeps the restored timeToSpawnLightning once; later plays draw a new one.
         if(!isContinue)
             GetSpawnTime();
